@@ -1,0 +1,15 @@
+using System;
+
+public class Notification
+{
+    public Notification(long triggerTicks, string text, string action)
+    {
+        TriggerTicks = triggerTicks;
+        Text = text;
+        Action = action;
+    }
+
+    public long TriggerTicks { get; set; }
+    public string Text { get; set; }
+    public string Action { get; set; }
+}

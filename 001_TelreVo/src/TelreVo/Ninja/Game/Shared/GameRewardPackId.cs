@@ -1,0 +1,279 @@
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+
+namespace TelreVo.Ninja.Game.Shared
+{
+	/// <summary>
+	/// Every member has an explicit number, so inserting a name mid-list shifts nothing. A new pack
+	/// needs an unused number, because a repeated number would make two names equal.
+	/// </summary>
+	public enum GameRewardPackId
+    {
+        /// <summary>
+        /// GRP_NULL is 0, so default(GameRewardPackId) is GRP_NULL, not NULL.
+        /// </summary>
+        GRP_NULL = 0,
+
+        // OBSTACLE_LV1 Reward Packs
+        GRP_OBS_LV1_REPOP_TOADSTOOL_1_RED = 1,
+        /// <summary>
+        /// The obstacle packs run 1 to 23. GRP_LAND_PLAYER_BASE_000 is the single pack at 24.
+        /// </summary>
+        GRP_OBS_LV1_REPOP_TOADSTOOL_2_YELLOW = 2,
+        GRP_OBS_LV1_REPOP_BUG1_LADYBUG = 3,
+        GRP_OBS_LV1_REPOP_BUG2_BEETLE_BLACK = 4,
+        GRP_OBS_LV1_REPOP_BUG3_BEETLE_BLUE = 5,
+        GRP_OBS_LV1_REPOP_BUG4_BEETLE_GREEN = 6,
+        GRP_OBS_LV1_REPOP_BUG5_BEETLE_YELLOW = 7,
+        GRP_OBS_LV1_REPOP_BUG6_WORMMOUND = 8,
+        GRP_OBS_LV1_FOSSIL1_SNAIL_SHELL_1 = 9,
+        GRP_OBS_LV1_FOSSIL2_SNAIL_SHELL_2 = 10,
+        GRP_OBS_LV1_FOSSIL3_DRAGON_BONE_1 = 11,
+        GRP_OBS_LV1_FOSSIL4_DRAGON_BONE_2 = 12,
+        GRP_OBS_LV1_FOSSIL5_DRAGON_SKULL = 13,
+        GRP_OBS_LV1_FOSSIL6_LARGE_DRAGON_FOSSIL = 14,
+        GRP_OBS_LV1_SPECTRE = 15,
+        GRP_OBS_LV1_ENEMY_FOSSIL1 = 16,
+        GRP_OBS_LV1_ENEMY_FOSSIL2 = 17,
+        GRP_OBS_LV1_ENEMY_FOSSIL3 = 18,
+        GRP_OBS_LV1_ENEMY_FOSSIL4 = 19,
+        GRP_OBS_LV1_ENEMY_FOSSIL5 = 20,
+        GRP_OBS_LV1_ENEMY_FOSSIL6_LARGE_FOSSIL = 21,
+        GRP_OBS_LV1_HERO_SPECTRE = 22,
+        GRP_OBS_LV1_RAINBOW_SPECTRE = 23,
+
+        // LAND_BASE Reward Packs
+        GRP_LAND_PLAYER_BASE_000 = 24,
+
+        // LAND_WILDERNESS Reward Packs
+        // NORMAL
+        GRP_LAND_NPC_PVE_NORMAL_001 = 25,
+        /// <summary>
+        /// The normal tier spans 25 to 74, fifty packs, so NORMAL_n equals 24 + n; NORMAL_002 is
+        /// 26.
+        /// </summary>
+        GRP_LAND_NPC_PVE_NORMAL_002 = 26,
+        GRP_LAND_NPC_PVE_NORMAL_003 = 27,
+        GRP_LAND_NPC_PVE_NORMAL_004 = 28,
+        GRP_LAND_NPC_PVE_NORMAL_005 = 29,
+        GRP_LAND_NPC_PVE_NORMAL_006 = 30,
+        GRP_LAND_NPC_PVE_NORMAL_007 = 31,
+        GRP_LAND_NPC_PVE_NORMAL_008 = 32,
+        GRP_LAND_NPC_PVE_NORMAL_009 = 33,
+        GRP_LAND_NPC_PVE_NORMAL_010 = 34,
+        GRP_LAND_NPC_PVE_NORMAL_011 = 35,
+        GRP_LAND_NPC_PVE_NORMAL_012 = 36,
+        GRP_LAND_NPC_PVE_NORMAL_013 = 37,
+        GRP_LAND_NPC_PVE_NORMAL_014 = 38,
+        GRP_LAND_NPC_PVE_NORMAL_015 = 39,
+        GRP_LAND_NPC_PVE_NORMAL_016 = 40,
+        GRP_LAND_NPC_PVE_NORMAL_017 = 41,
+        GRP_LAND_NPC_PVE_NORMAL_018 = 42,
+        GRP_LAND_NPC_PVE_NORMAL_019 = 43,
+        GRP_LAND_NPC_PVE_NORMAL_020 = 44,
+        GRP_LAND_NPC_PVE_NORMAL_021 = 45,
+        GRP_LAND_NPC_PVE_NORMAL_022 = 46,
+        GRP_LAND_NPC_PVE_NORMAL_023 = 47,
+        GRP_LAND_NPC_PVE_NORMAL_024 = 48,
+        GRP_LAND_NPC_PVE_NORMAL_025 = 49,
+        GRP_LAND_NPC_PVE_NORMAL_026 = 50,
+        GRP_LAND_NPC_PVE_NORMAL_027 = 51,
+        GRP_LAND_NPC_PVE_NORMAL_028 = 52,
+        GRP_LAND_NPC_PVE_NORMAL_029 = 53,
+        GRP_LAND_NPC_PVE_NORMAL_030 = 54,
+        GRP_LAND_NPC_PVE_NORMAL_031 = 55,
+        GRP_LAND_NPC_PVE_NORMAL_032 = 56,
+        GRP_LAND_NPC_PVE_NORMAL_033 = 57,
+        GRP_LAND_NPC_PVE_NORMAL_034 = 58,
+        GRP_LAND_NPC_PVE_NORMAL_035 = 59,
+        GRP_LAND_NPC_PVE_NORMAL_036 = 60,
+        GRP_LAND_NPC_PVE_NORMAL_037 = 61,
+        GRP_LAND_NPC_PVE_NORMAL_038 = 62,
+        GRP_LAND_NPC_PVE_NORMAL_039 = 63,
+        GRP_LAND_NPC_PVE_NORMAL_040 = 64,
+        GRP_LAND_NPC_PVE_NORMAL_041 = 65,
+        GRP_LAND_NPC_PVE_NORMAL_042 = 66,
+        GRP_LAND_NPC_PVE_NORMAL_043 = 67,
+        GRP_LAND_NPC_PVE_NORMAL_044 = 68,
+        GRP_LAND_NPC_PVE_NORMAL_045 = 69,
+        GRP_LAND_NPC_PVE_NORMAL_046 = 70,
+        GRP_LAND_NPC_PVE_NORMAL_047 = 71,
+        GRP_LAND_NPC_PVE_NORMAL_048 = 72,
+        GRP_LAND_NPC_PVE_NORMAL_049 = 73,
+        GRP_LAND_NPC_PVE_NORMAL_050 = 74,
+
+        // HEROIC
+        GRP_LAND_NPC_PVE_HEROIC_001 = 75,
+        /// <summary>
+        /// The heroic tier spans 75 to 124, so HEROIC_n equals 74 + n; HEROIC_002 is 76.
+        /// </summary>
+        GRP_LAND_NPC_PVE_HEROIC_002 = 76,
+        GRP_LAND_NPC_PVE_HEROIC_003 = 77,
+        GRP_LAND_NPC_PVE_HEROIC_004 = 78,
+        GRP_LAND_NPC_PVE_HEROIC_005 = 79,
+        GRP_LAND_NPC_PVE_HEROIC_006 = 80,
+        GRP_LAND_NPC_PVE_HEROIC_007 = 81,
+        GRP_LAND_NPC_PVE_HEROIC_008 = 82,
+        GRP_LAND_NPC_PVE_HEROIC_009 = 83,
+        GRP_LAND_NPC_PVE_HEROIC_010 = 84,
+        GRP_LAND_NPC_PVE_HEROIC_011 = 85,
+        GRP_LAND_NPC_PVE_HEROIC_012 = 86,
+        GRP_LAND_NPC_PVE_HEROIC_013 = 87,
+        GRP_LAND_NPC_PVE_HEROIC_014 = 88,
+        GRP_LAND_NPC_PVE_HEROIC_015 = 89,
+        GRP_LAND_NPC_PVE_HEROIC_016 = 90,
+        GRP_LAND_NPC_PVE_HEROIC_017 = 91,
+        GRP_LAND_NPC_PVE_HEROIC_018 = 92,
+        GRP_LAND_NPC_PVE_HEROIC_019 = 93,
+        GRP_LAND_NPC_PVE_HEROIC_020 = 94,
+        GRP_LAND_NPC_PVE_HEROIC_021 = 95,
+        GRP_LAND_NPC_PVE_HEROIC_022 = 96,
+        GRP_LAND_NPC_PVE_HEROIC_023 = 97,
+        GRP_LAND_NPC_PVE_HEROIC_024 = 98,
+        GRP_LAND_NPC_PVE_HEROIC_025 = 99,
+        GRP_LAND_NPC_PVE_HEROIC_026 = 100,
+        GRP_LAND_NPC_PVE_HEROIC_027 = 101,
+        GRP_LAND_NPC_PVE_HEROIC_028 = 102,
+        GRP_LAND_NPC_PVE_HEROIC_029 = 103,
+        GRP_LAND_NPC_PVE_HEROIC_030 = 104,
+        GRP_LAND_NPC_PVE_HEROIC_031 = 105,
+        GRP_LAND_NPC_PVE_HEROIC_032 = 106,
+        GRP_LAND_NPC_PVE_HEROIC_033 = 107,
+        GRP_LAND_NPC_PVE_HEROIC_034 = 108,
+        GRP_LAND_NPC_PVE_HEROIC_035 = 109,
+        GRP_LAND_NPC_PVE_HEROIC_036 = 110,
+        GRP_LAND_NPC_PVE_HEROIC_037 = 111,
+        GRP_LAND_NPC_PVE_HEROIC_038 = 112,
+        GRP_LAND_NPC_PVE_HEROIC_039 = 113,
+        GRP_LAND_NPC_PVE_HEROIC_040 = 114,
+        GRP_LAND_NPC_PVE_HEROIC_041 = 115,
+        GRP_LAND_NPC_PVE_HEROIC_042 = 116,
+        GRP_LAND_NPC_PVE_HEROIC_043 = 117,
+        GRP_LAND_NPC_PVE_HEROIC_044 = 118,
+        GRP_LAND_NPC_PVE_HEROIC_045 = 119,
+        GRP_LAND_NPC_PVE_HEROIC_046 = 120,
+        GRP_LAND_NPC_PVE_HEROIC_047 = 121,
+        GRP_LAND_NPC_PVE_HEROIC_048 = 122,
+        GRP_LAND_NPC_PVE_HEROIC_049 = 123,
+        GRP_LAND_NPC_PVE_HEROIC_050 = 124,
+
+        // LEGENDARY
+        GRP_LAND_NPC_PVE_LEGENDARY_001 = 125,
+        /// <summary>
+        /// The legendary tier spans 125 to 174, so LEGENDARY_n equals 124 + n; LEGENDARY_002 is
+        /// 126.
+        /// </summary>
+        GRP_LAND_NPC_PVE_LEGENDARY_002 = 126,
+        GRP_LAND_NPC_PVE_LEGENDARY_003 = 127,
+        GRP_LAND_NPC_PVE_LEGENDARY_004 = 128,
+        GRP_LAND_NPC_PVE_LEGENDARY_005 = 129,
+        GRP_LAND_NPC_PVE_LEGENDARY_006 = 130,
+        GRP_LAND_NPC_PVE_LEGENDARY_007 = 131,
+        GRP_LAND_NPC_PVE_LEGENDARY_008 = 132,
+        GRP_LAND_NPC_PVE_LEGENDARY_009 = 133,
+        GRP_LAND_NPC_PVE_LEGENDARY_010 = 134,
+        GRP_LAND_NPC_PVE_LEGENDARY_011 = 135,
+        GRP_LAND_NPC_PVE_LEGENDARY_012 = 136,
+        GRP_LAND_NPC_PVE_LEGENDARY_013 = 137,
+        GRP_LAND_NPC_PVE_LEGENDARY_014 = 138,
+        GRP_LAND_NPC_PVE_LEGENDARY_015 = 139,
+        GRP_LAND_NPC_PVE_LEGENDARY_016 = 140,
+        GRP_LAND_NPC_PVE_LEGENDARY_017 = 141,
+        GRP_LAND_NPC_PVE_LEGENDARY_018 = 142,
+        GRP_LAND_NPC_PVE_LEGENDARY_019 = 143,
+        GRP_LAND_NPC_PVE_LEGENDARY_020 = 144,
+        GRP_LAND_NPC_PVE_LEGENDARY_021 = 145,
+        GRP_LAND_NPC_PVE_LEGENDARY_022 = 146,
+        GRP_LAND_NPC_PVE_LEGENDARY_023 = 147,
+        GRP_LAND_NPC_PVE_LEGENDARY_024 = 148,
+        GRP_LAND_NPC_PVE_LEGENDARY_025 = 149,
+        GRP_LAND_NPC_PVE_LEGENDARY_026 = 150,
+        GRP_LAND_NPC_PVE_LEGENDARY_027 = 151,
+        GRP_LAND_NPC_PVE_LEGENDARY_028 = 152,
+        GRP_LAND_NPC_PVE_LEGENDARY_029 = 153,
+        GRP_LAND_NPC_PVE_LEGENDARY_030 = 154,
+        GRP_LAND_NPC_PVE_LEGENDARY_031 = 155,
+        GRP_LAND_NPC_PVE_LEGENDARY_032 = 156,
+        GRP_LAND_NPC_PVE_LEGENDARY_033 = 157,
+        GRP_LAND_NPC_PVE_LEGENDARY_034 = 158,
+        GRP_LAND_NPC_PVE_LEGENDARY_035 = 159,
+        GRP_LAND_NPC_PVE_LEGENDARY_036 = 160,
+        GRP_LAND_NPC_PVE_LEGENDARY_037 = 161,
+        GRP_LAND_NPC_PVE_LEGENDARY_038 = 162,
+        GRP_LAND_NPC_PVE_LEGENDARY_039 = 163,
+        GRP_LAND_NPC_PVE_LEGENDARY_040 = 164,
+        GRP_LAND_NPC_PVE_LEGENDARY_041 = 165,
+        GRP_LAND_NPC_PVE_LEGENDARY_042 = 166,
+        GRP_LAND_NPC_PVE_LEGENDARY_043 = 167,
+        GRP_LAND_NPC_PVE_LEGENDARY_044 = 168,
+        GRP_LAND_NPC_PVE_LEGENDARY_045 = 169,
+        GRP_LAND_NPC_PVE_LEGENDARY_046 = 170,
+        GRP_LAND_NPC_PVE_LEGENDARY_047 = 171,
+        GRP_LAND_NPC_PVE_LEGENDARY_048 = 172,
+        GRP_LAND_NPC_PVE_LEGENDARY_049 = 173,
+        GRP_LAND_NPC_PVE_LEGENDARY_050 = 174,
+
+        // DAILY PVE
+        GRP_LAND_NPC_DAILY_PVE_EASY_001 = 175,
+        /// <summary>
+        /// The easy daily packs span 175 to 181, seven in all, so EASY_n equals 174 + n.
+        /// </summary>
+        GRP_LAND_NPC_DAILY_PVE_EASY_002 = 176,
+        GRP_LAND_NPC_DAILY_PVE_EASY_003 = 177,
+        GRP_LAND_NPC_DAILY_PVE_EASY_004 = 178,
+        GRP_LAND_NPC_DAILY_PVE_EASY_005 = 179,
+        GRP_LAND_NPC_DAILY_PVE_EASY_006 = 180,
+        GRP_LAND_NPC_DAILY_PVE_EASY_007 = 181,
+
+        /// <summary>
+        /// The medium daily packs span 182 to 188, so MEDIUM_n equals 181 + n; MEDIUM_007 is 188.
+        /// </summary>
+        GRP_LAND_NPC_DAILY_PVE_MEDIUM_001 = 182,
+        GRP_LAND_NPC_DAILY_PVE_MEDIUM_002 = 183,
+        GRP_LAND_NPC_DAILY_PVE_MEDIUM_003 = 184,
+        GRP_LAND_NPC_DAILY_PVE_MEDIUM_004 = 185,
+        GRP_LAND_NPC_DAILY_PVE_MEDIUM_005 = 186,
+        GRP_LAND_NPC_DAILY_PVE_MEDIUM_006 = 187,
+        GRP_LAND_NPC_DAILY_PVE_MEDIUM_007 = 188,
+
+        /// <summary>
+        /// The hard daily packs span 189 to 195, so HARD_n equals 188 + n; HARD_007 is 195.
+        /// </summary>
+        GRP_LAND_NPC_DAILY_PVE_HARD_001 = 189,
+        GRP_LAND_NPC_DAILY_PVE_HARD_002 = 190,
+        GRP_LAND_NPC_DAILY_PVE_HARD_003 = 191,
+        GRP_LAND_NPC_DAILY_PVE_HARD_004 = 192,
+        GRP_LAND_NPC_DAILY_PVE_HARD_005 = 193,
+        GRP_LAND_NPC_DAILY_PVE_HARD_006 = 194,
+        GRP_LAND_NPC_DAILY_PVE_HARD_007 = 195,
+
+        /// <summary>
+        /// The fifteen login packs span 196 to 210, so REWARD_n equals 195 + n. Each is also the
+        /// matching GLR_DAILY_REWARD value plus 196, for example 0 + 196 for the first.
+        /// </summary>
+        GRP_DAILY_LOGIN_REWARD_1 = 196,
+        GRP_DAILY_LOGIN_REWARD_2 = 197,
+        GRP_DAILY_LOGIN_REWARD_3 = 198,
+        GRP_DAILY_LOGIN_REWARD_4 = 199,
+        GRP_DAILY_LOGIN_REWARD_5 = 200,
+        GRP_DAILY_LOGIN_REWARD_6 = 201,
+        GRP_DAILY_LOGIN_REWARD_7 = 202,
+        GRP_DAILY_LOGIN_REWARD_8 = 203,
+        GRP_DAILY_LOGIN_REWARD_9 = 204,
+        GRP_DAILY_LOGIN_REWARD_10 = 205,
+        GRP_DAILY_LOGIN_REWARD_11 = 206,
+        GRP_DAILY_LOGIN_REWARD_12 = 207,
+        GRP_DAILY_LOGIN_REWARD_13 = 208,
+        GRP_DAILY_LOGIN_REWARD_14 = 209,
+        GRP_DAILY_LOGIN_REWARD_15 = 210,
+
+        /// <summary>
+        /// COUNT has no explicit value, so it is one past the member before it, 211. A pack
+        /// appended with a lower number would leave COUNT out of step with the real size.
+        /// </summary>
+        COUNT,
+        /// <summary>
+        /// NULL is 212, not zero. It is a separate sentinel from GRP_NULL.
+        /// </summary>
+        NULL
+    }
+}

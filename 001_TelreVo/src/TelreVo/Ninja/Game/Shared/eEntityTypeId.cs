@@ -1,0 +1,38 @@
+namespace TelreVo.Ninja.Game.Shared
+{
+	/// <summary>
+	/// Building types are 0 to 17 and character types 19 to 25, split at CTY_NULL = 18. COUNT = 26
+	/// covers both ranges.
+	/// </summary>
+	public enum eEntityTypeId
+	{
+		BTY_NULL=0,
+		BTY_DEF_GENERAL=1,
+		BTY_DEF_BASE=2,
+		BTY_DEF_TRAP=3,
+		BTY_RES_GENERAL=4,
+		BTY_RES_FAIRY=5,
+		BTY_ARM_GENERAL=6,
+		BTY_ARM_LAB=7,
+		BTY_ARM_SPELL=8,
+		BTY_ARM_HERO=9,
+		BTY_ARM_TREEOFLIFE=10,
+		BTY_ARM_GUILDFORT=11,
+		BTY_ARM_HEROPORTAL=12,
+		BTY_OPP_ARM_CENTRAL=13,
+		BTY_OPP_ARM_HUT=14,
+		BTY_OBS_DECO=15,
+		BTY_OBS_OBS=16,
+		BTY_OBS_TOMB=17,
+		CTY_NULL=18,
+		CTY_CHAR_MELEE=19,
+		CTY_CHAR_RANGE=20,
+		CTY_NPC_FAIRY=21,
+		CTY_NPC_VILLAGER=22,
+		CTY_NPC_ENEMY_MELEE=23,
+		CTY_CHARHERO_MELEE=24,
+		CTY_CHARHERO_RANGE=25,
+		COUNT=26,
+		NULL=27
+	}
+}

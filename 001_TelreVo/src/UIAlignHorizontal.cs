@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class UIAlignHorizontal : MonoBehaviour
+{
+	public Transform Anchor;
+	public float Width;
+
+	public void Add(GameObject obj)
+	{
+		obj.transform.parent = Anchor;
+	}
+
+	/// <summary>
+	/// Centres the children on the anchor, spaced Width apart.
+	/// </summary>
+	public void Arrange() 
+	{
+		// arrange
+		int numOfChild = Anchor.childCount;
+		// Example: 3 children with Width 100 give totalWidth 200 and x positions -100, 0 and 100.
+		float totalWidth = (numOfChild - 1) * Width;
+		for (int i = 0; i < numOfChild; ++i)
+		{
+			Transform child = Anchor.GetChild(i);
+			Vector3 pos = Vector3.zero;
+			pos.x = i * Width - totalWidth * 0.5f;
+			child.localPosition = pos;
+			child.gameObject.layer = Anchor.gameObject.layer;
+		}
+
+		// for scale
+		transform.localScale = Vector3.one * Mathf.Min(1870.0f / (float)totalWidth, 1.0f);
+	}
+}

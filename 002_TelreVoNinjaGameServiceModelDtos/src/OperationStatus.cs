@@ -1,0 +1,23 @@
+namespace TelreVo.Ninja.Game.ServiceModel.Dtos
+{
+    public enum OperationStatus
+    {
+        /// <summary>
+        /// Only Success is pinned, so later codes follow declaration order and inserting a member
+        /// renumbers the rest.
+        /// </summary>
+        Success = 0,
+        PlayerStateIsLocked,
+        PlayerStateIsLockedByOwner,
+        RevengeFailSameGuild,
+        FailedToGetPlayer,
+        FailedToProcessCommands,
+        FailedInvalidState,
+        ReAuth,
+        GCFound,
+        GCNotFound,
+        Continue,
+        Failure,
+        PlayerStateIsImmunityLocked,
+    }
+}
