@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ActionStreetStrike.ServiceInterface.DB.game_db;
 
 
 
