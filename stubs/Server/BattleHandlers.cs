@@ -1,0 +1,339 @@
+// Stand-in for the game's server: a plain in-memory program that answers the calls of ServiceClient.
+// It is NOT the real server. This file: matchmaking, visits, battles and replays.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+
+namespace TelreVo.Server
+{
+    internal static class BattleHandlers
+    {
+        // A raid keeps its defender locked (out of the search, GetPlayer refused) until it ends, or at most this
+        // long after the opponent was found (preparation and battle time with some slack).
+        private static readonly long LockTicks = TimeSpan.FromMinutes(5).Ticks;
+
+        // Rating change: Elo with this K, scaled by stars out of three on a win (as the client's rule does).
+        private const float RatingK = 32f;
+
+        // Entries kept in a player's battle log (each with its replay) and raid history.
+        private const int LogLength = 20;
+
+        public static void Register(GameServer server)
+        {
+            server.On<FindOpponent>("FindOpponent", true, FindOpponent);
+            server.On<VisitPlayer>("VisitPlayer", true, VisitPlayer);
+            server.On<StartBattle>("StartBattle", true, StartBattle);
+            server.On<EndBattle>("EndBattle", true, (call, req) => new EndBattleResponseDto { Status = End(call.Store, call.Player, req) });
+            server.On<PauseBattle>("PauseBattle", true, PauseBattle);
+            server.On<CancelBattle>("CancelBattle", true, CancelBattle);
+            server.On<GetReplay>("GetReplay", true, GetReplay);
+        }
+
+        /// <summary>
+        /// The player's raid in progress, or null; a raid past the lock time lapses.
+        /// </summary>
+        private static BattleStateDto Active(Store.Player player)
+        {
+            var battle = player.BattleLog.ActiveBattle;
+            if (battle != null && battle.BattleStartTicks + LockTicks < Store.Now)
+            {
+                player.BattleLog.ActiveBattle = null;
+                return null;
+            }
+            return battle;
+        }
+
+        /// <summary>
+        /// Who is raiding <paramref name="defender"/> now, or null.
+        /// </summary>
+        internal static Store.Player Attacker(Store store, Store.Player defender)
+        {
+            return store.Players.Values.FirstOrDefault(p => p != defender && Active(p) != null && Active(p).Opponent.Id == defender.Dto.Id);
+        }
+
+        private static bool Immune(Store.Player player)
+        {
+            return player.Dto.Immunity.EndTicks > Store.Now;
+        }
+
+        private static bool SameGuild(Store.Player a, Store.Player b)
+        {
+            return !string.IsNullOrEmpty(a.Summary.GuildId) && a.Summary.GuildId == b.Summary.GuildId;
+        }
+
+        private static FindOpponentResponseDto Opponent(Store.Player target, OperationStatus status)
+        {
+            if (target == null)
+            {
+                return new FindOpponentResponseDto { Status = status, ServerTicks = Store.Now };
+            }
+            return new FindOpponentResponseDto
+            {
+                Status = status,
+                OpponentId = target.Dto.Id,
+                World = target.Dto.World,
+                Inventory = target.Dto.Inventory,
+                Summary = target.Summary,
+                ServerTicks = Store.Now
+            };
+        }
+
+        /// <summary>
+        /// Revenge (OpponentId given): that player unless unknown (NotFound), immune (Immunity), in the caller's
+        /// guild (SameGuild) or under attack (PlayerStateLocked). Otherwise the stored player whose rating is
+        /// nearest the caller's, never the caller, none in ExcludeIds (player or summary id), immune, under
+        /// attack or in the caller's guild; NotFound when there is none. The found player is locked for the raid;
+        /// a new search drops the caller's previous target.
+        /// </summary>
+        private static object FindOpponent(GameServer.Call call, FindOpponent req)
+        {
+            var me = call.Player;
+            var store = call.Store;
+            me.BattleLog.ActiveBattle = null;
+            Store.Player target;
+            if (!string.IsNullOrEmpty(req.OpponentId))
+            {
+                target = store.FindPlayer(req.OpponentId);
+                if (target == null || target == me)
+                {
+                    return Opponent(null, Status.NotFound);
+                }
+                if (Immune(target))
+                {
+                    return Opponent(null, Status.Immunity);
+                }
+                if (SameGuild(me, target))
+                {
+                    return Opponent(null, Status.SameGuild);
+                }
+                if (Attacker(store, target) != null)
+                {
+                    return Opponent(null, Status.PlayerStateLocked);
+                }
+            }
+            else
+            {
+                var excluded = new HashSet<string>(req.ExcludeIds ?? new List<string>());
+                target = store.Players.Values
+                    .Where(p => p != me && !excluded.Contains(p.Dto.Id) && !excluded.Contains(p.Summary.Id) &&
+                                !Immune(p) && !SameGuild(me, p) && Attacker(store, p) == null)
+                    .OrderBy(p => Math.Abs(p.Summary.Rating - me.Summary.Rating))
+                    .FirstOrDefault();
+                if (target == null)
+                {
+                    return Opponent(null, Status.NotFound);
+                }
+            }
+            me.BattleLog.ActiveBattle = new BattleStateDto
+            {
+                BattleStartTicks = Store.Now,
+                Attacker = Store.Copy(me.Dto),
+                AttackerSummary = Store.Copy(me.Summary),
+                Opponent = Store.Copy(target.Dto),
+                OpponentSummary = Store.Copy(target.Summary)
+            };
+            return Opponent(target, Status.Ok);
+        }
+
+        private static object VisitPlayer(GameServer.Call call, VisitPlayer req)
+        {
+            var target = call.Store.FindPlayer(req.Id);
+            return target == null || target == call.Player ? Opponent(null, Status.NotFound) : Opponent(target, Status.Ok);
+        }
+
+        private static object StartBattle(GameServer.Call call, StartBattle req)
+        {
+            var battle = Active(call.Player);
+            if (battle == null || battle.Opponent.Id != req.OpponentId)
+            {
+                return new StartBattleResponseDto { Status = OperationStatus.FailedInvalidState };
+            }
+            battle.BattleStartTicks = Store.Now;
+            return new StartBattleResponseDto { Status = Status.Ok };
+        }
+
+        /// <summary>
+        /// Keeps the battle state of a raid the client had to leave; GetPlayer ends it when the client sends it.
+        /// </summary>
+        private static object PauseBattle(GameServer.Call call, PauseBattle req)
+        {
+            var battle = Active(call.Player);
+            if (battle == null)
+            {
+                return new EndBattleResponseDto { Status = OperationStatus.FailedInvalidState };
+            }
+            battle.WasPaused = true;
+            call.Player.BattleLog.FailedClientBattle = req.BattleState;
+            return new EndBattleResponseDto { Status = Status.Ok };
+        }
+
+        private static object CancelBattle(GameServer.Call call, CancelBattle req)
+        {
+            var battle = Active(call.Player);
+            if (battle == null || battle.Opponent.Id != req.OpponentId)
+            {
+                return new EndBattleResponseDto { Status = OperationStatus.FailedInvalidState };
+            }
+            call.Player.BattleLog.ActiveBattle = null;
+            return new EndBattleResponseDto { Status = Status.Ok };
+        }
+
+        /// <summary>
+        /// Replay <paramref name="req"/>.ReplayId is the one of the caller's battle log entry at that index.
+        /// </summary>
+        private static object GetReplay(GameServer.Call call, GetReplay req)
+        {
+            var replays = call.Player.BattleLog.AttackReplays;
+            if (req.ReplayId < 0 || req.ReplayId >= replays.Count)
+            {
+                return new GetReplayResponseDto { Status = Status.NotFound };
+            }
+            return new GetReplayResponseDto { Status = Status.Ok, Replay = replays[req.ReplayId] };
+        }
+
+        /// <summary>
+        /// Stores a battle's result. PvE: the attacker gains the loot. PvP (the caller's raid in progress on
+        /// OpponentId, else FailedInvalidState): loot moves from defender to attacker, ratings change, the
+        /// defender gets immunity, its destroyed buildings, the spectres, a battle log entry with the replay
+        /// (both bases as they were when the opponent was found), and the attacker a raid history entry.
+        /// </summary>
+        internal static OperationStatus End(Store store, Store.Player me, EndBattle battle)
+        {
+            var raid = IsPvE(battle) ? null : Active(me);
+            var defender = IsPvE(battle) ? null : store.FindPlayer(battle.OpponentId);
+            if (!IsPvE(battle) && (raid == null || defender == null || raid.Opponent.Id != defender.Dto.Id))
+            {
+                return OperationStatus.FailedInvalidState;
+            }
+            var inventory = me.Dto.Inventory;
+            inventory.GoldDust += battle.GoldDustGained;
+            inventory.Essence += battle.EssenceGained;
+            inventory.RainbowEssence += battle.RainbowEssenceGained;
+            RemoveGuildTroops(inventory, battle.AttackerGuildTroopsDamageInfo);
+            if (IsPvE(battle))
+            {
+                return Status.Ok;
+            }
+
+            me.BattleLog.ActiveBattle = null;
+            me.BattleLog.FailedClientBattle = null;
+
+            var lost = defender.Dto.Inventory;
+            lost.GoldDust = Math.Max(0, lost.GoldDust - battle.GoldDustTaken);
+            lost.Essence = Math.Max(0, lost.Essence - battle.EssenceTaken);
+            lost.RainbowEssence = Math.Max(0, lost.RainbowEssence - battle.RainbowEssenceTaken);
+            RemoveGuildTroops(lost, battle.OpponentGuildTroopsDamageInfo);
+
+            int delta = RatingDelta(me.Summary.Rating, defender.Summary.Rating, battle.NumStars);
+            int defenderDelta = Math.Max(-delta, -defender.Summary.Rating);
+            Rate(me.Summary, delta);
+            Rate(defender.Summary, defenderDelta);
+            if (battle.NumStars > 0)
+            {
+                me.Summary.AttacksWon++;
+                me.Summary.DailyAttacksWon++;
+            }
+            else
+            {
+                defender.Summary.DefendsWon++;
+                defender.Summary.DailyDefendsWon++;
+            }
+
+            GiveImmunity(defender.Dto.Immunity, battle.NumStars, battle.PerDestroyed);
+            defender.Dto.DestroyedBuildingIds = (battle.DamagedBuildings ?? new List<DamagedBuildingInfoDto>())
+                .Where(b => b.Health <= 0).Select(b => b.Id).ToList();
+            defender.Dto.SpectreBuildingsInfo.AddRange(battle.DestroyedCharacters ?? new List<SpectreInfoDto>());
+
+            var log = defender.BattleLog;
+            log.AttackInfos.Insert(0, new AttackInfoDto
+            {
+                AttackerId = me.Dto.Id,
+                AttackerName = me.Summary.Name,
+                AttackerGuildId = me.Summary.GuildId,
+                AttackerGuildName = me.Summary.GuildName,
+                AttackerGuildCrest = me.Summary.GuildCrest,
+                AttackerRating = me.Summary.Rating,
+                AttackerNumStars = battle.NumStars,
+                MyRating = defender.Summary.Rating,
+                MyRatingDelta = defenderDelta,
+                TimeOfAttackTicks = Store.Now,
+                DeployInfos = battle.DeployInfos,
+                CanRevenge = true,
+                GoldDustTaken = battle.GoldDustTaken,
+                EssenceTaken = battle.EssenceTaken,
+                RainbowEssenceTaken = battle.RainbowEssenceTaken,
+                ReplayAvailable = true,
+                PerDestroyed = (int)battle.PerDestroyed
+            });
+            log.AttackReplays.Insert(0, new AttackReplayDto
+            {
+                Seed = battle.Seed,
+                StartTicks = battle.BattleStartTime,
+                EndFrame = battle.BattleEndFrame,
+                Actions = battle.Actions,
+                Attacker = new ReplayPlayerStateDto(raid.Attacker, raid.AttackerSummary),
+                Defender = new ReplayPlayerStateDto(raid.Opponent, raid.OpponentSummary)
+            });
+            Trim(log.AttackInfos);
+            Trim(log.AttackReplays);
+            me.BattleLog.RaidHistory.Insert(0, new RaidInfoDto { OpponentRatingId = defender.Dto.Id, PvpCooldownEndTicks = Store.Now });
+            Trim(me.BattleLog.RaidHistory);
+            return Status.Ok;
+        }
+
+        internal static bool IsPvE(EndBattle battle)
+        {
+            return !string.IsNullOrEmpty(battle.PvEMapMode) && battle.PvEMapMode != "LMT_NULL";
+        }
+
+        private static void Trim<T>(List<T> list)
+        {
+            if (list.Count > LogLength)
+            {
+                list.RemoveRange(LogLength, list.Count - LogLength);
+            }
+        }
+
+        private static void Rate(PlayerSummaryDto summary, int delta)
+        {
+            summary.Rating += delta;
+            summary.DailyRatingDelta += delta;
+            summary.WeeklyRatingDelta += delta;
+        }
+
+        /// <summary>
+        /// Expected win 1 / (1 + 10^((defender - attacker) / 400)); a win gains K (1 - expected) times stars / 3,
+        /// a loss loses K expected; rounded away from zero, never below a rating of 0.
+        /// </summary>
+        private static int RatingDelta(int attacker, int defender, int stars)
+        {
+            double expected = 1.0 / (1.0 + Math.Pow(10, (defender - attacker) / 400.0));
+            double delta = stars > 0 ? RatingK * (1 - expected) * stars / 3.0 : -RatingK * expected;
+            delta = Math.Max(delta, -attacker);
+            return (int)(delta < 0 ? Math.Floor(delta) : Math.Ceiling(delta));
+        }
+
+        /// <summary>
+        /// The defender's shield after a raid, at the client's thresholds: 3 stars or 90% destroyed give 16
+        /// hours, 1 star or 40% destroyed 12 hours (lengths are plain values of this stand-in).
+        /// </summary>
+        private static void GiveImmunity(ImmunityDto immunity, int stars, float perDestroyed)
+        {
+            int hours = stars == 3 || perDestroyed >= 90 ? 16 : stars == 1 || perDestroyed >= 40 ? 12 : 0;
+            if (hours > 0)
+            {
+                immunity.EndTicks = Math.Max(immunity.EndTicks, Store.Now) + TimeSpan.FromHours(hours).Ticks;
+            }
+        }
+
+        private static void RemoveGuildTroops(InventoryDto inventory, List<GuildTroopsDamageInfoDto> used)
+        {
+            foreach (var troop in used ?? new List<GuildTroopsDamageInfoDto>())
+            {
+                var held = inventory.GuildTroops.FirstOrDefault(t => t.CharId == troop.CharId && t.Level == troop.Level);
+                inventory.GuildTroops.Remove(held);
+            }
+        }
+    }
+}

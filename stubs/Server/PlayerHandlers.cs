@@ -1,0 +1,383 @@
+// Stand-in for the game's server: a plain in-memory program that answers the calls of ServiceClient.
+// It is NOT the real server. This file: the player, its commands, the shop, rewards and leaderboards.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+
+namespace TelreVo.Server
+{
+    internal static class PlayerHandlers
+    {
+        // Crystal shop immunity shields: shop id -> (immunity spell, price in crystals, hours). Plain values of this
+        // stand-in; the shop table's rows for these items should carry the same prices.
+        private static readonly Dictionary<string, Tuple<string, int, int>> Shields = new Dictionary<string, Tuple<string, int, int>>
+        {
+            { "SHP_ONE_DAY_IMMUNITY", Tuple.Create("SPB_BASE_ONE_DAY_IMMUNITY", 100, 24) },
+            { "SHP_THREE_DAY_IMMUNITY", Tuple.Create("SPB_BASE_THREE_DAY_IMMUNITY", 250, 72) },
+            { "SHP_ONE_WEEK_IMMUNITY", Tuple.Create("SPB_BASE_ONE_WEEK_IMMUNITY", 700, 168) }
+        };
+
+        // Daily login reward: this many crystals (eItemTypeId ITY_CRYSTAL = 4) a day, the counter running 1..7.
+        private const int LoginRewardCrystals = 10, LoginRewardDays = 7, ItemGoldDust = 2, ItemEssence = 3,
+            ItemCrystal = 4, ItemRainbowEssence = 10;
+
+        public static void Register(GameServer server)
+        {
+            server.On<GetPlayer>("GetPlayer", true, GetPlayer);
+            server.On<ProcessCommands>("ProcessCommands", true, ProcessCommands);
+            server.On<MakePurchase>("MakePurchase", true, MakePurchase);
+            // Billing is not rebuilt: no receipt is ever valid.
+            server.On<JObject>("verifypayment", true, (call, req) => new { IsValid = false, ProductId = string.Empty });
+            server.On<ClaimLoginReward>("ClaimLoginReward", true, ClaimLoginReward);
+            server.On<GetLeaderboard>("GetLeaderboard", true, GetLeaderboard);
+            server.On<GetFriendsPlayerSummary>("GetFriendsPlayerSummary", true, GetFriends);
+        }
+
+        /// <summary>
+        /// The caller's stored player. A raid's battle state sent along (one the client could not end) is ended
+        /// first; while someone attacks the caller, the player is locked.
+        /// </summary>
+        private static object GetPlayer(GameServer.Call call, GetPlayer req)
+        {
+            var me = call.Player;
+            var dto = me.Dto;
+            if (req.BattleState != null && !BattleHandlers.IsPvE(req.BattleState))
+            {
+                BattleHandlers.End(call.Store, me, req.BattleState);
+            }
+            if (BattleHandlers.Attacker(call.Store, me) != null)
+            {
+                return new GetPlayerResponseDto { Status = Status.PlayerStateLocked, ServerTicks = Store.Now };
+            }
+            var reply = new GetPlayerResponseDto
+            {
+                Status = Status.Ok,
+                ServerTicks = Store.Now,
+                PlayerId = dto.Id,
+                World = dto.World,
+                Inventory = dto.Inventory,
+                Summary = me.Summary,
+                Achievement = dto.Achievement,
+                Mission = dto.Mission,
+                GameCenterId = me.User.GameCenterId,
+                GuildId = me.Summary.GuildId,
+                Immunity = dto.Immunity,
+                AttackInfoList = me.BattleLog.AttackInfos,
+                DestroyedBuildingIds = new List<string>(dto.DestroyedBuildingIds),
+                SpectreBuildingsInfo = dto.SpectreBuildingsInfo,
+                ProgressionDto = dto.Progression,
+                UnlockedTitles = dto.UnlockedTitles,
+                NewUnlockedTitleCount = dto.NewUnlockedTitleCount,
+                RandomSeed = dto.RandomSeed,
+                NextDailyMap = dto.NextDailyMap,
+                RatingReadOnly = me.Summary.Rating
+            };
+            // The buildings destroyed in the last attack are told once (for the revenge message).
+            dto.DestroyedBuildingIds.Clear();
+            return reply;
+        }
+
+        /// <summary>
+        /// Records the batch and acknowledges its Id. The client has already applied each command with the
+        /// game's rules and tables, which this stand-in does not hold; it applies to the stored player only
+        /// what needs no table: tutorial step and name, title, moves, sales, mission and achievement claims,
+        /// spectre collection and crystals spent. A command it cannot decode makes the batch fail.
+        /// </summary>
+        private static object ProcessCommands(GameServer.Call call, ProcessCommands req)
+        {
+            var me = call.Player;
+            me.Batches.Add(req);
+            bool ok = true;
+            foreach (var description in req.CommandDescriptions ?? new List<CommandDescriptionDto>())
+            {
+                var type = typeof(CommandDto).Assembly.GetType(typeof(CommandDto).Namespace + "." + description.CommandType);
+                CommandDto command = null;
+                if (type != null && typeof(CommandDto).IsAssignableFrom(type) && description.CommandJson != null)
+                {
+                    command = (CommandDto)JsonConvert.DeserializeObject(description.CommandJson, type, GameServer.JsonSettings);
+                }
+                if (command == null)
+                {
+                    ok = false;
+                    continue;
+                }
+                Apply(me, command);
+            }
+            return new CommandResponseDto
+            {
+                Id = req.Id,
+                IsOk = ok,
+                Status = ok ? Status.Ok : OperationStatus.FailedToProcessCommands,
+                MaintenanceTicks = call.Server.MaintenanceTicks()
+            };
+        }
+
+        private static void Apply(Store.Player me, CommandDto command)
+        {
+            var dto = me.Dto;
+            var inventory = dto.Inventory;
+            var entity = dto.World.Entities.FirstOrDefault(e => e.Id == command.Id);
+            switch (command)
+            {
+                case TutorialAdvanceCommandDto c:
+                    dto.Progression.TutorialStep = c.Step;
+                    if (!string.IsNullOrEmpty(c.Name))
+                    {
+                        dto.Name = c.Name;
+                        me.Summary.Name = c.Name;
+                    }
+                    break;
+                case SetPlayerTitleCommandDto c:
+                    me.Summary.Title = c.TitleName;
+                    break;
+                case BuildingMoveCommandDto c:
+                    if (entity != null)
+                    {
+                        entity.GridX = c.ToX;
+                        entity.GridZ = c.ToZ;
+                    }
+                    break;
+                case BuildingSellCommandDto _:
+                    dto.World.Entities.Remove(entity);
+                    break;
+                case MissionCompleteCommandDto c:
+                    dto.Mission.Claim(c.MissionBaseId);
+                    break;
+                case AchievementCompleteCommandDto c:
+                    dto.Achievement.Claim(c.AchievementFuncId);
+                    break;
+                case SpectreCollectCommandDto _:
+                    dto.SpectreBuildingsInfo.Clear();
+                    break;
+                case ConvertCrystalToResourceCommandDto c:
+                    inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
+                    AddItem(inventory, c.ToItemTypeId, c.ToAmount);
+                    break;
+                case BuildingBoostCommandDto c:
+                    inventory.Crystal = Math.Max(0, inventory.Crystal - (c.IsAdd ? c.Crystal : 0));
+                    break;
+                case BuildingFinishUpgradeNowCommandDto c:
+                    inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
+                    break;
+                case ResearchLabFinishNowCommandDto c:
+                    inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
+                    break;
+                case HeroInstantHealCommandDto c:
+                    inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
+                    break;
+                case HeroUpgradeFinishNowCommandDto c:
+                    inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Adds an amount of a resource by its eItemTypeId number; other item types are not kept here.
+        /// </summary>
+        internal static void AddItem(InventoryDto inventory, int itemType, int amount)
+        {
+            switch (itemType)
+            {
+                case ItemGoldDust: inventory.GoldDust = Math.Max(0, inventory.GoldDust + amount); break;
+                case ItemEssence: inventory.Essence = Math.Max(0, inventory.Essence + amount); break;
+                case ItemCrystal: inventory.Crystal = Math.Max(0, inventory.Crystal + amount); break;
+                case ItemRainbowEssence: inventory.RainbowEssence = Math.Max(0, inventory.RainbowEssence + amount); break;
+            }
+        }
+
+        /// <summary>
+        /// Buys an immunity shield with crystals: refused (Failure) for an unknown item, too few stored
+        /// crystals or a shield still cooling down; otherwise the crystals are taken and the shield is added
+        /// to the immunity, which the reply carries.
+        /// </summary>
+        private static object MakePurchase(GameServer.Call call, MakePurchase req)
+        {
+            var dto = call.Player.Dto;
+            long now = Store.Now;
+            Tuple<string, int, int> shield;
+            if (req.ShopId == null || !Shields.TryGetValue(req.ShopId, out shield) || dto.Inventory.Crystal < shield.Item2)
+            {
+                return new MakePurchaseResponseDto { Status = Status.Failure, Immunity = dto.Immunity };
+            }
+            var spell = dto.Immunity.Spells.FirstOrDefault(s => s.Id == shield.Item1);
+            if (spell != null && spell.CooldownEndTicks > now)
+            {
+                return new MakePurchaseResponseDto { Status = Status.Failure, Immunity = dto.Immunity };
+            }
+            if (spell == null)
+            {
+                spell = new ImmunityDto.Spell { Id = shield.Item1, Level = 1 };
+                dto.Immunity.Spells.Add(spell);
+            }
+            long length = TimeSpan.FromHours(shield.Item3).Ticks;
+            dto.Inventory.Crystal -= shield.Item2;
+            spell.CooldownEndTicks = now + length;
+            dto.Immunity.EndTicks = Math.Max(dto.Immunity.EndTicks, now) + length;
+            return new MakePurchaseResponseDto { Status = Status.Ok, Immunity = dto.Immunity };
+        }
+
+        /// <summary>
+        /// One claim per day, the day turning at 15:00 UTC as the client reckons it.
+        /// </summary>
+        private static object ClaimLoginReward(GameServer.Call call, ClaimLoginReward req)
+        {
+            var inventory = call.Player.Dto.Inventory;
+            long now = Store.Now;
+            if (inventory.LoginRewardLastRequestTicks > Store.NextDailyReset(now) - TimeSpan.TicksPerDay)
+            {
+                return new ClaimLoginRewardResponseDto { IsOk = false };
+            }
+            inventory.LoginRewardLastRequestTicks = now;
+            inventory.LoginRewardCounter = inventory.LoginRewardCounter % LoginRewardDays + 1;
+            inventory.Crystal += LoginRewardCrystals;
+            return new ClaimLoginRewardResponseDto { IsOk = true, ItemType = ItemCrystal, ItemNum = LoginRewardCrystals };
+        }
+
+        /// <summary>
+        /// Rankings from the stored players. Name "guild" with a guild's id ranks its members; "guild" with any
+        /// other id ranks the guilds by their members' summed rating. Other boards rank players by rating
+        /// ("n_daily"/"n_weekly": by the daily/weekly rating change), all of them for "global", else those of
+        /// the country whose code is the id. At most 100 entries.
+        /// </summary>
+        private static object GetLeaderboard(GameServer.Call call, GetLeaderboard req)
+        {
+            var store = call.Store;
+            var me = call.Player;
+            string id = req.Id ?? string.Empty;
+            bool daily = id.Contains("daily"), weekly = id.Contains("weekly");
+            long reset = Store.NextDailyReset(Store.Now);
+            if (weekly)
+            {
+                reset += TimeSpan.TicksPerDay * (((int)DayOfWeek.Monday - (int)new DateTime(reset).DayOfWeek + 7) % 7);
+            }
+            var board = new LeaderboardDto
+            {
+                Id = id,
+                Type = req.Name,
+                SubType = req.Category,
+                UpdateDate = DateTime.UtcNow.ToString("o"),
+                NextResetDate = daily || weekly ? new DateTime(reset, DateTimeKind.Utc).ToString("o") : string.Empty,
+                ShowCountdown = daily || weekly,
+                Entries = new List<LeaderboardDto.Entry>()
+            };
+            var reply = new GetLeaderboardResponseDto
+            {
+                Status = Status.Ok,
+                Leaderboard = board,
+                PlayerDetails = new List<GetLeaderboardResponseDto.PlayerDetailsDto>()
+            };
+            var shownGuild = store.FindGuild(id);
+
+            if (req.Name == "guild" && shownGuild == null)
+            {
+                var guilds = store.Guilds.Values.OrderByDescending(g => Members(store, g).Sum(p => p.Summary.Rating)).Take(100);
+                foreach (var guild in guilds)
+                {
+                    var members = Members(store, guild);
+                    board.Entries.Add(new LeaderboardDto.Entry
+                    {
+                        PlayerId = guild.Info.Id,
+                        BaseRank = board.Entries.Count + 1,
+                        Rating = members.Sum(p => p.Summary.Rating),
+                        AttacksWon = members.Sum(p => p.Summary.AttacksWon),
+                        DefendsWon = members.Sum(p => p.Summary.DefendsWon),
+                        TroopsDonated = members.Sum(p => p.Summary.TroopsDonated),
+                        TroopsReceived = members.Sum(p => p.Summary.TroopsReceived),
+                        EntryDate = DateTime.UtcNow.ToString("o"),
+                        GuildCrest = guild.Info.Crest,
+                        GuildName = guild.Info.Name,
+                        GuildMemberCount = members.Count
+                    });
+                    reply.PlayerDetails.Add(new GetLeaderboardResponseDto.PlayerDetailsDto
+                    {
+                        Name = guild.Info.Name,
+                        GuildId = guild.Info.Id,
+                        GuildName = guild.Info.Name,
+                        GuildCrest = guild.Info.Crest
+                    });
+                }
+            }
+            else
+            {
+                IEnumerable<Store.Player> players = shownGuild != null ? Members(store, shownGuild) : store.Players.Values;
+                if (shownGuild == null && !daily && !weekly && id != "global" && id != string.Empty)
+                {
+                    players = players.Where(p => string.Equals(p.Summary.Country, id, StringComparison.OrdinalIgnoreCase));
+                }
+                Func<Store.Player, int> score = p => daily ? p.Summary.DailyRatingDelta : weekly ? p.Summary.WeeklyRatingDelta : p.Summary.Rating;
+                foreach (var player in players.OrderByDescending(score).ThenBy(p => p.Summary.JoinDate).Take(100).ToList())
+                {
+                    var s = player.Summary;
+                    if (player == me)
+                    {
+                        reply.PlayerRank = board.Entries.Count + 1;
+                    }
+                    board.Entries.Add(new LeaderboardDto.Entry
+                    {
+                        PlayerId = player.Dto.Id,
+                        BaseRank = board.Entries.Count + 1,
+                        Rating = score(player),
+                        IconRating = s.Rating,
+                        BaseRating = s.Rating,
+                        Level = s.Level,
+                        AttacksWon = s.AttacksWon,
+                        DefendsWon = s.DefendsWon,
+                        TroopsDonated = s.TroopsDonated,
+                        TroopsReceived = s.TroopsReceived,
+                        EntryDate = new DateTime(s.JoinDate, DateTimeKind.Utc).ToString("o"),
+                        GuildCrest = s.GuildCrest,
+                        GuildName = s.GuildName
+                    });
+                    reply.PlayerDetails.Add(new GetLeaderboardResponseDto.PlayerDetailsDto
+                    {
+                        Name = s.Name,
+                        Title = s.Title,
+                        GuildId = s.GuildId,
+                        GuildName = s.GuildName,
+                        GuildCrest = s.GuildCrest,
+                        GuildRole = s.GuildRole
+                    });
+                }
+                reply.ShowLocalDetails = reply.PlayerRank > 0;
+            }
+
+            var ownGuild = shownGuild ?? store.GuildOf(me);
+            if (ownGuild != null)
+            {
+                var members = Members(store, ownGuild);
+                reply.GuildRating = members.Sum(p => p.Summary.Rating);
+                reply.GuildAttacksWon = members.Sum(p => p.Summary.AttacksWon);
+                reply.GuildDefendsWon = members.Sum(p => p.Summary.DefendsWon);
+                reply.GuildTroopsDonated = members.Sum(p => p.Summary.TroopsDonated);
+                reply.GuildMemberCount = members.Count;
+            }
+            return reply;
+        }
+
+        private static List<Store.Player> Members(Store store, GuildDto guild)
+        {
+            return guild.PlayerList.Select(m => store.FindPlayer(m.Id)).Where(p => p != null).ToList();
+        }
+
+        /// <summary>
+        /// The summaries of the stored players among the friend ids: "gc_&lt;id&gt;" matches a linked Game Center
+        /// id; "fb_&lt;id&gt;" would match a Facebook id, which no account here holds.
+        /// </summary>
+        private static object GetFriends(GameServer.Call call, GetFriendsPlayerSummary req)
+        {
+            var ids = new HashSet<string>(req.FriendIds ?? new List<string>());
+            var friends = call.Store.Players.Values.Where(p =>
+                (p.User.GameCenterId != null && ids.Contains("gc_" + p.User.GameCenterId)) ||
+                (p.User.FacebookId != null && ids.Contains("fb_" + p.User.FacebookId)));
+            return new GetFriendsPlayerSummaryResponseDto
+            {
+                Status = Status.Ok,
+                NextLeaderboardResetDate = new DateTime(Store.NextDailyReset(Store.Now), DateTimeKind.Utc).ToString("o"),
+                PlayerSummaries = friends.Select(p => p.Summary).ToList()
+            };
+        }
+    }
+}
