@@ -39,9 +39,8 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// ChannelId "" is the country channel of Country (lower case, "sg" when none); otherwise it must be the
-        /// caller's guild. A poll returns the messages after Ticks, a history request those before it, newest
-        /// first.
+        /// ChannelId "" is the country channel of Country (lower case, "sg" when none); any other id must be the
+        /// caller's guild (null when it is not).
         /// </summary>
         private static string ChannelKey(Store.Player me, string channelId, string country)
         {
@@ -52,6 +51,9 @@ namespace TelreVo.Server
             return channelId == me.Summary.GuildId ? channelId : null;
         }
 
+        /// <summary>
+        /// A poll returns the messages after Ticks, a history request those before it, newest first.
+        /// </summary>
         private static object GetChannel(GameServer.Call call, GetChannelMessage req)
         {
             var key = ChannelKey(call.Player, req.ChannelId, req.Country);
