@@ -1,0 +1,106 @@
+// Stand-in for UnityEngine.WWW: a real HTTP request through one shared HttpClient, finishing in the background.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class WWW : IDisposable
+    {
+        static readonly HttpClient sClient = new HttpClient(new HttpClientHandler { UseCookies = false });
+
+        readonly CancellationTokenSource mCancel = new CancellationTokenSource();
+        volatile bool mDone;
+        byte[] mBytes = new byte[0];
+        string mError;
+        Dictionary<string, string> mHeaders = new Dictionary<string, string>();
+
+        /// <summary>POSTs postData with the headers when there is a body, else GETs.</summary>
+        public WWW(string url, byte[] postData, Hashtable headers)
+        {
+            var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, url);
+            string contentType = null;
+            if (headers != null)
+            {
+                foreach (DictionaryEntry entry in headers)
+                {
+                    string key = entry.Key.ToString();
+                    string value = entry.Value == null ? "" : entry.Value.ToString();
+                    if (string.Equals(key, "Content-Type", StringComparison.OrdinalIgnoreCase)) contentType = value;
+                    else if (!string.Equals(key, "Content-Length", StringComparison.OrdinalIgnoreCase)) request.Headers.TryAddWithoutValidation(key, value);
+                }
+            }
+            if (postData != null)
+            {
+                request.Content = new ByteArrayContent(postData);
+                request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType ?? "application/x-www-form-urlencoded");
+            }
+            Task.Run(() => Send(request));
+        }
+
+        WWW(string error)
+        {
+            mError = error;
+            mDone = true;
+        }
+
+        async Task Send(HttpRequestMessage request)
+        {
+            try
+            {
+                using (var response = await sClient.SendAsync(request, mCancel.Token).ConfigureAwait(false))
+                {
+                    mBytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                    var headers = new Dictionary<string, string>();
+                    foreach (var header in response.Headers.Concat(response.Content.Headers))
+                    {
+                        headers[header.Key.ToUpperInvariant()] = string.Join(",", header.Value);
+                    }
+                    mHeaders = headers;
+                    if (!response.IsSuccessStatusCode) mError = (int)response.StatusCode + " " + response.ReasonPhrase;
+                }
+            }
+            catch (Exception e)
+            {
+                mError = e.GetBaseException().Message;
+                if (string.IsNullOrEmpty(mError)) mError = e.GetType().Name;
+            }
+            finally
+            {
+                request.Dispose();
+                mDone = true;
+            }
+        }
+
+        /// <summary>No asset bundles exist here: the download finishes at once with an error.</summary>
+        public static WWW LoadFromCacheOrDownload(string url, int version)
+        {
+            return new WWW("No asset bundle can be loaded (stand-in)");
+        }
+
+        public bool isDone { get { return mDone; } }
+        public float progress { get { return mDone ? 1f : 0f; } }
+
+        /// <summary>Null while running and on success; the transport failure or HTTP status otherwise.</summary>
+        public string error { get { return mDone ? mError : null; } }
+
+        public byte[] bytes { get { return mDone ? mBytes : new byte[0]; } }
+        public string text { get { return Encoding.UTF8.GetString(bytes); } }
+
+        /// <summary>Header names in upper case; repeated headers (Set-Cookie) joined with ",".</summary>
+        public Dictionary<string, string> responseHeaders { get { return mDone ? mHeaders : new Dictionary<string, string>(); } }
+
+        public AssetBundle assetBundle { get { return null; } }
+
+        public void Dispose()
+        {
+            if (!mDone) mCancel.Cancel();
+        }
+    }
+}
