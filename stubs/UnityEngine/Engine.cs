@@ -23,7 +23,7 @@ namespace UnityEngine
         static readonly List<Coroutine> sCoroutines = new List<Coroutine>();
         static readonly List<InvokeTimer> sInvokes = new List<InvokeTimer>();
         static readonly List<Object> sToDestroy = new List<Object>();
-        static readonly Dictionary<(Type, string), MethodInfo[]> sMethods = new Dictionary<(Type, string), MethodInfo[]>();
+        static readonly Dictionary<(Type, string), Message> sMessages = new Dictionary<(Type, string), Message>();
         internal static readonly ConcurrentQueue<Action> sPosted = new ConcurrentQueue<Action>();
         static bool sLevelLoadPending;
         static bool sInEndOfFrame;
@@ -170,7 +170,7 @@ namespace UnityEngine
         internal static void Keep(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.mKept = true;
+            if (go != null) go.transform.root.gameObject.mKept = true;
         }
 
         internal static void LoadLevel() { sLevelLoadPending = true; }
@@ -297,22 +297,30 @@ namespace UnityEngine
 
         // ---- messages by name ----
 
-        /// <summary>Methods of that name with no parameter or one, declared on the script's classes, the most derived first.</summary>
-        static MethodInfo[] FindMethods(Type type, string name)
+        /// <summary>A script's methods of one name: the parameterless one and those taking one value, the most derived first.</summary>
+        class Message
         {
-            lock (sMethods)
+            public MethodInfo NoArgument;
+            public readonly List<MethodInfo> OneArgument = new List<MethodInfo>();
+        }
+
+        static Message FindMessage(Type type, string name)
+        {
+            lock (sMessages)
             {
-                if (sMethods.TryGetValue((type, name), out MethodInfo[] found)) return found;
-                var list = new List<MethodInfo>();
+                if (sMessages.TryGetValue((type, name), out Message found)) return found;
+                found = new Message();
                 for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
                     foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (m.Name == name && m.GetParameters().Length <= 1 && !m.ContainsGenericParameters) list.Add(m);
+                        if (m.Name != name || m.ContainsGenericParameters) continue;
+                        int count = m.GetParameters().Length;
+                        if (count == 0 && found.NoArgument == null) found.NoArgument = m;
+                        else if (count == 1) found.OneArgument.Add(m);
                     }
                 }
-                found = list.ToArray();
-                sMethods[(type, name)] = found;
+                sMessages[(type, name)] = found;
                 return found;
             }
         }
@@ -320,19 +328,22 @@ namespace UnityEngine
         /// <summary>Calls the script's parameterless method of that name, if it has one; an exception is logged, as the engine does.</summary>
         internal static object CallMessage(MonoBehaviour mb, string name)
         {
-            var method = FindMethods(mb.GetType(), name).FirstOrDefault(m => m.GetParameters().Length == 0);
+            var method = FindMessage(mb.GetType(), name).NoArgument;
             return method == null ? null : Call(mb, method, null);
         }
 
-        /// <summary>Calls the method of that name with the value (when it takes one); false when the script has no such method.</summary>
+        /// <summary>
+        /// Calls the method of that name, handing on the value to one that takes a parameter (a value
+        /// prefers such a method, no value the parameterless one); false when the script has neither.
+        /// </summary>
         internal static bool CallMethod(MonoBehaviour mb, string name, object value)
         {
-            var methods = FindMethods(mb.GetType(), name);
-            var method = methods.FirstOrDefault(m => m.GetParameters().Length == 1 && (value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value)))
-                         ?? methods.FirstOrDefault(m => m.GetParameters().Length == 0);
-            if (method == null) return false;
-            if (method.GetParameters().Length == 0) Call(mb, method, null);
-            else Call(mb, method, new[] { value });
+            var message = FindMessage(mb.GetType(), name);
+            var withValue = message.OneArgument.FirstOrDefault(m => value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value));
+            if (value != null && withValue != null) Call(mb, withValue, new[] { value });
+            else if (message.NoArgument != null) Call(mb, message.NoArgument, null);
+            else if (withValue != null) Call(mb, withValue, new[] { value });
+            else return false;
             return true;
         }
 
@@ -463,7 +474,9 @@ namespace UnityEngine
                 if (!sInvokes.Contains(timer) || Time.time < timer.Due) continue;
                 if (timer.Repeat < 0f) sInvokes.Remove(timer);
                 else timer.Due = Math.Max(timer.Due + timer.Repeat, Time.time + 1e-6f);
-                if (!CallMethod(timer.Owner, timer.Method, null))
+                var method = FindMessage(timer.Owner.GetType(), timer.Method).NoArgument;
+                if (method != null) Call(timer.Owner, method, null);
+                else
                 {
                     Debug.LogError("Trying to Invoke method: " + timer.Owner.GetType().Name + "." + timer.Method + " couldn't be called.");
                 }

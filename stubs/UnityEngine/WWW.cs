@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,27 +20,18 @@ namespace UnityEngine
         string mError;
         Dictionary<string, string> mHeaders = new Dictionary<string, string>();
 
-        /// <summary>POSTs postData with the headers when there is a body, else GETs.</summary>
+        /// <summary>POSTs postData with the headers when there is a body, else GETs; the headers are read now.</summary>
         public WWW(string url, byte[] postData, Hashtable headers)
         {
-            var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, url);
-            string contentType = null;
+            var headerList = new List<KeyValuePair<string, string>>();
             if (headers != null)
             {
                 foreach (DictionaryEntry entry in headers)
                 {
-                    string key = entry.Key.ToString();
-                    string value = entry.Value == null ? "" : entry.Value.ToString();
-                    if (string.Equals(key, "Content-Type", StringComparison.OrdinalIgnoreCase)) contentType = value;
-                    else if (!string.Equals(key, "Content-Length", StringComparison.OrdinalIgnoreCase)) request.Headers.TryAddWithoutValidation(key, value);
+                    headerList.Add(new KeyValuePair<string, string>(entry.Key.ToString(), entry.Value == null ? "" : entry.Value.ToString()));
                 }
             }
-            if (postData != null)
-            {
-                request.Content = new ByteArrayContent(postData);
-                request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType ?? "application/x-www-form-urlencoded");
-            }
-            Task.Run(() => Send(request));
+            Task.Run(() => Send(url, postData, headerList));
         }
 
         WWW(string error)
@@ -50,20 +40,35 @@ namespace UnityEngine
             mDone = true;
         }
 
-        async Task Send(HttpRequestMessage request)
+        async Task Send(string url, byte[] postData, List<KeyValuePair<string, string>> headers)
         {
             try
             {
-                using (var response = await sClient.SendAsync(request, mCancel.Token).ConfigureAwait(false))
+                using (var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, url))
                 {
-                    mBytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                    var headers = new Dictionary<string, string>();
-                    foreach (var header in response.Headers.Concat(response.Content.Headers))
+                    // Content-Type belongs to the content; the other headers go on the request.
+                    string contentType = "application/x-www-form-urlencoded";
+                    foreach (var header in headers)
                     {
-                        headers[header.Key.ToUpperInvariant()] = string.Join(",", header.Value);
+                        if (string.Equals(header.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)) contentType = header.Value;
+                        else if (!string.Equals(header.Key, "Content-Length", StringComparison.OrdinalIgnoreCase)) request.Headers.TryAddWithoutValidation(header.Key, header.Value);
                     }
-                    mHeaders = headers;
-                    if (!response.IsSuccessStatusCode) mError = (int)response.StatusCode + " " + response.ReasonPhrase;
+                    if (postData != null)
+                    {
+                        request.Content = new ByteArrayContent(postData);
+                        request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+                    }
+                    using (var response = await sClient.SendAsync(request, mCancel.Token).ConfigureAwait(false))
+                    {
+                        mBytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                        var received = new Dictionary<string, string>();
+                        foreach (var header in response.Headers.Concat(response.Content.Headers))
+                        {
+                            received[header.Key.ToUpperInvariant()] = string.Join(",", header.Value);
+                        }
+                        mHeaders = received;
+                        if (!response.IsSuccessStatusCode) mError = (int)response.StatusCode + " " + response.ReasonPhrase;
+                    }
                 }
             }
             catch (Exception e)
@@ -73,7 +78,6 @@ namespace UnityEngine
             }
             finally
             {
-                request.Dispose();
                 mDone = true;
             }
         }
