@@ -1,0 +1,7 @@
+// Stands in for the Flurry analytics plug-in: calls are accepted and dropped.
+public static class FlurryBinding
+{
+    public static void setUserId(string userId)
+    {
+    }
+}
