@@ -107,7 +107,7 @@ namespace TelreVo.Server
             inventory.ResearchState = new ResearchStateDto
             {
                 TroopsLevel = Enumerable.Repeat(1, 17).ToArray(),
-                SpellLevel = new Dictionary<string, int>()
+                SpellLevel = new Dictionary<string, int> { { "SPB_ORB_FURY00", 1 }, { "SPB_ORB_MAELSTROM00", 1 } }
             };
             var progression = new ProgressionDto { TutorialStep = 17 };
             for (int map = 10; map <= 59; map++)

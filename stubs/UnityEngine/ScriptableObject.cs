@@ -7,6 +7,13 @@ namespace UnityEngine
     {
         public static ScriptableObject CreateInstance(Type type)
         {
+            // Unity makes the object even when the class has no parameterless constructor.
+            if (type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+            {
+                object made = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                typeof(ScriptableObject).GetConstructor(Type.EmptyTypes).Invoke(made, null);
+                return (ScriptableObject)made;
+            }
             return (ScriptableObject)Activator.CreateInstance(type, true);
         }
 
