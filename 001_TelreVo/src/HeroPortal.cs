@@ -43,7 +43,7 @@ public class HeroPortal : BuildingEntity
 		InitUnitMedal();
 		
 		// Outside VISIT mode the medal is always hidden.
-		if (World.Instance.mode != eGameMode.VISIT)
+		if (World.Instance.mode != World.eMode.VISIT)
 		{
 			DisableUnitMedal();
 			return;
@@ -89,8 +89,9 @@ public class HeroPortal : BuildingEntity
 	
 	public bool OnFinishUpgradeHeroNow(long ticksNow)
 	{
-        // Finish-now is only possible while Busy. Otherwise it returns false and charges nothing.
-        if (data.entity.State != WorldEntityState.Busy)
+        // Finish-now is only possible while a hero upgrade runs (BUSY). Otherwise it returns false
+        // and charges nothing.
+        if (data.entity.State != WorldEntityState.BUSY)
             return false;
 
 		bool success = DeductFinishNowCost(ticksNow);
@@ -103,7 +104,7 @@ public class HeroPortal : BuildingEntity
 	
 	public override void OnEvent (EventDto eventDto)
 	{
-		if (data.entity.State != WorldEntityState.Busy)
+		if (data.entity.State != WorldEntityState.BUSY)
 		{
 			base.OnEvent (eventDto);
 		}

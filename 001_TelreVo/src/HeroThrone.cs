@@ -144,7 +144,7 @@ public class HeroThrone : BuildingEntity
     
     public bool OnInstantHealHero(long ticksNow)
     {
-        if (data.entity.State != WorldEntityState.Busy)
+        if (data.entity.State != WorldEntityState.Repairing_HeroRegen)
             return false;
 
         bool success = DeductFinishNowCost(ticksNow);
@@ -170,7 +170,7 @@ public class HeroThrone : BuildingEntity
     
     public override void OnEvent(EventDto eventDto)
     {
-        if (data.entity.State != WorldEntityState.Busy)
+        if (data.entity.State != WorldEntityState.Repairing_HeroRegen)
         {
             base.OnEvent(eventDto);
         }
@@ -318,7 +318,7 @@ public class HeroThrone : BuildingEntity
         maxHP = curLevelProp.healthPoints;
         
         EventDto eventDto = data.FindEvent();
-        if (data.entity.State != WorldEntityState.Busy || eventDto == null)
+        if (data.entity.State != WorldEntityState.Repairing_HeroRegen || eventDto == null)
         {
             return mHero.Health;
         }

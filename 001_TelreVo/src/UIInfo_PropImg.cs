@@ -8,7 +8,10 @@ public class UIInfo_PropImg : UIEntity
 		IM_IN_GAME,
 		IM_ICON,
 		IM_IMAGE,
-		IM_SLICE
+		IM_SLICE,
+		// The info panel's names: a hero skill shows its icon, a spell its orb image.
+		IM_SKILL = IM_ICON,
+		IM_SPELL = IM_IMAGE
 	};
 	
 	public exAtlas characterImgAtlas;
@@ -146,7 +149,7 @@ public class UIInfo_PropImg : UIEntity
 				// iconAtlas. Free spells, or spells with no requirement data, use the deployed
 				// icon name in skillAtlas.
 				SpellRequireProperties required = GameData.Instance.data.SpellData.GetRequireProperties(spellId, 1);
-				if (required != null && required.payType != ePayType.FREE) {
+				if (required != null && required.payType != eItemTypeId.NULL) {
 					if (IconTable.ContainsKey(spellIdString)) {
 						SetImage(iconAtlas, IconTable[spellIdString]);
 					}		

@@ -26,6 +26,8 @@ public class UIResourceLabel : UIEntity
         s_Normal,
         s_NotEnoughtResource,
         s_Disable,
+        Normal = s_Normal,
+        Dimmed = s_NotEnoughtResource,
     }
 	
 	public override string debugName ()

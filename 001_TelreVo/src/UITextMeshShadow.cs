@@ -68,7 +68,10 @@ public class UITextMeshShadow : MonoBehaviour
         GuildChatRed,
         GuildChatYellow,
         GuildChatGreen,
-        BubbleBrown
+        BubbleBrown,
+        // Rating delta colours of the battle log: won, lost.
+        s_GarnetBright = RankUp,
+        s_OrangeMedium = RankDown
     }
 
     public void SetSkinColor(SkinColor c){
@@ -383,8 +386,8 @@ public class UITextMeshShadow : MonoBehaviour
         {
             BoxCollider box = (BoxCollider)gameObject.collider;
             // Abs because a BoxCollider size can be negative.
-            retSize.x = Math.Abs(box.size.x);
-            retSize.y = Math.Abs(box.size.y);
+            retSize.x = System.Math.Abs(box.size.x);
+            retSize.y = System.Math.Abs(box.size.y);
         }
         return retSize;
     }

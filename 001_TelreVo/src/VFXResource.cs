@@ -25,7 +25,8 @@ public class VFXResource : ScriptableObject
 		Upg, 
 		Destroy, 
 		None, 
-		COUNT
+		COUNT,
+		LvlUp = Upg
 	}
 
 	public List<VfxResourceNode> ResourceMap = new List<VfxResourceNode>();

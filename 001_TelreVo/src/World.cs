@@ -5,10 +5,8 @@ using TelreVo;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Net;
-using TelreVo.Ninja.GameFSM;
 using TelreVo.Math;
 using TelreVo.PathFinding;
-using TelreVo.Ninja.Game.ServiceModel.Operations;
 
 public class World : MonoBehaviour
 {
@@ -22,6 +20,17 @@ public class World : MonoBehaviour
         sandboxoffline = 1,
         PVE = 2,
         PVP = 3,
+        // Other names the code uses; the home base is normalonline, also when it is loaded
+        // back after a battle or a replay.
+        NORMAL = normalonline,
+        VISIT = normalonline,
+        NONE = normalonline,
+        PvP = normalonline,
+        OFFLINE = sandboxoffline,
+        DEMO = sandboxoffline,
+        Ghost = PVE,
+        PvP_Enemy = PVP,
+        REPLAY = PVP,
     }
 
     public delegate void onBuildingDestroyed(BuildingEntity e, Entity attacker);

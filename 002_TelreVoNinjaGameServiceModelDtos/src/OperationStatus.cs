@@ -19,5 +19,18 @@ namespace TelreVo.Ninja.Game.ServiceModel.Dtos
         Continue,
         Failure,
         PlayerStateIsImmunityLocked,
+
+        // Other names the game code uses for the same results; ToString gives the first name.
+        Ok = Success,
+        GameCenterLinked = Success,
+        Locked = PlayerStateIsLocked,
+        PlayerStateLocked = PlayerStateIsLocked,
+        TargetOnline = PlayerStateIsLockedByOwner,
+        SameGuild = RevengeFailSameGuild,
+        NotFound = FailedToGetPlayer,
+        GameCenterIdInUse = GCFound,
+        GameCenterIdNotInUse = GCNotFound,
+        CantLinkToNewGameCenter = Failure,
+        Immunity = PlayerStateIsImmunityLocked,
     }
 }

@@ -19,7 +19,9 @@ namespace TelreVo.Ninja.Animation
         /// None and Count sit after the real clips, so Count is 11 and includes None.
         /// </summary>
         None,
-        Count
+        Count,
+        // The clip a building plays when it attacks, as AttackTarget plays it.
+        Arm = Trigg
     }
 
     public enum eAnimationEvent

@@ -29,6 +29,16 @@ namespace TelreVo.Ninja.GameData
 			TWN,
 			IND,
             COUNT,
+            // Other names the code uses; ToString (the asset path) gives the first name. No
+            // language file is Thai, so no language equals Thai.
+            ENGLISH = ENG,
+            LANG_EN = ENG,
+            JAPANESE = JPN,
+            KOREAN = KOR,
+            SIMPLIFIED_CHINESE = CHN,
+            TRADITIONAL_CHINESE = TWN,
+            INDONESIA = IND,
+            Thai = COUNT,
         }
 
         private eLanguages mLanguage;

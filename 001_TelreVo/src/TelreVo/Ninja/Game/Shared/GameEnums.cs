@@ -168,6 +168,7 @@ namespace TelreVo.Ninja.Game.Shared
 		TBS_GLOBALRNK_ALL_1 = 26,		
 		COUNT = 27,
 		NULL = 28,
+		MAX = COUNT,
 	}
 	
 	/// <summary>
@@ -270,6 +271,8 @@ namespace TelreVo.Ninja.Game.Shared
 		RCL_CHAR_HERO_RANGER_QUEEN_LV30 = 90,		
 		COUNT = 91,
 		NULL = 92,
+		MAX = COUNT,
+		NOT_USED_0 = SYS_RCL_NULL,
 	}
 	
 	/// <summary>
@@ -294,6 +297,8 @@ namespace TelreVo.Ninja.Game.Shared
 		RBS_CHAR_HERO_RANGER_QUEEN_RELIC_R5 = 12,				
 		COUNT = 13,
 		NULL = 14,
+		MAX = COUNT,
+		NOT_USED_0 = RBS_NULL,
 	}
 	
 	public enum eShop_CategoryId
@@ -493,6 +498,12 @@ namespace TelreVo.Ninja.Game.Shared
 		SPB_SKILL07_MAMAKI_KING = 71,		
 		COUNT = 72,
 		NULL = 73,
+		// Other names the code uses for no spell; ToString gives SPB_NULL.
+		SPB_SKILL_NULL = SPB_NULL,
+		SPELL_NONE = SPB_NULL,
+		SP_NULL = SPB_NULL,
+		None = SPB_NULL,
+		GOLD_BUILD_TIME = SPB_NULL,
 	}
 	
 	public enum eSpellPartId

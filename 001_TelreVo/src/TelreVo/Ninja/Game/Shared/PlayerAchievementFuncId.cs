@@ -130,6 +130,7 @@ namespace TelreVo.Ninja.Game.Shared
 		/// <summary>
 		/// NULL lies past COUNT, so it is never a valid index into a table sized by COUNT.
 		/// </summary>
-		NULL=115
+		NULL=115,
+		MAX=COUNT
 	}
 }

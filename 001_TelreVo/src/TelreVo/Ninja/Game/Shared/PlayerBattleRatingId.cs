@@ -15,6 +15,9 @@ namespace TelreVo.Ninja.Game.Shared
 		RTG_WARLORD_00=6,
 		RTG_HIGH_WARLORD_00=7,
 		COUNT=8,
-		NULL=9
+		NULL=9,
+		MAX=COUNT,
+		// The top rating group, the one a rating above every range falls back to.
+		DIAMOND=RTG_HIGH_WARLORD_00
 	}
 }

@@ -34,6 +34,7 @@ namespace TelreVo.Ninja.Game.Shared
 		PMB_REPAIR_GUARDIAN_PORTAL=25,
 		PMB_PVE_DAILY_ITEM_GET_RELIC=26,
 		COUNT=27,
-		NULL=28
+		NULL=28,
+		MAX=COUNT
 	}
 }

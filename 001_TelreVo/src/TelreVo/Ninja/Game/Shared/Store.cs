@@ -126,7 +126,12 @@ namespace TelreVo.Ninja.Game.Shared
         GLT_CLOSED = 3,
 
         COUNT,
-        NULL
+        NULL,
+
+        // The names the guild search uses for the same types, in FillType order.
+        Public = GLT_ANYONE,
+        RequestToJoin = GLT_INV_ONLY,
+        InviteOnly = GLT_CLOSED
     }
     
     /// <summary>
@@ -155,6 +160,7 @@ namespace TelreVo.Ninja.Game.Shared
         /// COUNT is 15, the number of daily rewards.
         /// </summary>
         COUNT,
-        NULL
+        NULL,
+        MAX = COUNT
     }
 }

@@ -125,7 +125,7 @@ namespace TelreVo.Ninja.Game.Shared {
 		/// these members as one unbroken run between the bounds. Any other value declared inside
 		/// that run would also return true.
 		/// </summary>
-		public static bool IsBuildings(eEntityAssetId aid) {					// cannot use Buildings.Contains
+		public static bool IsBuildings(this eEntityAssetId aid) {					// cannot use Buildings.Contains
 			if(aid >= BuildingsFirst && aid <= BuildingsLast)
 				return true;
 			return false;
@@ -162,7 +162,7 @@ namespace TelreVo.Ninja.Game.Shared {
 		/// The heroes sit at the end of this run, so a hero id returns true here and also in
 		/// IsHeroes.
 		/// </summary>
-		public static bool IsCharacters(eEntityAssetId aid) {										// cannot use Characters.Contains
+		public static bool IsCharacters(this eEntityAssetId aid) {										// cannot use Characters.Contains
 			if(aid >= CharactersFirst && aid <= CharactersLast)
 				return true;
 			return false;
@@ -187,7 +187,7 @@ namespace TelreVo.Ninja.Game.Shared {
 		/// Same contiguity rule as IsCharacters, applied to the three-member run that ends the
 		/// character range.
 		/// </summary>
-		public static bool IsHeroes(eEntityAssetId aid) {										// cannot use Heroes.Contains
+		public static bool IsHeroes(this eEntityAssetId aid) {										// cannot use Heroes.Contains
 			if(aid >= HeroesFirst && aid <= HeroesLast)
 				return true;
 			return false;
