@@ -7,7 +7,7 @@ using UnityEngine;
 /// One upgrade slot in the hero panel. characterLevel is the level the next upgrade would reach, so
 /// the icon shows characterLevel - 1.
 /// </summary>
-public class UIResearchLab_HeroPanel_Item : UIButton
+public partial class UIResearchLab_HeroPanel_Item : UIButton
 {
   public UIResourceLabel trainCostDesc;
   public UIUnitDeployedIcon icon;
@@ -65,7 +65,7 @@ public class UIResearchLab_HeroPanel_Item : UIButton
     this.characterId = charId;
     // Level 1 means the hero is not owned yet, so the icon starts at level 0.
     this.characterLevel = 1;
-    mHeroPortal = World.Instance.CachedHeroPortal;
+    mHeroPortal = World.Instance.CachedHeroPortal as HeroPortal;
 
     mEnabled = false;
     requirementDescStr = string.Empty;
@@ -80,7 +80,7 @@ public class UIResearchLab_HeroPanel_Item : UIButton
     if(charId != eEntityAssetId.CBS_NULL)
     {
       icon.gameObject.SetActive(true);
-      icon.SetChar(characterId, characterLevel: (this.characterLevel-1));
+      icon.SetChar(characterId, 1, (this.characterLevel-1));
       this.iconBgInactive.gameObject.SetActive(false);
     }
     else

@@ -753,6 +753,20 @@ namespace TelreVo.Ninja.Game.ServiceModel.Dtos
         public int PlayerRating { get; set; }
         public string ChannelId { get; set; }
 
+        // Values of Type (the game's MessageType) that the chat panel compares with.
+        public const int PUBLIC_MESSAGE = 1;
+        public const int GUILD_REQUEST_TROOPS = 4;
+        public const int GUILD_SEND_TROOPS = 5;
+        public const int GUILD_MESSAGE = 6;
+        public const int GUILD_INVITE = 7;
+        public const int GUILD_PROMOTE = 10;
+        public const int GUILD_DEMOTE = 11;
+        public const int GUILD_INVITE_REPLY = 12;
+        public const int GUILD_JOIN_REQUEST = 13;
+        public const int GUILD_JOIN_REQUEST_REPLY = 14;
+        public const int GUILD_CREST_UPDATE = 15;
+        public const int GUILD_REMOVE_TROOPS = 16;
+
         public class PublicMessageData
         {
             public string GuildId { get; set; }
