@@ -242,7 +242,7 @@ public class ActionList : MonoBehaviour
 			GuildPromote req = new GuildPromote ();
 			req.PlayerId = playerId;
 			// The confirmed role is sent for the player whose menu was opened.
-			req.GuildRoleId = (int)UserGuildRole.Leader;
+			req.GuildRoleId = (int)GuildRoleType.GRT_LEADER;
 			
 			Connection.Instance.Server.GuildPromote (req, OnCmdPromoteToLeader);
 		}
@@ -260,7 +260,7 @@ public class ActionList : MonoBehaviour
 		// Update the current player game data to be elder
 		PlayerSummaryDto summaryDto = Player.Instance.UserState.Summary;
 		// After handing over leadership, the local player's cached role becomes Elder.
-		summaryDto.GuildRole = (int)UserGuildRole.Elder;
+		summaryDto.GuildRole = (int)GuildRoleType.GRT_ELDER;
 		
 		RefershGuildPanel ();
 		
@@ -294,7 +294,7 @@ public class ActionList : MonoBehaviour
 			// Send promote to elder request to server for current player 
 			GuildPromote req = new GuildPromote ();
 			req.PlayerId = playerId;
-			req.GuildRoleId = (int)UserGuildRole.Elder;
+			req.GuildRoleId = (int)GuildRoleType.GRT_ELDER;
 			                                   
 			Connection.Instance.Server.GuildPromote (req, OnCmdPromoteToElder);
 		}
@@ -342,7 +342,7 @@ public class ActionList : MonoBehaviour
 			GuildPromote req = new GuildPromote ();
 			req.PlayerId = playerId;
 			// Demotion uses the same GuildPromote request, with the Member role.
-			req.GuildRoleId = (int)UserGuildRole.Member;
+			req.GuildRoleId = (int)GuildRoleType.GRT_MEMBER;
 			                                   
 			Connection.Instance.Server.GuildPromote (req, OnCmdDemoteToMember);
 		}
@@ -390,7 +390,7 @@ public class ActionList : MonoBehaviour
 			GuildPromote req = new GuildPromote ();
 			req.PlayerId = playerId;
 			// Removing a member is a GuildPromote to the None role.
-			req.GuildRoleId = (int)UserGuildRole.None;
+			req.GuildRoleId = (int)GuildRoleType.GRT_NULL;
 			                                   
 			Connection.Instance.Server.GuildPromote (req, OnCmdKickout);
 		}
@@ -437,26 +437,26 @@ public class ActionList : MonoBehaviour
 		// every other mapped code is shown as an error.
 		eLocalizationId locId = eLocalizationId.MSG_NULL;
 		bool isError = true;
-		switch ((GuildInviteRespondCode)responseDto.RespondCode) 
+		switch ((GuildInviteResponseDto.Respond)responseDto.RespondCode) 
 		{
-			case GuildInviteRespondCode.Ok:
+			case GuildInviteResponseDto.Respond.r_ok:
 				locId = eLocalizationId.MSG_GEN_GUILD_INVITATION_OK;
 				isError = false;
 				break;
 
-			case GuildInviteRespondCode.AlreadyHasInvite:
+			case GuildInviteResponseDto.Respond.r_no_guildfort:
 				locId = eLocalizationId.MSG_GEN_GUILD_INVITATION_FAILED_NO_GUILDFORT;
 				break;
 
-			case GuildInviteRespondCode.AlreadyInGuild:
+			case GuildInviteResponseDto.Respond.r_already_in_guild:
 				locId = eLocalizationId.MSG_GEN_GUILD_INVITATION_FAILED_ALREADY_IN_GUILD;
 				break;
 
-			case GuildInviteRespondCode.InviteeAlreadyHasInvite:
+			case GuildInviteResponseDto.Respond.r_already_invite:
 				locId = eLocalizationId.MSG_GEN_GUILD_INVITATION_FAILED_AVATAR_ALREADY_HAS_AN_INVITE;
 				break;
 			
-			case GuildInviteRespondCode.GenericError:
+			case GuildInviteResponseDto.Respond.r_fail:
 				locId = eLocalizationId.MSG_GEN_GUILD_JOIN_FAIL_GENERIC;
 				break;
 		}
@@ -555,9 +555,9 @@ public class ActionList : MonoBehaviour
     {
         PlayerState curPlayerState = Player.Instance.UserState;
 
-		if (curPlayerState.Summary.GuildRole == (int)UserGuildRole.Leader)
+		if (curPlayerState.Summary.GuildRole == (int)GuildRoleType.GRT_LEADER)
 		{
-			if (roleId == (int)UserGuildRole.Elder)
+			if (roleId == (int)GuildRoleType.GRT_ELDER)
 			{
 
 				assignAsLeaderButton.SetActive (true);
@@ -565,7 +565,7 @@ public class ActionList : MonoBehaviour
 				demoteToMemberButton.SetActive (true);
 				kickoutButton.SetActive (true);
 			}
-			if (roleId == (int)UserGuildRole.Member)
+			if (roleId == (int)GuildRoleType.GRT_MEMBER)
 			{
 				assignAsLeaderButton.SetActive  (false);
 				promoteToLeaderButton.SetActive (false);
@@ -573,8 +573,8 @@ public class ActionList : MonoBehaviour
 				kickoutButton.SetActive (true);
 			}
 		}
-		if (curPlayerState.Summary.GuildRole == (int)UserGuildRole.Elder && 
-			roleId == (int)UserGuildRole.Member)
+		if (curPlayerState.Summary.GuildRole == (int)GuildRoleType.GRT_ELDER && 
+			roleId == (int)GuildRoleType.GRT_MEMBER)
 		{
 			promoteToElderButton.SetActive (true);
 			kickoutButton.SetActive (true);
@@ -598,7 +598,7 @@ public class ActionList : MonoBehaviour
 
 		switch(message.Type)
 		{
-			case (int)ChannelMessageType.GuildInvite:
+			case (int)MessageType.GuildInvite:
 				ChannelMessage.GuildInviteData guildInviteData = JsonReader.Deserialize<ChannelMessage.GuildInviteData>(message.Data);
 				if(guildInviteData == null)  { return; }
 				
@@ -606,7 +606,7 @@ public class ActionList : MonoBehaviour
 				playerId = guildInviteData.InvitedPlayerId;
 				playerNameLabel.SetText (guildInviteData.InvitedPlayerName);
 				break;
-			case (int)ChannelMessageType.Guild:
+			case (int)MessageType.GuildMessage:
 				ChannelMessage.GuildMessageData guildMessageData = JsonReader.Deserialize<ChannelMessage.GuildMessageData>(message.Data);
 				if(guildMessageData == null)  { return; }				
 
@@ -614,7 +614,7 @@ public class ActionList : MonoBehaviour
 				// guild controls.
 				ShowGuildControl(guildMessageData.GuildRole);
 				break;
-			case (int)ChannelMessageType.Public:
+			case (int)MessageType.PublicMessage:
 				ChannelMessage.PublicMessageData dataPublicMessage = JsonReader.Deserialize<ChannelMessage.PublicMessageData>(message.Data);
 				if(dataPublicMessage == null)  { return; }
 				
@@ -623,8 +623,8 @@ public class ActionList : MonoBehaviour
                 // Elder. View guild only for a different guild.
                 if (string.IsNullOrEmpty (dataPublicMessage.GuildId) ) 
 				{
-					if(userState.Summary.GuildRole == (int)UserGuildRole.Leader
-						|| userState.Summary.GuildRole == (int)UserGuildRole.Elder)
+					if(userState.Summary.GuildRole == (int)GuildRoleType.GRT_LEADER
+						|| userState.Summary.GuildRole == (int)GuildRoleType.GRT_ELDER)
 					{
 						guildinviteButton.SetActive(true);
 					}
@@ -650,8 +650,8 @@ public class ActionList : MonoBehaviour
         // controls; otherwise view guild.
         if (string.IsNullOrEmpty (item.guildId)) 
         {
-            if (summary.GuildRole == (int)UserGuildRole.Leader
-                || summary.GuildRole == (int)UserGuildRole.Elder)
+            if (summary.GuildRole == (int)GuildRoleType.GRT_LEADER
+                || summary.GuildRole == (int)GuildRoleType.GRT_ELDER)
             {
                 guildinviteButton.SetActive(true);
             }

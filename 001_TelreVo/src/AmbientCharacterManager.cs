@@ -214,7 +214,7 @@ public class AmbientCharacterManager : MonoBehaviour
         }
         else
         {
-            pos = Math.Isometric.GridToWorld(source.GridCentreX, source.GridCentreZ);
+            pos = TelreVo.Math.Isometric.GridToWorld(source.GridCentreX, source.GridCentreZ);
         }
 
         // unitId must be a troop id, because the same offset indexes the research levels.
@@ -246,7 +246,7 @@ public class AmbientCharacterManager : MonoBehaviour
         Vector3 pos = fly_source.WorldCentre;
         // Moves the start point half the collision width plus half a cell to the right. A width of
         // 3 gives 2 cells.
-        pos.x += ((fly_source.mCollisionSizeX * 0.5f) + 0.5f) * Math.Isometric.GridX;
+        pos.x += ((fly_source.mCollisionSizeX * 0.5f) + 0.5f) * TelreVo.Math.Isometric.GridX;
         CharacterEntity ch = CreateCharacterEntity(eEntityAssetId.CBS_CHAR_NPC_FAIRY, pos, Player.Instance.MapState.Dto.Id, 1);
         ch.SetVisible(true);
         ch.SetBehaviour(new ConstructBuilding(ch, source, target, reached_target, hurry_home));
@@ -267,7 +267,7 @@ public class AmbientCharacterManager : MonoBehaviour
         if (source == null)
             return;
         Vector3 pos = source.WorldCentre;
-        pos.x += ((source.mCollisionSizeX * 0.5f) + 0.5f) * Math.Isometric.GridX;
+        pos.x += ((source.mCollisionSizeX * 0.5f) + 0.5f) * TelreVo.Math.Isometric.GridX;
         CharacterEntity ch = CreateCharacterEntity(unitId, pos, Player.Instance.MapState.Dto.Id, 1);
         if (hurry_home)
         {

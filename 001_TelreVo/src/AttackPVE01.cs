@@ -96,7 +96,7 @@ public class AttackPVE01 : TutorialStep
 		{
 			UnityEngine.Vector3 spawn_grid = Isometric.GridToWorld(24f, 15f);
 			
-			var pin = TelreVo.World.Instance.CreateCharacterEntity(eEntityAssetId.CBS_CHAR_T2_SORCERER, spawn_grid,
+			var pin = World.Instance.CreateCharacterEntity(eEntityAssetId.CBS_CHAR_T2_SORCERER, spawn_grid,
 								Player.Instance.UserState.Dto.Id, 3);
 			
 			pin.SetBehaviour(TelreVo.EntityBehaviours.CreatePatrolInArmyFort(pin, armyFort));

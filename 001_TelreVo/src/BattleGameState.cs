@@ -592,7 +592,7 @@ public class BattleGameState : GameState
         if (IsReplay)
         {
             SetReplayMultiplier(1);
-            GameStateManager.Instance.LoadReplayTransition();
+            GameStateManager.Instance.LoadReplayTransition(-1);
         }
         else
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TelreVo;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Ninja.Game.Shared.BuildingFunctionData;
 using UnityEngine;
 using Exception = System.Exception;
 using Math = System.Math;

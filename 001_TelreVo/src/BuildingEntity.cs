@@ -707,7 +707,7 @@ public class BuildingEntity : Entity
     public void SetMoveWidget(bool enable)
     {
         if(enable)
-            UIStatic.Instance.RequestMoveWidget(this, this.InGameUIAttachment.transform);
+            UIStatic.Instance.RequestMoveWidget(this, this.InGameUIAttachment.transform, false);
         else
             UIStatic.Instance.ResetMoveWidget();
 

@@ -11,7 +11,6 @@ using TelreVo.Ninja.Game.Shared;
 using TelreVo.Math;
 using SB = System.Text.StringBuilder;
 
-using SimulationRand = TelreVo.Ninja.SimulationRand;
 
 ////////////////////////////////////////////////////////////////////////////////
 //! \brief		CharacterEntity.
@@ -366,9 +365,9 @@ public class CharacterEntity : Entity
 
         // A behaviour is picked only when none is running, the collision map exists and the mode
         // is not Home.
-        if (MapNode.MapCollision != null && Behaviour == null && !IsDestroyed)
+        if (PathFinding.MapNode.MapCollision != null && Behaviour == null && !IsDestroyed)
         {
-            if (World.Instance.mode != World.Mode.Home)
+            if (World.Instance.mode != World.eMode.normalonline)
             {
                 Player player = Player.Instance;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using TelreVo.EntityBehaviours;
+using TelreVo;
 using TelreVo.Math;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using TelreVo.EntityBehaviours;
+using TelreVo;
 using TelreVo.Math;
 using System.Collections.Generic;
 using TelreVo.Ninja.Game.Shared;

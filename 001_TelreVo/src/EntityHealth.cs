@@ -17,7 +17,7 @@ public class EntityHealth
 	{
         // The health bar is only created outside normal mode or before the tutorial is complete,
         // so healthBar can stay null and every use of it is null-checked.
-        if (World.Instance != null && World.Instance.mode != eMode.EM_NORMAL || !Player.Instance.UserState.IsTutorialComplete())
+        if (World.Instance != null && World.Instance.mode != World.eMode.NORMAL || !Player.Instance.UserState.IsTutorialComplete())
 		{
 			GameObject obj = Object.Instantiate(healthBarTemplate) as GameObject;
 			healthBar = obj.GetComponent<UIHealthbar>();

@@ -3,7 +3,6 @@ using TelreVo.Math;
 using System;
 using TelreVo.Ninja.Animation;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Ninja.Entities;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 public class EntityRepresentation : MonoBehaviour

@@ -1,7 +1,6 @@
 using System;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
-using TelreVo.Ninja.Game.ServiceModel.GameTypes;
 using TelreVo.Extensions;
 using UnityEngine;
 

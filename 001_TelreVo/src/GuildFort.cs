@@ -106,7 +106,7 @@ public class GuildFort : BuildingEntity
     /// </summary>
     private void CheckCooldownTimer()
     {
-        if (World.Instance.mode != eGameMode.VISIT || IsRegenerating())
+        if (World.Instance.mode != World.eMode.VISIT || IsRegenerating())
             return;
 
         if (!isCooldown)

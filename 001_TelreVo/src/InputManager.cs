@@ -266,8 +266,8 @@ public class InputManager : MonoBehaviour {
                 // touch pan: (2 fingers)
                 Vector2 direction;
                 // Per axis, the larger of the two finger deltas: (3,-2) and (5,-4) give (5,-2).
-                direction.x = Math.Max(touch0.deltaPos.x, touch1.deltaPos.x);
-                direction.y = Math.Max(touch0.deltaPos.y, touch1.deltaPos.y);
+                direction.x = System.Math.Max(touch0.deltaPos.x, touch1.deltaPos.x);
+                direction.y = System.Math.Max(touch0.deltaPos.y, touch1.deltaPos.y);
                 OnPan(touch0.pos, direction);
             }
             // Set after handling, so the next one-finger frame calls OnSwitchFromMultiTouch.

@@ -121,7 +121,7 @@ public class InventoryCommon
         BuildingFunctionData.Data funcData = data.Get(assetId, level);
         if (funcData == null)
             return false;
-        if (funcData.produceType != eProduceType.STORAGE)
+        if (funcData.produceType != eItemTypeId.NULL)
             return false;
         return IsStorage(funcData);
     }
@@ -205,7 +205,7 @@ public class InventoryCommon
 
 		while(startAmt > 0)
 		{
-			int delta = Math.Min(move_amt, startAmt);
+			int delta = System.Math.Min(move_amt, startAmt);
 			switch(type) {
 				case eItemTypeId.ITY_GOLD_DUST:
 					added_amt = storageData[index].AddGold(delta);
@@ -234,7 +234,7 @@ public class InventoryCommon
 		outGoldDust = outEssence = outREssence = 0;
 
 		if (funcData == null) return false;
-		if (funcData.produceType != eProduceType.STORAGE) return false;
+		if (funcData.produceType != eItemTypeId.NULL) return false;
 
 		int goldDust, essence, rainbowEssence;
 		if (GetCapFromStorage(funcData.storage1, out goldDust, out essence, out rainbowEssence)) {

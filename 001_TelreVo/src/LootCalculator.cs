@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelreVo.Ninja.Game.Shared.BuildingFunctionData;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using System.Collections.Generic;

@@ -12,7 +12,7 @@ public class Notifier
 
     public static void Update()
     {
-        if (World.Instance.mode != eWorldModeId.Win)
+        if (World.Instance.mode != World.eMode.normalonline)
         {
             return;
         }

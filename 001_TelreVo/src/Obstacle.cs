@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Ninja.CBSModels;
 
 /// <summary>
 /// Obstacle cleared by paying a fee. Clearing starts a timed event, and when that event fires the

@@ -279,7 +279,7 @@ public class PlayerState
         }
 
         TelreVo.Ninja.GameData.Localization tbLoc = GameData.Instance.data.Localization;
-        PlayerData tbPlayer = TelreVo.Ninja.Game.Shared.GameData.Instance.data.PlayerData;
+        PlayerData tbPlayer = GameData.Instance.data.PlayerData;
         for (; index < c; index++)
         {
             string id = Dto.UnlockedTitles[index];

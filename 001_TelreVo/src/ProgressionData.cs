@@ -1,4 +1,3 @@
-using AsXsdCs;
 using TelreVo;
 using TelreVo.Ninja.Game.Shared;
 using LumenWorks.Framework.IO.Csv;

@@ -66,16 +66,16 @@ public class PvELoadGameState : GameState
         }
         else if (dto.Status == Rest.OperationStatus.Locked)
         {
-            UniversalLogger.LogInfo("Player state is locked");
+            Shared.UniversalLogger.LogInfo("Player state is locked");
         }
     }
 
     #region Battle
     private void LoadOpponent()
     {
-        UniversalLogger.LogInfo("Loading PvE map " + mapToLoad.ToString());
+        Shared.UniversalLogger.LogInfo("Loading PvE map " + mapToLoad.ToString());
 
-        ProgressionData.LandData map = GameData.Instance.data.ProgressionData.Get(mapToLoad);
+        ProgressionData.LandBaseProperties map = GameData.Instance.data.ProgressionData.Get(mapToLoad);
 
         String opponentJson = map.TemplateId;
         // Map templates are JSON text assets under Resources/Maps, named by the land's TemplateId.
@@ -148,7 +148,7 @@ public class PvELoadGameState : GameState
         // Check just in case
         if (GameStateManager.Instance.async != null)
         {
-            UniversalLogger.LogError("Failed to enter async load as there is already another in progress!");
+            Shared.UniversalLogger.LogError("Failed to enter async load as there is already another in progress!");
             return;
         }
         GameStateManager.Instance.async = Application.LoadLevelAdditiveAsync(mNextScene);

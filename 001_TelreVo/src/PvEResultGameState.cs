@@ -52,9 +52,9 @@ public class PvEResultGameState : GameState
         userOK = false;
         PlayResultMusic();
 
-        // Before the healer tutorial step, barbarian and archer deployments are dropped from the
-        // report that is stored and sent.
-        if( Player.Instance.UserState.GetTutorialProgression() <(uint)Shared.eTutorial.TUTORIAL_BUILD_HEALER )
+        // Until the tutorial is complete, the deployments of the troops it hands out are dropped
+        // from the report that is stored and sent.
+        if( Player.Instance.UserState.GetTutorialProgression() <(uint)Shared.eTutorialStep.Complete )
         {
             battle.DeployInfos.RemoveAll(e => e.Id == (uint)Shared.eEntityAssetId.MOB_BARBARIAN);
             battle.DeployInfos.RemoveAll(e => e.Id == (uint)Shared.eEntityAssetId.MOB_ARCHER);
@@ -228,7 +228,7 @@ public class PvEResultGameState : GameState
 
     public override void OnBegin()
     {
-        UniversalLogger.LogInfo("PvEResultGameState OnBegin");
+        Shared.UniversalLogger.LogInfo("PvEResultGameState OnBegin");
 
         base.OnBegin();
 
@@ -244,7 +244,7 @@ public class PvEResultGameState : GameState
         RestDto.EndBattleResponseDto endBattleResponse = response.Object as RestDto.EndBattleResponseDto;
         if (endBattleResponse.Status == RestDto.OperationStatus.Success)
         {
-            UniversalLogger.LogInfo("End battle response success");
+            Shared.UniversalLogger.LogInfo("End battle response success");
             responseOK = true;
 
             // The saved report is removed only after a success.

@@ -56,7 +56,7 @@ public class PvPLoadGameState : GameState
 
     public override void OnBegin()
     {
-        UniversalLogger.LogInfo("PvPLoadGameState OnBegin");
+        Shared.UniversalLogger.LogInfo("PvPLoadGameState OnBegin");
 
         if (returnFromBattle)
         {
@@ -80,14 +80,14 @@ public class PvPLoadGameState : GameState
 
     private  void OnGetPlayerComplete(Rest.GetPlayerResponseDto dto)
     {
-        UniversalLogger.LogInfo("On Get Player Complete");
+        Shared.UniversalLogger.LogInfo("On Get Player Complete");
         PlayerDto = dto;
         if (dto.Status == Rest.OperationStatus.Success)
         {
             // Check just in case
             if (GameStateManager.Instance.async != null)
             {
-                UniversalLogger.LogError("Failed to enter async load as there is already another in progress!");
+                Shared.UniversalLogger.LogError("Failed to enter async load as there is already another in progress!");
                 return;
             }
             GameStateManager.Instance.async = Application.LoadLevelAdditiveAsync(mNextScene);
@@ -136,7 +136,7 @@ public class PvPLoadGameState : GameState
             // Check just in case
             if (GameStateManager.Instance.async != null)
             {
-                UniversalLogger.LogError("Failed to enter async load as there is already another in progress!");
+                Shared.UniversalLogger.LogError("Failed to enter async load as there is already another in progress!");
                 return;
             }
             GameStateManager.Instance.async = Application.LoadLevelAdditiveAsync(mNextScene);
@@ -147,22 +147,22 @@ public class PvPLoadGameState : GameState
         }
         else if (dto.Status == Rest.OperationStatus.Immunity)
         {
-            UniversalLogger.LogInfo("Player state was locked on immunity ");
+            Shared.UniversalLogger.LogInfo("Player state was locked on immunity ");
             ShowPlayerLockedOnRevenge(dto.Status, loaderScript.status);
         }
         else if (!string.IsNullOrEmpty(opponentId))
         {
-            UniversalLogger.LogInfo("Player state was locked on revenge ");
+            Shared.UniversalLogger.LogInfo("Player state was locked on revenge ");
             ShowPlayerLockedOnRevenge(dto.Status, loaderScript.status);
         }
         else if (visitId == string.Empty)
         {
-            UniversalLogger.LogInfo("No Match Found " + dto.Status.ToString());
+            Shared.UniversalLogger.LogInfo("No Match Found " + dto.Status.ToString());
             ShowNoMatchFound(loaderScript.status);
         }
         else
         {
-            UniversalLogger.LogInfo("Player not found, possible that it has been deleted");
+            Shared.UniversalLogger.LogInfo("Player not found, possible that it has been deleted");
             ShowVisitMapNotFound(loaderScript.status);
         }
     }
@@ -264,7 +264,7 @@ public class PvPLoadGameState : GameState
                 }
                 else
                 {
-                    UniversalLogger.LogInfo("Load visit player map " + visitId);
+                    Shared.UniversalLogger.LogInfo("Load visit player map " + visitId);
 
                     Connection.Instance.VisitPlayerMap(visitId);
                 }

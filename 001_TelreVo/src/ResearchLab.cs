@@ -1,7 +1,6 @@
 using System.Collections;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Ninja.CBSModels;
 using UnityEngine;
 using System;
 
@@ -55,7 +54,7 @@ public class ResearchLab : BuildingEntity
     public void UpdateUnitMedal(ResearchLabParamData pd)
     {
         // Outside normal world mode the medal is always hidden.
-        if (World.Instance.mode != WORLD_MODE.NORMAL)
+        if (World.Instance.mode != World.eMode.NORMAL)
         {
             DisableUnitMedal();
             return;
@@ -71,7 +70,7 @@ public class ResearchLab : BuildingEntity
             {
                 unitMedal.SetActive(true);
             }
-            unitMedal.SetChar(eId);
+            unitMedal.SetChar(eId, 0, 1);
         }
         else if (pd.currentResearchType == (ushort)eItemTypeId.ITY_SPELL_NOT_CREATED)
         {
@@ -81,7 +80,7 @@ public class ResearchLab : BuildingEntity
             {
                 unitMedal.SetActive(true);
             }
-            unitMedal.SetOrb(eId);
+            unitMedal.SetOrb(eId, 0, 1);
         }
         else
         {

@@ -72,7 +72,7 @@ public class SetName : TutorialStep
         TutorialController.Instance.Darkfield.evClick -= OnClick;
         TutorialController.Instance.RequestNameDialog.SetActive(true);
         TutorialController.Instance.RequestNameDoneBtn.evClick += OnSendName;
-        uint charLimit = GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH;
+        uint charLimit = (uint)GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH;
         string warning = GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_NAME_INSTRUCTIONS);
         // The limit is put into the localized instructions text.
         warning = string.Format(warning, charLimit);
@@ -89,7 +89,7 @@ public class SetName : TutorialStep
 
     void OnSendName(object sender)
     {
-        uint maxLength = GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH;
+        uint maxLength = (uint)GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH;
         string theName = TutorialController.Instance.RequestGroup.GetText();
         // Empty input is reported as too short rather than as invalid.
         if (string.IsNullOrEmpty(theName))

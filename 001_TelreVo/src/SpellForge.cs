@@ -1,5 +1,4 @@
 using System;
-using TelreVo.Ninja.CBSModels;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
 using JsonFx.Json;
@@ -115,7 +114,7 @@ public class SpellForge : BuildingEntity
     {
         // An empty queue or a non-normal mode hides the medal. Otherwise it shows the first queued
         // spell.
-        if (pd.BuildQueue.Count == 0 || World.Instance.mode != WORLD_MODE.NORMAL)
+        if (pd.BuildQueue.Count == 0 || World.Instance.mode != World.eMode.NORMAL)
         {
             DisableUnitMedal();
             return;
@@ -126,7 +125,7 @@ public class SpellForge : BuildingEntity
             unitMedal.SetActive(true);
         }
 
-        unitMedal.SetOrb(pd.BuildQueue[0].Id);
+        unitMedal.SetOrb(pd.BuildQueue[0].Id, 0, 1);
     }
 
     public void DisableUnitMedal()

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelreVo.Ninja.Game.Client;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 

@@ -1,4 +1,3 @@
-using Ninja;
 
 public class TutorialGameState : GameState
 {

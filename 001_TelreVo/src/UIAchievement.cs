@@ -2,12 +2,9 @@ using UnityEngine;
 using TelreVo;
 using TelreVo.Ninja;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Logic;
 using TelreVo.Ninja.GameData;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
-using P31RestKit;
 using TelreVo.Ninja.Game.ServiceModel;
-using TelreVo.Ninja.Modules;
 
 /// <summary>
 /// 업적 UI

@@ -3,7 +3,6 @@ using UnityEngine;
 using TelreVo;
 using TelreVo.Ninja;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Logic;
 using TelreVo.Ninja.GameData;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.ServiceModel;
@@ -742,7 +741,7 @@ public class UIAchievement_Item : UIEntity
 				    
 				    // Progress is clamped to the requirement. Example: 30 of 120 shows 25 and
 				    // "30/120", and 150 of 120 shows 100 and "120/120".
-				    currProgress = currProgress.Clamp(0, reqProgress);
+				    currProgress = DrUtils.Clamp(currProgress, 0, reqProgress);
 				    
 				    float progressPercent = ((float)currProgress * 100 / (float)reqProgress);
 				    if(progressPercent > 100)

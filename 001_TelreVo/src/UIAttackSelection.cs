@@ -52,7 +52,7 @@ public class UIAttackSelection : UIEntity
 	
 
 #region effective on start
-	private GUIControllerPVE guiControllerPVE = null;
+	private GUIController guiControllerPVE = null;
 #endregion
 	
 #region effective on show, cleared on hide

@@ -3,7 +3,6 @@ using System;   // exception
 using System.Collections.Generic;   // dictionary
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Web.Service.ServiceModel;
 
 /// <summary>
 /// Battle bar of troop, spell and guild fort buttons. The highlighted button follows the selection

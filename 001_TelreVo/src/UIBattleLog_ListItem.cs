@@ -263,11 +263,11 @@ public class UIBattleLog_ListItem : UIEntity
 
 			// Types are compared as ints. Any other type leaves the icon unset, but it is still
 			// appended and clipped.
-			if (unit.Type == (int)eEntityTypeId.BTY_ARM_TROOP)
+			if (unit.Type == (int)eItemTypeId.ITY_CHAR)
 			{
 				icon.SetChar((eEntityAssetId)unit.Id, unit.Count, unit.Level);
 			}
-			else if (unit.Type == (int)eEntityTypeId.BTY_BBS_FORT)
+			else if (unit.Type == (int)eItemTypeId.ITY_BUILD)
 			{
 				icon.SetGuildFort();
 			}

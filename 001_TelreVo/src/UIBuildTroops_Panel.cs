@@ -179,7 +179,7 @@ public class UIBuildTroops_Panel : UIHBox
         if (!ret)
             return;
         MasterAudio.PlaySound(MasterAudio.SoundType.DEFAULT_MoveItem);
-        var build_troop_com_dto = new TrainingShedBuildTroopCommandDto(ent.Dto.Id, currentClickedItem.assetId.ToString(),
+        var build_troop_com_dto = new TelreVo.Ninja.Game.ServiceModel.Dtos.TrainingShedBuildTroopCommandDto(ent.Dto.Id, currentClickedItem.assetId.ToString(),
             true);
         World.Instance.QueueCommand(build_troop_com_dto, nowTick);
         UIMain.Instance.mission.CharTrainStart(currentClickedItem.assetId);

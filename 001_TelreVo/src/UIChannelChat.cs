@@ -168,7 +168,7 @@ public class UIChannelChat : UIPanel
 		{
 			msg.ChannelId 	= channelId;
 			// The second trim removes spaces that truncation can leave at the end.
-			msg.Message 	= str.Trim().StringTruncate((int)GameDefinitions.DEF_GENERAL_CHAT_MESSAGE_LENGTH).Trim();
+			msg.Message 	= DrUtils.StringTruncate(str.Trim(), (int)GameDefinitions.DEF_GENERAL_CHAT_MESSAGE_LENGTH).Trim();
 			msg.Country 	= GetCountry();
 		}
 		catch(System.Exception e)
@@ -207,17 +207,17 @@ public class UIChannelChat : UIPanel
 		
 		switch (dto.RespondCode)
 		{
-		case ChannelMsgResponseCode.MESSAGE_RESPONSE_CODE_OK:
+		case (int)SendChannelMessageResponseDto.Respond.r_ok:
 			
 			break;
-		case ChannelMsgResponseCode.MESSAGE_RESPONSE_CODE_FAILED:
+		case (int)SendChannelMessageResponseDto.Respond.r_fail:
 			UniversalLogger.LogInfo("Cannot send channel message");
 			UnityThreadHelper.Dispatcher.Dispatch(()=>
 			{
 				panel.DeleteTempMessage();
 			});
 			break;
-		case ChannelMsgResponseCode.MESSAGE_RESPONSE_CODE_BLACK_LIST:
+		case (int)SendChannelMessageResponseDto.Respond.r_blacklist:
 			UniversalLogger.LogInfo("You are blacklist!!");
 			// A ban reply triggers a request for the ban period, which is then shown in a message
 			// box.
@@ -249,7 +249,7 @@ public class UIChannelChat : UIPanel
 
 		UnityThreadHelper.Dispatcher.Dispatch(()=>
 		{
-			UIMain.Instance.messageBox.Open(title, body);
+			UIMain.Instance.messageBox.Open(title, body, null);
 		});
 	}
 	

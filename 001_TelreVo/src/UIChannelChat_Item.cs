@@ -13,7 +13,7 @@ public class UIChannelChat_Item
     : UIButton
 {
     public enum RequestReply
-    { NotAnswer = 0, Accept = 1, Reject = 2, }
+    { NotAnswer = 0, Accept = 1, Reject = 2, None = NotAnswer, }
 
     public UITextMeshShadow textThanks;
     public UIButton btnSendTroops;
@@ -106,21 +106,21 @@ public class UIChannelChat_Item
 
         switch (res.RespondCode)
         {
-            case (int)ACCEPT_GUILD_JOIN_REQ_RESPONSE.SUCCESS:
+            case (int)GuildJoinByRequestReplyResponseDto.Respond.r_ok:
                 break;
 
-            case (int)ACCEPT_GUILD_JOIN_REQ_RESPONSE.TARGET_ALREADY_HAS_GUILD:
+            case (int)GuildJoinByRequestReplyResponseDto.Respond.r_already_in_other_guild:
                 locId = eLocalizationId
                     .MSG_GEN_GUILD_INVITATION_FAILED_ALREADY_IN_GUILD;
                 break;
 
-            case (int)ACCEPT_GUILD_JOIN_REQ_RESPONSE.MAX_GUILD_MEMBER_REACHED:
+            case (int)GuildJoinByRequestReplyResponseDto.Respond.r_full:
                 locId = eLocalizationId
                     .MSG_GEN_GUILD_JOIN_FAIL_FULL;
                 break;
 
-            case (int)ACCEPT_GUILD_JOIN_REQ_RESPONSE.TARGET_GUILD_NOT_FOUND:
-            case (int)ACCEPT_GUILD_JOIN_REQ_RESPONSE.INVALID:
+            case (int)GuildJoinByRequestReplyResponseDto.Respond.r_already_reply:
+            case (int)GuildJoinByRequestReplyResponseDto.Respond.r_fail:
                 locId = eLocalizationId
                     .MSG_GEN_GUILD_JOIN_FAIL_GENERIC;
                 break;
@@ -139,7 +139,7 @@ public class UIChannelChat_Item
 
         // Public channel words use the public chat's action list. Every other type goes to the
         // guild chat.
-        if (data.Type == (int)ChannelMessageType.CHANNEL_WORD)
+        if (data.Type == (int)MessageType.PublicMessage)
         {
             var myClip = panel.publicChat.panel.GetComponent<exClipping>();
             panel.publicChat.actionList.Show(this, myClip);
@@ -284,7 +284,7 @@ public class UIChannelChat_Item
     /// </summary>
     public void SetGuildInviteReply(RequestReply r)
     {
-        if (data.Type != (int)ChannelMessageType.GUILD_INVITE)
+        if (data.Type != (int)MessageType.GuildInvite)
         { return; }
 
         var player = Player.Instance.UserState.Dto;
@@ -320,7 +320,7 @@ public class UIChannelChat_Item
     public void SetGuildJoinRequestReply(RequestReply r,
         string byPlayerId, string byPlayerName)
     {
-        if (data.Type != (int)ChannelMessageType.GUILD_REQUEST)
+        if (data.Type != (int)MessageType.GuildJoinRequest)
         { return; }
 
         var player = Player.Instance.UserState.Dto;
@@ -417,9 +417,9 @@ public class UIChannelChat_Item
 
         int width = (int)GetSize().x;
         float offY = 0.0f;
-        switch ((ChannelMessageType)data.Type)
+        switch ((MessageType)data.Type)
         {
-            case ChannelMessageType.GUILD_REQUEST:
+            case MessageType.GuildJoinRequest:
                 var req = JsonReader.Deserialize<ChannelMessage.GuildJoinRequestData>(data.Data);
                 if (req == null)
                 { return; }
@@ -443,8 +443,8 @@ public class UIChannelChat_Item
                 // Only SharedLeader and Master get the accept and reject buttons. Other members
                 // see only the result line.
                 bool show = false;
-                if (summary.GuildRole == (int)GuildDefinitions.Role.SharedLeader ||
-                    summary.GuildRole == (int)GuildDefinitions.Role.Master)
+                if (summary.GuildRole == (int)GuildRoleType.GRT_ELDER ||
+                    summary.GuildRole == (int)GuildRoleType.GRT_LEADER)
                 { show = true; }
                 if (show)
                 {
@@ -455,7 +455,7 @@ public class UIChannelChat_Item
                 }
                 break;
 
-            case ChannelMessageType.GUILD_INVITE:
+            case MessageType.GuildInvite:
                 // Invite rows are re-enabled even when the local player sent them.
                 Enabled = true;
                 var invite = JsonReader.Deserialize<ChannelMessage.GuildInviteData>(data.Data);
@@ -489,7 +489,7 @@ public class UIChannelChat_Item
                 offY += textGuildInviteResult.GetColliderSize().y;
                 break;
 
-            case ChannelMessageType.GUILD_PROMOTE:
+            case MessageType.GuildDemote:
                 var kick = JsonReader.Deserialize<ChannelMessage.GuildPromoteData>(data.Data);
                 if (kick == null)
                 { return; }
@@ -516,7 +516,7 @@ public class UIChannelChat_Item
                 SetSenderName(kick.ToPlayerId, kick.ToPlayerName);
                 break;
 
-            case ChannelMessageType.GUILD_STEP_DOWN:
+            case MessageType.GuildMasterLeave:
                 var lead = JsonReader.Deserialize<ChannelMessage.GuildPromoteData>(data.Data);
                 var leading = l.Get(eLocalizationId.MSG_GEN_GUILD_MASTER_LEAVE_GUILD_CHAT);
                 var output0 = string.Format(leading, lead.ToPlayerName);
@@ -525,10 +525,10 @@ public class UIChannelChat_Item
                 offY += textMessage.GetSize().y;
                 break;
 
-            case ChannelMessageType.GUILD_PROMOTE_REQUEST:
+            case MessageType.GuildPromote:
                 var promote = JsonReader.Deserialize<ChannelMessage.GuildPromoteData>(data.Data);
                 textMessage.SetSkinColor(UITextMeshShadow.SkinColor.GuildChatGreen);
-                if (promote.ToRoleId == (int)GuildDefinitions.Role.Master)
+                if (promote.ToRoleId == (int)GuildRoleType.GRT_LEADER)
                 {
                     var promoted = l.Get(eLocalizationId.MSG_GEN_GUILD_MASTER_PROMOTE_NOTIFY);
                     var output = string.Format(promoted, textSenderName.GetText());
@@ -546,21 +546,21 @@ public class UIChannelChat_Item
                 SetSenderName(promote.ToPlayerId, promote.ToPlayerName);
                 break;
 
-            case ChannelMessageType.GUILD_LEAVE:
+            case MessageType.GuildLeave:
                 var left = l.Get(eLocalizationId.MSG_GEN_NOTIFY_EVENT_LEFT);
                 textMessage.SetSkinColor(UITextMeshShadow.SkinColor.GuildChatRed);
                 textMessage.SetText(left, width, dictTextMsg);
                 offY += textMessage.GetSize().y;
                 break;
 
-            case ChannelMessageType.GUILD_JOIN:
+            case MessageType.GuildJoin:
                 var joined = l.Get(eLocalizationId.MSG_GEN_NOTIFY_EVENT_JOINED);
                 textMessage.SetSkinColor(UITextMeshShadow.SkinColor.GuildChatGreen);
                 textMessage.SetText(joined, width, dictTextMsg);
                 offY += textMessage.GetSize().y;
                 break;
 
-            case ChannelMessageType.GUILD_WORD:
+            case MessageType.GuildMessage:
                 var mes = JsonReader.Deserialize<ChannelMessage.GuildMessageData>(data.Data);
                 if (mes == null)
                 { return; }
@@ -572,7 +572,7 @@ public class UIChannelChat_Item
                 offY += textMessage.GetSize().y;
                 break;
 
-            case ChannelMessageType.CHANNEL_WORD:
+            case MessageType.PublicMessage:
                 var msg = JsonReader.Deserialize<ChannelMessage.PublicMessageData>(data.Data);
                 if (msg == null)
                 { return; }
@@ -585,7 +585,7 @@ public class UIChannelChat_Item
                 offY += textMessage.GetSize().y;
                 break;
 
-            case ChannelMessageType.GUILD_CONTRIBUTE_HELP:
+            case MessageType.RequestTroops:
                 var request = JsonReader.Deserialize<ChannelMessage.RequestTroopsData>(data.Data);
                 if (request == null)
                 { return; }
@@ -722,7 +722,7 @@ public class UIChannelChat_Item
             int current = initCap - usedCap;
             foreach (Node node in ls)
             { current += node.cap; }
-            return Math.Min(current, maxCap);
+            return System.Math.Min(current, maxCap);
         }
 
         public int GetAllMySendCap()

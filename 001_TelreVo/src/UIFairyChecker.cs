@@ -1,6 +1,5 @@
 using UnityEngine;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
-using TelreVo.Ninja.Game.Logic;
 using TelreVo.Ninja.Game.Shared;
 using Store.Model;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using P31RestKit;
 using JsonFx.Json;
 
 using TelreVo.Ninja.Net;

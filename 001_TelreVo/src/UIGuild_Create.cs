@@ -9,7 +9,6 @@ using TelreVo.Ninja.Net;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
-using EventHandler = TelreVo.Ninja.Net.EventHandler;
 using eLangageType = TelreVo.Ninja.GameData.Localization.eLanguages;
 using Localization = TelreVo.Ninja.GameData.Localization;
 
@@ -46,9 +45,9 @@ public class UIGuild_Create : UIPanel
 	{
 		UIMain.Instance.guild.HideAllPopup ();
 		textCreateName.SetText (string.Empty);
-		textCreateName.characterLimit = GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH;
+		textCreateName.characterLimit = (int)GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH;
 		textDescription.SetText (string.Empty);
-		textDescription.characterLimit = GameDefinitions.DEF_GENERAL_MAX_GUILDFORT_INTRO_MESSAGE_LENGTH;
+		textDescription.characterLimit = (int)GameDefinitions.DEF_GENERAL_MAX_GUILDFORT_INTRO_MESSAGE_LENGTH;
 
 		selectionType.Select (0);
 		selectionMinPointToJoin.Select (0);
@@ -86,7 +85,7 @@ public class UIGuild_Create : UIPanel
 	public static void FillMinPointToJoin (UISelection sel, bool withAny = false)
 	{
 		Localization loc = GameData.Instance.data.Localization;
-		int count = GameDefinitions.DEF_GUILD_JOIN_MIN_RATING_SETTING_COUNT;
+		int count = (int)GameDefinitions.DEF_GUILD_JOIN_MIN_RATING_SETTING_COUNT;
 
 		if (withAny) {
 			count += 1;
@@ -186,7 +185,7 @@ public class UIGuild_Create : UIPanel
 		crestPanel._pCreate = this;
 		btnCreate.evClick += OnCreate;
 		btnCreate.Set_ByCheckInv (
-			eItemTypeId.ITY_GOLD_DUST, GameDefinitions.DEF_GUILD_CREATE_COST);
+			eItemTypeId.ITY_GOLD_DUST, (int)GameDefinitions.DEF_GUILD_CREATE_COST);
 		btnCrest.evClick += OnCrest;
 		FillType (selectionType);
 		FillMinPointToJoin (selectionMinPointToJoin);
@@ -224,7 +223,7 @@ public class UIGuild_Create : UIPanel
 		}
 
 		// Creation continues only in OnCreateChecked, with the result of the purchase check.
-		UIMain.Instance.purchaser.Check (eItemTypeId.ITY_GOLD_DUST, GameDefinitions.DEF_GUILD_CREATE_COST, OnCreateChecked);
+		UIMain.Instance.purchaser.Check (eItemTypeId.ITY_GOLD_DUST, (int)GameDefinitions.DEF_GUILD_CREATE_COST, OnCreateChecked);
 	}
 
 	public void OnCreateChecked (bool isSuccess)
@@ -237,7 +236,7 @@ public class UIGuild_Create : UIPanel
 		InventoryMax imax = WorldDtoHelper.GetInventoryMax (player.World, GameData.Instance.data.BuildingFunctionData);
 		// The cost is taken from the local inventory as a negative add before the request is sent.
 		// If the add fails, no request goes out.
-		bool isSuc = InventoryHelper.Add (player.Id, player.Inventory, imax, eItemTypeId.ITY_GOLD_DUST, -GameDefinitions.DEF_GUILD_CREATE_COST, "UIGuild_Create_OnCreateChecked");
+		bool isSuc = InventoryHelper.Add (player.Id, player.Inventory, imax, eItemTypeId.ITY_GOLD_DUST, -(int)GameDefinitions.DEF_GUILD_CREATE_COST, "UIGuild_Create_OnCreateChecked");
 		
 		if (!isSuc) {
 			return;
@@ -251,13 +250,13 @@ public class UIGuild_Create : UIPanel
 		// Indices follow the FillType order. Any other index leaves GuildType at its default.
 		switch (selectionType.current) {
 		case 0:
-			info.GuildType = (int)eGuildType.ANYONE;
+			info.GuildType = (int)GuildType.GLT_ANYONE;
 			break;
 		case 1:
-			info.GuildType = (int)eGuildType.INVIDUAL_ONLY;
+			info.GuildType = (int)GuildType.GLT_INV_ONLY;
 			break;
 		case 2:
-			info.GuildType = (int)eGuildType.CLOSED;
+			info.GuildType = (int)GuildType.GLT_CLOSED;
 			break;
 		}
 		
@@ -294,7 +293,7 @@ public class UIGuild_Create : UIPanel
 		selfSummary.GuildId = ret.Id;
 		selfSummary.GuildCrest = ret.Crest;
 		selfSummary.GuildName = ret.Name;
-		selfSummary.GuildRole = (int)eGuildRole.Leader;
+		selfSummary.GuildRole = (int)GuildRoleType.GRT_LEADER;
 		UILeftPanel tmp = UIMain.Instance.leftPanel;
 		
 		UnityThreadHelper.Dispatcher.Dispatch (() => {

@@ -3,7 +3,6 @@ using TelreVo.Ninja;
 using TelreVo.Ninja.Net;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
-using EventHandler = TelreVo.Ninja.Net.EventHandler;
 
 /// <summary>
 /// Leader's popup for changing an existing guild. The name is shown but never sent in the request.
@@ -55,7 +54,7 @@ public class UIGuild_EditPopup : UIEntity
 		GuildInfo i = summary.Info;
 		textName.SetText (i.Name);
 		textDescription.SetText (i.Description);
-		textDescription.characterLimit = GameDefinitions.DEF_GENERAL_MAX_GUILDFORT_INTRO_MESSAGE_LENGTH;
+		textDescription.characterLimit = (int)GameDefinitions.DEF_GENERAL_MAX_GUILDFORT_INTRO_MESSAGE_LENGTH;
 		
 		SetCrestId (i.Crest);
 		crestId = i.Crest;
@@ -88,13 +87,13 @@ public class UIGuild_EditPopup : UIEntity
 		// Same index-to-type mapping as in UIGuild_Create.OnCreateChecked.
 		switch (selectionType.current) {
 		case 0:
-			info.GuildType = (int)eGuildType.ANYONE;
+			info.GuildType = (int)GuildType.GLT_ANYONE;
 			break;
 		case 1:
-			info.GuildType = (int)eGuildType.INVIDUAL_ONLY;
+			info.GuildType = (int)GuildType.GLT_INV_ONLY;
 			break;
 		case 2:
-			info.GuildType = (int)eGuildType.CLOSED;
+			info.GuildType = (int)GuildType.GLT_CLOSED;
 			break;
 		}
 		

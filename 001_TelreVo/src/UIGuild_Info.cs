@@ -3,10 +3,8 @@ using System;
 using TelreVo.Ninja;
 using GuildInfo = TelreVo.Ninja.Game.ServiceModel.Dtos.GuildInfo;
 using TelreVo.Ninja.Net;
-using TelreVo.Ninja.Game.Dtos;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
-using EventHandler = TelreVo.Ninja.Net.EventHandler;
 using eLangageType = TelreVo.Ninja.GameData.Localization.eLanguages;
 using Localization = TelreVo.Ninja.GameData.Localization;
 
@@ -160,9 +158,9 @@ public class UIGuild_Info : UIEntity
 
 		// Invite-only guilds open a request dialog and open guilds join directly. For closed
 		// guilds no request is made, but the panels still close.
-		if ((int)eGuildType.INVIDUAL_ONLY == guildSummary.Info.GuildType) {
+		if ((int)GuildType.GLT_INV_ONLY == guildSummary.Info.GuildType) {
 			UIMain.Instance.joinGuildRequest.Show (guildSummary);
-		} else if ((int)eGuildType.ANYONE == guildSummary.Info.GuildType) {
+		} else if ((int)GuildType.GLT_ANYONE == guildSummary.Info.GuildType) {
 			GuildJoin info = new GuildJoin();
 			info.GuildId = this.guildId;
 			Connection.Instance.Server.GuildJoin (info, OnCmdGuildJoin);
@@ -187,7 +185,7 @@ public class UIGuild_Info : UIEntity
 			string str = string.Format( fmt, ret.Name );
 			UnityThreadHelper.Dispatcher.Dispatch(() => {
 				UIStatic.Instance.logger.LogInfo (str);
-				UIMain.Instance.guild._Join (ret.Id, ret.Crest, ret.Name, (int)eGuildRole.Member);
+				UIMain.Instance.guild._Join (ret.Id, ret.Crest, ret.Name, (int)GuildRoleType.GRT_MEMBER);
 			});
 			break;
 		case 1:
@@ -252,11 +250,11 @@ public class UIGuild_Info : UIEntity
 		Localization loc = GameData.Instance.data.Localization;
 		
 		switch (guildType) {
-		case (int)eGuildType.ANYONE:
+		case (int)GuildType.GLT_ANYONE:
 			return loc.Get( eLocalizationId.MSG_NAME_GLT_ANYONE );
-		case (int)eGuildType.INVIDUAL_ONLY:
+		case (int)GuildType.GLT_INV_ONLY:
 			return loc.Get( eLocalizationId.MSG_NAME_GLT_INV_ONLY );
-		case (int)eGuildType.CLOSED:
+		case (int)GuildType.GLT_CLOSED:
 			return loc.Get( eLocalizationId.MSG_NAME_GLT_CLOSED );
 		default:
 			return string.Empty;
@@ -267,12 +265,12 @@ public class UIGuild_Info : UIEntity
 	{
 		Localization loc = GameData.Instance.data.Localization;
 				
-		switch ((eGuildRole)guildRoleId) {
-		case eGuildRole.Member:
+		switch ((GuildRoleType)guildRoleId) {
+		case GuildRoleType.GRT_MEMBER:
 			return loc.Get (eLocalizationId.MSG_NAME_GRT_MEMBER);
-		case eGuildRole.Elder:
+		case GuildRoleType.GRT_ELDER:
 			return loc.Get (eLocalizationId.MSG_NAME_GRT_ELDER);
-		case eGuildRole.Leader:
+		case GuildRoleType.GRT_LEADER:
 			return loc.Get (eLocalizationId.MSG_NAME_GRT_LEADER);
 		default:
 			return string.Empty;
@@ -318,7 +316,7 @@ public class UIGuild_Info : UIEntity
 		}
 
 		if (string.IsNullOrEmpty (player.Summary.GuildId)) {
-			if ((int)eGuildType.ANYONE == info.GuildType || (int)eGuildType.INVIDUAL_ONLY == info.GuildType) {
+			if ((int)GuildType.GLT_ANYONE == info.GuildType || (int)GuildType.GLT_INV_ONLY == info.GuildType) {
 				if (isResetTime) {
 					// Score is checked before size, so a full guild whose minimum is too high
 					// reports the score reason.
@@ -335,7 +333,7 @@ public class UIGuild_Info : UIEntity
 			}
 		} else if (info.Id == player.Summary.GuildId) {
 			this.btnLeave.SetActive (true);
-			if (player.Summary.GuildRole == (int)eGuildRole.Leader) {
+			if (player.Summary.GuildRole == (int)GuildRoleType.GRT_LEADER) {
 				this.btnEdit.SetActive (true);
 			}
 		}

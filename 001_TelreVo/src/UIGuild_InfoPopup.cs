@@ -1,6 +1,5 @@
 using UnityEngine;
 using TelreVo.Ninja;
-using EventHandler = TelreVo.Ninja.Net.EventHandler;
 
 /// <summary>
 /// Popup wrapper. It creates one UIGuild_Info from the template on the first Show and reuses it

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using Localization = TelreVo.Ninja.GameData.Localization;
 
 public class UIInfo : UIEntity {
 

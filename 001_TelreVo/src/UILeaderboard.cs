@@ -1,7 +1,6 @@
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.GameData;
-using TelreVo.Ninja.Dwarfer;
 using TelreVo.Ninja.Net;
 using TelreVo.Extensions;
 using System;
@@ -489,7 +488,7 @@ public class UILeaderboard : UIEntity
 			return;
 		}
 
-		var endLeft = Math.Max(countdownEndTicks - World.Instance.Clock.Ticks, 0);
+		var endLeft = System.Math.Max(countdownEndTicks - World.Instance.Clock.Ticks, 0);
 		
 		var spanLeft = TimeSpan.FromTicks(endLeft);
 		daysLabel.SetText(spanLeft.Days.ToString("D2"));

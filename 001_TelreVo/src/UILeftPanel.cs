@@ -135,7 +135,7 @@ public class UILeftPanel : UIPage
             guildCrest.gameObject.SetActive(false);
 
             // check fort
-            int gLv = World.Instance.Dto.GuildLevel();
+            int gLv = WorldDtoHelper.GuildLevel(World.Instance.Dto);
             Localization loca = GameData.Instance.data.Localization;
             if (gLv <= 0) // Fort not have
             {

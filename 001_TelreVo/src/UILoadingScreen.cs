@@ -35,6 +35,6 @@ public class UILoadingScreen : MonoBehaviour
 	void RandomHint()
 	{
 		string hint_loc = GameData.Instance.data.Localization.Get(hintDb.GetRandom());
-		hint.text = StringUtils.StringWrap(hint, hint_loc, 900);		
+		hint.text = StringUtils.StringWrap(hint, hint_loc, 900, false);		
 	}
 }

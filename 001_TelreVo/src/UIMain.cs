@@ -402,7 +402,7 @@ public class UIMain : UIEntity
 
 		btnCollectCommand.SetEnable(true);
 		resourceCollect.SetActive(true);
-		resourceCollect.Set(e.data.ProduceType(), amount);
+		resourceCollect.Set(e.data.ProduceType(), amount, UIResourceLabel.State.s_Normal);
 	}
 
 	void UpdateCommandButton()

@@ -1,6 +1,6 @@
 using UnityEngine;
+using TelreVo;
 
-using TelreVo.Ninja.Client;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Net;

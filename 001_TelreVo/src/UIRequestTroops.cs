@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using TelreVo.Ninja.Client;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Net;

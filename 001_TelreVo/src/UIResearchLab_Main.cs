@@ -83,7 +83,7 @@ public class UIResearchLab_Main : UIEntity
       }
       // currentResearchItemId is read as a character id or a spell id, depending on the research
       // type.
-      if(paramData.currentResearchType == (int)eResearchType.Character)
+      if(paramData.currentResearchType == (int)eItemTypeId.ITY_CHAR)
       {
         itemId = (eEntityAssetId)paramData.currentResearchItemId;
       }

@@ -123,7 +123,7 @@ public class UIResearchLab_SpellPanel : UIHBox
       return;
     }
 
-    ResearchLabStartResearchCommandDto cmd = new ResearchLabStartResearchCommandDto(entity.Dto.Id, (int)eResearchType.Spell, uiItem.spellId.ToString());
+    ResearchLabStartResearchCommandDto cmd = new ResearchLabStartResearchCommandDto(entity.Dto.Id, (int)eItemTypeId.ITY_SPELL, uiItem.spellId.ToString());
     World.Instance.QueueCommand(cmd, ticks);
 
     UIMain.Instance.Refresh();

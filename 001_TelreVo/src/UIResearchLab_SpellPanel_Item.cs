@@ -59,7 +59,7 @@ public class UIResearchLab_SpellPanel_Item : UIButton
   {
     this.spellId = spellId;
     this.spellLevel = 1;
-    this.mResearchLab = World.Instance.CachedResearchLab;
+    this.mResearchLab = World.Instance.CachedResearchLab as ResearchLab;
 
     mEnabled = false;
     requirementDescStr = string.Empty;
@@ -71,7 +71,7 @@ public class UIResearchLab_SpellPanel_Item : UIButton
     requirementDesc.gameObject.SetActive(false);
 
     icon.gameObject.SetActive(true);
-    icon.SetOrb(spellId, orbLevel: (this.spellLevel - 1));
+    icon.SetOrb(spellId, 0, (this.spellLevel - 1));
     this.icon.sprite.scale = Vector2.one;
     this.iconBg.gameObject.SetActive(false);
     this.iconBgInactive.gameObject.SetActive(false);
@@ -100,7 +100,7 @@ public class UIResearchLab_SpellPanel_Item : UIButton
       var paramData = mResearchLab.GetParamData();
       if(paramData != null)
       {
-        if(paramData.currentResearchType == (int)eResearchType.Spell
+        if(paramData.currentResearchType == (int)eItemTypeId.ITY_SPELL
             && (int)spellId == paramData.currentResearchItemId)
         {
           highlight.SetActive(true);

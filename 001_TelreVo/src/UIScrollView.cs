@@ -356,7 +356,7 @@ public class UIScrollView : UIEntity {
             MoveChild(new_pos);
 
             // stop if too slow
-            if(Math.Abs(new_pos.x) < 1 && Math.Abs(new_pos.y) < 1)
+            if(System.Math.Abs(new_pos.x) < 1 && System.Math.Abs(new_pos.y) < 1)
             {
                 isSmoothScrolling = false;
             }

@@ -108,7 +108,7 @@ public class UISetting : UIEntity
         // Refresh clears the ID first, so every Show asks the server again.
         if (playerIdStr == string.Empty)
         {
-            NinjaServer server = Connection.Instance.Server;
+            ServiceClient server = Connection.Instance.Server;
             server.GetUserId(OnGetUserId);
         }
     }

@@ -499,7 +499,7 @@ public class UIShop : UIEntity
     {
         ShopData shopData = GameData.Instance.data.ShopData;
         // Only crystal items in the currency category are sold through StoreKit.
-        List<ShopData.ShopItem> items = shopData.data[(uint)eShop_CategoryId.SCT_CURRENCY];
+        List<ShopData.ShopItem> items = shopData.data[(uint)eShop_CategoryId.SCT_RESOURCES];
 
         List<string> productIdentifiers = new List<string>(items.Count);
         foreach (var item in items)
@@ -752,7 +752,7 @@ public class UIShop : UIEntity
 
         ShopData shopData = GameData.Instance.data.ShopData;
         // Only the currency category is searched, so verified products outside it are rejected.
-        var item = shopData.data[(uint)eShop_CategoryId.SCT_CURRENCY].Find((i) => { return i.id == shopId; });
+        var item = shopData.data[(uint)eShop_CategoryId.SCT_RESOURCES].Find((i) => { return i.id == shopId; });
         if (item == null)
         {
             UniversalLogger.LogInfo("[Store] Missing item in shop data " + shopItemId);
@@ -829,7 +829,7 @@ public class UIShop : UIEntity
         // Titles are announced only when the rating has risen since the stored one.
         if (currRating > lastLoginRating)
         {
-            foreach (var item in shopData.data[(uint)eShop_CategoryId.SCT_PLAYERTITLES])
+            foreach (var item in shopData.data[(uint)eShop_CategoryId.SCT_DECORATIONS])
             {
                 eEntityAssetId id;
                 if (!DrUtils.GetEnum<eEntityAssetId>(out id, item.itemId))
@@ -860,7 +860,7 @@ public class UIShop : UIEntity
         }
 
         // store the higher rating as lastLoginRating
-        int value = Math.Max(currRating, lastLoginRating);
+        int value = System.Math.Max(currRating, lastLoginRating);
         // Keeping the maximum means a rating drop does not cause titles to be announced again when
         // the rating rises back.
         prefer.Set(name, value.ToString());

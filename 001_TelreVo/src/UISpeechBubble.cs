@@ -54,7 +54,7 @@ public class UISpeechBubble : MonoBehaviour
 		// Modify the wrap count so that the text stays in the bubble.
 		int maxWidth = (int)Bubble.width - 50;
 		TextMesh Text = Content.GetComponent<TextMesh>();
-		string text = StringUtils.StringWrap(Text, content, maxWidth);
+		string text = StringUtils.StringWrap(Text, content, maxWidth, false);
 		Content.text = text;
 		
 		Content.color = new Color(0.231f,0.184f,0.066f);

@@ -6,9 +6,7 @@ using TelreVo.Ninja.Game;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.GameData;
-using TelreVo.Ninja.GameData.Dto;
 using TelreVo.Ninja.Net;
-using TelreVo.Ninja.Net.ServiceInterface.Response;
 
 /// <summary>
 /// Show and Hide play fade clips through the animation property, so an Animation component must be

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;   // dictionary
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Web.Service.ServiceModel;
 
 public class UIVBox : UIBoxCommon
 {

@@ -3,7 +3,6 @@ using System.Collections;   // IEnumerator
 using System.Collections.Generic;   // dictionary
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Web.Service.ServiceModel;
 
 public class UIVList : UIBoxCommon
 {

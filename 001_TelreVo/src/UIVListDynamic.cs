@@ -3,7 +3,6 @@ using System.Collections;   // IEnumerator
 using System.Collections.Generic;   // dictionary
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Web.Service.ServiceModel;
 
 /// <summary>
 /// List that creates entities only for items near the view. Subclasses supply the count, the

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
-using TelreVo.Ninja.Game.Shared.Core;
 
 /// <summary>
 /// Final tutorial step. Its sub-steps run in eStep order: Next moves one value forward and runs

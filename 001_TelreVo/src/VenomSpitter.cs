@@ -3,7 +3,6 @@ using TelreVo.Ninja.Animation;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Math;
-using TelreVo.Ninja.Combat;
 
 public class VenomSpitter : BuildingEntity
 {

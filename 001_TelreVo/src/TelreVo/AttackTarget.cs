@@ -1,12 +1,10 @@
 using UnityEngine;
 using TelreVo;
 using TelreVo.PathFinding;
-using TelreVo.Actions;
 using TelreVo.Ninja.Animation;
 using TelreVo.Ninja.Game.Shared;
 
 using TelreVo.Math;
-using TelreVo.Reels;
 
 namespace TelreVo {
 /// <summary>

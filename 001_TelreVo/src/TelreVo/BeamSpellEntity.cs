@@ -2,7 +2,6 @@ using System.ComponentModel.Design;
 using TelreVo.Math;
 using UnityEngine;
 using TelreVo;
-using TelreVo.Utils;
 using TelreVo.Ninja.Animation;
 using System.Collections.Generic;
 using TelreVo.Ninja.Game.Shared;

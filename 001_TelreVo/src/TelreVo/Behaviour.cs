@@ -218,12 +218,12 @@ namespace TelreVo
 		/// </summary>
 		/// <param name="canRunDelegate"></param>
 		/// <param name="child"></param>
-		public Condition(CanRunDelegate canRunDelegate, Behaviour child, bool continueOnFail = false)
+		public Condition(CanRunDelegate canRunDelegate, Behaviour child, bool waitOnFailure = false)
 			: base(child)
 		{
 			Runner = canRunDelegate;
 
-            this.continueOnFail = continueOnFail;
+            this.continueOnFail = waitOnFailure;
         }
 
 		/// <summary>

@@ -4,6 +4,8 @@ using UnityEngine;
 
 using TelreVo.AStar;
 using TelreVo.PathFinding;
+using TelreVo.Math;
+using TelreVo.Ninja.Game.Shared;
 
 namespace TelreVo
 {

@@ -126,7 +126,7 @@ namespace TelreVo
                 // The target is gone, so drop the pending search and the path. Failing here lets
                 // the enclosing tree choose a new target.
                 World.Instance.PathFinder.CancelSearch(this.entity.Path.SearchId);
-                this.entity.Path.Reset(matchPosition: false);
+                this.entity.Path.Reset(false);
                 this.entity.PathSearchPriority = PathFinding.SearchPriority.Normal;
                 return;
             }
@@ -210,7 +210,7 @@ namespace TelreVo
             if (this.entity.FinalTarget == attacker.FinalTarget || Math.Utils.PointInSphere(building.WorldCentre, Math.Isometric.GridX * 5f, entity.WorldCentre))   // 5 grids is decent enough for blast radius of any explosive defense
             {
                 World.Instance.PathFinder.CancelSearch(this.entity.Path.SearchId);
-                this.entity.Path.Reset(matchPosition: false);
+                this.entity.Path.Reset(false);
                 this.abort = true;
             }
         }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using TelreVo;
 
 using TelreVo.PathFinding;
-using TelreVo.Actions;
-using ClockStone;
 using TelreVo.Ninja.Animation;
 
 using TelreVo.Ninja.Game.Shared;

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using TelreVo;
-using ClockStone;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Animation;
 

@@ -2,7 +2,6 @@ using System.ComponentModel.Design;
 using UnityEngine;
 using TelreVo;
 using TelreVo.Math;
-using TelreVo.Utils;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Animation;
 

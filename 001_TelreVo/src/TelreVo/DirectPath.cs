@@ -78,7 +78,7 @@ namespace TelreVo {
 
             // The fixed step is used, except in offline mode, which advances by the frame delta.
             float dt = Time.fixedDeltaTime;
-            if (World.Instance.mode == World.Mode.offline) {
+            if (World.Instance.mode == World.eMode.OFFLINE) {
                 dt = Time.deltaTime;
             }
 

@@ -45,7 +45,7 @@ namespace TelreVo
         /// </summary>
         public static bool IsMathEq(float a, float b, float ep)
         {
-            return (Math.Abs(a - b) < ep);
+            return (System.Math.Abs(a - b) < ep);
         }
 
         public static bool IsMathEq(float a, float b)
@@ -117,7 +117,7 @@ namespace TelreVo
             if (string.IsNullOrEmpty(str))
                 return str;
 
-            return str.Substring(0, Math.Min(str.Length, maxLength));
+            return str.Substring(0, System.Math.Min(str.Length, maxLength));
         }
 
         public static void Swap<T>(ref T a, ref T b)

@@ -122,7 +122,7 @@ namespace TelreVo {
             }
 
             float dt = Time.fixedDeltaTime;
-            if (World.Instance.mode == World.Mode.offline) {
+            if (World.Instance.mode == World.eMode.OFFLINE) {
                 dt = Time.deltaTime;
             }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TelreVo.Math;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.PathFinding;
-using TelreVo.Scenario;
 
 namespace TelreVo
 {

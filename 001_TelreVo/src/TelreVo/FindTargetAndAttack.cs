@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.PathFinding;
-using TelreVo.Ninja.Battle;
 
 namespace TelreVo
 {	

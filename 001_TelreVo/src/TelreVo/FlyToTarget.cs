@@ -171,7 +171,7 @@ namespace TelreVo
 			// The shadow follows the ground point under the centre.
 			Vector3 shadowPos = entity.WorldCentre;
 			shadowPos.y = 0;
-			float val = Isometric.CalculatePriority(shadowPos, numOfLanes: 4f, priorityRange: 4f);
+			float val = Isometric.CalculatePriority(shadowPos, 4f, 4f);
 			shadow.localPosition = -shadow.forward * val;
 			shadow.position = shadowPos;
 

@@ -92,7 +92,7 @@ namespace TelreVo
 			
 			// This condition must match the one in OnTerminate so that every subscription is
 			// removed.
-			if (false == mEntity.IsAir() && GameMode.kAmbientGameMode != World.Instance.mode)
+			if (false == mEntity.IsAir() && World.eMode.normalonline != World.Instance.mode)
 			{
 				World.Instance.OnBuildingDestroyed+= this.OnBuildingDestroyed;
 			}
@@ -104,7 +104,7 @@ namespace TelreVo
 			mEntity.PlayAnimation(eAnimation.Idle);
 			mEntity.Path.Reset(true);
 			
-			if (false == mEntity.IsAir() && GameMode.kAmbientGameMode != World.Instance.mode)
+			if (false == mEntity.IsAir() && World.eMode.normalonline != World.Instance.mode)
 			{
 				World.Instance.OnBuildingDestroyed -= this.OnBuildingDestroyed;
 			}

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TelreVo.Math;
 using TelreVo.Ninja.Animation;
-using TelreVo.Ninja.Audio;
 using System.Collections.Generic;
 using TelreVo.PathFinding;
 using TelreVo.Ninja.Game.Shared;

@@ -1,7 +1,7 @@
 using UnityEngine;
-using TelreVo.Ninja.Graph;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Animation;
+using TelreVo.Math;
 
 namespace TelreVo
 {

@@ -6,7 +6,7 @@ namespace TelreVo
     public class SimulationRandom
     {
         public SimulationRandom()
-            : this(Environment.TickCount)
+            : this(System.Environment.TickCount)
         {
         }
 

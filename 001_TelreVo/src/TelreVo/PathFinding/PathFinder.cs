@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TelreVo.Common.Timer;
 using TelreVo.AStar;
 
 namespace TelreVo.PathFinding

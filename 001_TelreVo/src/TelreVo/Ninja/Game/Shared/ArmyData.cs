@@ -296,7 +296,7 @@ namespace TelreVo.Ninja.Game.Shared
 
             // Count is capped by this record, so one call never spans two records; the loop in
             // Collect moves on to the next one.
-            int count = Math.Min(buildRecord.Count, (int)(remainingTicks / finish_ticks));
+            int count = System.Math.Min(buildRecord.Count, (int)(remainingTicks / finish_ticks));
             // Check if there is any Boost-Related Completion.
             if (data.IsBoostEndBetween(start_ticks, start_ticks + finish_ticks * count))
             {
@@ -797,7 +797,7 @@ namespace TelreVo.Ninja.Game.Shared
             }
 
             // Is needed more time to build a element of the array?
-            int count = (int)Math.Min(n.Count, ticks / finish_ticks);
+            int count = (int)System.Math.Min(n.Count, ticks / finish_ticks);
             if (data.IsBoostEndBetween(start_ticks, start_ticks + finish_ticks * count))
             {
                 for (int i = 0; i < count; i++)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelreVo.Ninja.Game.ServiceModel.Types;
 using TelreVo.Ninja.Animation;
 using TelreVo.AStar;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using ex2D.Detail;
 using UnityEngine;
-using ServiceModel = TelreVo.Ninja.Game.ServiceModel.Operations;
 using LumenWorks.Framework.IO.Csv;
 
 namespace TelreVo.Ninja.Game.Shared
@@ -165,7 +164,7 @@ namespace TelreVo.Ninja.Game.Shared
                 float wp = csvReader.GetFloat("No Walk Radius Percent") / 100f;
                 // The percent becomes a fraction and is then floored on each axis. A 3x3 building
                 // with 50 gives 1.5, floored to 1, so CollisionSize is 1x1.
-                prop.CollisionSize = new Point2((int)Math.Floor(width * wp), (int)Math.Floor(height * wp));
+                prop.CollisionSize = new Point2((int)System.Math.Floor(width * wp), (int)System.Math.Floor(height * wp));
 
                 var battleProp = prop.BattleProps;
                 

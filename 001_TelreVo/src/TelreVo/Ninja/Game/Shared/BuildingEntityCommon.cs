@@ -79,7 +79,7 @@ namespace TelreVo.Ninja.Game.Shared
         {
             BuildingLevelProperties nextLvlProp = GetBuildingLevelProp(1);
             BuildingProperties prop = GetBuildingProp();
-            int amount = (int)Math.Floor(nextLvlProp.PayAmt * prop.SellPercent);
+            int amount = (int)System.Math.Floor(nextLvlProp.PayAmt * prop.SellPercent);
             DecorationHelper.UpdateInfluence(world, GetGameData());
             
             return InventoryHelper.Add(player.Id, player.Inventory, GetInventoryMax(), nextLvlProp.PayType, amount, "BuildingEntityCommon_OnSell_" + entity.AssetId, true, string.Empty, string.Empty);            
@@ -311,14 +311,14 @@ namespace TelreVo.Ninja.Game.Shared
                 // The amount is the full capacity minus what is still to come. With max 1000, 1
                 // per second, multiplier 1 and 300 s left, the amount is 700.
                 producedAmt = buildFunData.produceAmtMax -
-                    (int)Math.Ceiling(buildFunData.producePerSec() * GetBoostMultiplier(ticksNow) * remainPeriod);
+                    (int)System.Math.Ceiling(buildFunData.producePerSec() * GetBoostMultiplier(ticksNow) * remainPeriod);
                 
                 // The result is kept within 0..produceAmtMax, because a stale event or a boosted
                 // multiplier can push the raw value outside that range.
                 if (producedAmt > buildFunData.produceAmtMax)
                 {
                     LogError("World " + world.Id + "produce more than max, enitiy id " + entity.Id);
-                    producedAmt = Math.Min(producedAmt, buildFunData.produceAmtMax);      
+                    producedAmt = System.Math.Min(producedAmt, buildFunData.produceAmtMax);      
                 }
 
                 if (producedAmt < 0)
@@ -739,7 +739,7 @@ namespace TelreVo.Ninja.Game.Shared
 
                 // The cost doubles per copy already built. With PayAmt 100 and 2 built, the cost
                 // is 400.
-                amt = (int)Math.Pow(2, numBuilt) * nextLvlProp.PayAmt;
+                amt = (int)System.Math.Pow(2, numBuilt) * nextLvlProp.PayAmt;
             }
 
 

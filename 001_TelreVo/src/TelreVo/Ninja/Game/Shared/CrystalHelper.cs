@@ -1,7 +1,6 @@
 using System;
 
 using TelreVo.Ninja.Game.ServiceModel;
-using TelreVo.Ninja.Game.ServiceModel.Types;
 
 
 namespace TelreVo.Ninja.Game.Shared {

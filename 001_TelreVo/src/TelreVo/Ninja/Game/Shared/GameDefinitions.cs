@@ -1,4 +1,3 @@
-using TelreVo.Ninja.Game.ServiceModel.Operations;
 using LumenWorks.Framework.IO.Csv;
 
 namespace TelreVo.Ninja.Game.Shared

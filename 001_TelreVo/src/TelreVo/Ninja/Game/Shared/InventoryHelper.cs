@@ -303,7 +303,7 @@ namespace TelreVo.Ninja.Game.Shared {
           if (newAmt < 0) { success = false; }
           if (success) {
             if (dropOverFlow) {
-              newAmt = Math.Min(newAmt, invMax.GoldDustMax);
+              newAmt = System.Math.Min(newAmt, invMax.GoldDustMax);
             } else if (newAmt > invMax.GoldDustMax) {
               success = false;
             }
@@ -324,7 +324,7 @@ namespace TelreVo.Ninja.Game.Shared {
           if (newAmt < 0) { success = false; }
           if (success) {
             if (dropOverFlow) {
-              newAmt = Math.Min(newAmt, invMax.EssenceMax);
+              newAmt = System.Math.Min(newAmt, invMax.EssenceMax);
             } else if (newAmt > invMax.EssenceMax) {
               success = false;
             }
@@ -344,7 +344,7 @@ namespace TelreVo.Ninja.Game.Shared {
 
           if (success) {
             if (dropOverFlow) {
-              newAmt = Math.Min(newAmt, invMax.RainbowEssenceMax);
+              newAmt = System.Math.Min(newAmt, invMax.RainbowEssenceMax);
             } else if (newAmt > invMax.RainbowEssenceMax) {
               success = false; 
             }

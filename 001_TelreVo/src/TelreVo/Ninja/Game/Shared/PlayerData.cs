@@ -86,7 +86,7 @@ namespace TelreVo.Ninja.Game.Shared
         {
             // Elo-style win chance. With equal ratings the exponent is 0, so expectedWin is 0.5
             // whatever the constants are.
-            float expectedWin = 1.0f / (float)(1.0 + Math.Pow(GameDefinitions.DEF_PLAYER_BATTLE_RATING_DIFF_WIN_EXPECT_RATIO, (double)(opponentRating - attackerRating) / GameDefinitions.DEF_PLAYER_BATTLE_RATING_DIFF_WIN_EXPECT));
+            float expectedWin = 1.0f / (float)(1.0 + System.Math.Pow(GameDefinitions.DEF_PLAYER_BATTLE_RATING_DIFF_WIN_EXPECT_RATIO, (double)(opponentRating - attackerRating) / GameDefinitions.DEF_PLAYER_BATTLE_RATING_DIFF_WIN_EXPECT));
             // K comes from the tier of the average of both ratings; integer division truncates,
             // e.g. (1001 + 1500) / 2 = 1250.
             BattleRatingGroup ratingGroup = FindRatingGroup((attackerRating + opponentRating) / 2);
@@ -114,9 +114,9 @@ namespace TelreVo.Ninja.Game.Shared
 
             // Rounding away from zero makes any nonzero change at least 1 point.
             if (d < 0.0f)
-                ratingDelta = (int)Math.Floor(d);
+                ratingDelta = (int)System.Math.Floor(d);
             else
-                ratingDelta = (int)Math.Ceiling(d);
+                ratingDelta = (int)System.Math.Ceiling(d);
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace TelreVo.Ninja.Game.Shared
             }
             else
             {
-                return Math.Max(0, rating - ratingGroup.decayAmount);
+                return System.Math.Max(0, rating - ratingGroup.decayAmount);
             }
         }
         private void ParseBattleRatingCsv(string content)

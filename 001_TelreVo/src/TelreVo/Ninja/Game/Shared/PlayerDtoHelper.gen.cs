@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TelreVo.Logger;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 #if !GM_SERVER && !GM_JS_SERVER
 using UnityEngine;

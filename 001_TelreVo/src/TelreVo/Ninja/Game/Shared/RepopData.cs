@@ -3,7 +3,6 @@ using JsonFx.Json;
 using LumenWorks.Framework.IO.Csv;
 using System;
 using System.Collections.Generic;
-using Common.ServerResponse;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 namespace TelreVo.Ninja.Game.Shared

@@ -74,7 +74,7 @@ namespace TelreVo.Ninja.Game.Shared
 
 			foreach(var req in props.requireProps)
 			{
-				if(req.unlockReqType == eSpellUnlockReqTypeId.SUT_NULL)
+				if(req.unlockReqType == UnlockRequireType.URT_NULL)
 					continue;
 
 				return true;

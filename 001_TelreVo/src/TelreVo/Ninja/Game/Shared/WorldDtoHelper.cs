@@ -16,7 +16,7 @@ namespace TelreVo.Ninja.Game.Shared
 			{
 				if(e.AssetId == assetId)
 				{
-					max = Math.Max(max, e.Level);
+					max = System.Math.Max(max, e.Level);
 				}
 			}
 			
@@ -108,7 +108,7 @@ namespace TelreVo.Ninja.Game.Shared
 					continue;
 
 				// Only calculate if its storage building
-				if(layerData.produceType != eBuildingProduceTypeId.Storage)
+				if(layerData.produceType != eItemTypeId.NULL)
 					continue;
 				
 				// For the act of precalculating the storage cap type
@@ -208,7 +208,7 @@ namespace TelreVo.Ninja.Game.Shared
 							if(cnt == 0)
 								cost = 0;
 							else
-								cost = data.PayAmt * (int)Math.Pow(2, cnt - 1);
+								cost = data.PayAmt * (int)System.Math.Pow(2, cnt - 1);
 						}
 					}
 				}
