@@ -103,6 +103,11 @@ public class ServiceClient : MonoBehaviour
     {
         QueueRequest<GetReplayResponseDto>("GetReplay", new GetReplay { ReplayId = replayId }, callback, null, true);
     }
+
+    public void Ping(ResponseCallback callback, ErrorCallback errorCallback)
+    {
+        QueueRequest<PingResponseDto>("Ping", new Ping(), callback, errorCallback);
+    }
     #endregion
 
     #region Demo Commands
