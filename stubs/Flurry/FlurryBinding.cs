@@ -4,4 +4,8 @@ public static class FlurryBinding
     public static void setUserId(string userId)
     {
     }
+
+    public static void logEvent(string eventName, System.Collections.Generic.Dictionary<string, string> parameters)
+    {
+    }
 }
