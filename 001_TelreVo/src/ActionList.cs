@@ -2,7 +2,6 @@ using System;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Net;
-using ex2D;
 using JsonFx.Json;
 using UnityEngine;
 using TelreVo.Ninja;

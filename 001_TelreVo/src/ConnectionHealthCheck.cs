@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using TelreVo.Ninja.Net;
 using TelreVo.Ninja.Game.Shared;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 /// <summary>
 /// Checks that the command endpoint answers before a batch or a battle result is sent.

@@ -143,7 +143,7 @@ public class PvPResultGameState : GameState
 		// Set before the request, so later health-check replies cannot send the result a second
 		// time.
 		sentResult = true;
-        Connection.Instance.Server.EndBattle( battle, OnEndBattleResponse);
+        Connection.Instance.Server.EndBattle( battle, OnEndBattleResponse, null);
     }
 
     public override void Update(float deltaT)

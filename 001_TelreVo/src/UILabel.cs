@@ -79,7 +79,7 @@ public class UILabel : UIEntity
 		bool keepSpace = false;
 
 		// Spaces are kept while wrapping only when the language is English.
-		if (GameData.Instance.data.Localization.Language == eLanguage.LANG_EN)
+		if (GameData.Instance.data.Localization.Language == Localization.eLanguages.LANG_EN)
 			keepSpace = true;
 
         label.text = StringUtils.StringWrap(label, text, width, keepSpace);

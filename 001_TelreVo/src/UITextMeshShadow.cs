@@ -202,7 +202,7 @@ public class UITextMeshShadow : MonoBehaviour
         bool forceRawWrap = false;
         if (width > 0f)
         {
-            if (GameData.Instance.data.Localization.Language == eLanguage.Thai)
+            if (GameData.Instance.data.Localization.Language == Localization.eLanguages.Thai)
                 forceRawWrap = true;
 
             SetText_(StringUtils.StringWrap(mainTextMesh, text, width, forceRawWrap, dict));

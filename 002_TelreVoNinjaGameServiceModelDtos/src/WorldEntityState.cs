@@ -50,6 +50,7 @@ namespace TelreVo.Ninja.Game.ServiceModel.Dtos
         Destroyed = Broken,
         DESTROYED = Broken,
         RECOVERING = Broken,
+        REFURBISH = Broken,
         GENERATING = Active,
         PRODUCING = Active,
         ENHANCING = Active,

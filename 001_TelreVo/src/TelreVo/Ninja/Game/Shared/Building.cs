@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using ex2D.Detail;
 using UnityEngine;
 using LumenWorks.Framework.IO.Csv;
 
