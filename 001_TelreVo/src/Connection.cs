@@ -9,7 +9,7 @@ using TelreVo.Ninja.Game.ServiceModel.Dtos;
 /// <summary>
 /// The session with the game server: logs in through Server (creating the account the first time),
 /// fetches the player, an opponent, a visited base or a replay, and routes server failures to the
-/// game state manager. The login steps go to Debug.Log, as UniversalLogger drops its messages.
+/// game state manager.
 /// </summary>
 public class Connection : MonoBehaviour
 {
@@ -70,7 +70,7 @@ public class Connection : MonoBehaviour
     /// </summary>
     public void Initialize()
     {
-        Debug.Log("[Connection] Initialize " + ServiceUrl);
+        UniversalLogger.LogInfo("[Connection] Initialize " + ServiceUrl);
         if (!Server.Initialize(ServiceUrl, GameDataCommon.Version, OnServiceError, TimeSpan.FromSeconds(InputManager.InactivityLimitSec)))
         {
             GameStateManager.Instance.SetConnectionErrorGameState();
@@ -101,7 +101,7 @@ public class Connection : MonoBehaviour
                 Username = account.Username;
                 Password = account.Password;
                 Preferences.Instance.Set(Preferences.ePreferences.credentials, JsonWriter.Serialize(account));
-                Debug.Log("[Connection] Account created and stored: " + Username);
+                UniversalLogger.LogInfo("[Connection] Account created and stored: " + Username);
                 Authenticate();
             }, null);
     }
@@ -121,12 +121,12 @@ public class Connection : MonoBehaviour
                 AuthenticateUserResponse auth = response.Object as AuthenticateUserResponse;
                 if (auth == null || string.IsNullOrEmpty(auth.SessionId))
                 {
-                    Debug.Log("[Connection] Authentication refused: " + Username);
+                    UniversalLogger.LogInfo("[Connection] Authentication refused: " + Username);
                     GameStateManager.Instance.SetConnectionErrorGameState();
                     return;
                 }
 
-                Debug.Log("[Connection] Authenticated: " + Username);
+                UniversalLogger.LogInfo("[Connection] Authenticated: " + Username);
                 if (OnLoginComplete != null)
                 {
                     OnLoginComplete();
@@ -141,7 +141,7 @@ public class Connection : MonoBehaviour
         Server.GetPlayer(battle, delegate(Response response)
         {
             GetPlayerResponseDto dto = response.Object as GetPlayerResponseDto;
-            Debug.Log("[Connection] GetPlayer answered: " + (dto == null ? "nothing" : dto.Status.ToString()));
+            UniversalLogger.LogInfo("[Connection] GetPlayer answered: " + (dto == null ? "nothing" : dto.Status.ToString()));
             Raise(OnGetPlayerComplete, dto);
         });
     }
@@ -199,7 +199,7 @@ public class Connection : MonoBehaviour
     private bool OnServiceError(ErrorResponse error)
     {
         ResponseStatus status = error.ResponseStatus;
-        Debug.Log("[Connection] " + error.Url + " failed: " + status.ErrorCode + " " + status.Message);
+        UniversalLogger.LogInfo("[Connection] " + error.Url + " failed: " + status.ErrorCode + " " + status.Message);
 
         if (status.ErrorCode != "DRSTATUS")
         {

@@ -48,7 +48,7 @@ public class Fader : MonoBehaviour
 	
 	IEnumerator Animate()
     {
-		while (fadeTimer <= fadeDuration)
+		while (fadeTimer < fadeDuration)
 		{
 			yield return new WaitForEndOfFrame();
 			

@@ -1,6 +1,9 @@
 // Stands in for ex2D's exPlane: a 2D plane component that holds its anchor, size and offset; nothing is drawn.
 using UnityEngine;
 
+// A plane is drawn through a mesh renderer, which the code reaches as .renderer.
+[RequireComponent(typeof(MeshFilter))]
+[RequireComponent(typeof(MeshRenderer))]
 public class exPlane : MonoBehaviour
 {
     public enum Anchor
