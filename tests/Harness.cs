@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Net;
 using TelreVo.Server;
 using UnityEngine;
 using Xunit;
@@ -69,8 +72,36 @@ public static class Harness
         NewEngine(keepDevice);
         TakeLog();
         new GameObject("Boot").AddComponent<Boot>().ServiceUrl = url;
-        RunUntil(() => GameStateManager.Instance != null && GameStateManager.Instance.async != null);
+        StandIn.RunFrame();
+        Connection.Instance.OnGetPlayerComplete += dto => LastPlayer = dto;
+        RunUntil(() => GameStateManager.Instance.async != null);
     }
+
+    /// <summary>The server's last GetPlayer answer.</summary>
+    public static GetPlayerResponseDto LastPlayer { get; private set; }
+
+    /// <summary>
+    /// Boots, then sets up the player from the server's answer as LoginGameState.BeginInitWorld does
+    /// before it builds the scene's world (which is engine content).
+    /// </summary>
+    public static GetPlayerResponseDto Home(bool keepDevice = false)
+    {
+        Boot(keepDevice);
+        Player.Instance.InitializeFromServerLocal(LastPlayer);
+        return LastPlayer;
+    }
+
+    /// <summary>Sends commands through the game's ServiceClient as World does and waits for the answer.</summary>
+    public static CommandResponseDto Send(params CommandDto[] commands)
+    {
+        CommandResponseDto answer = null;
+        Connection.Instance.Server.SendCommands(++sCommandId, new List<CommandDto>(commands),
+            response => answer = (CommandResponseDto)response.Object);
+        RunUntil(() => answer != null);
+        return answer;
+    }
+
+    static int sCommandId;
 
     /// <summary>Runs frames until the condition holds; fails after the timeout.</summary>
     public static void RunUntil(Func<bool> condition, int timeoutMs = 15000)
