@@ -91,6 +91,22 @@ public static class Harness
         return LastPlayer;
     }
 
+    /// <summary>
+    /// Home, plus the home base's World without its scene content (buildings need prefabs): the Main
+    /// scene never arrives here, so the login state's wait for it is dropped, and the World gets the
+    /// player's world and the server's clock as World.InitializeFromServer gives them.
+    /// </summary>
+    public static World HomeWorld()
+    {
+        GetPlayerResponseDto dto = Home();
+        GameStateManager.Instance.async = null;
+        World world = new GameObject("World").AddComponent<World>();
+        world.mode = World.eMode.normalonline;
+        world.Dto = dto.World;
+        world.Clock.SetServerTime(dto.ServerTicks);
+        return world;
+    }
+
     /// <summary>Sends commands through the game's ServiceClient as World does and waits for the answer.</summary>
     public static CommandResponseDto Send(params CommandDto[] commands)
     {
