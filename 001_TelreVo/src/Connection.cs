@@ -25,8 +25,12 @@ public class Connection : MonoBehaviour
     /// Base address of the game service, without "/json/reply/". The start sets it.
     /// </summary>
     public string ServiceUrl;
-    public string HomePageEn;
-    public string HomePageJp;
+    /// <summary>
+    /// Support pages that the settings open (English, and every other language). The real addresses
+    /// are not in the source: placeholders, like the store address in ErrorGameState.
+    /// </summary>
+    public string HomePageEn = "https://www.example.com/support/en";
+    public string HomePageJp = "https://www.example.com/support/jp";
 
     public ServiceClient Server;
 
@@ -93,7 +97,7 @@ public class Connection : MonoBehaviour
             Username = Guid.NewGuid().ToString("N"),
             Password = Guid.NewGuid().ToString("N"),
             GameCenterId = string.Empty,
-            CountryCode = PlayerPrefs.GetString("DR_CountryCode"),
+            CountryCode = GameData.Instance.data.Localization.DeviceCountryCode,
         };
         Server.CreateUser(account.Username, account.Password, account.GameCenterId, account.CountryCode,
             delegate(Response response)

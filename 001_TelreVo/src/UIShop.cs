@@ -498,8 +498,8 @@ public class UIShop : UIEntity
     static void RequestProductData_iphone()
     {
         ShopData shopData = GameData.Instance.data.ShopData;
-        // Only crystal items in the currency category are sold through StoreKit.
-        List<ShopData.ShopItem> items = shopData.data[(uint)eShop_CategoryId.SCT_RESOURCES];
+        // Only crystal items in the special category (paid in real money there) are sold through StoreKit.
+        List<ShopData.ShopItem> items = shopData.data[(uint)eShop_CategoryId.SCT_SPECIAL];
 
         List<string> productIdentifiers = new List<string>(items.Count);
         foreach (var item in items)
@@ -751,8 +751,8 @@ public class UIShop : UIEntity
         }
 
         ShopData shopData = GameData.Instance.data.ShopData;
-        // Only the currency category is searched, so verified products outside it are rejected.
-        var item = shopData.data[(uint)eShop_CategoryId.SCT_RESOURCES].Find((i) => { return i.id == shopId; });
+        // Only the special category is searched, so verified products outside it are rejected.
+        var item = shopData.data[(uint)eShop_CategoryId.SCT_SPECIAL].Find((i) => { return i.id == shopId; });
         if (item == null)
         {
             UniversalLogger.LogInfo("[Store] Missing item in shop data " + shopItemId);

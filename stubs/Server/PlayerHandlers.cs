@@ -240,7 +240,8 @@ namespace TelreVo.Server
         /// Rankings from the stored players. Name "guild" with a guild's id ranks its members; "guild" with any
         /// other id ranks the guilds by their members' summed rating. Other boards rank players by rating
         /// ("n_daily"/"n_weekly": by the daily/weekly rating change), all of them for "global", else those of
-        /// the country whose code is the id. At most 100 entries.
+        /// the country whose code is the id. At most 100 entries. Ranks count from 0, as the client reads them
+        /// (BaseRank, and PlayerRank: the caller's or its guild's place, shown when ShowLocalDetails is set).
         /// </summary>
         private static object GetLeaderboard(GameServer.Call call, GetLeaderboard req)
         {
@@ -273,14 +274,15 @@ namespace TelreVo.Server
 
             if (req.Name == "guild" && shownGuild == null)
             {
-                var guilds = store.Guilds.Values.OrderByDescending(g => Members(store, g).Sum(p => p.Summary.Rating)).Take(100);
-                foreach (var guild in guilds)
+                var guilds = store.Guilds.Values.OrderByDescending(g => Members(store, g).Sum(p => p.Summary.Rating)).ToList();
+                reply.PlayerRank = guilds.IndexOf(store.GuildOf(me));
+                foreach (var guild in guilds.Take(100))
                 {
                     var members = Members(store, guild);
                     board.Entries.Add(new LeaderboardDto.Entry
                     {
                         PlayerId = guild.Info.Id,
-                        BaseRank = board.Entries.Count + 1,
+                        BaseRank = board.Entries.Count,
                         Rating = members.Sum(p => p.Summary.Rating),
                         AttacksWon = members.Sum(p => p.Summary.AttacksWon),
                         DefendsWon = members.Sum(p => p.Summary.DefendsWon),
@@ -308,17 +310,15 @@ namespace TelreVo.Server
                     players = players.Where(p => string.Equals(p.Summary.Country, id, StringComparison.OrdinalIgnoreCase));
                 }
                 Func<Store.Player, int> score = p => daily ? p.Summary.DailyRatingDelta : weekly ? p.Summary.WeeklyRatingDelta : p.Summary.Rating;
-                foreach (var player in players.OrderByDescending(score).ThenBy(p => p.Summary.JoinDate).Take(100).ToList())
+                var ranked = players.OrderByDescending(score).ThenBy(p => p.Summary.JoinDate).ToList();
+                reply.PlayerRank = ranked.IndexOf(me);
+                foreach (var player in ranked.Take(100))
                 {
                     var s = player.Summary;
-                    if (player == me)
-                    {
-                        reply.PlayerRank = board.Entries.Count + 1;
-                    }
                     board.Entries.Add(new LeaderboardDto.Entry
                     {
                         PlayerId = player.Dto.Id,
-                        BaseRank = board.Entries.Count + 1,
+                        BaseRank = board.Entries.Count,
                         Rating = score(player),
                         IconRating = s.Rating,
                         BaseRating = s.Rating,
@@ -341,8 +341,9 @@ namespace TelreVo.Server
                         GuildRole = s.GuildRole
                     });
                 }
-                reply.ShowLocalDetails = reply.PlayerRank > 0;
             }
+            reply.ShowLocalDetails = reply.PlayerRank >= 0;
+            reply.PlayerRank = Math.Max(reply.PlayerRank, 0);
 
             var ownGuild = shownGuild ?? store.GuildOf(me);
             if (ownGuild != null)

@@ -1,0 +1,214 @@
+using System;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
+using TelreVo.Ninja.GameData;
+using TelreVo.Server;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Issue 8: account, session and settings (J2-J4).</summary>
+public class SessionJobs
+{
+    static T Ask<T>(Action<TelreVo.Ninja.Net.ResponseCallback> call) where T : class
+    {
+        T answer = null;
+        call(response => answer = (T)response.Object);
+        Harness.RunUntil(() => answer != null);
+        return answer;
+    }
+
+    /// <summary>Validates the id as GameCenter does after a sign-in; returns the log until the answer is handled.</summary>
+    static string Validate(string gameCenterId)
+    {
+        string log = Harness.TakeLog();
+        GameCenter.Instance.ValidateGameCenter(gameCenterId);
+        Harness.RunUntil(() => (log += Harness.TakeLog()).Contains("[Server] getplayerbygamecenter"));
+        for (int i = 0; i < 5; i++)
+        {
+            StandIn.RunFrame();
+        }
+        return log + Harness.TakeLog();
+    }
+
+    [Fact]
+    public void J02_GameCenterSignsNobodyInThenValidateAndLinkBindTheAccount()
+    {
+        Harness.Home();
+        GameCenter.Instance.Authenticate();
+        for (int i = 0; i < 5; i++)
+        {
+            StandIn.RunFrame();
+        }
+        Assert.False(GameCenter.Instance.IsPlayerAuthenticated());
+        Assert.DoesNotContain("getplayerbygamecenter", Harness.TakeLog());
+
+        string gcId = GameCenter.Instance.GameCenterIdToServerId("G:" + Guid.NewGuid());
+        Validate(gcId);
+        Assert.False(GameCenter.Instance.Linked);
+
+        var link = Ask<LinkGameCenterResponseDto>(cb => Connection.Instance.Server.LinkGameCenter(gcId, Connection.Instance.Password, cb));
+        Assert.Equal(OperationStatus.GameCenterLinked, link.Status);
+        Validate(gcId);
+        Assert.True(GameCenter.Instance.Linked);
+
+        Harness.Home(keepDevice: true);
+        Assert.Equal(gcId, Player.Instance.UserState.GameCenterId);
+    }
+
+    [Fact]
+    public void J02_AccountBoundToAnotherGameCenterIdCannotSwitch()
+    {
+        Harness.Home();
+        string gcId = GameCenter.Instance.GameCenterIdToServerId("G:" + Guid.NewGuid());
+        Ask<LinkGameCenterResponseDto>(cb => Connection.Instance.Server.LinkGameCenter(gcId, Connection.Instance.Password, cb));
+
+        string log = Validate(GameCenter.Instance.GameCenterIdToServerId("G:" + Guid.NewGuid()));
+        Assert.False(GameCenter.Instance.Linked);
+        Assert.IsType<ErrorGameState>(GameStateManager.Instance.CurrentGameState);
+        Assert.Contains("On error reboot: Account switch failed", log);
+    }
+
+    [Fact]
+    public void J03_KeepAliveReachesTheServerAndMaintenanceTicksReachThePlayer()
+    {
+        World world = Harness.HomeWorld();
+        Harness.TakeLog();
+        string log = string.Empty;
+        Connection.Instance.Server.EnableKeepAliveTimer(true, TimeSpan.FromMilliseconds(100));
+        Harness.RunUntil(() => (log += Harness.TakeLog()).Contains("[Server] keepalive"));
+        Connection.Instance.Server.EnableKeepAliveTimer(false, TimeSpan.Zero);
+
+        DateTime start = DateTime.UtcNow.AddHours(2);
+        Harness.Server.MaintenanceStart = start;
+        Harness.Server.MaintenanceEnd = start.AddHours(1);
+        try
+        {
+            world.FlushCommands(new TutorialAdvanceCommandDto { Step = 17 }, world.Clock.Ticks);
+            Harness.RunUntil(() => Player.Instance.MaintenanceTicks != 0);
+        }
+        finally
+        {
+            Harness.Server.MaintenanceStart = null;
+            Harness.Server.MaintenanceEnd = null;
+        }
+        Assert.Equal(start.Ticks, Player.Instance.MaintenanceTicks);
+
+        // Raids stay open two hours before; the warnings are scheduled as the game resigns.
+        Assert.True(UIAttackSelection.CheckMaintenanceWarning());
+        Harness.TakeLog();
+        Notifier.Update();
+        string[] lines = Harness.TakeLog().Split('\n');
+        Assert.Equal(3, Array.FindAll(lines, l => l.Contains("msg=MSG_GEN_MAINTENANCE_SOON_TEXT")).Length);
+    }
+
+    /// <summary>
+    /// Each DRSTATUS word the server sends on a call ends in its own error state: maintenance,
+    /// forced update, outdated server and a newer login from another device.
+    /// </summary>
+    [Fact]
+    public void J03_ServerStatesReachTheirErrorStates()
+    {
+        GameServer server = Harness.Server;
+        ExpectError("MSG_GEN_ERROR_POP_UP_SERVER_MAINTENANCE |  | Back soon", () =>
+            {
+                server.MaintenanceStart = DateTime.UtcNow.AddMinutes(-1);
+                server.MaintenanceEnd = DateTime.UtcNow.AddHours(1);
+                server.MaintenanceMessage = "Back soon";
+            },
+            () => { server.MaintenanceStart = null; server.MaintenanceEnd = null; server.MaintenanceMessage = null; });
+        ExpectError("MSG_GEN_ERROR_POP_UP_WRONG_CLIENT_VERSION",
+            () => server.MinClientVersion = GameDataCommon.Version + 1, () => server.MinClientVersion = int.MinValue);
+        ExpectError("MSG_GEN_ERROR_POP_UP_SERVER_MAINTENANCE_CLIENT_NEW",
+            () => server.MaxClientVersion = GameDataCommon.Version - 1, () => server.MaxClientVersion = int.MaxValue);
+        ExpectError("MSG_GEN_MULTIPLE_LOGIN_OLD_DEVICE", LogInFromAnotherDevice, () => { });
+    }
+
+    static void ExpectError(string message, Action set, Action reset)
+    {
+        Harness.Home();
+        Harness.TakeLog();
+        set();
+        try
+        {
+            Connection.Instance.Server.KeepAlive(response => { });
+            Harness.RunUntil(() => GameStateManager.Instance.CurrentGameState is ErrorGameState);
+        }
+        finally
+        {
+            reset();
+        }
+        string log = Harness.TakeLog();
+        Assert.True(log.Contains("On error reboot: " + message), log);
+    }
+
+    static void LogInFromAnotherDevice()
+    {
+        ServiceClient other = new GameObject("OtherDevice").AddComponent<ServiceClient>();
+        other.Initialize(Harness.Server.BaseUrl, 0, null, TimeSpan.FromHours(1));
+        other.EnableKeepAliveTimer(false, TimeSpan.Zero);
+        Ask<AuthenticateUserResponse>(cb => other.Authenticate(Connection.Instance.Username, string.Empty,
+            Connection.Instance.Password, GameDataCommon.Version, cb, null));
+    }
+
+    [Fact]
+    public void J03_InactivityEndsTheSessionUnlessKeptAlive()
+    {
+        Harness.Home();
+        GameObject go = new GameObject("Input");
+        go.SetActive(false);
+        InputManager input = go.AddComponent<InputManager>();
+        input.GUICamera = new GameObject("GUICamera").AddComponent<Camera>();
+        input.enabled = false; // its Start needs the scene camera
+        go.SetActive(true);
+
+        input.KeepAlive();
+        StandIn.RunFrame(InputManager.InactivityLimitSec - 1f);
+        input.GameStateUpdate(0f);
+        GameStateManager.Instance.OnApplicationDidBecomeActive("alert"); // a resume counts as activity
+        StandIn.RunFrame(InputManager.InactivityLimitSec - 1f);
+        input.GameStateUpdate(0f);
+        StandIn.RunFrame();
+        Assert.IsNotType<ErrorGameState>(GameStateManager.Instance.CurrentGameState);
+
+        StandIn.RunFrame(2f);
+        input.GameStateUpdate(0f);
+        StandIn.RunFrame();
+        Assert.IsType<ErrorGameState>(GameStateManager.Instance.CurrentGameState);
+        Assert.Contains("On error reboot: MSG_GEN_ERROR_POP_UP_AUTO_DISCONNECTED", Harness.TakeLog());
+    }
+
+    [Fact]
+    public void J04_SettingsPlayerIdLanguageAndSupportPage()
+    {
+        Harness.Home();
+        var userId = Ask<GetUserIdResponseDto>(cb => Connection.Instance.Server.GetUserId(cb));
+        Assert.False(string.IsNullOrEmpty(userId.UserId));
+        UISetting settings = new GameObject("Setting").AddComponent<UISetting>();
+        settings.OnSupportClicked(null);
+        Assert.Contains("[Application] OpenURL " + Connection.Instance.HomePageEn, Harness.TakeLog());
+
+        // Music off as OnMusicClicked stores it; Japanese as OnSettingLanguages_OK applies it, then the restart.
+        Preferences.Instance.Set(Preferences.ePreferences.music, false.ToString());
+        Localization localization = GameData.Instance.data.Localization;
+        localization.SetLanguage(Localization.eLanguages.JPN);
+        Assert.Equal("MSG_GEN_LOADING", localization.Get(eLocalizationId.MSG_GEN_LOADING));
+        Harness.Home(keepDevice: true);
+
+        Assert.Equal(Localization.eLanguages.JPN, GameData.Instance.data.Localization.Language);
+        Assert.False(bool.Parse(Preferences.Instance.Get(Preferences.ePreferences.music)));
+        new GameObject("Setting").AddComponent<UISetting>().OnSupportClicked(null);
+        Assert.Contains("[Application] OpenURL " + Connection.Instance.HomePageJp, Harness.TakeLog());
+        Assert.NotEqual(Connection.Instance.HomePageEn, Connection.Instance.HomePageJp);
+    }
+
+    [Fact]
+    public void J04_FirstStartTakesTheDeviceLanguageAndCountry()
+    {
+        Harness.NewEngine();
+        PlayerPrefs.SetString("DR_Language", "ko");
+        PlayerPrefs.Save();
+        Harness.Home(keepDevice: true);
+        Assert.Equal(Localization.eLanguages.KOR, GameData.Instance.data.Localization.Language);
+        Assert.Equal("SG", Player.Instance.UserState.Summary.Country);
+    }
+}
