@@ -21,7 +21,7 @@ namespace Leaderboard.Tool
             e.DefendsWon = summary.DailyDefendsWon;
             // Every daily entry gets the same fixed EntryDate, so the date never shows when a
             // player joined.
-            e.EntryDate = "2000-01-01T0:00:00.0000000Z";
+            e.EntryDate = "2000-01-01T00:00:00.0000000Z";
         }
 
         // changes rating to match daily.
@@ -34,7 +34,7 @@ namespace Leaderboard.Tool
             // Overwrites the EntryDate that base.OnProcess copied from previous entries.
             NewLeaderboard.Entries.ForEach(e =>
             {
-                e.EntryDate = "2000-01-01T0:00:00.0000000Z";
+                e.EntryDate = "2000-01-01T00:00:00.0000000Z";
             });
             return true;
         }

@@ -16,7 +16,7 @@ namespace Leaderboard.Tool
             // Only Rating becomes the weekly delta; wins stay the totals from the summary.
             base.UpdateEntry(e, summary);
             e.Rating = summary.WeeklyRatingDelta;
-            e.EntryDate = "2000-01-01T0:00:00.0000000Z";
+            e.EntryDate = "2000-01-01T00:00:00.0000000Z";
         }
 
         // changes rating to match weekly
@@ -30,7 +30,7 @@ namespace Leaderboard.Tool
             // so a weekly reset keeps ratings.
             NewLeaderboard.Entries.ForEach(e =>
             {
-                e.EntryDate = "2000-01-01T0:00:00.0000000Z";
+                e.EntryDate = "2000-01-01T00:00:00.0000000Z";
             });
             return true;
         }

@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Leaderboard.Tool;
+using TelreVo.Extensions;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using Xunit;
+
+/// <summary>Issue 13: leaderboards (J48-J51).</summary>
+public class LeaderboardJobs
+{
+    const string Current = "__lb_friends_current", AllTime = "__lb_friends_all_time";
+
+    static GetLeaderboardResponseDto Board(string name, string category, string id)
+    {
+        GetLeaderboardResponseDto answer = null;
+        Connection.Instance.Server.GetLeaderboard(name, category, id,
+            response => answer = (GetLeaderboardResponseDto)response.Object, error => true);
+        Harness.RunUntil(() => answer != null);
+        Assert.Equal(OperationStatus.Success, answer.Status);
+        Assert.Equal(answer.Leaderboard.Entries.Count, answer.PlayerDetails.Count);
+        return answer;
+    }
+
+    /// <summary>The entry the ranking list pins as the player's own: PlayerRank counts from 0.</summary>
+    static LeaderboardDto.Entry Pinned(GetLeaderboardResponseDto board)
+    {
+        Assert.True(board.ShowLocalDetails);
+        return board.Leaderboard.Entries[board.PlayerRank];
+    }
+
+    static PlayerSummaryDto Summary(string id, int rating, int attacksWon = 0)
+    {
+        return new PlayerSummaryDto { PlayerId = id, Name = "name " + id, Rating = rating, AttacksWon = attacksWon, Level = 1 };
+    }
+
+    static string Ranking(LeaderboardDto board)
+    {
+        return string.Join(" ", board.Entries.Select(e => e.PlayerId + ":" + e.Rating + "@" + e.BaseRank));
+    }
+
+    [Fact]
+    public void J48_GlobalCountryAndGuildBoardsShowThePlayerAtTheirRank()
+    {
+        Harness.Home();
+        PlayerSummaryDto me = Player.Instance.UserState.Summary;
+        LeaderboardDto.Entry entry = Pinned(Board("default", "current", "global"));
+        Assert.Equal(me.PlayerId, entry.PlayerId);
+        Assert.Equal(me.PlayerId, Pinned(Board("default", "all_time", me.Country.ToUpperInvariant())).PlayerId);
+
+        GuildCreateResponseDto guild = null;
+        Connection.Instance.Server.GuildCreate(new GuildCreate { Name = "Guild " + Guid.NewGuid(), GuildType = 1 },
+            response => guild = (GuildCreateResponseDto)response.Object);
+        Harness.RunUntil(() => guild != null);
+        GetLeaderboardResponseDto members = Board("guild", "current", guild.Id);
+        Assert.Equal(me.PlayerId, Pinned(members).PlayerId);
+        Assert.Equal(1, members.GuildMemberCount);
+        Assert.Equal(guild.Id, Pinned(Board("guild", "current", "global")).PlayerId);
+    }
+
+    [Fact]
+    public void J49_LeagueBoardsCountDownToTheirReset()
+    {
+        Harness.Home();
+        PlayerSummaryDto me = Player.Instance.UserState.Summary;
+        DateTime now = DateTime.UtcNow;
+        GetLeaderboardResponseDto daily = Board("league0", "current", me.LeagueDay + "_daily");
+        Assert.Equal(me.DailyRatingDelta, Pinned(daily).Rating);
+        Assert.True(daily.Leaderboard.ShowCountdown);
+        DateTime dailyReset = daily.Leaderboard.NextResetDate.FromIso8601String();
+        Assert.InRange(dailyReset, now, now.AddDays(1));
+
+        GetLeaderboardResponseDto weekly = Board("league0", "current", "0_weekly");
+        Assert.Equal(me.WeeklyRatingDelta, Pinned(weekly).Rating);
+        Assert.InRange(weekly.Leaderboard.NextResetDate.FromIso8601String(), dailyReset, now.AddDays(7));
+    }
+
+    [Fact]
+    public void J50_FriendsBoardsAreBuiltFromTheFriendsSummaries()
+    {
+        // A friend whose Game Center id is linked to the account, then the player on another device.
+        Harness.Home();
+        string friendGc = "G:" + Guid.NewGuid();
+        string friendId = Player.Instance.UserState.Summary.PlayerId;
+        bool linked = false;
+        Connection.Instance.Server.LinkGameCenter(GameCenter.Instance.GameCenterIdToServerId(friendGc),
+            Connection.Instance.Password, response => linked = true);
+        Harness.RunUntil(() => linked);
+        Harness.Home();
+
+        // The request and the boards as UIFriendsLeaderboard makes them (Game Center friend ids hashed).
+        GetFriendsPlayerSummaryResponseDto friends = null;
+        Connection.Instance.Server.GetFriendsPlayerSummaries(null, null,
+            new List<string> { GameCenter.Instance.GameCenterIdToServerId(friendGc) },
+            response => friends = (GetFriendsPlayerSummaryResponseDto)response.Object, error => true);
+        Harness.RunUntil(() => friends != null);
+        List<PlayerSummaryDto> summaries = friends.PlayerSummaries;
+        summaries.Add(Player.Instance.UserState.Summary);
+        foreach (string id in new[] { AllTime, Current })
+        {
+            GetLeaderboardResponseDto board = LeaderboardHelper.UpdateAndSaveLeaderboard(id, summaries.Count, summaries, friends.NextLeaderboardResetDate);
+            Assert.Equal(new[] { friendId, Player.Instance.UserState.Summary.PlayerId }.OrderBy(s => s),
+                board.Leaderboard.Entries.Select(e => e.PlayerId).OrderBy(s => s));
+            Assert.Equal(summaries.Single(s => s.PlayerId == board.Leaderboard.Entries[0].PlayerId).Name, board.PlayerDetails[0].Name);
+            Assert.Equal(Ranking(board.Leaderboard), Ranking(LeaderboardHelper.GetLeaderboardDto(id)));
+        }
+    }
+
+    [Fact]
+    public void J51_CurrentBoardRanksByRatingAndRemembersEachPlayersFirstRank()
+    {
+        Harness.NewEngine();
+        var summaries = new List<PlayerSummaryDto> { Summary("a", 100), Summary("b", 300), Summary("c", 200) };
+        GetLeaderboardResponseDto first = LeaderboardHelper.UpdateAndSaveLeaderboard(Current, 10, summaries, string.Empty);
+        Assert.Equal("b:300@0 c:200@1 a:100@2", Ranking(first.Leaderboard));
+        Assert.Equal("name b", first.PlayerDetails[0].Name);
+
+        summaries[0].Rating = 400;
+        summaries.Add(Summary("d", 150));
+        LeaderboardDto second = LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, string.Empty);
+        Assert.Equal("a:400@2 b:300@0 c:200@1 d:150@3", Ranking(second));
+        Assert.Equal(Ranking(second), Ranking(LeaderboardHelper.GetLeaderboardDto(Current)));
+    }
+
+    [Fact]
+    public void J51_AllTimeBoardKeepsEachPlayersBestAndDropsDeletedPlayers()
+    {
+        Harness.NewEngine();
+        LeaderboardHelper.UpdateLeaderboard(AllTime, 10, new List<PlayerSummaryDto> { Summary("a", 300), Summary("b", 200) }, string.Empty);
+        LeaderboardDto lower = LeaderboardHelper.UpdateLeaderboard(AllTime, 10,
+            new List<PlayerSummaryDto> { Summary("a", 100), Summary("b", 250) }, string.Empty);
+        Assert.Equal("a:300@0 b:250@1", Ranking(lower));
+
+        LeaderboardDto deleted = LeaderboardHelper.UpdateLeaderboard(AllTime, 10, new List<PlayerSummaryDto> { Summary("a", 500) }, string.Empty);
+        Assert.Equal("a:500@0", Ranking(deleted));
+    }
+
+    [Fact]
+    public void J51_FullBoardStopsAtItsLowestRatingAndKeepsOnlyTheBest()
+    {
+        Harness.NewEngine();
+        var sorted = new List<PlayerSummaryDto> { Summary("a", 400), Summary("b", 300), Summary("c", 200), Summary("d", 100) };
+        var board = new LeaderboardCurrent(LeaderboardHelper.CreateLeaderboardDto(Current), string.Empty, 2);
+        int added = 0;
+        foreach (PlayerSummaryDto summary in sorted)
+        {
+            if (board.IsDoneAdding(summary.Rating))
+                break;
+            board.Add(summary);
+            added++;
+        }
+        Assert.Equal(2, added);
+        Assert.False(board.IsDoneAdding(300)); // a tie could still place
+
+        var unsorted = new List<PlayerSummaryDto> { Summary("d", 100), Summary("a", 400), Summary("b", 300) };
+        Assert.Equal("a:400@0 b:300@1", Ranking(LeaderboardHelper.UpdateLeaderboard(Current, 2, unsorted, string.Empty)));
+        Assert.Null(LeaderboardHelper.UpdateAndSaveLeaderboard("__lb_friends", 2, unsorted, string.Empty));
+    }
+
+    [Fact]
+    public void J51_BoardsResetOnceTheStoredResetDateHasPassed()
+    {
+        string past = DateTime.UtcNow.AddSeconds(-1).ToIso8601String(), next = DateTime.UtcNow.AddDays(1).ToIso8601String();
+
+        // Current: the season's wins are cleared and the ranks counted again from the ratings.
+        Harness.NewEngine();
+        var summaries = new List<PlayerSummaryDto> { Summary("a", 100, 5), Summary("b", 300, 7) };
+        LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, string.Empty);
+        summaries[0].Rating = 500;
+        Assert.Equal("a:500@1 b:300@0", Ranking(LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, past)));
+        LeaderboardDto reset = LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, next);
+        Assert.Equal("a:500@0 b:300@1", Ranking(reset));
+        Assert.All(reset.Entries, e => Assert.Equal(0, e.AttacksWon));
+        Assert.Equal(next, LeaderboardHelper.GetResetDate());
+
+        // All-time: the wins stay.
+        Harness.NewEngine();
+        LeaderboardHelper.UpdateLeaderboard(AllTime, 10, summaries, past);
+        reset = LeaderboardHelper.UpdateLeaderboard(AllTime, 10, summaries, next);
+        Assert.Equal(new[] { 5, 7 }, reset.Entries.Select(e => e.AttacksWon).OrderBy(w => w));
+    }
+
+    [Fact]
+    public void J51_LeagueBoardsRankTheDailyAndWeeklyChange()
+    {
+        var summaries = new List<PlayerSummaryDto> { Summary("a", 900, 9), Summary("b", 100, 1) };
+        summaries[0].DailyRatingDelta = 5; summaries[0].WeeklyRatingDelta = 50; summaries[0].DailyAttacksWon = 1;
+        summaries[1].DailyRatingDelta = 20; summaries[1].WeeklyRatingDelta = 10; summaries[1].DailyAttacksWon = 2;
+
+        var daily = new LeaderboardLeagueDaily(LeaderboardHelper.CreateLeaderboardDto("1_daily"), string.Empty, 10);
+        summaries.ForEach(s => daily.Add(s));
+        daily.Process();
+        Assert.Equal("b:20@0 a:5@1", Ranking(daily.NewLeaderboard));
+        Assert.Equal(new[] { 2, 1 }, daily.NewLeaderboard.Entries.Select(e => e.AttacksWon));
+        Assert.All(daily.NewLeaderboard.Entries, e => Assert.Equal(2000, e.EntryDate.FromIso8601String().Year));
+        daily = new LeaderboardLeagueDaily(daily.NewLeaderboard, string.Empty, 10);
+        daily.Reset();
+        Assert.All(daily.NewLeaderboard.Entries, e => Assert.Equal(0, e.Rating));
+
+        var weekly = new LeaderboardLeagueWeekly(LeaderboardHelper.CreateLeaderboardDto("0_weekly"), string.Empty, 10);
+        summaries.ForEach(s => weekly.Add(s));
+        weekly.Process();
+        Assert.Equal("a:50@0 b:10@1", Ranking(weekly.NewLeaderboard));
+        Assert.Equal(new[] { 9, 1 }, weekly.NewLeaderboard.Entries.Select(e => e.AttacksWon));
+        weekly = new LeaderboardLeagueWeekly(weekly.NewLeaderboard, string.Empty, 10);
+        weekly.Reset();
+        Assert.Equal("a:50@0 b:10@1", Ranking(weekly.NewLeaderboard));
+    }
+}
