@@ -150,17 +150,26 @@ public class SessionJobs
             Connection.Instance.Password, GameDataCommon.Version, cb, null));
     }
 
-    [Fact]
-    public void J03_InactivityEndsTheSessionUnlessKeptAlive()
+    /// <summary>
+    /// The home scene's InputManager, with the GUI camera its Awake reads; its Start (which needs the
+    /// scene camera) does not run.
+    /// </summary>
+    public static InputManager AddInputManager()
     {
-        Harness.Home();
         GameObject go = new GameObject("Input");
         go.SetActive(false);
         InputManager input = go.AddComponent<InputManager>();
         input.GUICamera = new GameObject("GUICamera").AddComponent<Camera>();
-        input.enabled = false; // its Start needs the scene camera
+        input.enabled = false;
         go.SetActive(true);
+        return input;
+    }
 
+    [Fact]
+    public void J03_InactivityEndsTheSessionUnlessKeptAlive()
+    {
+        Harness.Home();
+        InputManager input = AddInputManager();
         input.KeepAlive();
         StandIn.RunFrame(InputManager.InactivityLimitSec - 1f);
         input.GameStateUpdate(0f);
