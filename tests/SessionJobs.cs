@@ -20,14 +20,12 @@ public class SessionJobs
     /// <summary>Validates the id as GameCenter does after a sign-in; returns the log until the answer is handled.</summary>
     static string Validate(string gameCenterId)
     {
-        string log = Harness.TakeLog();
+        Harness.TakeLog();
         GameCenter.Instance.ValidateGameCenter(gameCenterId);
-        Harness.RunUntil(() => (log += Harness.TakeLog()).Contains("[Server] getplayerbygamecenter"));
-        for (int i = 0; i < 5; i++)
-        {
-            StandIn.RunFrame();
-        }
-        return log + Harness.TakeLog();
+        // Requests are answered in order: once this one is, the validation's handler is posted.
+        Ask<KeepAliveResponseDto>(cb => Connection.Instance.Server.KeepAlive(cb));
+        StandIn.RunFrame();
+        return Harness.TakeLog();
     }
 
     [Fact]
