@@ -1,0 +1,474 @@
+using System.Collections.Generic;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Issue 10, J18-J25: troops, spells, research and heroes. The buildings' MonoBehaviours need scene
+/// content, so each job runs its rules on the building's own BuildingEntity.Data, queues the command
+/// the UI builds, sends it as World does and reads the result off the player's DTOs.
+/// </summary>
+public class ArmyJobs
+{
+    static World world;
+    static PlayerDto Player_ { get { return Player.Instance.UserState.Dto; } }
+    static long Now { get { return world.Clock.Ticks; } }
+
+    /// <summary>The home base of a new player, with what World.Load keeps of it for the rules.</summary>
+    internal static World Home()
+    {
+        world = Harness.HomeWorld();
+        Loaded(Player_.World.Entities.Find(e => e.AssetId == eEntityAssetId.BBS_TREE_OF_LIFE.ToString()));
+        return world;
+    }
+
+    /// <summary>A finished building of the player's world, as the server would store it.</summary>
+    internal static BuildingEntity.Data Building(eEntityAssetId assetId, int level = 1)
+    {
+        var dto = new WorldEntityDto
+        {
+            Id = new IdGenerator().Generate(Player_.World.Entities),
+            Level = level,
+            AssetId = assetId.ToString(),
+            AssetType = GameData.Instance.data.BuildingData.GetProperties(assetId).Type.ToString(),
+            State = WorldEntityState.Idle,
+            Param = new Dictionary<string, string>()
+        };
+        Player_.World.Entities.Add(dto);
+        Loaded(dto);
+        var data = new BuildingEntity.Data();
+        data.SetDto(dto, Player_, Player.Instance.UserState.Transaction);
+        return data;
+    }
+
+    /// <summary>
+    /// What World.Load keeps of the own base (it needs the buildings' prefabs): the entities whose
+    /// levels answer unlock checks, the army forts' room and the storage caps.
+    /// </summary>
+    static void Loaded(WorldEntityDto dto)
+    {
+        string cached;
+        if (CachedBy.TryGetValue(dto.AssetId, out cached))
+        {
+            BuildingEntity entity = new GameObject(dto.AssetId).AddComponent<BuildingEntity>();
+            entity.OnReplicate(dto);
+            typeof(World).GetProperty(cached).SetValue(world, entity);
+        }
+        typeof(World).GetProperty("ArmyFortCapacity").SetValue(world, WorldDtoHelper.GetAllArmyFortCapacity(Player_.World, GameData.Instance.data.BuildingFunctionData));
+        Player.Instance.UserState.RefreshInventoryMax();
+    }
+
+    static readonly Dictionary<string, string> CachedBy = new Dictionary<string, string>
+    {
+        { eEntityAssetId.BBS_TREE_OF_LIFE.ToString(), "TreeOfLife" },
+        { eEntityAssetId.BBS_RESEARCH_LAB.ToString(), "CachedResearchLab" },
+        { eEntityAssetId.BBS_SPELL_FORGE.ToString(), "CachedSpellForge" },
+        { eEntityAssetId.BBS_HERO_PORTAL.ToString(), "CachedHeroPortal" }
+    };
+
+    /// <summary>A throne already standing, with its hero as HeroThrone.SetDto creates it on load.</summary>
+    static HeroDto Throne(out BuildingEntity.Data throne)
+    {
+        throne = Building(eEntityAssetId.BBS_SINGA_KING_THRONE);
+        eEntityAssetId heroId = HeroHelper.GetHeroIdByThrone(throne.entity.AssetId, GameData.Instance.data);
+        return HeroHelper.CreateHero(Player_.Inventory, heroId, GameData.Instance.data.CharacterData);
+    }
+
+    static void Send(params CommandDto[] commands)
+    {
+        foreach (CommandDto command in commands)
+        {
+            world.QueueCommand(command, Now);
+        }
+        world.FlushCommands();
+        Harness.RunUntil(() => world.IsCommandSynced());
+    }
+
+    /// <summary>The player as the server now holds it (a fresh GetPlayer).</summary>
+    internal static GetPlayerResponseDto Reload()
+    {
+        GetPlayerResponseDto last = Harness.LastPlayer;
+        Connection.Instance.GetPlayerMap();
+        Harness.RunUntil(() => Harness.LastPlayer != last);
+        return Harness.LastPlayer;
+    }
+
+    static int TroopCount(eEntityAssetId id)
+    {
+        return Player_.Inventory.Troops[(int)id - (int)eEntityAssetIdEnums.CharactersFirst];
+    }
+
+    const eEntityAssetId Gladiator = eEntityAssetId.CBS_CHAR_T1_GLADIATOR;
+    const eEntityAssetId SingaKing = eEntityAssetId.CBS_CHAR_HERO_SINGA_KING;
+    const eSpellId Fury = eSpellId.SPB_ORB_FURY00;
+
+    [Fact]
+    public void J18_TrainTroopsQueueRemoveAndFinishAllNow()
+    {
+        Home();
+        BuildingEntity.Data shed = Building(eEntityAssetId.BBS_TRAINING_SHED);
+        Building(eEntityAssetId.BBS_ARMY_FORT);
+        var pd = TrainingShedParamData.Create(shed.entity);
+        pd.SetData(shed);
+        int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
+
+        Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
+        Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
+        Assert.True(pd.OnBuildTroops(Now, Gladiator, -1));
+        Assert.Equal(essence - 25, Player_.Inventory.Essence);
+        Assert.Equal(1, TrainingShedParamData.Create(shed.entity).GetInProgressTroopCount(Gladiator));
+        Assert.Equal(WorldEntityState.InProgress, shed.entity.State);
+        Assert.NotNull(shed.FindEvent());
+
+        int cost = pd.GetTotalCrystalCost(Now);
+        Assert.True(cost > 0);
+        Assert.True(InventoryHelper.Add(Player_.Id, Player_.Inventory, Player.Instance.UserState.InventoryMax, eItemTypeId.ITY_CRYSTAL, -cost, "test"));
+        Assert.True(pd.OnBuildAll());
+        Assert.Equal(1, TroopCount(Gladiator));
+        Assert.Equal(WorldEntityState.Idle, shed.entity.State);
+        Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
+
+        Send(new TrainingShedBuildTroopCommandDto(shed.entity.Id, Gladiator.ToString(), true),
+            new TrainingShedBuildTroopCommandDto(shed.entity.Id, Gladiator.ToString(), false),
+            new TrainingShedBuildTroopCommandDto(shed.entity.Id, eEntityAssetId.NULL.ToString(), true));
+    }
+
+    [Fact]
+    public void J19_BuildSpellsQueueCancelAndFinishAllNow()
+    {
+        Home();
+        BuildingEntity.Data forge = Building(eEntityAssetId.BBS_SPELL_FORGE);
+        var pd = new SpellForgeParamData();
+        pd.SetData(forge);
+        int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
+
+        Assert.True(pd.OnBuildSpell(Fury, Now));
+        Assert.True(pd.OnBuildSpell(Fury, Now));
+        Assert.True(pd.OnRemoveSpell(Fury, Now));
+        pd.Save();
+        Assert.Equal(essence - 200 + 50, Player_.Inventory.Essence);
+        Assert.Equal(1, pd.GetInProgressSpellCount(Fury));
+        Assert.Equal(WorldEntityState.InProgress, forge.entity.State);
+
+        int cost = pd.GetTotalCrystalCost(Now);
+        Assert.True(cost > 0);
+        Assert.True(pd.OnFinishBuildingAll(Now, Player.Instance.UserState.Transaction));
+        Assert.Equal(1, Player_.Inventory.Spells[Fury.ToString()]);
+        Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
+        Assert.Equal(WorldEntityState.Idle, forge.entity.State);
+        Assert.Null(forge.FindEvent());
+
+        Send(new SpellBuildCommandDto(forge.entity.Id, Fury.ToString(), false),
+            new SpellBuildCommandDto(forge.entity.Id, Fury.ToString(), true),
+            new SpellBuildCommandDto(forge.entity.Id, eSpellId.COUNT.ToString(), false));
+    }
+
+    [Fact]
+    public void J20_ResearchTroopFinishNowThenSpellOnItsTimer()
+    {
+        Home();
+        BuildingEntity.Data lab = Building(eEntityAssetId.BBS_RESEARCH_LAB);
+        ResearchLabParamData pd = ResearchLabParamData.Create(lab.entity);
+        pd.SetData(lab);
+        int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
+
+        Assert.True(pd.OnResearchChar(Now, Gladiator));
+        // The troop panel sends 6, the value the lab records for a troop (eItemTypeId.ITY_CHAR).
+        var start = new ResearchLabStartResearchCommandDto(lab.entity.Id, 6, Gladiator.ToString());
+        Assert.Equal(start.Type, ResearchLabParamData.Create(lab.entity).currentResearchType);
+        Assert.Equal(essence - 200, Player_.Inventory.Essence);
+        Assert.Equal(WorldEntityState.BUSY, lab.entity.State);
+
+        int cost = CrystalHelper.CalculateSpeedupCost(Now, lab.FindEvent().TicksTrigger);
+        Assert.True(pd.OnFinishNow(Now, Player.Instance.UserState.Transaction, cost));
+        Assert.Equal(2, Player_.Inventory.ResearchState.TroopsLevel[(int)Gladiator - (int)eEntityAssetIdEnums.CharactersFirst]);
+        Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
+        Assert.Equal(WorldEntityState.READY, lab.entity.State);
+        Send(start, new ResearchLabFinishNowCommandDto(lab.entity.Id) { Crystal = cost });
+
+        pd = ResearchLabParamData.Create(lab.entity);
+        pd.SetData(lab);
+        Assert.True(pd.OnResearchSpell(Now, Fury));
+        var spell = new ResearchLabStartResearchCommandDto(lab.entity.Id, (int)eItemTypeId.ITY_SPELL, Fury.ToString());
+        Assert.Equal(spell.Type, ResearchLabParamData.Create(lab.entity).currentResearchType);
+        Assert.True(pd.OnEvent());
+        Assert.Equal(2, Player_.Inventory.ResearchState.SpellLevel[Fury.ToString()]);
+        Send(spell);
+        Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
+    }
+
+    [Fact]
+    public void J21_SummonHeroFromACompleteRelicCollection()
+    {
+        Home();
+        Building(eEntityAssetId.BBS_HERO_PORTAL);
+        int[] relics = Player_.Inventory.Relics;
+        relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 3;
+        relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R2] = 1;
+        CharacterRequireProperties req = GameData.Instance.data.CharacterData.GetRequireProperties(SingaKing, 1);
+        RelicCollectionProperties collection = GameData.Instance.data.HeroData.GetRelicCollectionPropertiesByReward(req.reqBuildId, req.reqBuildLv);
+        Assert.True(HeroHelper.IsRelicCollectionComplete(Player_.Inventory, collection));
+
+        BuildingEntity.Data throne = Building(collection.rewardEntityAssetId, 0);
+        Assert.True(throne.DeductRelicCost() && throne.OnBuild(Now));
+        HeroDto hero = HeroHelper.CreateHero(Player_.Inventory, HeroHelper.GetHeroIdByThrone(throne.entity.AssetId, GameData.Instance.data), GameData.Instance.data.CharacterData);
+        Assert.Equal(0, relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] + relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R2]);
+        Assert.Equal(WorldEntityState.Building, throne.entity.State);
+        Assert.Equal(1, hero.Level);
+        Assert.Equal(1, TroopCount(SingaKing));
+        Assert.True(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
+        Send(new BuildingBuildCommandDto(throne.entity.AssetId, 10, 10));
+    }
+
+    [Fact]
+    public void J22_UpgradeHeroAndFinishNow()
+    {
+        Home();
+        BuildingEntity.Data portal = Building(eEntityAssetId.BBS_HERO_PORTAL);
+        BuildingEntity.Data throne;
+        HeroDto hero = Throne(out throne);
+        Player_.Inventory.Relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 2;
+        Player_.Inventory.Relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5] = 1;
+        int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
+        var pd = new HeroPortalParamData();
+        pd.SetData(portal);
+
+        Assert.True(pd.OnUpgradeHero(SingaKing, Now));
+        Assert.Equal(essence - 500, Player_.Inventory.Essence);
+        Assert.Equal(WorldEntityState.BUSY, portal.entity.State);
+        Assert.Equal(SingaKing, pd.GetUpgradingHeroId());
+
+        // Finish now as HeroPortal.OnFinishUpgradeHeroNow does: pay for the time left, then the
+        // upgrade event at once.
+        int cost = portal.ApplySpeedupCostMultiplier(CrystalHelper.CalculateSpeedupCost(Now, portal.FindEvent().TicksTrigger));
+        Assert.True(portal.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -cost, "test"));
+        portal.InvalidateEvent();
+        pd.OnEvent(Now);
+        Assert.Equal(2, hero.Level);
+        Assert.Equal(600f, hero.Health);
+        Assert.Equal(WorldEntityState.READY, portal.entity.State);
+        Assert.Equal(eEntityAssetId.CBS_NULL, pd.GetUpgradingHeroId());
+
+        Send(new HeroUpgradeCommandDto(portal.entity.Id, SingaKing.ToString()),
+            new HeroUpgradeFinishNowCommandDto(portal.entity.Id, Now) { Crystal = cost });
+        Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
+    }
+
+    [Fact]
+    public void J23_ChooseAHeroSkillItsLevelHasUnlocked()
+    {
+        Home();
+        BuildingEntity.Data throne;
+        HeroDto hero = Throne(out throne);
+        Assert.Equal(eSpellId.SPB_SKILL01_SINGA_KING.ToString(), hero.SpellId);
+        Assert.False(HeroHelper.EquipSkill(Player_.Inventory, hero, eSpellId.SPB_SKILL02_SINGA_KING, GameData.Instance.data));
+
+        hero.Level = 2;
+        Assert.True(HeroHelper.EquipSkill(Player_.Inventory, hero, eSpellId.SPB_SKILL02_SINGA_KING, GameData.Instance.data));
+        Assert.Equal(eSpellId.SPB_SKILL02_SINGA_KING.ToString(), hero.SpellId);
+        Send(new HeroSkillCommandDto(throne.entity.Id, hero.SpellId));
+    }
+
+    [Fact]
+    public void J24_PutHeroToSleepAndWakeIt()
+    {
+        Home();
+        BuildingEntity.Data throne;
+        HeroDto hero = Throne(out throne);
+
+        Assert.True(HeroHelper.GotoSleep(throne.world, hero, GameData.Instance.data, Now));
+        Assert.Equal(HeroState.Sleep.ToString(), hero.State);
+        Assert.False(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
+        Assert.Null(throne.FindEvent());
+        Assert.Equal(WorldEntityState.Idle, throne.entity.State);
+
+        Assert.True(HeroHelper.WakeUp(throne.world, hero, GameData.Instance.data, Now));
+        Assert.True(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
+        Send(new HeroStateCommandDto(throne.entity.Id), new HeroStateCommandDto(throne.entity.Id));
+    }
+
+    [Fact]
+    public void J25_HealHeroInstantly()
+    {
+        Home();
+        BuildingEntity.Data throne;
+        HeroDto hero = Throne(out throne);
+        int crystal = Player_.Inventory.Crystal;
+        // A raid on the base hurts the hero: it rests on its throne to regenerate.
+        HeroHelper.ReviveAllHeroes(new List<HeroDamageInfoDto> { new HeroDamageInfoDto { Id = hero.Id, Damage = 400 } },
+            throne.world, Player_.Inventory, GameData.Instance.data, Now);
+        Assert.Equal(100f, hero.Health);
+        Assert.Equal(WorldEntityState.Repairing_HeroRegen, throne.entity.State);
+
+        // As UIMain.OnHealHeroClick_OK prices it and HeroThrone.OnInstantHealHero applies it.
+        int cost = throne.ApplySpeedupCostMultiplier(CrystalHelper.CalculateSpeedupCost(Now, throne.FindEvent().TicksTrigger));
+        Assert.True(cost > 0);
+        Assert.True(throne.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -cost, "test"));
+        throne.InvalidateEvent();
+        Assert.True(HeroHelper.WakeUp(throne.world, hero, GameData.Instance.data, Now, false, new EventDto(Now, throne.entity.Id, Now)));
+        Assert.Equal(500f, hero.Health);
+        Assert.Equal(HeroState.Ready.ToString(), hero.State);
+        Assert.Equal(WorldEntityState.Idle, throne.entity.State);
+
+        Send(new HeroInstantHealCommandDto(throne.entity.Id, Now) { Crystal = cost });
+        Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
+    }
+
+    static long Secs(double seconds)
+    {
+        return Now + System.TimeSpan.FromSeconds(seconds).Ticks;
+    }
+
+    [Fact]
+    public void Training_RefusesPastTheShedsRoomOrPurseAndWaitsForArmyRoom()
+    {
+        Home();
+        BuildingEntity.Data shed = Building(eEntityAssetId.BBS_TRAINING_SHED);
+        var pd = TrainingShedParamData.Create(shed.entity);
+        pd.SetData(shed);
+
+        // No army fort yet: the troop is queued but waits, with no timer, for room in the army.
+        Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
+        Assert.Equal(WorldEntityState.ErrorIdleFull, shed.entity.State);
+        Assert.Null(shed.FindEvent());
+
+        Assert.False(pd.OnBuildTroops(Now, eEntityAssetId.CBS_CHAR_T1_LADY_RANGER, -1));
+        for (int i = 1; i < pd.MaxTroopsCapacity(); i++)
+        {
+            Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
+        }
+        Assert.False(pd.OnBuildTroops(Now, Gladiator, 1));
+
+        pd.OnBuildTroops(Now, Gladiator, -1);
+        Player_.Inventory.Essence = 24;
+        Assert.False(pd.OnBuildTroops(Now, Gladiator, 1));
+        Assert.Equal(24, Player_.Inventory.Essence);
+    }
+
+    [Fact]
+    public void Training_TimerHandsOverEveryTroopDoneMeanwhile()
+    {
+        Home();
+        BuildingEntity.Data shed = Building(eEntityAssetId.BBS_TRAINING_SHED);
+        Building(eEntityAssetId.BBS_ARMY_FORT);
+        var pd = TrainingShedParamData.Create(shed.entity);
+        pd.SetData(shed);
+        pd.OnBuildTroops(Now, Gladiator, 3);
+        long trigger = shed.FindEvent().TicksTrigger;
+        Assert.Equal(Secs(20), trigger);
+
+        // Collected 45 s after the first troop's timer: that one and two more of 20 s each.
+        pd.OnEvent(trigger, trigger + System.TimeSpan.FromSeconds(45).Ticks);
+        Assert.Equal(3, TroopCount(Gladiator));
+        Assert.Null(pd.GetFirstData());
+        Assert.Equal(WorldEntityState.Idle, shed.entity.State);
+    }
+
+    [Fact]
+    public void SpellForge_RefusesWhenFullOrUnpaidAndItsTimerDeliversTheOrbs()
+    {
+        Home();
+        BuildingEntity.Data forge = Building(eEntityAssetId.BBS_SPELL_FORGE);
+        var pd = new SpellForgeParamData();
+        pd.SetData(forge);
+        Assert.False(pd.OnRemoveSpell(Fury, Now));
+        Assert.True(pd.OnBuildSpell(Fury, Now));
+        Assert.True(pd.OnBuildSpell(Fury, Now));
+        long trigger = forge.FindEvent().TicksTrigger;
+        pd.OnEvent(forge, trigger, trigger + System.TimeSpan.FromSeconds(60).Ticks);
+        Assert.Equal(2, Player_.Inventory.Spells[Fury.ToString()]);
+        Assert.Equal(WorldEntityState.Idle, forge.entity.State);
+
+        // The forge holds two orbs and queues two more.
+        Assert.True(pd.OnBuildSpell(Fury, Now));
+        Assert.True(pd.OnBuildSpell(Fury, Now));
+        Assert.True(pd.IsFull());
+        Assert.False(pd.OnBuildSpell(Fury, Now));
+
+        pd.OnRemoveSpell(Fury, Now);
+        Player_.Inventory.Essence = 99;
+        Assert.False(pd.OnBuildSpell(Fury, Now));
+        Assert.Equal(99, Player_.Inventory.Essence);
+    }
+
+    [Fact]
+    public void Research_RefusesABusyOrTooLowLabTheTopLevelAndShortPayment()
+    {
+        Home();
+        BuildingEntity.Data lab = Building(eEntityAssetId.BBS_RESEARCH_LAB);
+        ResearchLabParamData pd = ResearchLabParamData.Create(lab.entity);
+        pd.SetData(lab);
+        CharacterRequireProperties req;
+        SpellRequireProperties spellReq;
+        Assert.False(pd.CanResearchChar(eEntityAssetId.CBS_CHAR_T1_LADY_RANGER, out req));
+
+        Assert.True(pd.OnResearchChar(Now, Gladiator));
+        Assert.False(pd.CanResearchSpell(Fury, out spellReq));
+        int crystal = Player_.Inventory.Crystal;
+        int cost = CrystalHelper.CalculateSpeedupCost(Now, lab.FindEvent().TicksTrigger);
+        Assert.False(pd.OnFinishNow(Now, Player.Instance.UserState.Transaction, cost - 1));
+        Assert.Equal(crystal, Player_.Inventory.Crystal);
+
+        Assert.True(pd.OnEvent());
+        Assert.Equal(2, Player_.Inventory.ResearchState.TroopsLevel[(int)Gladiator - (int)eEntityAssetIdEnums.CharactersFirst]);
+        Assert.False(pd.CanResearchChar(Gladiator, out req));
+    }
+
+    [Fact]
+    public void Heroes_SummonAndUpgradeRefusedWithoutTheRelicsOrWhileAnUpgradeRuns()
+    {
+        Home();
+        BuildingEntity.Data portal = Building(eEntityAssetId.BBS_HERO_PORTAL);
+        int[] relics = Player_.Inventory.Relics;
+        relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 2;
+        relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R2] = 1;
+        BuildingEntity.Data newThrone = Building(eEntityAssetId.BBS_SINGA_KING_THRONE, 0);
+        Assert.False(newThrone.DeductRelicCost());
+        Assert.Equal(2, relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1]);
+        Player_.World.Entities.Remove(newThrone.entity);
+
+        BuildingEntity.Data throne;
+        HeroDto hero = Throne(out throne);
+        var pd = new HeroPortalParamData();
+        pd.SetData(portal);
+        int essence = Player_.Inventory.Essence;
+        Assert.False(pd.OnUpgradeHero(SingaKing, Now));
+        Assert.Equal(essence, Player_.Inventory.Essence);
+
+        relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5] = 1;
+        Assert.True(pd.OnUpgradeHero(SingaKing, Now));
+        relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 2;
+        relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5] = 1;
+        Assert.False(pd.OnUpgradeHero(SingaKing, Now));
+        Assert.Equal(1, hero.Level);
+    }
+
+    [Fact]
+    public void Heroes_RegenerateInProportionToTheDamageAndWakeWithWhatTheyRegained()
+    {
+        Home();
+        BuildingEntity.Data throne;
+        HeroDto hero = Throne(out throne);
+        hero.Health = 250;
+
+        // Half the health lost: half the 600 s regeneration.
+        Assert.True(HeroHelper.GotoSleep(throne.world, hero, GameData.Instance.data, Now));
+        Assert.Equal(Secs(300), throne.FindEvent().TicksTrigger);
+        Assert.Equal(WorldEntityState.Repairing_HeroRegen, throne.entity.State);
+        Assert.False(HeroHelper.GotoSleep(throne.world, hero, GameData.Instance.data, Now));
+
+        // Woken 150 s in: a quarter of the health is back.
+        Assert.True(HeroHelper.WakeUp(throne.world, hero, GameData.Instance.data, Secs(150)));
+        Assert.Equal(375f, hero.Health);
+        Assert.Null(throne.FindEvent());
+        Assert.Equal(WorldEntityState.Idle, throne.entity.State);
+
+        // Left to rest, the throne's event (HeroThrone.OnEvent) brings it back whole.
+        Assert.True(HeroHelper.GotoSleep(throne.world, hero, GameData.Instance.data, Now));
+        EventDto regen = throne.FindEvent();
+        Assert.True(HeroHelper.WakeUp(throne.world, hero, GameData.Instance.data, regen.TicksTrigger, false, regen));
+        Assert.Equal(500f, hero.Health);
+        Assert.True(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
+    }
+}
