@@ -20,8 +20,9 @@ namespace TelreVo.Server
             { "SHP_ONE_WEEK_IMMUNITY", Tuple.Create("SPB_BASE_ONE_WEEK_IMMUNITY", 700, 168) }
         };
 
-        // Daily login reward: this many crystals (eItemTypeId ITY_CRYSTAL = 4) a day, the counter running 1..7.
-        private const int LoginRewardCrystals = 10, LoginRewardDays = 7, ItemGoldDust = 2, ItemEssence = 3,
+        // Daily login reward: this many crystals (eItemTypeId ITY_CRYSTAL = 4) a day, the counter running 1..15 (the
+        // days of the login reward table).
+        private const int LoginRewardCrystals = 10, LoginRewardDays = 15, ItemGoldDust = 2, ItemEssence = 3,
             ItemCrystal = 4, ItemRainbowEssence = 10;
 
         public static void Register(GameServer server)
@@ -120,6 +121,13 @@ namespace TelreVo.Server
             var dto = me.Dto;
             var inventory = dto.Inventory;
             var entity = dto.World.Entities.FirstOrDefault(e => e.Id == command.Id);
+            // The missions claimed with no MissionCompleteCommandDto ride on the collect, finish-now, convert
+            // and train commands.
+            var missionId = command.GetType().GetProperty("MissionId")?.GetValue(command) as string;
+            if (!string.IsNullOrEmpty(missionId))
+            {
+                dto.Mission.Claim(missionId);
+            }
             switch (command)
             {
                 case TutorialAdvanceCommandDto c:
