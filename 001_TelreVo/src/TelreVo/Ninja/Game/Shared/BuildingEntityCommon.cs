@@ -705,7 +705,7 @@ namespace TelreVo.Ninja.Game.Shared
                 }
             } 
             
-            // detect if exceed max number
+            // detect if exceed max number; the count includes this building, already in the world
             int numBuilt = WorldDtoHelper.BuildingCount(world, entity.AssetId);
             // The allowed count comes from the building tree at the current tree-of-life level.
             // Zero or less is treated as an unknown asset.
@@ -715,7 +715,7 @@ namespace TelreVo.Ninja.Game.Shared
                 LogWarning("BuildingEntityCommon: OnBuild cannot find in BuildingTreeData.GetNumAvailable assetId " + entity.AssetId);
                 return false;
             }
-            else if (numBuilt >= maxBuilt)
+            else if (numBuilt > maxBuilt)
             {
                 LogWarning("BuildingEntityCommon: OnBuild Cannot build more than (" + numBuilt + "/" + maxBuilt + ") PlayerId " + player.Id + " EntityId " + entity.Id + " AssetID " + entity.AssetId);
                 return false;

@@ -1,0 +1,542 @@
+using System;
+using System.Collections.Generic;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Issue 9, base building (J5-J17): each job's rules on the player's DTOs as the entity and UI code call
+/// them (BuildingEntity.Data is the entity's own rules object), the command built as that code builds it,
+/// World.QueueCommand and the ProcessCommands round trip to the server stand-in.
+/// </summary>
+public class BaseBuildingJobs
+{
+    readonly World world;
+    readonly PlayerDto player;
+    readonly InventoryDto inv;
+    readonly long now;
+
+    /// <summary>
+    /// The home base as World.Load leaves it for the rules: storage caps counted, and the Tree of Life's
+    /// entity kept (its prefab is scene content; a bare BuildingEntity on the Tree of Life's Dto stands in).
+    /// </summary>
+    public BaseBuildingJobs()
+    {
+        world = Harness.HomeWorld();
+        player = Player.Instance.MapState.Dto;
+        inv = player.Inventory;
+        now = world.Clock.Ticks;
+        Player.Instance.MapState.RefreshInventoryMax();
+        BuildingEntity tree = new GameObject("BBS_TREE_OF_LIFE").AddComponent<BuildingEntity>();
+        tree.Dto = WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE);
+        typeof(World).GetProperty("TreeOfLife").SetValue(world, tree);
+    }
+
+    /// <summary>The rules object of an entity, set up as BuildingEntity.SetDto does.</summary>
+    static BuildingEntity.Data Rules(WorldEntityDto entity)
+    {
+        var data = new BuildingEntity.Data();
+        Assert.True(data.SetDto(entity, Player.Instance.MapState.Dto, Player.Instance.UserState.Transaction));
+        return data;
+    }
+
+    /// <summary>A new building's Dto at level 0 in the world, as World.CreateBuildingEntity makes it.</summary>
+    BuildingEntity.Data Place(eEntityAssetId assetId, int x, int z)
+    {
+        var entity = new WorldEntityDto
+        {
+            Id = new IdGenerator().Generate(world.Dto.Entities),
+            AssetId = assetId.ToString(),
+            AssetType = GameData.Instance.data.BuildingData.GetProperties(assetId).Type.ToString(),
+            GridX = x,
+            GridZ = z,
+            Param = new Dictionary<string, string>()
+        };
+        world.Dto.Entities.Add(entity);
+        return Rules(entity);
+    }
+
+    /// <summary>Its timed event reached, as World.UpdateEvents hands it to BuildingEntity.OnEvent.</summary>
+    static void Finish(BuildingEntity.Data data)
+    {
+        EventDto ev = data.FindEvent();
+        Assert.True(data.OnEvent(ev.TicksTrigger, ev.TicksTrigger));
+        EventDto.MarkInvalid(ev);
+    }
+
+    BuildingEntity.Data Build(eEntityAssetId assetId, int x, int z)
+    {
+        BuildingEntity.Data data = Place(assetId, x, z);
+        Assert.True(data.OnBuild(now));
+        Finish(data);
+        return data;
+    }
+
+    long Seconds(double s)
+    {
+        return now + TimeSpan.FromSeconds(s).Ticks;
+    }
+
+    /// <summary>Queues the command as the game does and sends the queue; the server acknowledges it.</summary>
+    void Send(CommandDto command, long ticks)
+    {
+        world.QueueCommand(command, ticks);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
+    }
+
+    /// <summary>Whole seconds between two tick counts (the boost rules compute in float).</summary>
+    static double SecondsFrom(long from, long to)
+    {
+        return System.Math.Round(TimeSpan.FromTicks(to - from).TotalSeconds);
+    }
+
+    /// <summary>The server's stored player, from a fresh GetPlayer through Connection.</summary>
+    static GetPlayerResponseDto Stored()
+    {
+        GetPlayerResponseDto before = Harness.LastPlayer;
+        Connection.Instance.GetPlayerMap();
+        Harness.RunUntil(() => Harness.LastPlayer != before);
+        return Harness.LastPlayer;
+    }
+
+    InventoryMax Caps
+    {
+        get { return Player.Instance.UserState.InventoryMax; }
+    }
+
+    [Fact]
+    public void J05_ConstructBuildingPaysStartsItsTimerAndIsAcknowledged()
+    {
+        BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        // UIFairyChecker passes at once while a fairy's nest is free.
+        UIFairyChecker checker = new GameObject("fairyChecker").AddComponent<UIFairyChecker>();
+        bool? free = null;
+        checker.Check(ok => free = ok);
+        UnityEngine.Object.DestroyImmediate(checker.gameObject);
+        Assert.True(free);
+        int cost = WorldDtoHelper.GetBuildCost(world.Dto, eEntityAssetId.BBS_GOLD_DUST_PIT, GameData.Instance.data.BuildingData);
+        Assert.Equal(150, cost);
+        Assert.True(InventoryHelper.CanAdd(player.Id, inv, Caps, eItemTypeId.ITY_ESSENCE, -cost));
+
+        Assert.True(pit.OnBuild(now));
+        Send(new BuildingBuildCommandDto(pit.entity.AssetId, pit.entity.GridX, pit.entity.GridZ), now);
+
+        Assert.Equal(850, inv.Essence);
+        Assert.Equal(WorldEntityState.Busy, pit.entity.State);
+        Assert.Equal(Seconds(10), pit.FindEvent().TicksTrigger);
+        Finish(pit);
+        Assert.Equal(1, pit.entity.Level);
+        Assert.Equal(WorldEntityState.Active, pit.entity.State);
+        Assert.Equal(Seconds(10 + 5 * 3600), pit.FindEvent().TicksTrigger);
+    }
+
+    [Fact]
+    public void ConstructWithoutAFreeBuilderOrEnoughResourcesIsRefusedAndSpendsNothing()
+    {
+        BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        Assert.True(pit.OnBuild(now));
+
+        // The only nest's fairy is busy: the build is refused, and UIFairyChecker offers to finish the
+        // earliest build for its speed-up price instead.
+        BuildingEntity.Data pump = Place(eEntityAssetId.BBS_ESSENCE_PUMP, 10, 5);
+        Assert.False(pump.OnBuild(now));
+        int used, max;
+        WorldDtoHelper.GetFairysNestInfo(world.Dto, out used, out max);
+        Assert.Equal(new[] { 1, 1 }, new[] { used, max });
+        WorldEntityDto earliest;
+        EventDto ev;
+        WorldDtoHelper.GetEarliestFinishBuilding(world.Dto, out earliest, out ev);
+        Assert.Same(pit.entity, earliest);
+        Assert.Equal(1, CrystalHelper.CalculateSpeedupCost(now, ev.TicksTrigger));
+        Assert.Equal(1000, inv.GoldDust);
+        Assert.Null(pump.FindEvent());
+
+        // With the fairy free again, 999 gold does not pay for a 1000-gold building; the purchaser's
+        // rule finds the shortfall and prices it in crystals.
+        Finish(pit);
+        inv.GoldDust = 999;
+        BuildingEntity.Data rainbow = Place(eEntityAssetId.BBS_RAINBOW_ESSENCE_PUMP, 15, 5);
+        Assert.False(InventoryHelper.CanAdd(player.Id, inv, Caps, eItemTypeId.ITY_GOLD_DUST, -1000));
+        Assert.Equal(1, CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, 1000 - 999));
+        Assert.False(rainbow.OnBuild(now));
+        Assert.Equal(999, inv.GoldDust);
+        Assert.Equal(WorldEntityState.NULL, rainbow.entity.State);
+    }
+
+    [Fact]
+    public void ConstructUpToTheTreeOfLifeCapAndPayTheDoublingNestPrice()
+    {
+        // The first copy of a building allowed once is built; a second is refused.
+        Build(eEntityAssetId.BBS_LIGHT_BEACON, 5, 5);
+        Assert.False(Place(eEntityAssetId.BBS_LIGHT_BEACON, 7, 5).OnBuild(now));
+        Assert.Equal(900, inv.GoldDust);
+
+        // A second nest costs twice the first (250 crystals) and needs no free fairy; a third is over
+        // the Tree of Life's cap of two.
+        BuildingEntity.Data nest = Place(eEntityAssetId.BBS_FAIRYS_NEST, 10, 10);
+        Assert.Equal(500, WorldDtoHelper.GetBuildCost(world.Dto, eEntityAssetId.BBS_FAIRYS_NEST, GameData.Instance.data.BuildingData));
+        Assert.True(nest.OnBuild(now));
+        Assert.Equal(0, inv.Crystal);
+        Finish(nest);
+        inv.Crystal = 5000;
+        Assert.False(Place(eEntityAssetId.BBS_FAIRYS_NEST, 14, 10).OnBuild(now));
+        Assert.Equal(5000, inv.Crystal);
+    }
+
+    /// <summary>A command type the server does not know.</summary>
+    class UnknownCommandDto : CommandDto
+    {
+        public UnknownCommandDto() : base(0)
+        {
+        }
+    }
+
+    [Fact]
+    public void ACommandTheServerRefusesIsNotCountedAsAcknowledged()
+    {
+        // World.OnServerCommandResponse then asks for the error screen (whose state change needs the
+        // scene's camera, so only the refusal is checked here).
+        world.QueueCommand(new UnknownCommandDto(), now);
+        world.FlushCommands();
+
+        Harness.RunUntil(() => Harness.TakeLog().Contains("Command Response Failure for Id: 1 FailedToProcessCommands"));
+        Assert.False(world.IsCommandSynced());
+    }
+
+    [Fact]
+    public void J06_UpgradeBuildingPaysAndRaisesTheLevelWhenItsTimerEnds()
+    {
+        BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
+        Assert.True(tree.CanUpgrade());
+        Assert.True(tree.OnStartUpgrade(now));
+        Send(new BuildingUpgradeCommandDto(tree.entity.Id), now);
+
+        Assert.Equal(0, inv.GoldDust);
+        Assert.Equal(WorldEntityState.Busy, tree.entity.State);
+        Assert.Equal(Seconds(600), tree.FindEvent().TicksTrigger);
+        Finish(tree);
+        Assert.Equal(2, tree.entity.Level);
+        Player.Instance.UserState.RefreshInventoryMax();
+        Assert.Equal(80000, Caps.GoldDustMax);
+    }
+
+    [Fact]
+    public void UpgradeIsRefusedWhileBusyAtMaxLevelOrWithoutItsUnlock()
+    {
+        BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
+        Assert.True(tree.OnStartUpgrade(now));
+        Assert.False(tree.CanUpgrade());
+        Finish(tree);
+        Assert.False(tree.CanUpgrade());
+
+        // The nest's level 2 needs Tree of Life level 2: refused while the tree is at level 1.
+        tree.entity.Level = 1;
+        BuildingEntity.Data nest = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_FAIRYS_NEST));
+        Assert.True(nest.CanUpgrade());
+        Assert.False(nest.OnStartUpgrade(now));
+        Assert.Equal(500, inv.Crystal);
+        Assert.Equal(WorldEntityState.Idle, nest.entity.State);
+    }
+
+    [Fact]
+    public void J07_FinishUpgradeNowPaysItsCrystalPriceAndCompletesAtOnce()
+    {
+        BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
+        Assert.True(tree.OnStartUpgrade(now));
+        // UIMain.CalcFinishNowCost: 600 s left lies between the 1-minute (1) and 1-hour (21) prices.
+        int crystal = tree.ApplySpeedupCostMultiplier(tree.CalculateSpeedupCost(now));
+        Assert.Equal(4, crystal);
+
+        // BuildingEntity.FinishUpgradeNow: pay, send, then complete through a synthetic event now.
+        Assert.True(tree.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -crystal, "BuildingEntity_FinishUpgradeNow"));
+        Send(new BuildingFinishUpgradeNowCommandDto(tree.entity.Id) { Crystal = crystal }, now);
+        tree.InvalidateEvent();
+        Assert.True(tree.OnEvent(now, now));
+
+        Assert.Equal(2, tree.entity.Level);
+        Assert.Equal(496, inv.Crystal);
+        Assert.Equal(496, Stored().Inventory.Crystal);
+
+        // Without the crystals nothing is paid.
+        inv.Crystal = 3;
+        Assert.False(tree.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -crystal, "BuildingEntity_FinishUpgradeNow"));
+        Assert.Equal(3, inv.Crystal);
+    }
+
+    [Fact]
+    public void J08_CancelConstructionRefundsHalfItsCost()
+    {
+        BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        Assert.True(pit.OnBuild(now));
+        EventDto ev = pit.FindEvent();
+
+        Assert.True(pit.OnCancel(now));
+        Send(new BuildingCancelCommandDto(pit.entity.Id), now);
+
+        Assert.Equal(1000 - 150 + 75, inv.Essence);
+        Assert.Equal(WorldEntityState.Idle, pit.entity.State);
+        Assert.Equal(0, pit.entity.Level);
+        Assert.True(EventDto.IsInvalid(ev));
+        Assert.False(pit.OnCancel(now));
+    }
+
+    [Fact]
+    public void CancelAnUpgradeKeepsWhatTheBuildingHadProduced()
+    {
+        BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        long t = Seconds(10 + 1800);
+        Assert.Equal(100, pit.ProduceAmount(t));
+
+        Assert.True(pit.OnStartUpgrade(t));
+        Assert.Equal(850 - 300, inv.Essence);
+        Assert.True(pit.OnCancel(t));
+
+        Assert.Equal(850 - 300 + 150, inv.Essence);
+        Assert.Equal(1, pit.entity.Level);
+        Assert.Equal(WorldEntityState.Active, pit.entity.State);
+        Assert.Equal(100, pit.ProduceAmount(t));
+        Assert.Equal(t + TimeSpan.FromHours(4.5).Ticks, pit.FindEvent().TicksTrigger);
+    }
+
+    [Fact]
+    public void J09_SellBuildingRefundsItsSellPercentOfTheFirstLevelCost()
+    {
+        BuildingEntity.Data beacon = Build(eEntityAssetId.BBS_LIGHT_BEACON, 5, 5);
+        Assert.Equal(900, inv.GoldDust);
+        Assert.True(beacon.CanSell());
+
+        Assert.True(beacon.OnSell());
+        Send(new BuildingSellCommandDto(beacon.entity.Id), now);
+
+        Assert.Equal(950, inv.GoldDust);
+        // Buildings with no sell percent, and buildings under construction, cannot be sold.
+        Assert.False(Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE)).CanSell());
+        beacon.entity.State = WorldEntityState.Busy;
+        Assert.False(beacon.CanSell());
+    }
+
+    [Fact]
+    public void J10_BoostProductionPaysCrystalsAndHalvesTheTimeLeft()
+    {
+        BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        long t0 = Seconds(10);
+        Assert.True(pit.CanBoost());
+        int cost = pit.GetBoostCost();
+
+        // BuildingEntity.OnBoostApplied: pay, boost, send with the crystals paid.
+        Assert.True(pit.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -cost, "BuildingEntity_OnBoostApplied"));
+        Assert.True(pit.OnBoostApplied(t0));
+        Send(new BuildingBoostCommandDto(pit.entity.Id, true, t0) { Crystal = cost }, t0);
+
+        Assert.Equal(490, inv.Crystal);
+        Assert.Equal(2.5 * 3600, SecondsFrom(t0, pit.FindEvent().TicksTrigger));
+        Assert.Equal(2f, pit.GetBoostMultiplier(t0));
+        Assert.Equal(TimeSpan.FromHours(1).Ticks, pit.GetBoostRemainTicks(t0));
+        Assert.Equal(490, Stored().Inventory.Crystal);
+    }
+
+    [Fact]
+    public void AnEndedBoostCountsDoubleOnlyForItsHourAndIsRefusedWhileBusy()
+    {
+        BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        long t0 = Seconds(10);
+        Assert.True(pit.OnBoostApplied(t0));
+        long t2h = t0 + TimeSpan.FromHours(2).Ticks;
+
+        // One boosted hour (400) and one plain hour (200); the boost's float maths may cost a unit.
+        Assert.InRange(pit.ProduceAmount(t2h), 599, 600);
+        Assert.True(pit.OnBoostRemoved(t2h));
+        Assert.Equal(4 * 3600, SecondsFrom(t0, pit.FindEvent().TicksTrigger));
+        Assert.InRange(pit.ProduceAmount(t2h), 599, 600);
+        Assert.Equal(1f, pit.GetBoostMultiplier(t2h));
+
+        Assert.True(pit.OnStartUpgrade(t2h));
+        Assert.False(pit.CanBoost());
+        Assert.False(pit.OnBoostApplied(t2h));
+    }
+
+    [Fact]
+    public void J11_MoveBuildingIsStoredByTheServer()
+    {
+        WorldEntityDto tree = WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE);
+        // InputGame_MoveEntity.OnMoveComplete: the command carries the new cell, the Dto takes it from
+        // the dropped world position, and influence is resolved again.
+        Vector3 dropped = TelreVo.Math.Isometric.GridToWorld(10, 12);
+        Send(new BuildingMoveCommandDto(tree.Id, 10, 12), now);
+        tree.GridX = TelreVo.Math.Isometric.WorldToGridX(dropped.x);
+        tree.GridZ = TelreVo.Math.Isometric.WorldToGridZ(dropped.z);
+        DecorationHelper.UpdateInfluence(world.Dto, GameData.Instance.data);
+
+        Assert.Equal(new[] { 10, 12 }, new[] { tree.GridX, tree.GridZ });
+        WorldEntityDto stored = WorldDtoHelper.Find(Stored().World, eEntityAssetId.BBS_TREE_OF_LIFE);
+        Assert.Equal(new[] { 10, 12 }, new[] { stored.GridX, stored.GridZ });
+    }
+
+    [Fact]
+    public void J12_RotateBarrierRowTurnsItAboutItsAnchor()
+    {
+        BuildingEntity.Data left = Build(eEntityAssetId.BBS_BARRIERS, 5, 5);
+        BuildingEntity.Data anchor = Build(eEntityAssetId.BBS_BARRIERS, 6, 5);
+        BuildingEntity.Data right = Build(eEntityAssetId.BBS_BARRIERS, 7, 5);
+        Assert.Equal(850, inv.GoldDust);
+
+        // InputGame_MoveBarrier: the row spans X offsets -1..1; one quarter turn places each member at
+        // its rotated offset, and the command carries the extents before the move and the turn.
+        foreach (var member in new[] { left, right })
+        {
+            int rx, rz;
+            TelreVo.DrUtils.RotateGridXZ(member.entity.GridX - 6, member.entity.GridZ - 5, 1, out rx, out rz);
+            member.entity.GridX = 6 + rx;
+            member.entity.GridZ = 5 + rz;
+        }
+        Send(new BarrierRowMoveCommandDto(anchor.entity.Id, 6, 5, -1, 1, 0, 0, 1), now);
+
+        Assert.Equal(new[] { 6, 6, 6, 4 }, new[] { left.entity.GridX, left.entity.GridZ, right.entity.GridX, right.entity.GridZ });
+    }
+
+    [Fact]
+    public void J13_CollectResourcesAddsWhatWasProducedAndRestartsTheTimer()
+    {
+        BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        long t = Seconds(10 + 1800);
+        float amount;
+        Assert.True(pit.IsCanCollect(t, out amount));
+        Assert.Equal(100f, amount);
+
+        Assert.True(pit.CollectProduct(t));
+        Send(new BuildingCollectCommandDto(pit.entity.Id), t);
+
+        Assert.Equal(1100, inv.GoldDust);
+        Assert.Equal(0, pit.ProduceAmount(t));
+        Assert.Equal(t + TimeSpan.FromHours(5).Ticks, pit.FindEvent().TicksTrigger);
+    }
+
+    [Fact]
+    public void CollectingFillsStorageToItsCapAndLeavesTheRestInTheBuilding()
+    {
+        BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        inv.GoldDust = 39950;
+        long t = Seconds(10 + 1800);
+
+        Assert.True(pit.CollectProduct(t));
+        Assert.Equal(40000, inv.GoldDust);
+        Assert.Equal(50, pit.ProduceAmount(t));
+        Assert.True(InventoryHelper.IsResourceFull(eItemTypeId.ITY_GOLD_DUST, inv, Caps));
+
+        // Left alone, the building fills up and stops: full production waits to be collected.
+        Finish(pit);
+        Assert.Equal(WorldEntityState.Idle, pit.entity.State);
+        Assert.Equal(1000, pit.ProduceAmount(t));
+        Assert.True(pit.IsCanCollect(t, out _));
+    }
+
+    [Fact]
+    public void J14_ClearObstaclePaysItsFeeAndGrantsItsRewardWhenDone()
+    {
+        // An obstacle as the server places it, carrying its reward.
+        WorldEntityDto toadstool = Place(eEntityAssetId.BBS_OBS_REPOP_TOADSTOOL_1_RED, 20, 20).entity;
+        toadstool.Level = 1;
+        toadstool.State = WorldEntityState.Idle;
+        toadstool.Param[Obstacle.RewardTypeKey] = "ITY_CRYSTAL";
+        toadstool.Param[Obstacle.RewardAmountKey] = "2";
+        BuildingEntity.Data data = Rules(toadstool);
+
+        // Obstacle.Collect and OnResourceCheck_Finish: the fee of its level, then a timed clearing.
+        BuildingLevelProperties fee = data.GetBuildingLevelProp(toadstool.Level);
+        Assert.False(Caps.IsOverMax(fee.PayType, fee.PayAmt));
+        Assert.True(InventoryHelper.Add(player.Id, inv, Caps, fee.PayType, -fee.PayAmt, "Obstacle_OnResourceCheck_Finish"));
+        Assert.True(data.AddEvent(now, fee.TotalBuildTimeSecs));
+        toadstool.State = WorldEntityState.Building;
+        Send(new BuildingCollectCommandDto(toadstool.Id), now);
+        Assert.Equal(950, inv.GoldDust);
+        Assert.Equal(Seconds(10), data.FindEvent().TicksTrigger);
+
+        // Obstacle.OnEvent: the reward named by its Param.
+        var reward = (eItemTypeId)Enum.Parse(typeof(eItemTypeId), toadstool.Param[Obstacle.RewardTypeKey]);
+        Assert.True(InventoryHelper.Add(player.Id, inv, data.GetInventoryMax(), reward, int.Parse(toadstool.Param[Obstacle.RewardAmountKey]), "Obstacle_OnEvent"));
+        Assert.Equal(502, inv.Crystal);
+    }
+
+    [Fact]
+    public void J15_CollectSpectresGrantsTheirRewardAndClearsThem()
+    {
+        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { characterGridX = 3, characterGridZ = 4 });
+        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { characterGridX = 5, characterGridZ = 4 });
+
+        // World.RemoveAllSpectreBuildings: the reward, then the spectres go and the command is sent.
+        Assert.True(PlayerDtoHelper.AddSpectreReward(player, inv, GameData.Instance.data));
+        player.SpectreBuildingsInfo.Clear();
+        Send(new SpectreCollectCommandDto(now), now);
+
+        Assert.Equal(1100, inv.Essence);
+        Assert.Empty(Stored().SpectreBuildingsInfo);
+
+        // A hero spectre's rainbow essence needs storage for it: without, the reward fails and World keeps
+        // the spectres and sends nothing.
+        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { IsHero = true });
+        Assert.False(PlayerDtoHelper.AddSpectreReward(player, inv, GameData.Instance.data));
+        Assert.Equal(0, inv.RainbowEssence);
+    }
+
+    [Fact]
+    public void J16_SwitchAttackModeAndReloadAmmo()
+    {
+        BuildingEntity.Data shooter = Build(eEntityAssetId.BBS_BAMBOO_SHOOTER, 5, 5);
+        Assert.True(shooter.HasAltMode());
+        Assert.True(shooter.OnSwitchMode());
+        Send(new BuildingSwitchModeCommandDto(shooter.entity.Id, now), now);
+        Assert.True(AltModeParamData.IsAltMode(shooter.entity));
+
+        // BuildingEntity.OnReload: pay for the missing rounds, fill up, send.
+        Assert.True(shooter.CanReload());
+        Assert.Equal(eItemTypeId.ITY_GOLD_DUST, shooter.GetReloadPayType());
+        Assert.Equal(100, shooter.GetReloadCost());
+        Assert.True(shooter.InventoryAdd(shooter.GetReloadPayType(), -shooter.GetReloadCost(), "BuildingEntity_OnReload"));
+        Assert.True(shooter.OnReload());
+        Send(new BuildingReloadCommandDto(shooter.entity.Id, now), now);
+
+        Assert.Equal(1000 - 500 - 100, inv.GoldDust);
+        Assert.Equal(10, shooter.GetAmmoCount());
+    }
+
+    [Fact]
+    public void ReloadPaysOnlyForMissingRoundsAndNeitherRuleAppliesWhereItCannot()
+    {
+        BuildingEntity.Data shooter = Build(eEntityAssetId.BBS_BAMBOO_SHOOTER, 5, 5);
+        AmmoParamData.SetAmmoCount(shooter.entity, 7);
+        Assert.Equal(30, shooter.GetReloadCost());
+        Assert.True(shooter.OnReload());
+        Assert.False(shooter.CanReload());
+        Assert.False(shooter.OnReload());
+
+        BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
+        Assert.False(tree.OnSwitchMode());
+        Assert.True(tree.HasUnlimitedAmmo());
+        Assert.False(tree.CanReload());
+    }
+
+    [Fact]
+    public void J17_InspectBuildingShowsTheValuesItsTablesGive()
+    {
+        // UIInfo_PropProgressBarGroup.SetBuildingEntity: storage of a storage building, and rate and
+        // stock of a producer (the rate against the highest level's).
+        int gold, essence, rainbow;
+        Assert.True(Player.Instance.MapState.InventoryHelper.GetBuildingMaxCapacity(1, "BBS_TREE_OF_LIFE", out gold, out essence, out rainbow));
+        Assert.Equal(new[] { 40000, 40000, 0 }, new[] { gold, essence, rainbow });
+
+        BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        BuildingFunctionData.Data func = pit.GetBuildFunData();
+        Assert.True(func.IsResourceProduction());
+        Assert.Equal(50f, func.producePerHr / pit.GetBuildFunDataMaxLevel().producePerHr * 100);
+        Assert.Equal(100, pit.ProduceAmount(Seconds(10 + 1800)));
+        Assert.Equal(1000, func.produceAmtMax);
+        Assert.Equal(400, func.buildBaseHP);
+
+        // A defence shows its spell.
+        BuildingEntity.Data shooter = Build(eEntityAssetId.BBS_BAMBOO_SHOOTER, 10, 5);
+        Assert.Equal(eSpellId.SPB_ATT00_BAMBOO_SHOOTER, shooter.GetBuildFunData().spellBaseID);
+        Assert.Equal(10, shooter.GetMaxAmmoCount());
+    }
+}
