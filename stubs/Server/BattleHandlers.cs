@@ -193,7 +193,7 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// Stores a battle's result. PvE: the attacker gains the loot. PvP (the caller's raid in progress on
+        /// Stores a battle's result. PvE: the attacker gains the loot, the map's progression is kept. PvP (the caller's raid in progress on
         /// OpponentId, else FailedInvalidState): loot moves from defender to attacker, ratings change, the
         /// defender gets immunity, its destroyed buildings, the spectres, a battle log entry with the replay
         /// (both bases as they were when the opponent was found), and the attacker a raid history entry.
@@ -213,6 +213,7 @@ namespace TelreVo.Server
             RemoveGuildTroops(inventory, battle.AttackerGuildTroopsDamageInfo);
             if (IsPvE(battle))
             {
+                Progress(me.Dto.Progression, battle);
                 return Status.Ok;
             }
 
@@ -242,7 +243,7 @@ namespace TelreVo.Server
 
             GiveImmunity(defender.Dto.Immunity, battle.NumStars, battle.PerDestroyed);
             defender.Dto.DestroyedBuildingIds = (battle.DamagedBuildings ?? new List<DamagedBuildingInfoDto>())
-                .Where(b => b.Health <= 0).Select(b => b.Id).ToList();
+                .Where(b => b.HealthRemain <= 0).Select(b => b.Id).ToList();
             defender.Dto.SpectreBuildingsInfo.AddRange(battle.DestroyedCharacters ?? new List<SpectreInfoDto>());
 
             var log = defender.BattleLog;
@@ -280,6 +281,34 @@ namespace TelreVo.Server
             me.BattleLog.RaidHistory.Insert(0, new RaidInfoDto { OpponentRatingId = defender.Dto.Id, PvpCooldownEndTicks = Store.Now });
             Trim(me.BattleLog.RaidHistory);
             return Status.Ok;
+        }
+
+        /// <summary>
+        /// A campaign battle on a map of the caller's progression, in its mode (index 0 for LMT_NORMAL, 1
+        /// LMT_HEROIC, 2 LMT_LEGENDARY): the best stars and destruction so far, the loot left (what was
+        /// available less what was taken) and the buildings destroyed, which stay destroyed there.
+        /// </summary>
+        private static void Progress(ProgressionDto progression, EndBattle battle)
+        {
+            var node = progression.Loot.FirstOrDefault(n => n.Id == battle.OpponentId);
+            int mode = Array.IndexOf(new[] { "LMT_NORMAL", "LMT_HEROIC", "LMT_LEGENDARY" }, battle.PvEMapMode);
+            if (node == null || mode < 0)
+            {
+                return;
+            }
+            node.StarCount[mode] = Math.Max(node.StarCount[mode], battle.NumStars);
+            node.PerDestroyed[mode] = Math.Max(node.PerDestroyed[mode], battle.PerDestroyed);
+            node.GoldDust[mode] = Math.Max(0, battle.GoldDustAvailable - battle.GoldDustTaken);
+            node.Essence[mode] = Math.Max(0, battle.EssenceAvailable - battle.EssenceTaken);
+            node.RainbowEssence[mode] = Math.Max(0, battle.RainbowEssenceAvailable - battle.RainbowEssenceTaken);
+            var destroyed = node.DestroyedBuildingIds[mode];
+            foreach (var building in battle.DamagedBuildings ?? new List<DamagedBuildingInfoDto>())
+            {
+                if (building != null && building.HealthRemain <= 0 && !destroyed.Any(b => b.Id == building.Id))
+                {
+                    destroyed.Add(new BuildingState { Id = building.Id });
+                }
+            }
         }
 
         internal static bool IsPvE(EndBattle battle)

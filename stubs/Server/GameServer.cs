@@ -74,6 +74,23 @@ namespace TelreVo.Server
         public DateTime? MaintenanceEnd { get; set; }
         public string MaintenanceMessage { get; set; }
 
+        /// <summary>
+        /// The operator's system mail: a resource message (type 3) put into a stored player's inbox, for the
+        /// client to claim with ClaimResource. False when no such player is stored.
+        /// </summary>
+        public bool SendResource(string playerId, InboxMessage.ResourceData resource)
+        {
+            lock (Store)
+            {
+                var player = Store.FindPlayer(playerId);
+                if (player != null)
+                {
+                    Store.Send(player, Store.MsgResource, null, resource);
+                }
+                return player != null;
+            }
+        }
+
         public void Start()
         {
             listener.Prefixes.Add(BaseUrl + "/");

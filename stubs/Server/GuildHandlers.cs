@@ -14,6 +14,7 @@ namespace TelreVo.Server
         private const int MaxMembers = 50;                   // DEF_GUILD_MAX_SIZE
         private const int MaxDonationsPerRequest = 5;        // DEF_GUILD_MAX_TROOP_DONATION_COUNT, per donor
         private const int RequestCapacity = 15;              // troops one request can receive (each counts 1)
+        private const int CreateCost = 35000;                // DEF_GUILD_CREATE_COST, in gold dust
         private static readonly long RequestCooldown = TimeSpan.FromSeconds(15 * 60).Ticks; // DEF_GUILD_GUILD_TROOP_REQUEST_COOLDOWN
 
         // Character names by eEntityAssetId value 100..116 (the troop index), as the client names them.
@@ -96,12 +97,14 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// A player not in a guild founds one under a name no guild has (compared without case) and leads it.
+        /// A player not in a guild founds one under a name no guild has (compared without case) and leads it,
+        /// paying CreateCost gold dust (the client has taken it from its own inventory already).
         /// </summary>
         private static object Create(GameServer.Call call, GuildCreate req)
         {
             var store = call.Store;
-            if (InGuild(call.Player) || string.IsNullOrWhiteSpace(req.Name) ||
+            var inventory = call.Player.Dto.Inventory;
+            if (InGuild(call.Player) || string.IsNullOrWhiteSpace(req.Name) || inventory.GoldDust < CreateCost ||
                 store.Guilds.Values.Any(g => string.Equals(g.Info.Name, req.Name, StringComparison.OrdinalIgnoreCase)))
             {
                 return new GuildCreateResponseDto(false);
@@ -111,6 +114,7 @@ namespace TelreVo.Server
                 Name = req.Name, Crest = req.Crest, Description = req.Description, GuildType = req.GuildType,
                 MinPointToJoin = req.MinPointToJoin, Langauge = req.Langauge
             });
+            inventory.GoldDust -= CreateCost;
             store.AddMember(guild, call.Player, Store.RoleLeader);
             var reply = new GuildCreateResponseDto(true);
             reply.SetGuildInfo(guild.Info);
@@ -322,7 +326,8 @@ namespace TelreVo.Server
 
         /// <summary>
         /// Role changes within the caller's guild: the leader may give another member any role (0 removes
-        /// them; handing over leadership makes the old leader an elder); an elder may only remove members.
+        /// them; handing over leadership makes the old leader an elder); an elder may make a member an elder
+        /// or remove them (the controls the client offers an elder).
         /// </summary>
         private static object Promote(GameServer.Call call, GuildPromote req)
         {
@@ -336,9 +341,9 @@ namespace TelreVo.Server
                 return new GuildPromoteResponseDto(false);
             }
             bool leader = me.Summary.GuildRole == Store.RoleLeader;
-            bool elderKicksMember = me.Summary.GuildRole == Store.RoleElder && target.Summary.GuildRole == Store.RoleMember &&
-                                    req.GuildRoleId == Store.RoleNone;
-            if (!leader && !elderKicksMember)
+            bool elderOnMember = me.Summary.GuildRole == Store.RoleElder && target.Summary.GuildRole == Store.RoleMember &&
+                                 (req.GuildRoleId == Store.RoleNone || req.GuildRoleId == Store.RoleElder);
+            if (!leader && !elderOnMember)
             {
                 return new GuildPromoteResponseDto(false);
             }

@@ -112,7 +112,8 @@ namespace TelreVo.Server
             var progression = new ProgressionDto { TutorialStep = 17 };
             for (int map = 10; map <= 59; map++)
             {
-                progression.Loot.Add(new ProgressionNode());
+                // Named by eMapId (LBS_NPC_PVE_001 is 10), as the client finds a map's node.
+                progression.Loot.Add(new ProgressionNode { Id = "LBS_NPC_PVE_" + (map - 9).ToString("000") });
             }
             progression.NextDailyMap = new[] { "LBS_NULL", "LBS_NULL", "LBS_NULL" };
             progression.DailyMapAppearAfter = new[]

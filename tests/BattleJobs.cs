@@ -1,0 +1,399 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
+using TelreVo.Ninja.Net;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Issue 11: battles, replays and visits (J26-J31). The load states run against the server stand-in up
+/// to the scene they ask for; the fight is scene content, so its result is built by the result
+/// states' own CreateEndBattle.
+/// </summary>
+public class BattleJobs
+{
+    static string MyId { get { return Player.Instance.UserState.Dto.Id; } }
+
+    /// <summary>
+    /// The Loader scene's loading screen (engine content): the object tagged "Loader" whose status
+    /// line the PvP load state writes to. Kept across loads like a scene the state destroys itself.
+    /// </summary>
+    static UILoadingScreenMinor LoadingScreen()
+    {
+        var loader = new GameObject("Loader") { tag = "Loader" };
+        UnityEngine.Object.DontDestroyOnLoad(loader);
+        var screen = loader.AddComponent<UILoadingScreenMinor>();
+        screen.enabled = false; // nothing to animate here
+        screen.status = new GameObject("Status").AddComponent<TextMesh>();
+        screen.status.transform.parent = loader.transform;
+        return screen;
+    }
+
+    /// <summary>
+    /// Pushes a load state and runs it until it asks for <paramref name="scene"/>. With
+    /// <paramref name="players"/>, the scene's World (engine content, without buildings) appears and the
+    /// state runs until it has set up the player it loaded; building that world needs the scene's camera
+    /// and prefabs, so the load is ended there, as the state ends it.
+    /// </summary>
+    static void Load(Action push, string scene, bool players = true)
+    {
+        PlayerState before = Player.Instance.MapState;
+        Harness.TakeLog();
+        push();
+        Account.RunUntil(() => GameStateManager.Instance.async != null);
+        Assert.Contains("[Application] LoadLevelAdditiveAsync " + scene, Harness.TakeLog());
+        if (players)
+        {
+            new GameObject("World").AddComponent<World>();
+            Account.RunUntil(() => Player.Instance.MapState != before);
+        }
+        GameStateManager.Instance.async = null;
+    }
+
+    static void FindMatch(string opponentId = "")
+    {
+        GameStateManager.Instance.LoadPvPTransition("Battle",
+            new BattleGameState(null, false, eMapId.LBS_NULL, eMapModeId.LMT_NULL, 0, 0, -1), false, opponentId);
+    }
+
+    static GetPlayerResponseDto GetPlayer()
+    {
+        return Account.Call<GetPlayerResponseDto>(done => Connection.Instance.Server.GetPlayer(null, done));
+    }
+
+    static EndBattleResponseDto Send(EndBattle battle)
+    {
+        return Account.Call<EndBattleResponseDto>(done => Connection.Instance.Server.EndBattle(battle, done, null));
+    }
+
+    [Fact]
+    public void J26_PvEAttackLoadsTheMapWithItsProgressionLootAndTheResultOpensTheNextModes()
+    {
+        Harness.HomeWorld();
+        ProgressionDto progression = Player.Instance.UserState.Dto.Progression;
+        progression.Loot[0].GoldDust[0] = 700; // what LBS_NPC_PVE_001 still holds in NORMAL (a fresh node holds none)
+        Assert.False(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, progression, GameData.Instance.data.ProgressionData));
+
+        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL),
+            "Battle");
+        PlayerDto map = Player.Instance.MapState.Dto;
+        Assert.Equal("LBS_NPC_PVE_001", map.Id);
+        Assert.Equal(8, map.World.Entities.Count); // Resources/Maps/NPC_PVE_001
+        Assert.Equal(700, map.Inventory.GoldDust);
+        Assert.Equal(World.eMode.PVE, World.Instance.mode);
+
+        var result = new BattleResult(World.Instance.Clock.Ticks, 700, 0, 0, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL)
+        {
+            Stars = 1,
+            StolenGoldDust = 299.5f
+        };
+        result.DamagedBuildings.Add(new DamagedBuildingInfoDto { Id = "3", Health = 300, HealthRemain = 0 });
+        result.OnBattleEnd(true);
+        Assert.Equal(OperationStatus.Success, Send(PvEResultGameState.CreateEndBattle(new byte[0], result)).Status);
+
+        // Home again (GetPlayer): the map keeps its stars, the loot left and the destroyed storage.
+        GetPlayerResponseDto home = GetPlayer();
+        Assert.Equal(1300, home.Inventory.GoldDust);
+        ProgressionNode node = home.ProgressionDto.Loot[0];
+        Assert.Equal(new[] { 1, -1, -1 }, node.StarCount);
+        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, home.ProgressionDto, GameData.Instance.data.ProgressionData));
+        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_002, eMapModeId.LMT_NORMAL, home.ProgressionDto, GameData.Instance.data.ProgressionData));
+
+        // The next attack on the map offers what is left, without the storage destroyed before.
+        Player.Instance.InitializeFromServerLocal(home);
+        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL),
+            "Battle");
+        Assert.Equal(400, Player.Instance.MapState.Dto.Inventory.GoldDust);
+        Assert.Equal(new[] { "3" }, Player.Instance.MapState.Dto.DestroyedBuildingIds);
+    }
+
+    [Fact]
+    public void J27_PvPMatchmakingFindsAnOpponentAndTheResultMovesRatingAndLoot()
+    {
+        Harness.HomeWorld();
+        Account.Create();
+        LoadingScreen();
+        PvPLoadGameState.excludedSummaryIds.Clear();
+        Load(() => FindMatch(), "Battle");
+        string opponent = Player.Instance.MapState.Dto.Id;
+        Assert.NotEqual(MyId, opponent);
+        Assert.Equal(new[] { "s_" + opponent }, PvPLoadGameState.excludedSummaryIds);
+        Assert.Equal(World.eMode.PVP, World.Instance.mode);
+        Assert.False(World.Instance.RevengeFlag);
+
+        int rating = Player.Instance.UserState.Summary.Rating;
+        var result = new BattleResult(World.Instance.Clock.Ticks, 500, 500, 0, eMapId.LBS_PLAYER_BASE_000, eMapModeId.LMT_NULL)
+        {
+            Stars = 2,
+            StolenGoldDust = 120,
+            DefenderLostGoldDust = 100
+        };
+        result.OnBattleEnd(false);
+        Assert.True(result.RatingDelta > 0);
+        EndBattle battle = PvPResultGameState.CreateEndBattle(new byte[0], result);
+        Assert.Equal(OperationStatus.Success, Send(battle).Status);
+
+        GetPlayerResponseDto home = GetPlayer();
+        Assert.Equal(rating + result.RatingDelta, home.Summary.Rating);
+        Assert.Equal(1000 + 120, home.Inventory.GoldDust);
+        Assert.Equal(1, home.Summary.AttacksWon);
+    }
+
+    [Fact]
+    public void PvPNextMapLeavesOutTheOpponentsAlreadyMet()
+    {
+        Harness.HomeWorld();
+        Account.Create();
+        Account.Create();
+        LoadingScreen();
+        PvPLoadGameState.excludedSummaryIds.Clear();
+        Load(() => FindMatch(), "Battle");
+        string first = Player.Instance.MapState.Dto.Id;
+
+        // In battle, "next map" loads the same transition again (BattleGameState.OnMatchCostCheck).
+        Load(() => FindMatch(), "Battle");
+        string second = Player.Instance.MapState.Dto.Id;
+        Assert.NotEqual(MyId, second);
+        Assert.Equal(new[] { "s_" + first, "s_" + second }, PvPLoadGameState.excludedSummaryIds);
+    }
+
+    [Fact]
+    public void PvPBattleCancelledInPreparationCanNoLongerBeEnded()
+    {
+        Harness.HomeWorld();
+        Account.Create();
+        LoadingScreen();
+        Load(() => FindMatch(), "Battle");
+
+        // BattleGameState.EndBattle: cancel while preparing.
+        var cancel = new CancelBattle { OpponentId = Player.Instance.MapState.Dto.Id };
+        Assert.Equal(OperationStatus.Success, Account.Call<EndBattleResponseDto>(done => Connection.Instance.Server.CancelBattle(cancel, done)).Status);
+
+        var result = new BattleResult(World.Instance.Clock.Ticks, 0, 0, 0, eMapId.LBS_PLAYER_BASE_000, eMapModeId.LMT_NULL);
+        Assert.Equal(OperationStatus.FailedInvalidState, Send(PvPResultGameState.CreateEndBattle(new byte[0], result)).Status);
+    }
+
+    [Fact]
+    public void J28_RevengeFromTheBattleLogFindsThatAttacker()
+    {
+        Harness.HomeWorld();
+        var attacker = Account.Create();
+        attacker.Raid(MyId, new EndBattle());
+        Player.Instance.InitializeFromServerLocal(GetPlayer());
+        AttackInfoDto row = Player.Instance.UserState.BattleLog[0];
+        Assert.Equal(attacker.Id, row.AttackerId);
+        Assert.True(row.CanRevenge);
+
+        LoadingScreen();
+        PvPLoadGameState.excludedSummaryIds.Clear();
+        // UIBattleLog_ListItem.LoadRevengeState
+        Load(() => FindMatch(row.AttackerId), "Battle");
+        Assert.Equal(attacker.Id, Player.Instance.MapState.Dto.Id);
+        Assert.True(World.Instance.RevengeFlag);
+        Assert.Empty(PvPLoadGameState.excludedSummaryIds);
+    }
+
+    [Fact]
+    public void RevengeOnAShieldedOrBusyAttackerSaysWhyAndGoesHome()
+    {
+        Harness.HomeWorld();
+        var attacker = Account.Create();
+        attacker.Raid(MyId, new EndBattle());
+        UILoadingScreenMinor screen = LoadingScreen();
+        var texts = GameData.Instance.data.Localization;
+
+        // Raided for three stars since, the attacker is shielded.
+        Account.Create().Raid(attacker.Id, new EndBattle { NumStars = 3 });
+        Load(() => FindMatch(attacker.Id), "Main", false);
+        Assert.Equal(texts.Get(eLocalizationId.MSG_GEN_ATTACK_FAIL_IMMUNITY), screen.status.text);
+
+        // Someone else is attacking the target right now.
+        var busy = Account.Create();
+        Account.Create().Find(busy.Id);
+        Load(() => FindMatch(busy.Id), "Main", false);
+        Assert.Equal(texts.Get(eLocalizationId.MSG_GEN_ATTACK_FAIL_ALREADY_UNDER_ATTACK), screen.status.text);
+
+        // Nobody by that id: no match, and the exclusions start over.
+        PvPLoadGameState.excludedSummaryIds.Add("s_p0");
+        Load(() => FindMatch("nobody"), "Main", false);
+        Assert.Equal(texts.Get(eLocalizationId.MSG_GEN_ATTACK_FAIL_NO_MATCHES), screen.status.text);
+        Assert.Empty(PvPLoadGameState.excludedSummaryIds);
+    }
+
+    [Fact]
+    public void J29_ReplayFromTheBattleLogBringsBackBothBasesAndTheAttackersActions()
+    {
+        Harness.HomeWorld();
+        string me = MyId;
+        var attacker = Account.Create();
+        // What InputGame_Battle records while the attacker plays.
+        var recorded = new BattleActionBuffer(null);
+        recorded.WriteSelect(eItemTypeId.ITY_CHAR, (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR, 0);
+        recorded.WriteDeploy(new Vector3(-3.6f, 0f, 12.2f), 240);
+        attacker.Raid(me, new EndBattle { Actions = Convert.ToBase64String(recorded.GetBuffer()), Seed = 77, BattleEndFrame = 900 });
+        Player.Instance.InitializeFromServerLocal(GetPlayer());
+        Assert.True(Player.Instance.UserState.BattleLog[0].ReplayAvailable);
+
+        // UIBattleLog_ListItem.OnReplay: the row's index is the replay id.
+        Load(() => GameStateManager.Instance.LoadReplayTransition(0), "Battle");
+        Assert.Equal(attacker.Id, Player.Instance.UserState.Dto.Id);
+        Assert.Equal(me, Player.Instance.MapState.Dto.Id);
+
+        AttackReplayDto replay = Account.Call<GetReplayResponseDto>(done => Connection.Instance.Server.GetReplay(0, done)).Replay;
+        Assert.Equal(77, replay.Seed);
+        byte[] actions = Convert.FromBase64String(replay.Actions);
+        var battle = new BattleGameState(actions, false, eMapId.LBS_NULL, eMapModeId.LMT_NULL, replay.StartTicks, replay.EndFrame, 0);
+        Assert.True(battle.IsReplay);
+        Assert.Equal(240, battle.GetFirstDeployFrame());
+
+        var played = new BattleActionBuffer(actions);
+        Assert.Equal(BattleActionType.SelectUnit, played.GetNextAction(0));
+        eItemTypeId type;
+        int index;
+        played.ReadSelect(out type, out index);
+        Assert.Equal(eItemTypeId.ITY_CHAR, type);
+        Assert.Equal((int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR, index);
+    }
+
+    [Fact]
+    public void ActionBufferReadsBackEveryActionAtItsFrameLittleEndian()
+    {
+        var written = new BattleActionBuffer(null);
+        written.WriteSelect(eItemTypeId.ITY_CHAR, 100, 3);
+        written.WriteDeploy(new Vector3(-7.9f, 5f, 300.5f), 3);
+        written.WriteDeploy(new Vector3(12f, 0f, -1f), 9); // same type again: no marker
+        written.WriteSelect(eItemTypeId.ITY_SPELL, 9, 9);
+        byte[] bytes = written.GetBuffer();
+        Assert.Equal(new byte[] { 3, 0, 0, 0 }, bytes.Take(4));
+
+        var read = new BattleActionBuffer(bytes);
+        var seen = new List<string>();
+        for (int frame = 0; frame < 12; frame++)
+        {
+            // As InputGame_Battle.ProcessActionBuffer drains a frame.
+            for (var action = read.GetNextAction(frame); action != BattleActionType.None; action = read.GetNextAction(frame))
+            {
+                if (action == BattleActionType.Deploy)
+                {
+                    Vector3 pos;
+                    read.ReadDeploy(out pos);
+                    seen.Add(frame + ": deploy " + pos.x + "," + pos.y + "," + pos.z);
+                }
+                else
+                {
+                    eItemTypeId type;
+                    int index;
+                    read.ReadSelect(out type, out index);
+                    seen.Add(frame + ": select " + (int)type + " " + index);
+                }
+            }
+        }
+        Assert.Equal(new[] { "3: select " + (int)eItemTypeId.ITY_CHAR + " 100", "3: deploy -7,0,300", "9: deploy 12,0,-1",
+            "9: select " + (int)eItemTypeId.ITY_SPELL + " 9" }, seen);
+    }
+
+    [Fact]
+    public void J30_VisitLoadsTheOtherPlayersBaseReadOnly()
+    {
+        Harness.HomeWorld();
+        var other = Account.Create();
+        LoadingScreen();
+        PvPLoadGameState.excludedSummaryIds.Clear();
+        // ActionList.OnVisit
+        Load(() => GameStateManager.Instance.LoadVisitMapTransition(other.Id, false), "Visit");
+        Assert.Equal(other.Id, Player.Instance.MapState.Dto.Id);
+        Assert.True(World.Instance.VisitFlag);
+        Assert.Equal("BBS_TREE_OF_LIFE", Player.Instance.MapState.Dto.World.Entities[0].AssetId);
+        Assert.Empty(PvPLoadGameState.excludedSummaryIds);
+    }
+
+    [Fact]
+    public void J31_RaidsReachTheBattleLogNewestFirstForTheRaidAlert()
+    {
+        Harness.HomeWorld();
+        var first = Account.Create();
+        first.Raid(MyId, new EndBattle());
+        var second = Account.Create();
+        second.Raid(MyId, new EndBattle { GoldDustTaken = 50 });
+
+        GetPlayerResponseDto home = GetPlayer();
+        Player.Instance.InitializeFromServerLocal(home);
+        List<AttackInfoDto> log = Player.Instance.UserState.BattleLog;
+        Assert.Equal(new[] { second.Id, first.Id }, log.Select(a => a.AttackerId));
+        Assert.Equal(950, home.Inventory.GoldDust);
+        // GamePlayGameState.CheckNewRaids keeps the first entry newer than the last check.
+        long lastCheck = long.Parse(Preferences.Instance.GetSet(Preferences.ePreferences.lastBattleLogCheckTime, "0"));
+        Assert.True(log[0].TimeOfAttackTicks > log[1].TimeOfAttackTicks && log[1].TimeOfAttackTicks > lastCheck);
+    }
+}
+
+/// <summary>
+/// Another player beside the one the engine runs: an account created and signed in through the game's
+/// own ServiceClient on a component of its own (so with its own session), as Connection holds one.
+/// </summary>
+public class Account
+{
+    public ServiceClient Client { get; private set; }
+    public string Id { get; private set; }
+
+    /// <summary>The player the engine runs, on Connection's client.</summary>
+    public static Account Engine
+    {
+        get { return new Account { Client = Connection.Instance.Server, Id = Player.Instance.UserState.Dto.Id }; }
+    }
+
+    public static Account Create()
+    {
+        string name = Guid.NewGuid().ToString("N");
+        var holder = new GameObject("Account");
+        UnityEngine.Object.DontDestroyOnLoad(holder);
+        var account = new Account { Client = holder.AddComponent<ServiceClient>() };
+        account.Client.Initialize(Harness.Server.BaseUrl, 0, error => false, TimeSpan.FromHours(1));
+        Call<object>(done => account.Client.CreateUser(name, name, string.Empty, "SG", done, null));
+        Call<object>(done => account.Client.Authenticate(name, string.Empty, name, 0, done, null));
+        account.Id = Call<GetPlayerResponseDto>(done => account.Client.GetPlayer(null, done)).PlayerId;
+        return account;
+    }
+
+    /// <summary>Sends one request and runs frames until its answer.</summary>
+    public static T Call<T>(Action<ResponseCallback> send) where T : class
+    {
+        T answer = null;
+        send(response => answer = (T)response.Object);
+        RunUntil(() => answer != null);
+        return answer;
+    }
+
+    /// <summary>
+    /// Harness.RunUntil without reading the log on every pass: the server stand-in's thread writes to
+    /// it meanwhile, and reading it unlocked can throw.
+    /// </summary>
+    public static void RunUntil(Func<bool> condition)
+    {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(watch.ElapsedMilliseconds < 15000, "timed out");
+            StandIn.RunFrame();
+            System.Threading.Thread.Sleep(2);
+        }
+    }
+
+    /// <summary>Finds that player to attack (as revenge names one).</summary>
+    public void Find(string playerId)
+    {
+        var found = Call<FindOpponentResponseDto>(done => Client.FindOpponent(done, new List<string>(), playerId));
+        Assert.Equal(OperationStatus.Success, found.Status);
+    }
+
+    /// <summary>Attacks that player and sends the result.</summary>
+    public void Raid(string playerId, EndBattle battle)
+    {
+        Find(playerId);
+        battle.OpponentId = playerId;
+        battle.PvEMapMode = eMapModeId.LMT_NULL.ToString();
+        Assert.Equal(OperationStatus.Success, Call<EndBattleResponseDto>(done => Client.EndBattle(battle, done, null)).Status);
+    }
+}

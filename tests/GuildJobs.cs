@@ -1,0 +1,618 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using JsonFx.Json;
+using TelreVo;
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Issue 12: guilds, chat and inbox (J32-J47). Every request is built as the UI handler builds it and
+/// goes through the game's ServiceClient (Connection.Instance.Server for the player the engine runs,
+/// an Account of its own for the others) to the server stand-in.
+/// </summary>
+public class GuildJobs
+{
+    static string MyId { get { return Player.Instance.UserState.Dto.Id; } }
+
+    static ServiceClient Server { get { return Connection.Instance.Server; } }
+
+    static T Call<T>(Action<TelreVo.Ninja.Net.ResponseCallback> send) where T : class
+    {
+        return Account.Call<T>(send);
+    }
+
+    /// <summary>
+    /// The gold the account lacks for DEF_GUILD_CREATE_COST, bought with crystals as UIPurchaser sends it.
+    /// </summary>
+    static void Afford(Account leader)
+    {
+        int gold = Call<GetPlayerResponseDto>(done => leader.Client.GetPlayer(null, done)).Inventory.GoldDust;
+        int shortfall = (int)GameDefinitions.DEF_GUILD_CREATE_COST - gold;
+        var exchange = new ConvertCrystalToResourceCommandDto
+        {
+            Crystal = CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, shortfall),
+            ToItemTypeId = (int)eItemTypeId.ITY_GOLD_DUST,
+            ToAmount = shortfall
+        };
+        Call<CommandResponseDto>(done => leader.Client.SendCommands(1, new List<CommandDto> { exchange }, done));
+    }
+
+    /// <summary>GuildCreate as UIGuild_Create.OnCreateChecked builds it.</summary>
+    static GuildCreateResponseDto Create(Account leader, GuildType type, string name = null)
+    {
+        var request = new GuildCreate
+        {
+            Name = name ?? "Guild " + Guid.NewGuid().ToString("N").Substring(0, 8),
+            Crest = 4,
+            Description = string.Empty,
+            GuildType = (int)type,
+            MinPointToJoin = 0,
+            Langauge = 0
+        };
+        return Call<GuildCreateResponseDto>(done => leader.Client.GuildCreate(request, done));
+    }
+
+    static GuildCreateResponseDto Found(Account leader, GuildType type, string name = null)
+    {
+        Afford(leader);
+        GuildCreateResponseDto created = Create(leader, type, name);
+        Assert.True(created.IsOk);
+        return created;
+    }
+
+    static int Join(Account account, string guildId)
+    {
+        return Call<GuildJoinResponseDto>(done => account.Client.GuildJoin(new GuildJoin { GuildId = guildId }, done)).RespondCode;
+    }
+
+    static GetPlayerGuildIdResponseDto GuildOf(Account asker, string playerId)
+    {
+        return Call<GetPlayerGuildIdResponseDto>(done => asker.Client.GetPlayerGuildId(new GetPlayerGuildId { PlayerId = playerId }, done));
+    }
+
+    static List<ChannelMessage> Channel(Account reader, string channelId)
+    {
+        var request = new GetChannelMessage { ChannelId = channelId, Ticks = 0, Country = "sg" };
+        var answer = Call<GetChannelMessageResponseDto>(done => reader.Client.GetChannelMessage(request, done, null));
+        return answer.IsOk ? answer.Messages : null;
+    }
+
+    static List<InboxMessage> Inbox(Account reader)
+    {
+        return Call<GetInboxMessageResponseDto>(done => reader.Client.GetInboxMessage(new GetInboxMessage { Ticks = 0 }, done, null)).Messages;
+    }
+
+    static int Promote(Account by, string playerId, GuildRoleType role)
+    {
+        var request = new GuildPromote { PlayerId = playerId, GuildRoleId = (int)role };
+        return Call<GuildPromoteResponseDto>(done => by.Client.GuildPromote(request, done)).IsOk ? 1 : 0;
+    }
+
+    static GuildRequestTroopsResponseDto RequestTroops(Account account)
+    {
+        return Call<GuildRequestTroopsResponseDto>(done => account.Client.GuildRequestTroops(new GuildRequestTroops { Message = "troops please" }, done));
+    }
+
+    [Fact]
+    public void J32_BrowseSuggestsOpenGuildsWithTheirMembers()
+    {
+        Harness.HomeWorld();
+        GuildCreateResponseDto open = Found(Account.Create(), GuildType.GLT_ANYONE);
+        Assert.Equal(0, Join(Account.Create(), open.Id));
+        Assert.Equal(0, Join(Account.Create(), open.Id));
+        GuildCreateResponseDto closed = Found(Account.Create(), GuildType.GLT_CLOSED);
+
+        // UIGuild_Join.GetDataFromServer
+        List<GuildSummary> list = Call<GuildListResponseDto>(done => Server.GuildList(new GuildList(), done)).GuildList;
+        Assert.Equal(3, list.Single(g => g.Info.Id == open.Id).MembersCount);
+        Assert.DoesNotContain(list, g => g.Info.Id == closed.Id);
+    }
+
+    [Fact]
+    public void J33_SearchFindsGuildsByNameAndOptions()
+    {
+        Harness.HomeWorld();
+        string name = "Seek " + Guid.NewGuid().ToString("N").Substring(0, 8);
+        GuildCreateResponseDto guild = Found(Account.Create(), GuildType.GLT_INV_ONLY, name);
+
+        // UIGuild_Search.OnSearch: trimmed keyword, type option "RequestToJoin", the others "any".
+        var search = new GuildSearch { Keyword = (" " + name.Substring(5) + " ").Trim(), GuildType = (int)GuildType.RequestToJoin, Langauge = -1, MinPointToJoin = -1 };
+        Assert.Equal(guild.Id, Call<GuildSearchResponseDto>(done => Server.GuildSearch(search, done)).GuildList.Single().Info.Id);
+        search.GuildType = (int)GuildType.Public;
+        Assert.Empty(Call<GuildSearchResponseDto>(done => Server.GuildSearch(search, done)).GuildList);
+    }
+
+    [Fact]
+    public void J34_GuildInfoShowsTheGuildAndAPlayersPlaceInIt()
+    {
+        Harness.HomeWorld();
+        var leader = Account.Create();
+        GuildCreateResponseDto guild = Found(leader, GuildType.GLT_ANYONE);
+
+        // UIGuild_Info.Show, ActionList.OnViewGuild
+        GuildSummary info = Call<GuildGetInfoResponseDto>(done => Server.GuildGetInfo(new GuildGetInfo { GuildId = guild.Id }, done)).data;
+        Assert.Equal(guild.Name, info.Info.Name);
+        Assert.Equal(1, info.MembersCount);
+        var texts = GameData.Instance.data.Localization;
+        Assert.Equal(texts.Get(eLocalizationId.MSG_NAME_GLT_ANYONE), UIGuild_Info.TypeToText(info.Info.GuildType));
+
+        GetPlayerGuildIdResponseDto place = GuildOf(Account.Engine, leader.Id);
+        Assert.Equal(guild.Id, place.GuildId);
+        Assert.Equal(texts.Get(eLocalizationId.MSG_NAME_GRT_LEADER), UIGuild_Info.RoleToText(place.GuildRole));
+    }
+
+    [Fact]
+    public void J35_CreateAGuildPaysItsCostAndMakesTheFounderLeader()
+    {
+        Harness.HomeWorld();
+        PlayerState me = Player.Instance.UserState;
+        me.RefreshInventoryMax();
+        string name = "Founders " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Assert.True(GameData.Instance.profanityChecker.IsValid(name));
+
+        // UIPurchaser.OnUseCrystalClick for the gold the player lacks, then UIGuild_Create.OnCreateChecked.
+        int cost = (int)GameDefinitions.DEF_GUILD_CREATE_COST;
+        int shortfall = cost - me.Dto.Inventory.GoldDust;
+        int crystals = CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, shortfall);
+        Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, me.InventoryMax, eItemTypeId.ITY_CRYSTAL, -crystals, "test"));
+        Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, me.InventoryMax, eItemTypeId.ITY_GOLD_DUST, shortfall, "test", true));
+        Assert.True(Harness.Send(new ConvertCrystalToResourceCommandDto { Crystal = crystals, ToItemTypeId = (int)eItemTypeId.ITY_GOLD_DUST, ToAmount = shortfall }).IsOk);
+        InventoryMax max = WorldDtoHelper.GetInventoryMax(me.Dto.World, GameData.Instance.data.BuildingFunctionData);
+        Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, max, eItemTypeId.ITY_GOLD_DUST, -cost, "test"));
+        var request = new GuildCreate { Name = name, Crest = 7, Description = "we build", GuildType = (int)GuildType.GLT_ANYONE, MinPointToJoin = 0, Langauge = 0 };
+        GuildCreateResponseDto created = Call<GuildCreateResponseDto>(done => Server.GuildCreate(request, done));
+        Assert.True(created.IsOk);
+        Assert.Equal(name, created.Name);
+        Assert.Equal(7, created.Crest);
+
+        GetPlayerResponseDto home = Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done));
+        Assert.Equal(created.Id, home.Summary.GuildId);
+        Assert.Equal((int)GuildRoleType.GRT_LEADER, home.Summary.GuildRole);
+        Assert.Equal(me.Dto.Inventory.GoldDust, home.Inventory.GoldDust);
+        Assert.Equal(me.Dto.Inventory.Crystal, home.Inventory.Crystal);
+    }
+
+    [Fact]
+    public void GuildCreationIsRefusedWithoutTheGoldForATakenNameOrInAGuild()
+    {
+        Harness.HomeWorld();
+        Account me = Account.Engine;
+        Assert.False(Create(me, GuildType.GLT_ANYONE).IsOk);
+
+        GuildCreateResponseDto first = Found(me, GuildType.GLT_ANYONE);
+        var rival = Account.Create();
+        Afford(rival);
+        Assert.False(Create(rival, GuildType.GLT_ANYONE, first.Name.ToUpperInvariant()).IsOk);
+        Afford(me);
+        Assert.False(Create(me, GuildType.GLT_ANYONE).IsOk);
+    }
+
+    [Fact]
+    public void J36_JoinAnOpenGuildOrAskToJoinARequestOnlyOne()
+    {
+        Harness.HomeWorld();
+        GuildCreateResponseDto byRequest = Found(Account.Create(), GuildType.GLT_INV_ONLY);
+        GuildCreateResponseDto open = Found(Account.Create(), GuildType.GLT_ANYONE);
+
+        // UIJoinGuildRequest.OnSend; 0 shows MSG_GEN_GUILD_JOIN_REQUEST_OK
+        var ask = new GuildJoinByRequest { GuildId = byRequest.Id, Message = "hello" };
+        Assert.Equal(0, Call<GuildJoinByRequestResponseDto>(done => Server.GuildJoinByRequest(ask, done)).RespondCode);
+
+        // UIGuild_Info.OnJoin; 0 joins as a member
+        GuildJoinResponseDto joined = Call<GuildJoinResponseDto>(done => Server.GuildJoin(new GuildJoin { GuildId = open.Id }, done));
+        Assert.Equal(0, joined.RespondCode);
+        Assert.Equal(open.Name, joined.Name);
+        GetPlayerGuildIdResponseDto place = GuildOf(Account.Engine, MyId);
+        Assert.Equal(open.Id, place.GuildId);
+        Assert.Equal((int)GuildRoleType.GRT_MEMBER, place.GuildRole);
+    }
+
+    [Fact]
+    public void GuildJoinRefusalsCarryTheCodesTheJoinDialogsShow()
+    {
+        Harness.HomeWorld();
+        GuildCreateResponseDto byRequest = Found(Account.Create(), GuildType.GLT_INV_ONLY);
+        GuildCreateResponseDto closed = Found(Account.Create(), GuildType.GLT_CLOSED);
+        var ask = new GuildJoinByRequest { GuildId = byRequest.Id, Message = "hello" };
+        Call<GuildJoinByRequestResponseDto>(done => Server.GuildJoinByRequest(ask, done));
+
+        // ShowOnGuildJoinByRequestMsg: 3 already sent, 2 already in a guild; OnCmdGuildJoin: 2 generic.
+        Assert.Equal(3, Call<GuildJoinByRequestResponseDto>(done => Server.GuildJoinByRequest(ask, done)).RespondCode);
+        Assert.Equal(2, Join(Account.Engine, closed.Id));
+        Found(Account.Engine, GuildType.GLT_ANYONE);
+        Assert.Equal(2, Call<GuildJoinByRequestResponseDto>(done => Server.GuildJoinByRequest(ask, done)).RespondCode);
+    }
+
+    [Fact]
+    public void J37_LeaderAcceptsAJoinRequestFromGuildChat()
+    {
+        Harness.HomeWorld();
+        GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_INV_ONLY);
+        var asker = Account.Create();
+        Call<GuildJoinByRequestResponseDto>(done => asker.Client.GuildJoinByRequest(new GuildJoinByRequest { GuildId = guild.Id, Message = "let me in" }, done));
+
+        ChannelMessage request = Channel(Account.Engine, guild.Id).Single(m => m.Type == (int)MessageType.GuildJoinRequest);
+        Assert.Equal("let me in", JsonReader.Deserialize<ChannelMessage.GuildJoinRequestData>(request.Data).Message);
+        // UIChannelChat_Item.OnGuildRequestAccept
+        var accept = new GuildJoinByRequestReply { IsAccept = true, ChannelMsgId = request.Id };
+        Assert.Equal((int)GuildJoinByRequestReplyResponseDto.Respond.r_ok,
+            Call<GuildJoinByRequestReplyResponseDto>(done => Server.GuildJoinByRequestReply(accept, done)).RespondCode);
+        Assert.Equal(guild.Id, GuildOf(asker, asker.Id).GuildId);
+        // The asker's inbox says so (type 14, joined by UIInboxMessage_Panel.AddInsert)
+        InboxMessage news = Inbox(asker).Single(m => m.Type == (int)MessageType.GuildJoinRequestReply);
+        Assert.Equal(guild.Id, JsonReader.Deserialize<InboxMessage.GuildJoinRequestReplyData>(news.Data).GuildId);
+
+        Assert.Equal((int)GuildJoinByRequestReplyResponseDto.Respond.r_already_reply,
+            Call<GuildJoinByRequestReplyResponseDto>(done => Server.GuildJoinByRequestReply(accept, done)).RespondCode);
+    }
+
+    [Fact]
+    public void J38_LeaderEditsTheGuildAndMembersSeeTheNewCrest()
+    {
+        Harness.HomeWorld();
+        GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_ANYONE);
+        var member = Account.Create();
+        Join(member, guild.Id);
+
+        // UIGuild_EditPopup.OnEdit
+        var edit = new GuildModify { GuildId = guild.Id, Crest = 9, Description = "new words", GuildType = (int)GuildType.GLT_INV_ONLY, MinPointToJoin = 0, Langauge = 1 };
+        Assert.True(GameData.Instance.profanityChecker.IsValid(edit.Description));
+        GuildModifyResponseDto edited = Call<GuildModifyResponseDto>(done => Server.GuildModify(edit, done));
+        Assert.True(edited.IsOk);
+        Assert.Equal(9, edited.Crest);
+        GuildInfo info = Call<GuildGetInfoResponseDto>(done => Server.GuildGetInfo(new GuildGetInfo { GuildId = guild.Id }, done)).data.Info;
+        Assert.Equal("new words", info.Description);
+        Assert.Equal((int)GuildType.GLT_INV_ONLY, info.GuildType);
+        Assert.Equal(9, GuildOf(member, member.Id).GuildCrest);
+
+        // Only the leader gets the edit button; the server refuses the others as well.
+        Assert.False(Call<GuildModifyResponseDto>(done => member.Client.GuildModify(edit, done)).IsOk);
+    }
+
+    [Fact]
+    public void J39_LeaderPromotesDemotesHandsOverAndIsKicked()
+    {
+        Harness.HomeWorld();
+        GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_ANYONE);
+        var member = Account.Create();
+        Join(member, guild.Id);
+        Account me = Account.Engine;
+
+        // ActionList.*_SendCmd
+        Assert.Equal(1, Promote(me, member.Id, GuildRoleType.GRT_ELDER));
+        Assert.Equal((int)GuildRoleType.GRT_ELDER, GuildOf(me, member.Id).GuildRole);
+        Assert.Equal(1, Promote(me, member.Id, GuildRoleType.GRT_MEMBER));
+        Assert.Equal((int)GuildRoleType.GRT_MEMBER, GuildOf(me, member.Id).GuildRole);
+        Assert.Equal(1, Promote(me, member.Id, GuildRoleType.GRT_LEADER));
+        Assert.Equal((int)GuildRoleType.GRT_LEADER, GuildOf(me, member.Id).GuildRole);
+        // OnCmdPromoteToLeader makes the old leader an elder locally; so does the server.
+        Assert.Equal((int)GuildRoleType.GRT_ELDER, GuildOf(me, MyId).GuildRole);
+
+        Assert.Equal(1, Promote(member, MyId, GuildRoleType.GRT_NULL));
+        Assert.True(string.IsNullOrEmpty(GuildOf(me, MyId).GuildId));
+        InboxMessage kicked = Inbox(me).Single(m => m.Type == (int)MessageType.GuildLeave);
+        Assert.Equal(guild.Name, JsonReader.Deserialize<InboxMessage.GuildLeaveData>(kicked.Data).GuildName);
+    }
+
+    [Fact]
+    public void AnElderActsOnMembersOnlyAndAMemberOnNobody()
+    {
+        Harness.HomeWorld();
+        var leader = Account.Create();
+        GuildCreateResponseDto guild = Found(leader, GuildType.GLT_ANYONE);
+        Account me = Account.Engine;
+        var member = Account.Create();
+        var other = Account.Create();
+        Join(me, guild.Id);
+        Join(member, guild.Id);
+        Join(other, guild.Id);
+        Assert.Equal(0, Promote(me, member.Id, GuildRoleType.GRT_ELDER));
+        Promote(leader, MyId, GuildRoleType.GRT_ELDER);
+
+        // ActionList.ShowGuildControl: an elder may promote a member to elder or kick a member.
+        Assert.Equal(1, Promote(me, member.Id, GuildRoleType.GRT_ELDER));
+        Assert.Equal(0, Promote(me, member.Id, GuildRoleType.GRT_NULL));
+        Assert.Equal(0, Promote(me, leader.Id, GuildRoleType.GRT_MEMBER));
+        Assert.Equal(1, Promote(me, other.Id, GuildRoleType.GRT_NULL));
+        Assert.Equal(3, Call<GuildGetInfoResponseDto>(done => Server.GuildGetInfo(new GuildGetInfo { GuildId = guild.Id }, done)).data.MembersCount);
+    }
+
+    [Fact]
+    public void J40_InviteAGuildlessPlayer()
+    {
+        Harness.HomeWorld();
+        GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_ANYONE);
+        var guest = Account.Create();
+
+        // ActionList.OnGuildinvite
+        var invite = new GuildInvite { PlayerId = guest.Id };
+        Assert.Equal((int)GuildInviteResponseDto.Respond.r_ok, Call<GuildInviteResponseDto>(done => Server.GuildInvite(invite, done)).RespondCode);
+        InboxMessage card = Inbox(guest).Single(m => m.Type == (int)MessageType.GuildInvite);
+        Assert.Equal(guild.Id, JsonReader.Deserialize<InboxMessage.GuildInviteData>(card.Data).GuildId);
+    }
+
+    [Fact]
+    public void GuildInviteRefusalsCarryTheCodesActionListShows()
+    {
+        Harness.HomeWorld();
+        Found(Account.Engine, GuildType.GLT_ANYONE);
+        var guest = Account.Create();
+        var invite = new GuildInvite { PlayerId = guest.Id };
+        Call<GuildInviteResponseDto>(done => Server.GuildInvite(invite, done));
+        Assert.Equal((int)GuildInviteResponseDto.Respond.r_already_invite, Call<GuildInviteResponseDto>(done => Server.GuildInvite(invite, done)).RespondCode);
+
+        var settled = Account.Create();
+        Found(settled, GuildType.GLT_ANYONE);
+        invite.PlayerId = settled.Id;
+        Assert.Equal((int)GuildInviteResponseDto.Respond.r_already_in_guild, Call<GuildInviteResponseDto>(done => Server.GuildInvite(invite, done)).RespondCode);
+
+        // A plain member has no invite button, and the server refuses one.
+        var member = Account.Create();
+        Join(member, GuildOf(Account.Engine, MyId).GuildId);
+        invite.PlayerId = Account.Create().Id;
+        Assert.Equal((int)GuildInviteResponseDto.Respond.r_fail, Call<GuildInviteResponseDto>(done => member.Client.GuildInvite(invite, done)).RespondCode);
+    }
+
+    [Fact]
+    public void J41_AcceptOneInvitationAndRejectAnother()
+    {
+        Harness.HomeWorld();
+        var first = Account.Create();
+        GuildCreateResponseDto wanted = Found(first, GuildType.GLT_CLOSED);
+        var second = Account.Create();
+        Found(second, GuildType.GLT_CLOSED);
+        foreach (var leader in new[] { first, second })
+        {
+            Call<GuildInviteResponseDto>(done => leader.Client.GuildInvite(new GuildInvite { PlayerId = MyId }, done));
+        }
+        List<InboxMessage> invites = Inbox(Account.Engine);
+        InboxMessage keep = invites.Single(m => m.PlayerId == first.Id);
+        InboxMessage drop = invites.Single(m => m.PlayerId == second.Id);
+
+        // UIInboxMessage_Item.OnReject / OnAccept (type 7 only)
+        Assert.True(Call<GuildInviteRejectResponseDto>(done => Server.GuildInviteReject(new GuildInviteReject { InboxMsgId = drop.Id }, done)).IsOk);
+        GuildInviteAcceptResponseDto accepted = Call<GuildInviteAcceptResponseDto>(done => Server.GuildInviteAccept(new GuildInviteAccept { InboxMsgId = keep.Id }, done));
+        Assert.Equal(0, accepted.RespondCode);
+        Assert.Equal(wanted.Id, accepted.Id);
+        // The item joins locally with role 3, the member role.
+        Assert.Equal(3, (int)GuildRoleType.GRT_MEMBER);
+        Assert.Equal(3, GuildOf(Account.Engine, MyId).GuildRole);
+        Assert.Empty(Inbox(Account.Engine).Where(m => m.Type == (int)MessageType.GuildInvite));
+    }
+
+    [Fact]
+    public void J42_LeaveTheGuild()
+    {
+        Harness.HomeWorld();
+        var leader = Account.Create();
+        GuildCreateResponseDto guild = Found(leader, GuildType.GLT_ANYONE);
+        Join(Account.Engine, guild.Id);
+        Player.Instance.InitializeFromServerLocal(Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)));
+
+        // UIGuild_Info.OnLeaveGroup_Leave
+        var leave = new GuildLeave { GuildId = Player.Instance.UserState.Summary.GuildId };
+        Assert.True(Call<GuildLeaveResponseDto>(done => Server.GuildLeave(leave, done)).IsOk);
+        Assert.True(string.IsNullOrEmpty(GuildOf(leader, MyId).GuildId));
+        Assert.Equal(1, Call<GuildGetInfoResponseDto>(done => Server.GuildGetInfo(new GuildGetInfo { GuildId = guild.Id }, done)).data.MembersCount);
+    }
+
+    [Fact]
+    public void ALeavingLeaderHandsTheGuildOnAndTheLastOneOutClosesIt()
+    {
+        Harness.HomeWorld();
+        GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_ANYONE);
+        var member = Account.Create();
+        Join(member, guild.Id);
+
+        Assert.True(Call<GuildLeaveResponseDto>(done => Server.GuildLeave(new GuildLeave { GuildId = guild.Id }, done)).IsOk);
+        Assert.Equal((int)GuildRoleType.GRT_LEADER, GuildOf(member, member.Id).GuildRole);
+        Assert.True(Call<GuildLeaveResponseDto>(done => member.Client.GuildLeave(new GuildLeave { GuildId = guild.Id }, done)).IsOk);
+        Assert.Null(Call<GuildGetInfoResponseDto>(done => Server.GuildGetInfo(new GuildGetInfo { GuildId = guild.Id }, done)).data);
+    }
+
+    [Fact]
+    public void J43_RequestTroopsThenSkipTheCooldownWithCrystals()
+    {
+        Harness.HomeWorld();
+        Join(Account.Engine, Found(Account.Create(), GuildType.GLT_ANYONE).Id);
+        InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
+        var dialog = new GameObject("RequestTroops").AddComponent<UIRequestTroops>();
+        dialog.enabled = false; // its buttons are scene content
+        Assert.True(dialog.CanSendRequest());
+
+        // UIRequestTroops.OnSend, OnCmdRequestTroops
+        Assert.True(RequestTroops(Account.Engine).IsOk);
+        inventory.GuildLastRequestToopsTicks = World.Instance.Clock.Ticks;
+        Assert.False(dialog.CanSendRequest());
+        Assert.False(RequestTroops(Account.Engine).IsOk);
+
+        // UIMain.CalcRequestTroopsNowCost and OnRequestTroopsNow_SendCmd, then its response
+        int crystals = CrystalHelper.CalculateRequestNowCost(World.Instance.Clock.Ticks, dialog.NextSendTime());
+        Assert.InRange(crystals, 1, inventory.Crystal);
+        var skip = new GuildResetRequestTroopsTimer { Crystal = crystals };
+        Assert.True(Call<GuildResetRequestTroopsTimerResponseDto>(done => Server.GuildResetRequestTroopsTimer(skip, done)).IsOk);
+        inventory.Crystal -= crystals;
+        inventory.GuildLastRequestToopsTicks = 0;
+        Assert.True(dialog.CanSendRequest());
+        Assert.True(RequestTroops(Account.Engine).IsOk);
+        Assert.Equal(inventory.Crystal, Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Inventory.Crystal);
+    }
+
+    [Fact]
+    public void ATroopRequestNeedsAGuildFortWithRoomLeft()
+    {
+        World world = Harness.HomeWorld();
+        InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
+        var data = GameData.Instance.data;
+        // UIMain.OnRequestTroops refuses with MSG_GEN_TROOP_REQUEST_FAIL_GUILDFORT_FULL at 0.
+        Assert.Equal(0, InventoryHelper.GuildRemainTroopsCapacity(inventory, world.Dto, data));
+
+        world.Dto.Entities.Add(new WorldEntityDto { Id = "3", AssetId = "BBS_GUILD_FORT", AssetType = "BTY_ARM_GUILDFORT", Level = 1, State = WorldEntityState.Idle });
+        Assert.Equal(10, InventoryHelper.GuildRemainTroopsCapacity(inventory, world.Dto, data));
+        for (int i = 0; i < 10; i++)
+        {
+            inventory.GuildTroops.Add(new InventoryDto.GuildTroop { CharId = "CBS_CHAR_T1_GLADIATOR", Level = 1 });
+        }
+        Assert.Equal(0, InventoryHelper.GuildRemainTroopsCapacity(inventory, world.Dto, data));
+    }
+
+    [Fact]
+    public void J44_DonateATroopToAGuildMatesRequest()
+    {
+        Harness.HomeWorld();
+        var requester = Account.Create();
+        GuildCreateResponseDto guild = Found(requester, GuildType.GLT_ANYONE);
+        Join(Account.Engine, guild.Id);
+        RequestTroops(requester);
+
+        ChannelMessage request = Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_REQUEST_TROOPS);
+        // UISendTroops_Panel.OnTroopsClick, OnCmdGuildSendTroops
+        var gift = new GuildSendTroops { ChannelMsgId = request.Id, CharId = (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR };
+        GuildSendTroopsResponseDto sent = Call<GuildSendTroopsResponseDto>(done => Server.GuildSendTroops(gift, done));
+        Assert.True(sent.IsOk);
+        CharacterProperties gladiator = GameData.Instance.data.CharacterData.GetProperties((eEntityAssetId)sent.CharId);
+        Assert.Equal(gladiator.storeCapacity, Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Summary.TroopsDonated);
+
+        // The requester's inbox brings the troop (type 5); UIInboxMessage_Panel confirms it with GuildRefershTroops.
+        InboxMessage arrival = Inbox(requester).Single(m => m.Type == (int)MessageType.SendTroops);
+        eEntityAssetId troop;
+        Assert.True(DrUtils.GetEnum(out troop, JsonReader.Deserialize<InboxMessage.SendTroopsData>(arrival.Data).CharId));
+        Assert.Equal(eEntityAssetId.CBS_CHAR_T1_GLADIATOR, troop);
+        var refresh = new GuildRefershTroops();
+        refresh.msgIds.Add(arrival.Id);
+        Assert.True(Call<GuildRefershTroopsResponseDto>(done => requester.Client.GuildRefershTroops(refresh, done)).IsOk);
+        InventoryDto received = Call<GetPlayerResponseDto>(done => requester.Client.GetPlayer(null, done)).Inventory;
+        Assert.Equal(gladiator.storeCapacity, InventoryHelper.GuildTroopsCapacityCount(received, GameData.Instance.data.CharacterData));
+    }
+
+    [Fact]
+    public void DonationsStopAtTheDonorsLimitAndNeverGoToOnesOwnRequest()
+    {
+        Harness.HomeWorld();
+        var requester = Account.Create();
+        GuildCreateResponseDto guild = Found(requester, GuildType.GLT_ANYONE);
+        Join(Account.Engine, guild.Id);
+        RequestTroops(requester);
+        ChannelMessage request = Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_REQUEST_TROOPS);
+        var gift = new GuildSendTroops { ChannelMsgId = request.Id, CharId = (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR };
+
+        for (int i = 0; i < (int)GameDefinitions.DEF_GUILD_MAX_TROOP_DONATION_COUNT; i++)
+        {
+            Assert.True(Call<GuildSendTroopsResponseDto>(done => Server.GuildSendTroops(gift, done)).IsOk);
+        }
+        Assert.False(Call<GuildSendTroopsResponseDto>(done => Server.GuildSendTroops(gift, done)).IsOk);
+        Assert.False(Call<GuildSendTroopsResponseDto>(done => requester.Client.GuildSendTroops(gift, done)).IsOk);
+    }
+
+    [Fact]
+    public void J45_ChatInTheCountryAndGuildChannelsWithProfanityMasked()
+    {
+        Harness.HomeWorld();
+        var friend = Account.Create();
+        // UIChannelChat.SendMessage / SendMsg
+        string typed = "hello you Bastard ";
+        string text = DrUtils.StringTruncate(Regex.Unescape(GameData.Instance.profanityChecker.Filter(typed)).Trim(),
+            (int)GameDefinitions.DEF_GENERAL_CHAT_MESSAGE_LENGTH).Trim();
+        Assert.Equal("hello you *******", text);
+        var say = new SendChannelMessage { ChannelId = string.Empty, Message = text, Country = "sg" };
+        Assert.Equal(0, Call<SendChannelMessageResponseDto>(done => Server.SendChannelMessage(say, done)).RespondCode);
+        ChannelMessage heard = Channel(friend, string.Empty).First();
+        Assert.Equal(MyId, heard.PlayerId);
+        Assert.Equal(text, JsonReader.Deserialize<ChannelMessage.PublicMessageData>(heard.Data).Message);
+
+        // The guild channel is the guild's id, for its members only.
+        GuildCreateResponseDto guild = Found(friend, GuildType.GLT_ANYONE);
+        Join(Account.Engine, guild.Id);
+        say = new SendChannelMessage { ChannelId = guild.Id, Message = "guild hello", Country = "sg" };
+        Assert.Equal(0, Call<SendChannelMessageResponseDto>(done => Server.SendChannelMessage(say, done)).RespondCode);
+        ChannelMessage said = Channel(friend, guild.Id).First(m => m.Type == ChannelMessage.GUILD_MESSAGE);
+        Assert.Equal("guild hello", JsonReader.Deserialize<ChannelMessage.GuildMessageData>(said.Data).Message);
+        Assert.Null(Channel(Account.Create(), guild.Id));
+    }
+
+    [Fact]
+    public void TheProfanityListRefusesNamesAndMasksWholeWordsInChat()
+    {
+        Harness.Boot();
+        ProfanityDB list = GameData.Instance.profanityChecker;
+        // Names and requests are refused on any listed word inside them, whatever the case.
+        Assert.False(list.IsValid("The BASTARDS"));
+        Assert.True(list.IsValid("The Builders"));
+        // Chat masks listed words only where they stand alone.
+        Assert.Equal("a ******* and bastards", list.Filter("a bastard and bastards"));
+    }
+
+    [Fact]
+    public void J46_ReportsBanAPlayerFromChatAndMuteIsKeptOnTheDevice()
+    {
+        Harness.HomeWorld();
+        var rude = Account.Create();
+        var report = new ReportBlackList { PlayerId = rude.Id };
+        // ActionList.OnReport_Ok: 0 reported, 1 already reported
+        Assert.Equal(0, Call<ReportBlackListResponseDto>(done => Server.ReportBlackList(report, done)).RespondCode);
+        Assert.Equal(1, Call<ReportBlackListResponseDto>(done => Server.ReportBlackList(report, done)).RespondCode);
+        for (int i = 0; i < 2; i++)
+        {
+            var reporter = Account.Create();
+            Call<ReportBlackListResponseDto>(done => reporter.Client.ReportBlackList(report, done));
+        }
+        // UIChannelChat.OnChannelMessageSent: r_blacklist asks for the ban period
+        var say = new SendChannelMessage { ChannelId = string.Empty, Message = "hi", Country = "sg" };
+        Assert.Equal((int)SendChannelMessageResponseDto.Respond.r_blacklist, Call<SendChannelMessageResponseDto>(done => rude.Client.SendChannelMessage(say, done)).RespondCode);
+        RequestBlackListInfoResponseDto ban = Call<RequestBlackListInfoResponseDto>(done => rude.Client.RequestBlackListInfo(new RequestBlackListInfo(), done));
+        Assert.True(ban.EndTicks > World.Instance.Clock.Ticks);
+        Assert.True(ban.Days > 0);
+
+        // ActionList.OnMute_Ok: the public chat panel keeps the muted ids in the chatMuteList preference.
+        var panel = new GameObject("PublicChat").AddComponent<UIChannelChat_Panel>();
+        panel.enabled = false;
+        panel.Mute(rude.Id);
+        var later = new GameObject("PublicChat").AddComponent<UIChannelChat_Panel>();
+        later.enabled = false;
+        later.GetMuteListFromDevice();
+        Assert.True(later.IsMuted(rude.Id));
+    }
+
+    [Fact]
+    public void ReportsAreLimitedPerDay()
+    {
+        Harness.HomeWorld();
+        for (int i = 0; i < 5; i++)
+        {
+            var someone = Account.Create();
+            Call<ReportBlackListResponseDto>(done => Server.ReportBlackList(new ReportBlackList { PlayerId = someone.Id }, done));
+        }
+        var report = new ReportBlackList { PlayerId = Account.Create().Id };
+        Assert.Equal(2, Call<ReportBlackListResponseDto>(done => Server.ReportBlackList(report, done)).RespondCode);
+    }
+
+    [Fact]
+    public void J47_InboxResourceMailIsClaimedOnce()
+    {
+        Harness.HomeWorld();
+        PlayerState me = Player.Instance.UserState;
+        me.RefreshInventoryMax();
+        Assert.True(Harness.Server.SendResource(MyId, new InboxMessage.ResourceData { GoldDust = 300, Crystal = 5 }));
+
+        // UIRightPanel._GetMsg, then UIInboxMessage_Item.Claim: into the local inventory, then ClaimResource.
+        InboxMessage mail = Inbox(Account.Engine).Single();
+        Assert.True(UIInboxMessage_Item.CanClaim(mail));
+        var resource = JsonReader.Deserialize<InboxMessage.ResourceData>(mail.Data);
+        Assert.True(InventoryHelper.CanAdd(me.Dto.Id, me.Dto.Inventory, resource, me.InventoryMax));
+        InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, resource, me.InventoryMax, me.Transaction, "InboxMessage");
+        var claim = new ClaimResource { MsgId = mail.Id };
+        Assert.True(Call<ClaimResourceResponseDto>(done => Server.ClaimResource(claim, done)).IsOk);
+        InventoryDto stored = Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Inventory;
+        Assert.Equal(1300, stored.GoldDust);
+        Assert.Equal(me.Dto.Inventory.GoldDust, stored.GoldDust);
+        Assert.Equal(me.Dto.Inventory.Crystal, stored.Crystal);
+
+        // Claimed once: a second claim is refused (OnCmdClaim then restarts the game out of sync).
+        Assert.False(Call<ClaimResourceResponseDto>(done => Server.ClaimResource(claim, done)).IsOk);
+        Assert.Empty(Inbox(Account.Engine));
+    }
+}
