@@ -39,7 +39,7 @@ public class BattleJobs
     /// </summary>
     static void Load(Action push, string scene, bool players = true)
     {
-        PlayerState before = Player.Instance.MapState;
+        PlayerState map = Player.Instance.MapState, user = Player.Instance.UserState;
         Harness.TakeLog();
         push();
         Account.RunUntil(() => GameStateManager.Instance.async != null);
@@ -47,7 +47,7 @@ public class BattleJobs
         if (players)
         {
             new GameObject("World").AddComponent<World>();
-            Account.RunUntil(() => Player.Instance.MapState != before);
+            Account.RunUntil(() => Player.Instance.MapState != map || Player.Instance.UserState != user);
         }
         GameStateManager.Instance.async = null;
     }
@@ -76,8 +76,7 @@ public class BattleJobs
         progression.Loot[0].GoldDust[0] = 700; // what LBS_NPC_PVE_001 still holds in NORMAL (a fresh node holds none)
         Assert.False(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, progression, GameData.Instance.data.ProgressionData));
 
-        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL),
-            "Battle");
+        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL), "Battle");
         PlayerDto map = Player.Instance.MapState.Dto;
         Assert.Equal("LBS_NPC_PVE_001", map.Id);
         Assert.Equal(8, map.World.Entities.Count); // Resources/Maps/NPC_PVE_001
@@ -93,18 +92,18 @@ public class BattleJobs
         result.OnBattleEnd(true);
         Assert.Equal(OperationStatus.Success, Send(PvEResultGameState.CreateEndBattle(new byte[0], result)).Status);
 
-        // Home again (GetPlayer): the map keeps its stars, the loot left and the destroyed storage.
-        GetPlayerResponseDto home = GetPlayer();
+        // PvEResultGameState, once the server and the player agree: home again, through GetPlayer. The map
+        // keeps its stars, the loot left and the storage destroyed.
+        Load(() => GameStateManager.Instance.LoadPvETransition("Main", true, eMapId.LBS_NULL, eMapModeId.NULL), "Main");
+        PlayerDto home = Player.Instance.UserState.Dto;
+        Assert.Equal(World.eMode.normalonline, World.Instance.mode);
         Assert.Equal(1300, home.Inventory.GoldDust);
-        ProgressionNode node = home.ProgressionDto.Loot[0];
-        Assert.Equal(new[] { 1, -1, -1 }, node.StarCount);
-        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, home.ProgressionDto, GameData.Instance.data.ProgressionData));
-        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_002, eMapModeId.LMT_NORMAL, home.ProgressionDto, GameData.Instance.data.ProgressionData));
+        Assert.Equal(new[] { 1, -1, -1 }, home.Progression.Loot[0].StarCount);
+        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, home.Progression, GameData.Instance.data.ProgressionData));
+        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_002, eMapModeId.LMT_NORMAL, home.Progression, GameData.Instance.data.ProgressionData));
 
         // The next attack on the map offers what is left, without the storage destroyed before.
-        Player.Instance.InitializeFromServerLocal(home);
-        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL),
-            "Battle");
+        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL), "Battle");
         Assert.Equal(400, Player.Instance.MapState.Dto.Inventory.GoldDust);
         Assert.Equal(new[] { "3" }, Player.Instance.MapState.Dto.DestroyedBuildingIds);
     }
@@ -114,6 +113,9 @@ public class BattleJobs
     {
         Harness.HomeWorld();
         Account.Create();
+        // A shield bought before (UIShop_ShopPanel) is lost by attacking, as OnMatchCostCheck warns.
+        var shield = Account.Call<MakePurchaseResponseDto>(done => Connection.Instance.Server.MakePurchase("SCT_IMMUNITY", "SHP_ONE_DAY_IMMUNITY", done));
+        Assert.True(shield.Immunity.EndTicks > World.Instance.Clock.Ticks);
         LoadingScreen();
         PvPLoadGameState.excludedSummaryIds.Clear();
         Load(() => FindMatch(), "Battle");
@@ -139,6 +141,24 @@ public class BattleJobs
         Assert.Equal(rating + result.RatingDelta, home.Summary.Rating);
         Assert.Equal(1000 + 120, home.Inventory.GoldDust);
         Assert.Equal(1, home.Summary.AttacksWon);
+        Assert.Equal(0, home.Immunity.EndTicks);
+    }
+
+    [Fact]
+    public void ABattleResultNeverClaimsMoreLootThanTheBaseOffered()
+    {
+        Harness.HomeWorld();
+        var result = new BattleResult(World.Instance.Clock.Ticks, 100, 40, 0, eMapId.LBS_PLAYER_BASE_000, eMapModeId.LMT_NULL)
+        {
+            StolenGoldDust = 130.2f,
+            StolenEssence = 12.2f,
+            DefenderLostGoldDust = 99.1f
+        };
+        EndBattle battle = PvPResultGameState.CreateEndBattle(new byte[0], result);
+        Assert.Equal(100, battle.GoldDustGained);
+        Assert.Equal(13, battle.EssenceGained);
+        Assert.Equal(100, battle.GoldDustTaken);
+        Assert.Equal(0, result.GoldDustLeft);
     }
 
     [Fact]

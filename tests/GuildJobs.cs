@@ -381,7 +381,7 @@ public class GuildJobs
         // The item joins locally with role 3, the member role.
         Assert.Equal(3, (int)GuildRoleType.GRT_MEMBER);
         Assert.Equal(3, GuildOf(Account.Engine, MyId).GuildRole);
-        Assert.Empty(Inbox(Account.Engine).Where(m => m.Type == (int)MessageType.GuildInvite));
+        Assert.DoesNotContain(Inbox(Account.Engine), m => m.Type == (int)MessageType.GuildInvite);
     }
 
     [Fact]

@@ -84,7 +84,8 @@ namespace TelreVo.Server
         /// guild (SameGuild) or under attack (PlayerStateLocked). Otherwise the stored player whose rating is
         /// nearest the caller's, never the caller, none in ExcludeIds (player or summary id), immune, under
         /// attack or in the caller's guild; NotFound when there is none. The found player is locked for the raid;
-        /// a new search drops the caller's previous target.
+        /// a new search drops the caller's previous target. Attacking ends the caller's own shield (the client
+        /// warns of that before it searches).
         /// </summary>
         private static object FindOpponent(GameServer.Call call, FindOpponent req)
         {
@@ -125,6 +126,7 @@ namespace TelreVo.Server
                     return Opponent(null, Status.NotFound);
                 }
             }
+            me.Dto.Immunity.EndTicks = 0;
             me.BattleLog.ActiveBattle = new BattleStateDto
             {
                 BattleStartTicks = Store.Now,
