@@ -125,7 +125,10 @@ public static class Harness
         var watch = Stopwatch.StartNew();
         while (!condition())
         {
-            Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out; log:\n" + sLog);
+            if (watch.ElapsedMilliseconds > timeoutMs)
+            {
+                Assert.Fail("timed out; log:\n" + TakeLog());
+            }
             StandIn.RunFrame();
             Thread.Sleep(2);
         }
