@@ -4,6 +4,7 @@ using System.Linq;
 using Leaderboard.Tool;
 using TelreVo.Extensions;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 using Xunit;
 
 /// <summary>Issue 13: leaderboards (J48-J51).</summary>
@@ -48,6 +49,14 @@ public class LeaderboardJobs
         Assert.Equal(me.PlayerId, entry.PlayerId);
         Assert.Equal(me.PlayerId, Pinned(Board("default", "all_time", me.Country.ToUpperInvariant())).PlayerId);
 
+        // The gold a guild costs, bought with crystals as UIPurchaser does.
+        int shortfall = (int)GameDefinitions.DEF_GUILD_CREATE_COST - Player.Instance.UserState.Dto.Inventory.GoldDust;
+        Assert.True(Harness.Send(new ConvertCrystalToResourceCommandDto
+        {
+            Crystal = CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, shortfall),
+            ToItemTypeId = (int)eItemTypeId.ITY_GOLD_DUST,
+            ToAmount = shortfall
+        }).IsOk);
         GuildCreateResponseDto guild = null;
         Connection.Instance.Server.GuildCreate(new GuildCreate { Name = "Guild " + Guid.NewGuid(), GuildType = 1 },
             response => guild = (GuildCreateResponseDto)response.Object);
