@@ -42,6 +42,16 @@ public static class Harness
         }
     }
 
+    /// <summary>A new, empty server stand-in in place of the one the earlier tests filled.</summary>
+    public static void NewServer()
+    {
+        if (sServer != null)
+        {
+            sServer.Stop();
+            sServer = null;
+        }
+    }
+
     /// <summary>The log written since the last call.</summary>
     public static string TakeLog()
     {

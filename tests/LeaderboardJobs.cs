@@ -43,6 +43,8 @@ public class LeaderboardJobs
     [Fact]
     public void J48_GlobalCountryAndGuildBoardsShowThePlayerAtTheirRank()
     {
+        // A board the earlier tests' players don't fill past its 100 rows.
+        Harness.NewServer();
         Harness.Home();
         PlayerSummaryDto me = Player.Instance.UserState.Summary;
         LeaderboardDto.Entry entry = Pinned(Board("default", "current", "global"));
@@ -70,6 +72,8 @@ public class LeaderboardJobs
     [Fact]
     public void J49_LeagueBoardsCountDownToTheirReset()
     {
+        // A board the earlier tests' players don't fill past its 100 rows.
+        Harness.NewServer();
         Harness.Home();
         PlayerSummaryDto me = Player.Instance.UserState.Summary;
         DateTime now = DateTime.UtcNow;
