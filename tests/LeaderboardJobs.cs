@@ -4,6 +4,7 @@ using System.Linq;
 using Leaderboard.Tool;
 using TelreVo.Extensions;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 using Xunit;
 
 /// <summary>Issue 13: leaderboards (J48-J51).</summary>
@@ -42,12 +43,22 @@ public class LeaderboardJobs
     [Fact]
     public void J48_GlobalCountryAndGuildBoardsShowThePlayerAtTheirRank()
     {
+        // A board the earlier tests' players don't fill past its 100 rows.
+        Harness.NewServer();
         Harness.Home();
         PlayerSummaryDto me = Player.Instance.UserState.Summary;
         LeaderboardDto.Entry entry = Pinned(Board("default", "current", "global"));
         Assert.Equal(me.PlayerId, entry.PlayerId);
         Assert.Equal(me.PlayerId, Pinned(Board("default", "all_time", me.Country.ToUpperInvariant())).PlayerId);
 
+        // The gold a guild costs, bought with crystals as UIPurchaser does.
+        int shortfall = (int)GameDefinitions.DEF_GUILD_CREATE_COST - Player.Instance.UserState.Dto.Inventory.GoldDust;
+        Assert.True(Harness.Send(new ConvertCrystalToResourceCommandDto
+        {
+            Crystal = CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, shortfall),
+            ToItemTypeId = (int)eItemTypeId.ITY_GOLD_DUST,
+            ToAmount = shortfall
+        }).IsOk);
         GuildCreateResponseDto guild = null;
         Connection.Instance.Server.GuildCreate(new GuildCreate { Name = "Guild " + Guid.NewGuid(), GuildType = 1 },
             response => guild = (GuildCreateResponseDto)response.Object);
@@ -61,6 +72,8 @@ public class LeaderboardJobs
     [Fact]
     public void J49_LeagueBoardsCountDownToTheirReset()
     {
+        // A board the earlier tests' players don't fill past its 100 rows.
+        Harness.NewServer();
         Harness.Home();
         PlayerSummaryDto me = Player.Instance.UserState.Summary;
         DateTime now = DateTime.UtcNow;
