@@ -19,7 +19,6 @@ public class ArmyJobs
     internal static World Home()
     {
         world = Harness.HomeWorld();
-        Loaded(Player_.World.Entities.Find(e => e.AssetId == eEntityAssetId.BBS_TREE_OF_LIFE.ToString()));
         return world;
     }
 
@@ -36,36 +35,12 @@ public class ArmyJobs
             Param = new Dictionary<string, string>()
         };
         Player_.World.Entities.Add(dto);
-        Loaded(dto);
+        Harness.Keep(dto);
         var data = new BuildingEntity.Data();
         data.SetDto(dto, Player_, Player.Instance.UserState.Transaction);
         return data;
     }
 
-    /// <summary>
-    /// What World.Load keeps of the own base (it needs the buildings' prefabs): the entities whose
-    /// levels answer unlock checks, the army forts' room and the storage caps.
-    /// </summary>
-    static void Loaded(WorldEntityDto dto)
-    {
-        string cached;
-        if (CachedBy.TryGetValue(dto.AssetId, out cached))
-        {
-            BuildingEntity entity = new GameObject(dto.AssetId).AddComponent<BuildingEntity>();
-            entity.OnReplicate(dto);
-            typeof(World).GetProperty(cached).SetValue(world, entity);
-        }
-        typeof(World).GetProperty("ArmyFortCapacity").SetValue(world, WorldDtoHelper.GetAllArmyFortCapacity(Player_.World, GameData.Instance.data.BuildingFunctionData));
-        Player.Instance.UserState.RefreshInventoryMax();
-    }
-
-    static readonly Dictionary<string, string> CachedBy = new Dictionary<string, string>
-    {
-        { eEntityAssetId.BBS_TREE_OF_LIFE.ToString(), "TreeOfLife" },
-        { eEntityAssetId.BBS_RESEARCH_LAB.ToString(), "CachedResearchLab" },
-        { eEntityAssetId.BBS_SPELL_FORGE.ToString(), "CachedSpellForge" },
-        { eEntityAssetId.BBS_HERO_PORTAL.ToString(), "CachedHeroPortal" }
-    };
 
     /// <summary>A throne already standing, with its hero as HeroThrone.SetDto creates it on load.</summary>
     static HeroDto Throne(out BuildingEntity.Data throne)

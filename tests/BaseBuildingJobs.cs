@@ -17,20 +17,13 @@ public class BaseBuildingJobs
     readonly InventoryDto inv;
     readonly long now;
 
-    /// <summary>
-    /// The home base as World.Load leaves it for the rules: storage caps counted, and the Tree of Life's
-    /// entity kept (its prefab is scene content; a bare BuildingEntity on the Tree of Life's Dto stands in).
-    /// </summary>
+    /// <summary>The home base as World.Load leaves it for the rules.</summary>
     public BaseBuildingJobs()
     {
         world = Harness.HomeWorld();
         player = Player.Instance.MapState.Dto;
         inv = player.Inventory;
         now = world.Clock.Ticks;
-        Player.Instance.MapState.RefreshInventoryMax();
-        BuildingEntity tree = new GameObject("BBS_TREE_OF_LIFE").AddComponent<BuildingEntity>();
-        tree.Dto = WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE);
-        typeof(World).GetProperty("TreeOfLife").SetValue(world, tree);
     }
 
     /// <summary>The rules object of an entity, set up as BuildingEntity.SetDto does.</summary>

@@ -150,7 +150,6 @@ public class GuildJobs
     {
         Harness.HomeWorld();
         PlayerState me = Player.Instance.UserState;
-        me.RefreshInventoryMax();
         string name = "Founders " + Guid.NewGuid().ToString("N").Substring(0, 6);
         Assert.True(GameData.Instance.profanityChecker.IsValid(name));
 
@@ -595,7 +594,6 @@ public class GuildJobs
     {
         Harness.HomeWorld();
         PlayerState me = Player.Instance.UserState;
-        me.RefreshInventoryMax();
         Assert.True(Harness.Server.SendResource(MyId, new InboxMessage.ResourceData { GoldDust = 300, Crystal = 5 }));
 
         // UIRightPanel._GetMsg, then UIInboxMessage_Item.Claim: into the local inventory, then ClaimResource.

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 using TelreVo.Ninja.Net;
 using TelreVo.Server;
 using UnityEngine;
@@ -114,8 +115,40 @@ public static class Harness
         world.mode = World.eMode.normalonline;
         world.Dto = dto.World;
         world.Clock.SetServerTime(dto.ServerTicks);
+        foreach (WorldEntityDto entity in dto.World.Entities)
+        {
+            Keep(entity);
+        }
         return world;
     }
+
+    /// <summary>
+    /// What World.Load keeps of an own building for the rules (it needs the buildings' prefabs): the
+    /// entities whose levels answer unlock checks (a bare BuildingEntity on the building's Dto stands in for
+    /// the prefab), the army forts' room and the storage caps.
+    /// </summary>
+    public static void Keep(WorldEntityDto dto)
+    {
+        World world = World.Instance;
+        string cached;
+        if (CachedBy.TryGetValue(dto.AssetId, out cached))
+        {
+            BuildingEntity entity = new GameObject(dto.AssetId).AddComponent<BuildingEntity>();
+            entity.OnReplicate(dto);
+            typeof(World).GetProperty(cached).SetValue(world, entity);
+        }
+        typeof(World).GetProperty("ArmyFortCapacity").SetValue(world,
+            WorldDtoHelper.GetAllArmyFortCapacity(world.Dto, GameData.Instance.data.BuildingFunctionData));
+        Player.Instance.UserState.RefreshInventoryMax();
+    }
+
+    static readonly Dictionary<string, string> CachedBy = new Dictionary<string, string>
+    {
+        { eEntityAssetId.BBS_TREE_OF_LIFE.ToString(), "TreeOfLife" },
+        { eEntityAssetId.BBS_RESEARCH_LAB.ToString(), "CachedResearchLab" },
+        { eEntityAssetId.BBS_SPELL_FORGE.ToString(), "CachedSpellForge" },
+        { eEntityAssetId.BBS_HERO_PORTAL.ToString(), "CachedHeroPortal" }
+    };
 
     /// <summary>Sends commands through the game's ServiceClient as World does and waits for the answer.</summary>
     public static CommandResponseDto Send(params CommandDto[] commands)

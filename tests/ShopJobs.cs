@@ -56,7 +56,6 @@ public class ShopJobs
     {
         World world = Harness.HomeWorld();
         PlayerState me = Player.Instance.UserState;
-        me.RefreshInventoryMax(); // as World.Load does once the base is built
         InventoryDto inventory = me.Dto.Inventory;
 
         // As UIPurchaser.OnUseCrystalClick covers a price 400 gold dust above what is held.
