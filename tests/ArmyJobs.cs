@@ -79,6 +79,18 @@ public class ArmyJobs
     const eSpellId Fury = eSpellId.SPB_ORB_FURY00;
 
     [Fact]
+    public void EveryTroopIsNamedByItsIdAsTheInfoPanelsLookItUp()
+    {
+        Harness.Boot();
+        TelreVo.Ninja.GameData.Localization texts = GameData.Instance.data.Localization;
+        for (eEntityAssetId id = eEntityAssetIdEnums.CharactersFirst; id <= eEntityAssetIdEnums.CharactersLast; id++)
+        {
+            Assert.NotEqual("UNDEF", texts.Get("MSG_NAME_" + id));
+        }
+        Assert.NotEqual("UNDEF", texts.Get("MSG_NAME_" + eItemTypeId.ITY_SPELL));
+    }
+
+    [Fact]
     public void J18_TrainTroopsQueueRemoveAndFinishAllNow()
     {
         Home();

@@ -78,7 +78,7 @@ public class AttackPVE01 : TutorialStep
 	{
         TutorialController.Instance.AdvanceTutorialLocal();
         // The troop slot index is the asset id's offset from CharactersFirst.
-        int troopCountIndex = eEntityAssetId.CBS_CHAR_T1_RONIN - eEntityAssetIdEnums.CharactersFirst;
+        int troopCountIndex = eEntityAssetId.CBS_CHAR_T1_GLADIATOR - eEntityAssetIdEnums.CharactersFirst;
         // The count is overwritten, not added to, so the first raid always starts with exactly 5.
         Player.Instance.UserState.Dto.Inventory.Troops[troopCountIndex] = 5;
         GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL);

@@ -288,7 +288,7 @@ public class BuildingEntity : Entity
                         // Only buildings that produce nothing show their pending event as a timer
                         // here.
                         BuildingFunctionData.Data funcData = GameData.Instance.data.BuildingFunctionData.Get(assetId, Dto.Level);
-                        if(null != funcData && funcData.produceType == eItemTypeId.ITY_EMPTY)
+                        if(null != funcData && funcData.produceType == eItemTypeId.NULL)
                         {
                             EventDto evt = WorldDtoHelper.FindEvent(World.Instance.Dto, this.Dto.Id);
                             if (evt != null)

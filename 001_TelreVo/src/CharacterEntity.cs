@@ -88,7 +88,7 @@ public class CharacterEntity : Entity
             Health.SetCurrent(heroDto.Health, 0);   // retrieve health from persistent
 
             eSpellId skillId = (eSpellId)System.Enum.Parse(typeof(eSpellId), heroDto.SpellId);
-            if (skillId != eSpellId.SPELL_NONE)
+            if (skillId != eSpellId.SPB_NULL)
             {
                 int lvlSkill = HeroHelper.GetSkillLevel(skillId, assetId, heroDto.Level, GameData.Instance.data);
                 if (lvlSkill > 0)

@@ -187,7 +187,7 @@ public class GameData : MonoBehaviour
         {
             // Fixed count of 72 ids taken by casting consecutive ints to eSpellId.
             eSpellId spellId = (eSpellId)i;
-            if (spellId == eSpellId.NULL || spellId == eSpellId.GOLD_BUILD_TIME) continue;
+            if (spellId == eSpellId.NULL || spellId == eSpellId.SPB_NULL) continue;
 
             int maxSpellLevel = data.SpellData.GetMaxLevel(spellId);
             SpellProperties properties = data.SpellData.GetProperties(spellId);

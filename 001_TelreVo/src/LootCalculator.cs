@@ -303,7 +303,7 @@ public class LootCalculator
         }
 
         // Resource Generator, Significantly better than a storage
-        if (target.GetBuildFuncData().produceType != eItemTypeId.None)
+        if (target.GetBuildFuncData().produceType != eItemTypeId.NULL)
         {
             source = eLootSource.eProduction;
             CalculateProduction(target, out golddust, out essence, out ressence);

@@ -56,8 +56,8 @@ public class PvEResultGameState : GameState
         // from the report that is stored and sent.
         if( Player.Instance.UserState.GetTutorialProgression() <(uint)Shared.eTutorialStep.Complete )
         {
-            battle.DeployInfos.RemoveAll(e => e.Id == (uint)Shared.eEntityAssetId.MOB_BARBARIAN);
-            battle.DeployInfos.RemoveAll(e => e.Id == (uint)Shared.eEntityAssetId.MOB_ARCHER);
+            battle.DeployInfos.RemoveAll(e => e.Id == (uint)Shared.eEntityAssetId.CBS_CHAR_T1_GLADIATOR);
+            battle.DeployInfos.RemoveAll(e => e.Id == (uint)Shared.eEntityAssetId.CBS_CHAR_T1_LADY_RANGER);
         }
 
 

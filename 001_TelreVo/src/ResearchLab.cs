@@ -62,7 +62,7 @@ public class ResearchLab : BuildingEntity
 
         // The research type is stored as a ushort. The item id is read as a character asset id or
         // as a spell id, depending on that type.
-        if (pd.currentResearchType == (ushort)eItemTypeId.ITY_CHAR_NOT_CREATED)
+        if (pd.currentResearchType == (ushort)eItemTypeId.ITY_CHAR)
         {
             eEntityAssetId eId = (eEntityAssetId)pd.currentResearchItemId;
 
@@ -72,7 +72,7 @@ public class ResearchLab : BuildingEntity
             }
             unitMedal.SetChar(eId, 0, 1);
         }
-        else if (pd.currentResearchType == (ushort)eItemTypeId.ITY_SPELL_NOT_CREATED)
+        else if (pd.currentResearchType == (ushort)eItemTypeId.ITY_SPELL)
         {
             eSpellId eId = (eSpellId)pd.currentResearchItemId;
 
@@ -179,7 +179,7 @@ public class ResearchLab : BuildingEntity
         if (OnCharResearchCompleted == null)
             return;
 
-        if (param.currentResearchType == (ushort)eItemTypeId.ITY_CHAR_NOT_CREATED)
+        if (param.currentResearchType == (ushort)eItemTypeId.ITY_CHAR)
         {
             eEntityAssetId type = (eEntityAssetId)param.currentResearchItemId;
 

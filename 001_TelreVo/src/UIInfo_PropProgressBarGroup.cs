@@ -539,7 +539,7 @@ public class UIInfo_PropProgressBarGroup : UIVBox
 	
 	void SetSpellProps(eSpellId spellId, int spellLevel, Localization loc_data)
 	{
-		if ( spellId == eSpellId.SP_NULL )
+		if ( spellId == eSpellId.SPB_NULL )
 			return;
 		
 		SpellProperties	spell_prop		= GameData.Instance.data.SpellData.GetProperties(spellId);

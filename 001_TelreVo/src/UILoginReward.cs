@@ -55,12 +55,12 @@ public class UILoginReward : UIEntity
                 eItemTypeId item = (eItemTypeId)rewardDto.ItemType;
                 switch (item)
                 {
-                    case eItemTypeId.CRYSTAL:
+                    case eItemTypeId.ITY_CRYSTAL:
                     UIStatic.Instance.splashNotify.ShowCrystal(rewardDto.ItemNum);
                     break;
                 }
 
-                if (item != eItemTypeId.None)
+                if (item != eItemTypeId.NULL)
                 {
                     String fmt = loc.Get(eLocalizationId.MSG_GEN_GUILD_STREAM_REWARD);
                     UIStatic.Instance.logger.LogInfo(String.Format(fmt, rewardDto.ItemNum, loc.Get(item)));
@@ -131,7 +131,7 @@ public class UILoginReward : UIEntity
         if (dto.IsOk)
         {
             eItemTypeId item = (eItemTypeId)dto.ItemType;
-            if (item == eItemTypeId.None)
+            if (item == eItemTypeId.NULL)
             {
                 OnClose(null);
             }

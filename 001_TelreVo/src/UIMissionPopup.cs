@@ -90,7 +90,7 @@ public class UIMissionPopup : UIEntity {
     void ShowRewardLog(eItemTypeId itemType, int amount, eEntityAssetId aid, int level)
     {
         Localization loc = GameData.Instance.data.Localization;
-        if ( itemType == eItemTypeId.ITY_NONE )
+        if ( itemType == eItemTypeId.NULL )
             return;
         if (itemType == eItemTypeId.ITY_CRYSTAL)
         {
@@ -303,7 +303,7 @@ public class UIMissionPopup : UIEntity {
 
         // Each reward slot shows a character icon with a count for characters, a resource label
         // for other types, and neither for ITY_NONE.
-        if (item.reward1Type == eItemTypeId.ITY_NONE)
+        if (item.reward1Type == eItemTypeId.NULL)
         {
             rewards1.SetActive(false);
             deployedIcon1.SetActive(false);
@@ -323,7 +323,7 @@ public class UIMissionPopup : UIEntity {
         }
 
 
-        if (item.reward2Type == eItemTypeId.ITY_NONE)
+        if (item.reward2Type == eItemTypeId.NULL)
         {
             rewards2.SetActive(false);
             deployedIcon2.SetActive(false);

@@ -430,7 +430,7 @@ public class UIUpgrade : UIEntity
 			AddBar(thisLv.buildBaseHP, nextLv.buildBaseHP, maxLv.buildBaseHP, "Menu_GenericStatsIcon_HP", eLocalizationId.MSG_GEN_HITPOINTS);
 		
 		// abs produce.
-		if (thisLv.produceType == nextLv.produceType && thisLv.produceType != eItemTypeId.ITY_NONE
+		if (thisLv.produceType == nextLv.produceType && thisLv.produceType != eItemTypeId.NULL
 			&& thisLv.producePerHr != nextLv.producePerHr)
 		{
 			var icon = GetIcon(thisLv.produceType);
@@ -490,7 +490,7 @@ public class UIUpgrade : UIEntity
 		}
 
 		// spell information.
-		if (thisLv.spellBaseID == nextLv.spellBaseID && thisLv.spellBaseID != eSpellId.None)
+		if (thisLv.spellBaseID == nextLv.spellBaseID && thisLv.spellBaseID != eSpellId.SPB_NULL)
 		{
 			var spell = GameData.Instance.data.SpellData.GetProperties(thisLv.spellBaseID);
 			// Returning here only skips the spell bars, which are the last ones.

@@ -20,7 +20,7 @@ namespace TelreVo.Ninja.Game.ServiceModel.Dtos
         Failure,
         PlayerStateIsImmunityLocked,
 
-        // Other names the game code uses for the same results; ToString gives the first name.
+        // Other names the game code uses for the same results; they share its value, so ToString and the JSON may give any of them.
         Ok = Success,
         GameCenterLinked = Success,
         Locked = PlayerStateIsLocked,

@@ -26,7 +26,7 @@ namespace TelreVo.Ninja.Game.ServiceModel.Dtos
         Removed,
         Debris,
 
-        // Other names the game code uses for the same states; ToString gives the first name.
+        // Other names the game code uses for the same states; they share its value, so ToString and the JSON may give any of them.
         NONE = NULL,
         Undefined = NULL,
         IDLE = Idle,
@@ -71,7 +71,7 @@ namespace TelreVo.Ninja.Game.ServiceModel.Dtos
 
         Count,
 
-        // Other names the game code uses for the same states; ToString gives the first name.
+        // Other names the game code uses for the same states; they share its value, so ToString and the JSON may give any of them.
         Undefined = NULL,
         Healing = Sleep,
         IN_POSSESS = Sleep,

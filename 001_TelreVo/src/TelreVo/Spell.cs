@@ -101,7 +101,7 @@ namespace TelreVo
 		{
 			// NULL and SPB_SKILL_NULL mean "no spell", so callers get null without an error being
 			// logged.
-			if (id == eSpellId.NULL || id == eSpellId.SPB_SKILL_NULL)
+			if (id == eSpellId.NULL || id == eSpellId.SPB_NULL)
 				return null;
 			
 			SpellProperties props;

@@ -57,15 +57,15 @@ namespace TelreVo.Ninja.Game.Shared
 
     static AssetIdToClassName()
     {
-      // The table is sized by BBS_TOTAL_ASSETS. Ids at or past it are skipped here, and Find
+      // The table is sized by COUNT. Ids at or past it are skipped here, and Find
       // throws for them.
-      lookUpTable = new string[(int)eEntityAssetId.BBS_TOTAL_ASSETS];
+      lookUpTable = new string[(int)eEntityAssetId.COUNT];
       foreach (eEntityAssetId val in Enum.GetValues(typeof(eEntityAssetId)))
       {
         // UNDEFINED and CBS_NULL keep a null entry.
-        if (val == eEntityAssetId.UNDEFINED) continue;
+        if (val == eEntityAssetId.BBS_NULL) continue;
         if (val == eEntityAssetId.CBS_NULL) continue;
-        if ((int)val >= (int)eEntityAssetId.BBS_TOTAL_ASSETS) continue;
+        if ((int)val >= (int)eEntityAssetId.COUNT) continue;
 
         // TryGetValue writes straight into the slot; on a miss it writes null, which the range
         // checks below may then overwrite.

@@ -261,13 +261,5 @@ namespace TelreVo.Ninja.Game.Shared
         /// </summary>
         COUNT = 16,
         NULL = 17,
-        // Other names the code uses; ToString gives the first name.
-        NOT_USED_0 = ITY_NULL,
-        None = NULL,
-        ITY_NONE = NULL,
-        ITY_EMPTY = NULL,
-        CRYSTAL = ITY_CRYSTAL,
-        ITY_CHAR_NOT_CREATED = ITY_CHAR,
-        ITY_SPELL_NOT_CREATED = ITY_SPELL,
     }
 }

@@ -498,12 +498,6 @@ namespace TelreVo.Ninja.Game.Shared
 		SPB_SKILL07_MAMAKI_KING = 71,		
 		COUNT = 72,
 		NULL = 73,
-		// Other names the code uses for no spell; ToString gives SPB_NULL.
-		SPB_SKILL_NULL = SPB_NULL,
-		SPELL_NONE = SPB_NULL,
-		SP_NULL = SPB_NULL,
-		None = SPB_NULL,
-		GOLD_BUILD_TIME = SPB_NULL,
 	}
 	
 	public enum eSpellPartId

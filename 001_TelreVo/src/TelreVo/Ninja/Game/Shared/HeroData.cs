@@ -23,8 +23,8 @@ namespace TelreVo.Ninja.Game.Shared
         /// </summary>
         public eRelicId[] relicIds = new eRelicId[5];       // [I] 승격 유물 아이디 묶음
         public int[] relicNums = new int[5];       // [I] 승격 유물 숫자 묶음
-        public eItemTypeId rewardType = eItemTypeId.NOT_USED_0;        // [I] 보상 타입
-        public eEntityAssetId rewardEntityAssetId = eEntityAssetId.NOT_USED_0;// [I] 보상 대상 전투원 아이디 
+        public eItemTypeId rewardType = eItemTypeId.ITY_NULL;        // [I] 보상 타입
+        public eEntityAssetId rewardEntityAssetId = eEntityAssetId.BBS_NULL;// [I] 보상 대상 전투원 아이디 
         public int rewardEntityLevel = 0;     // [I] 보상 대상 전투원 계급
     }
     public class HeroData
