@@ -15,9 +15,9 @@ namespace TelreVo.Server
             // A JSON string: "" keeps the URL the client already uses.
             server.On<GetServiceUrl>("GetServiceUrl", false, (call, req) => string.Empty);
             server.On<Ping>("Ping", false, (call, req) => new PingResponseDto());
-            server.On<KeepAlive>("KeepAlive", true, (call, req) => new KeepAliveResponseDto { status = Status.Ok });
+            server.On<KeepAlive>("KeepAlive", true, (call, req) => new KeepAliveResponseDto { status = OperationStatus.Ok });
             server.On<GetUserId>("GetUserId", true,
-                (call, req) => new GetUserIdResponseDto { UserId = call.Player.User.Id, status = Status.Ok });
+                (call, req) => new GetUserIdResponseDto { UserId = call.Player.User.Id, status = OperationStatus.Ok });
             server.On<GetPlayerByGameCenter>("GetPlayerByGameCenter", true, ValidateGameCenter);
             server.On<LinkGameCenterId>("LinkGameCenterId", true, LinkGameCenter);
         }
@@ -85,29 +85,29 @@ namespace TelreVo.Server
             if (string.IsNullOrEmpty(req.GameCenterId) ||
                 (!string.IsNullOrEmpty(req.Password) && !call.Store.CheckPassword(me, req.Password)))
             {
-                return new GetPlayerByGameCenterResponseDto { Status = Status.Failure };
+                return new GetPlayerByGameCenterResponseDto { Status = OperationStatus.Failure };
             }
             var owner = call.Store.Players.Values.FirstOrDefault(p => p.User.GameCenterId == req.GameCenterId);
             if (owner == me)
             {
-                return new GetPlayerByGameCenterResponseDto { Status = Status.Ok, Id = me.Dto.Id, UserName = me.Summary.Name };
+                return new GetPlayerByGameCenterResponseDto { Status = OperationStatus.Ok, Id = me.Dto.Id, UserName = me.Summary.Name };
             }
             if (!string.IsNullOrEmpty(me.User.GameCenterId))
             {
-                return new GetPlayerByGameCenterResponseDto { Status = Status.CantLinkToNewGameCenter };
+                return new GetPlayerByGameCenterResponseDto { Status = OperationStatus.CantLinkToNewGameCenter };
             }
             if (owner != null)
             {
                 var tree = owner.Dto.World.Entities.FirstOrDefault(e => e.AssetId == "BBS_TREE_OF_LIFE");
                 return new GetPlayerByGameCenterResponseDto
                 {
-                    Status = Status.GameCenterIdInUse,
+                    Status = OperationStatus.GameCenterIdInUse,
                     Id = owner.Dto.Id,
                     UserName = owner.Summary.Name,
                     TreeOfLifeLevel = tree == null ? 0 : tree.Level
                 };
             }
-            return new GetPlayerByGameCenterResponseDto { Status = Status.GameCenterIdNotInUse };
+            return new GetPlayerByGameCenterResponseDto { Status = OperationStatus.GameCenterIdNotInUse };
         }
 
         /// <summary>
@@ -119,18 +119,18 @@ namespace TelreVo.Server
             var me = call.Player;
             if (string.IsNullOrEmpty(req.GameCenterId) || !call.Store.CheckPassword(me, req.Password))
             {
-                return new LinkGameCenterResponseDto { Status = Status.Failure };
+                return new LinkGameCenterResponseDto { Status = OperationStatus.Failure };
             }
             if (!string.IsNullOrEmpty(me.User.GameCenterId) && me.User.GameCenterId != req.GameCenterId)
             {
-                return new LinkGameCenterResponseDto { Status = Status.CantLinkToNewGameCenter };
+                return new LinkGameCenterResponseDto { Status = OperationStatus.CantLinkToNewGameCenter };
             }
             foreach (var other in call.Store.Players.Values.Where(p => p.User.GameCenterId == req.GameCenterId))
             {
                 other.User.GameCenterId = null;
             }
             me.User.GameCenterId = req.GameCenterId;
-            return new LinkGameCenterResponseDto { Status = Status.GameCenterLinked };
+            return new LinkGameCenterResponseDto { Status = OperationStatus.GameCenterLinked };
         }
     }
 }

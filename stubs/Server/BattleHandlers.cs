@@ -98,19 +98,19 @@ namespace TelreVo.Server
                 target = store.FindPlayer(req.OpponentId);
                 if (target == null || target == me)
                 {
-                    return Opponent(null, Status.NotFound);
+                    return Opponent(null, OperationStatus.NotFound);
                 }
                 if (Immune(target))
                 {
-                    return Opponent(null, Status.Immunity);
+                    return Opponent(null, OperationStatus.Immunity);
                 }
                 if (SameGuild(me, target))
                 {
-                    return Opponent(null, Status.SameGuild);
+                    return Opponent(null, OperationStatus.SameGuild);
                 }
                 if (Attacker(store, target) != null)
                 {
-                    return Opponent(null, Status.PlayerStateLocked);
+                    return Opponent(null, OperationStatus.PlayerStateLocked);
                 }
             }
             else
@@ -123,7 +123,7 @@ namespace TelreVo.Server
                     .FirstOrDefault();
                 if (target == null)
                 {
-                    return Opponent(null, Status.NotFound);
+                    return Opponent(null, OperationStatus.NotFound);
                 }
             }
             me.Dto.Immunity.EndTicks = 0;
@@ -135,13 +135,13 @@ namespace TelreVo.Server
                 Opponent = Store.Copy(target.Dto),
                 OpponentSummary = Store.Copy(target.Summary)
             };
-            return Opponent(target, Status.Ok);
+            return Opponent(target, OperationStatus.Ok);
         }
 
         private static object VisitPlayer(GameServer.Call call, VisitPlayer req)
         {
             var target = call.Store.FindPlayer(req.Id);
-            return target == null || target == call.Player ? Opponent(null, Status.NotFound) : Opponent(target, Status.Ok);
+            return target == null || target == call.Player ? Opponent(null, OperationStatus.NotFound) : Opponent(target, OperationStatus.Ok);
         }
 
         private static object StartBattle(GameServer.Call call, StartBattle req)
@@ -152,7 +152,7 @@ namespace TelreVo.Server
                 return new StartBattleResponseDto { Status = OperationStatus.FailedInvalidState };
             }
             battle.BattleStartTicks = Store.Now;
-            return new StartBattleResponseDto { Status = Status.Ok };
+            return new StartBattleResponseDto { Status = OperationStatus.Ok };
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace TelreVo.Server
             }
             battle.WasPaused = true;
             call.Player.BattleLog.FailedClientBattle = req.BattleState;
-            return new EndBattleResponseDto { Status = Status.Ok };
+            return new EndBattleResponseDto { Status = OperationStatus.Ok };
         }
 
         private static object CancelBattle(GameServer.Call call, CancelBattle req)
@@ -178,7 +178,7 @@ namespace TelreVo.Server
                 return new EndBattleResponseDto { Status = OperationStatus.FailedInvalidState };
             }
             call.Player.BattleLog.ActiveBattle = null;
-            return new EndBattleResponseDto { Status = Status.Ok };
+            return new EndBattleResponseDto { Status = OperationStatus.Ok };
         }
 
         /// <summary>
@@ -189,9 +189,9 @@ namespace TelreVo.Server
             var replays = call.Player.BattleLog.AttackReplays;
             if (req.ReplayId < 0 || req.ReplayId >= replays.Count)
             {
-                return new GetReplayResponseDto { Status = Status.NotFound };
+                return new GetReplayResponseDto { Status = OperationStatus.NotFound };
             }
-            return new GetReplayResponseDto { Status = Status.Ok, Replay = replays[req.ReplayId] };
+            return new GetReplayResponseDto { Status = OperationStatus.Ok, Replay = replays[req.ReplayId] };
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace TelreVo.Server
             if (IsPvE(battle))
             {
                 Progress(me.Dto.Progression, battle);
-                return Status.Ok;
+                return OperationStatus.Ok;
             }
 
             me.BattleLog.ActiveBattle = null;
@@ -282,7 +282,7 @@ namespace TelreVo.Server
             Trim(log.AttackReplays);
             me.BattleLog.RaidHistory.Insert(0, new RaidInfoDto { OpponentRatingId = defender.Dto.Id, PvpCooldownEndTicks = Store.Now });
             Trim(me.BattleLog.RaidHistory);
-            return Status.Ok;
+            return OperationStatus.Ok;
         }
 
         /// <summary>

@@ -51,11 +51,11 @@ namespace TelreVo.Server
             }
             if (BattleHandlers.Attacker(call.Store, me) != null)
             {
-                return new GetPlayerResponseDto { Status = Status.PlayerStateLocked, ServerTicks = Store.Now };
+                return new GetPlayerResponseDto { Status = OperationStatus.PlayerStateLocked, ServerTicks = Store.Now };
             }
             var reply = new GetPlayerResponseDto
             {
-                Status = Status.Ok,
+                Status = OperationStatus.Ok,
                 ServerTicks = Store.Now,
                 PlayerId = dto.Id,
                 World = dto.World,
@@ -111,7 +111,7 @@ namespace TelreVo.Server
             {
                 Id = req.Id,
                 IsOk = ok,
-                Status = ok ? Status.Ok : OperationStatus.FailedToProcessCommands,
+                Status = ok ? OperationStatus.Ok : OperationStatus.FailedToProcessCommands,
                 MaintenanceTicks = call.Server.MaintenanceTicks()
             };
         }
@@ -208,12 +208,12 @@ namespace TelreVo.Server
             Tuple<string, int, int> shield;
             if (req.ShopId == null || !Shields.TryGetValue(req.ShopId, out shield) || dto.Inventory.Crystal < shield.Item2)
             {
-                return new MakePurchaseResponseDto { Status = Status.Failure, Immunity = dto.Immunity };
+                return new MakePurchaseResponseDto { Status = OperationStatus.Failure, Immunity = dto.Immunity };
             }
             var spell = dto.Immunity.Spells.FirstOrDefault(s => s.Id == shield.Item1);
             if (spell != null && spell.CooldownEndTicks > now)
             {
-                return new MakePurchaseResponseDto { Status = Status.Failure, Immunity = dto.Immunity };
+                return new MakePurchaseResponseDto { Status = OperationStatus.Failure, Immunity = dto.Immunity };
             }
             if (spell == null)
             {
@@ -224,7 +224,7 @@ namespace TelreVo.Server
             dto.Inventory.Crystal -= shield.Item2;
             spell.CooldownEndTicks = now + length;
             dto.Immunity.EndTicks = Math.Max(dto.Immunity.EndTicks, now) + length;
-            return new MakePurchaseResponseDto { Status = Status.Ok, Immunity = dto.Immunity };
+            return new MakePurchaseResponseDto { Status = OperationStatus.Ok, Immunity = dto.Immunity };
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace TelreVo.Server
             };
             var reply = new GetLeaderboardResponseDto
             {
-                Status = Status.Ok,
+                Status = OperationStatus.Ok,
                 Leaderboard = board,
                 PlayerDetails = new List<GetLeaderboardResponseDto.PlayerDetailsDto>()
             };
@@ -383,7 +383,7 @@ namespace TelreVo.Server
                 (p.User.FacebookId != null && ids.Contains("fb_" + p.User.FacebookId)));
             return new GetFriendsPlayerSummaryResponseDto
             {
-                Status = Status.Ok,
+                Status = OperationStatus.Ok,
                 NextLeaderboardResetDate = new DateTime(Store.NextDailyReset(Store.Now), DateTimeKind.Utc).ToString("o"),
                 PlayerSummaries = friends.Select(p => p.Summary).ToList()
             };
