@@ -134,6 +134,6 @@ namespace TelreVo.Ninja.Game.Shared
 		CBS_CHAR_HERO_MAMAKI_KING=115,
 		CBS_CHAR_HERO_RANGER_QUEEN=116,
 		COUNT=117,
-		NULL=118,
+		NULL=118
 	}
 }
