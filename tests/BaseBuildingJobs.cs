@@ -85,15 +85,6 @@ public class BaseBuildingJobs
         return System.Math.Round(TimeSpan.FromTicks(to - from).TotalSeconds);
     }
 
-    /// <summary>The server's stored player, from a fresh GetPlayer through Connection.</summary>
-    static GetPlayerResponseDto Stored()
-    {
-        GetPlayerResponseDto before = Harness.LastPlayer;
-        Connection.Instance.GetPlayerMap();
-        Harness.RunUntil(() => Harness.LastPlayer != before);
-        return Harness.LastPlayer;
-    }
-
     InventoryMax Caps
     {
         get { return Player.Instance.UserState.InventoryMax; }
@@ -250,7 +241,7 @@ public class BaseBuildingJobs
 
         Assert.Equal(2, tree.entity.Level);
         Assert.Equal(496, inv.Crystal);
-        Assert.Equal(496, Stored().Inventory.Crystal);
+        Assert.Equal(496, ArmyJobs.Reload().Inventory.Crystal);
 
         // Without the crystals nothing is paid.
         inv.Crystal = 3;
@@ -327,7 +318,7 @@ public class BaseBuildingJobs
         Assert.Equal(2.5 * 3600, SecondsFrom(t0, pit.FindEvent().TicksTrigger));
         Assert.Equal(2f, pit.GetBoostMultiplier(t0));
         Assert.Equal(TimeSpan.FromHours(1).Ticks, pit.GetBoostRemainTicks(t0));
-        Assert.Equal(490, Stored().Inventory.Crystal);
+        Assert.Equal(490, ArmyJobs.Reload().Inventory.Crystal);
     }
 
     [Fact]
@@ -363,7 +354,7 @@ public class BaseBuildingJobs
         DecorationHelper.UpdateInfluence(world.Dto, GameData.Instance.data);
 
         Assert.Equal(new[] { 10, 12 }, new[] { tree.GridX, tree.GridZ });
-        WorldEntityDto stored = WorldDtoHelper.Find(Stored().World, eEntityAssetId.BBS_TREE_OF_LIFE);
+        WorldEntityDto stored = WorldDtoHelper.Find(ArmyJobs.Reload().World, eEntityAssetId.BBS_TREE_OF_LIFE);
         Assert.Equal(new[] { 10, 12 }, new[] { stored.GridX, stored.GridZ });
     }
 
@@ -464,7 +455,7 @@ public class BaseBuildingJobs
         Send(new SpectreCollectCommandDto(now), now);
 
         Assert.Equal(1100, inv.Essence);
-        Assert.Empty(Stored().SpectreBuildingsInfo);
+        Assert.Empty(ArmyJobs.Reload().SpectreBuildingsInfo);
 
         // A hero spectre's rainbow essence needs storage for it: without, the reward fails and World keeps
         // the spectres and sends nothing.

@@ -42,12 +42,12 @@ public class BattleJobs
         PlayerState map = Player.Instance.MapState, user = Player.Instance.UserState;
         Harness.TakeLog();
         push();
-        Account.RunUntil(() => GameStateManager.Instance.async != null);
+        Harness.RunUntil(() => GameStateManager.Instance.async != null);
         Assert.Contains("[Application] LoadLevelAdditiveAsync " + scene, Harness.TakeLog());
         if (players)
         {
             new GameObject("World").AddComponent<World>();
-            Account.RunUntil(() => Player.Instance.MapState != map || Player.Instance.UserState != user);
+            Harness.RunUntil(() => Player.Instance.MapState != map || Player.Instance.UserState != user);
         }
         GameStateManager.Instance.async = null;
     }
@@ -382,23 +382,8 @@ public class Account
     {
         T answer = null;
         send(response => answer = (T)response.Object);
-        RunUntil(() => answer != null);
+        Harness.RunUntil(() => answer != null);
         return answer;
-    }
-
-    /// <summary>
-    /// Harness.RunUntil without reading the log on every pass: the server stand-in's thread writes to
-    /// it meanwhile, and reading it unlocked can throw.
-    /// </summary>
-    public static void RunUntil(Func<bool> condition)
-    {
-        var watch = System.Diagnostics.Stopwatch.StartNew();
-        while (!condition())
-        {
-            Assert.True(watch.ElapsedMilliseconds < 15000, "timed out");
-            StandIn.RunFrame();
-            System.Threading.Thread.Sleep(2);
-        }
     }
 
     /// <summary>Finds that player to attack (as revenge names one).</summary>

@@ -22,14 +22,6 @@ public class ProgressionJobs
         Harness.RunUntil(() => world.IsCommandSynced());
     }
 
-    static T Ask<T>(Action<TelreVo.Ninja.Net.ResponseCallback> call) where T : class
-    {
-        T answer = null;
-        call(response => answer = (T)response.Object);
-        Harness.RunUntil(() => answer != null);
-        return answer;
-    }
-
     static PlayerMissionItem Mission(PlayerMissionBaseId id)
     {
         return GameData.Instance.data.PlayerMissionData.data[(int)id];
@@ -124,7 +116,7 @@ public class ProgressionJobs
         inventory.LoginRewardCounter = InventoryHelper.IncreaseLoginCounter(inventory.LoginRewardCounter, GameData.Instance.data.LoginReward);
 
         // UILoginReward.SendClaimCommand, then OnClose adds what the server granted.
-        var reward = Ask<ClaimLoginRewardResponseDto>(cb => Connection.Instance.Server.ClaimLoginReward(new ClaimLoginReward(), cb));
+        var reward = Account.Call<ClaimLoginRewardResponseDto>(cb => Connection.Instance.Server.ClaimLoginReward(new ClaimLoginReward(), cb));
         Assert.True(reward.IsOk);
         Assert.False(reward.IsSentByMail);
         Assert.Equal(eItemTypeId.ITY_CRYSTAL, (eItemTypeId)reward.ItemType);
@@ -132,7 +124,7 @@ public class ProgressionJobs
         Assert.True(InventoryHelper.Add(Me.Dto.Id, inventory, Me.InventoryMax, (eItemTypeId)reward.ItemType, reward.ItemNum, "LoginReward"));
         Assert.Equal(crystal + reward.ItemNum, inventory.Crystal);
 
-        Assert.False(Ask<ClaimLoginRewardResponseDto>(cb => Connection.Instance.Server.ClaimLoginReward(new ClaimLoginReward(), cb)).IsOk);
+        Assert.False(Account.Call<ClaimLoginRewardResponseDto>(cb => Connection.Instance.Server.ClaimLoginReward(new ClaimLoginReward(), cb)).IsOk);
         InventoryDto stored = ArmyJobs.Reload().Inventory;
         Assert.Equal(inventory.Crystal, stored.Crystal);
         Assert.Equal(inventory.LoginRewardCounter, stored.LoginRewardCounter);
@@ -277,7 +269,7 @@ public class ProgressionJobs
         string device = StandIn.PersistentDataPath;
 
         Harness.Home();
-        Assert.Equal(OperationStatus.Ok, Ask<FindOpponentResponseDto>(cb => Connection.Instance.Server.FindOpponent(cb, null, defender.PlayerId)).Status);
+        Assert.Equal(OperationStatus.Ok, Account.Call<FindOpponentResponseDto>(cb => Connection.Instance.Server.FindOpponent(cb, null, defender.PlayerId)).Status);
         var raid = new EndBattle
         {
             OpponentId = defender.PlayerId,
@@ -286,7 +278,7 @@ public class ProgressionJobs
             DamagedBuildings = new List<DamagedBuildingInfoDto> { new DamagedBuildingInfoDto { Id = "2", Health = 0 } },
             DestroyedCharacters = new List<SpectreInfoDto> { new SpectreInfoDto { characterGridX = 5, characterGridZ = 6 } }
         };
-        Assert.Equal(OperationStatus.Ok, Ask<EndBattleResponseDto>(cb => Connection.Instance.Server.EndBattle(raid, cb, null)).Status);
+        Assert.Equal(OperationStatus.Ok, Account.Call<EndBattleResponseDto>(cb => Connection.Instance.Server.EndBattle(raid, cb, null)).Status);
 
         // The defender comes back: the login hands both to the player's state, which World.Load
         // reads (ApplyDamagedBuildingState, CreateSpectreBuildings).
@@ -296,7 +288,7 @@ public class ProgressionJobs
         Assert.Equal(new List<string> { "2" }, mine.DestroyedBuildingIds);
         Assert.Equal(6, Assert.Single(mine.SpectreBuildingsInfo).characterGridZ);
 
-        GetPlayerResponseDto again = Ask<GetPlayerResponseDto>(cb => Connection.Instance.Server.GetPlayer(null, cb));
+        GetPlayerResponseDto again = Account.Call<GetPlayerResponseDto>(cb => Connection.Instance.Server.GetPlayer(null, cb));
         Assert.Empty(again.DestroyedBuildingIds);
         Assert.Single(again.SpectreBuildingsInfo);
     }

@@ -9,21 +9,13 @@ using Xunit;
 /// <summary>Issue 8: account, session and settings (J2-J4).</summary>
 public class SessionJobs
 {
-    static T Ask<T>(Action<TelreVo.Ninja.Net.ResponseCallback> call) where T : class
-    {
-        T answer = null;
-        call(response => answer = (T)response.Object);
-        Harness.RunUntil(() => answer != null);
-        return answer;
-    }
-
     /// <summary>Validates the id as GameCenter does after a sign-in; returns the log until the answer is handled.</summary>
     static string Validate(string gameCenterId)
     {
         Harness.TakeLog();
         GameCenter.Instance.ValidateGameCenter(gameCenterId);
         // Requests are answered in order: once this one is, the validation's handler is posted.
-        Ask<KeepAliveResponseDto>(cb => Connection.Instance.Server.KeepAlive(cb));
+        Account.Call<KeepAliveResponseDto>(cb => Connection.Instance.Server.KeepAlive(cb));
         StandIn.RunFrame();
         return Harness.TakeLog();
     }
@@ -44,7 +36,7 @@ public class SessionJobs
         Validate(gcId);
         Assert.False(GameCenter.Instance.Linked);
 
-        var link = Ask<LinkGameCenterResponseDto>(cb => Connection.Instance.Server.LinkGameCenter(gcId, Connection.Instance.Password, cb));
+        var link = Account.Call<LinkGameCenterResponseDto>(cb => Connection.Instance.Server.LinkGameCenter(gcId, Connection.Instance.Password, cb));
         Assert.Equal(OperationStatus.GameCenterLinked, link.Status);
         Validate(gcId);
         Assert.True(GameCenter.Instance.Linked);
@@ -58,7 +50,7 @@ public class SessionJobs
     {
         Harness.Home();
         string gcId = GameCenter.Instance.GameCenterIdToServerId("G:" + Guid.NewGuid());
-        Ask<LinkGameCenterResponseDto>(cb => Connection.Instance.Server.LinkGameCenter(gcId, Connection.Instance.Password, cb));
+        Account.Call<LinkGameCenterResponseDto>(cb => Connection.Instance.Server.LinkGameCenter(gcId, Connection.Instance.Password, cb));
 
         string log = Validate(GameCenter.Instance.GameCenterIdToServerId("G:" + Guid.NewGuid()));
         Assert.False(GameCenter.Instance.Linked);
@@ -144,7 +136,7 @@ public class SessionJobs
         ServiceClient other = new GameObject("OtherDevice").AddComponent<ServiceClient>();
         other.Initialize(Harness.Server.BaseUrl, 0, null, TimeSpan.FromHours(1));
         other.EnableKeepAliveTimer(false, TimeSpan.Zero);
-        Ask<AuthenticateUserResponse>(cb => other.Authenticate(Connection.Instance.Username, string.Empty,
+        Account.Call<AuthenticateUserResponse>(cb => other.Authenticate(Connection.Instance.Username, string.Empty,
             Connection.Instance.Password, GameDataCommon.Version, cb, null));
     }
 
@@ -188,7 +180,7 @@ public class SessionJobs
     public void J04_SettingsPlayerIdLanguageAndSupportPage()
     {
         Harness.Home();
-        var userId = Ask<GetUserIdResponseDto>(cb => Connection.Instance.Server.GetUserId(cb));
+        var userId = Account.Call<GetUserIdResponseDto>(cb => Connection.Instance.Server.GetUserId(cb));
         Assert.False(string.IsNullOrEmpty(userId.UserId));
         UISetting settings = new GameObject("Setting").AddComponent<UISetting>();
         settings.OnSupportClicked(null);

@@ -9,17 +9,9 @@ using Xunit;
 /// <summary>Issue 14: shop, crystals and in-app purchase (J52-J55).</summary>
 public class ShopJobs
 {
-    static T Ask<T>(Action<TelreVo.Ninja.Net.ResponseCallback> call) where T : class
-    {
-        T answer = null;
-        call(response => answer = (T)response.Object);
-        Harness.RunUntil(() => answer != null);
-        return answer;
-    }
-
     static InventoryDto ServerInventory()
     {
-        return Ask<GetPlayerResponseDto>(cb => Connection.Instance.Server.GetPlayer(null, cb)).Inventory;
+        return Account.Call<GetPlayerResponseDto>(cb => Connection.Instance.Server.GetPlayer(null, cb)).Inventory;
     }
 
     /// <summary>The item the shop's click handler sells for real money: a special item paid in US currency.</summary>
@@ -114,7 +106,7 @@ public class ShopJobs
 
         // As UIShop_ShopPanel.OnItemClick_PurchaseImmunitySpell_Check pays, asks, and applies the answer.
         Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, me.InventoryMax, shield.payType, -(int)shield.payAmount, "ShopPanel_OnItemClick_PurchaseImmunitySpell_Check"));
-        var answer = Ask<MakePurchaseResponseDto>(cb => Connection.Instance.Server.MakePurchase(shield.category.ToString(), shield.id.ToString(), cb));
+        var answer = Account.Call<MakePurchaseResponseDto>(cb => Connection.Instance.Server.MakePurchase(shield.category.ToString(), shield.id.ToString(), cb));
         Assert.Equal(OperationStatus.Success, answer.Status);
         me.Dto.Immunity = answer.Immunity;
 
