@@ -23,18 +23,9 @@ namespace UnityEngine
             foreach (var k in keys) AddKey(k.time, k.value);
         }
 
-        public WrapMode preWrapMode { get; set; }
         public WrapMode postWrapMode { get; set; }
 
-        public Keyframe[] keys
-        {
-            get { return mKeys.ToArray(); }
-            set
-            {
-                mKeys.Clear();
-                foreach (var k in value) AddKey(k.time, k.value);
-            }
-        }
+        public Keyframe[] keys { get { return mKeys.ToArray(); } }
 
         public int length { get { return mKeys.Count; } }
 
@@ -57,7 +48,6 @@ namespace UnityEngine
             if (span > 0f)
             {
                 if (time > last.time && (postWrapMode == WrapMode.Loop)) time = first.time + Repeat(time - first.time, span);
-                else if (time < first.time && (preWrapMode == WrapMode.Loop)) time = first.time + Repeat(time - first.time, span);
             }
             if (time <= first.time) return first.value;
             if (time >= last.time) return last.value;

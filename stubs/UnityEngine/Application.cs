@@ -39,7 +39,5 @@ namespace UnityEngine
         }
 
         public static void OpenURL(string url) { Debug.Log("[Application] OpenURL " + url); }
-
-        public static void Quit() { Debug.Log("[Application] Quit"); }
     }
 }

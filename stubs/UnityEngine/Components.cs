@@ -38,10 +38,6 @@ namespace UnityEngine
         readonly List<Vector3> mPositions = new List<Vector3>();
 
         public bool useWorldSpace { get; set; } = true;
-        public Color startColor { get; private set; } = Color.white;
-        public Color endColor { get; private set; } = Color.white;
-        public float startWidth { get; private set; } = 1f;
-        public float endWidth { get; private set; } = 1f;
 
         public void SetVertexCount(int count)
         {
@@ -51,17 +47,9 @@ namespace UnityEngine
 
         public void SetPosition(int index, Vector3 position) { mPositions[index] = position; }
 
-        public void SetColors(Color start, Color end)
-        {
-            startColor = start;
-            endColor = end;
-        }
+        public void SetColors(Color start, Color end) { }
 
-        public void SetWidth(float start, float end)
-        {
-            startWidth = start;
-            endWidth = end;
-        }
+        public void SetWidth(float start, float end) { }
     }
 
     public class MeshFilter : Component

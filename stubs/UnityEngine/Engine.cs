@@ -99,18 +99,6 @@ namespace UnityEngine
             CallMessage(mb, nowEnabled ? "OnEnable" : "OnDisable");
         }
 
-        internal static Object FindObjectOfType(Type type)
-        {
-            foreach (var go in AllObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(go)) return go;
-                var c = go.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-
         // ---- destroy ----
 
         internal static void Destroy(Object obj)

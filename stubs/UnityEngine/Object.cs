@@ -72,10 +72,6 @@ namespace UnityEngine
             return (T)Engine.Clone(original, null, null);
         }
 
-        public static Object FindObjectOfType(Type type) { return Engine.FindObjectOfType(type); }
-
-        public static T FindObjectOfType<T>() where T : Object { return (T)Engine.FindObjectOfType(typeof(T)); }
-
         /// <summary>A new object with the same field values (for assets such as materials).</summary>
         internal virtual Object CloneAsset()
         {

@@ -1,4 +1,4 @@
-// Stands in for ex2D's exSprite: holds the atlas element it shows; nothing is drawn.
+// Stands in for ex2D's exSprite: holds the atlas it shows from; nothing is drawn.
 public class exSprite : exSpriteBase
 {
     public bool customSize;
@@ -9,19 +9,16 @@ public class exSprite : exSpriteBase
     }
 
     /// <summary>
-    /// Stores the atlas and element index. The atlas holds no element sizes, so resize changes
-    /// nothing.
+    /// Stores the atlas. The atlas holds no element sizes, so resize changes nothing.
     /// </summary>
     public void SetSprite(exAtlas atlas, int index, bool resize)
     {
         this.atlas = atlas;
-        this.index = index;
     }
 
     public void Clear()
     {
         atlas = null;
-        index = -1;
     }
 
     /// <summary>

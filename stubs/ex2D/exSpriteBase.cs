@@ -6,5 +6,4 @@ public class exSpriteBase : exPlane
     public Color color = new Color(1f, 1f, 1f, 1f);
     public Vector2 scale = new Vector2(1f, 1f);
     public exAtlas atlas;
-    public int index = -1;
 }

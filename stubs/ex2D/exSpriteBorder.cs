@@ -1,4 +1,4 @@
-// Stands in for ex2D's exSpriteBorder: a sliced sprite that holds its border and atlas element; nothing is drawn.
+// Stands in for ex2D's exSpriteBorder: a sliced sprite that holds its border and atlas; nothing is drawn.
 public class exSpriteBorder : exSpriteBase
 {
     public exGUIBorder guiBorder;
@@ -7,6 +7,5 @@ public class exSpriteBorder : exSpriteBase
     {
         guiBorder = border;
         this.atlas = atlas;
-        this.index = index;
     }
 }
