@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 namespace TelreVo.Server
@@ -31,7 +30,8 @@ namespace TelreVo.Server
             server.On<ProcessCommands>("ProcessCommands", true, ProcessCommands);
             server.On<MakePurchase>("MakePurchase", true, MakePurchase);
             // Billing is not rebuilt: no receipt is ever valid.
-            server.On<JObject>("verifypayment", true, (call, req) => new { IsValid = false, ProductId = string.Empty });
+            server.On<global::Store.Model.VerifyPayment>("verifypayment", true,
+                (call, req) => new global::Store.Model.VerifyPaymentResponseDto { IsValid = false, ProductId = string.Empty });
             server.On<ClaimLoginReward>("ClaimLoginReward", true, ClaimLoginReward);
             server.On<GetLeaderboard>("GetLeaderboard", true, GetLeaderboard);
             server.On<GetFriendsPlayerSummary>("GetFriendsPlayerSummary", true, GetFriends);
