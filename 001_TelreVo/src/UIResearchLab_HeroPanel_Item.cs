@@ -14,7 +14,5 @@ public partial class UIResearchLab_HeroPanel_Item : UIButton
 
     public UIUnitDeployedIcon        unitIcon;
 
-    private ResearchLab mResearchLab = null;
-
     #endregion
 }
