@@ -38,8 +38,8 @@ public class AttackPVE02 : TutorialStep
 		
 		InputManager.Instance.SetVisitMode();
 		
-		int premiumTroopIndex = eEntityAssetId.CBS_CHAR_T1_GLADIATOR - eEntityAssetIdEnums.CharactersFirst;
-		// The count is overwritten, so the knight stock is always 25 at this point.
+		int premiumTroopIndex = eEntityAssetId.CBS_CHAR_T3_CHAMPION - eEntityAssetIdEnums.CharactersFirst;
+		// The count is overwritten, so the premium (tier 3) troop stock is always 25 at this point.
 		Player.Instance.UserState.Dto.Inventory.Troops[premiumTroopIndex] = 25;
 		
 		OnNext();
