@@ -7,6 +7,8 @@ using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 namespace TelreVo.Server
 {
+    using Math = System.Math; // not the game's TelreVo.Math
+
     internal static class BattleHandlers
     {
         // A raid keeps its defender locked (out of the search, GetPlayer refused) until it ends, or at most this

@@ -13,6 +13,8 @@ using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 namespace TelreVo.Server
 {
+    using Task = System.Threading.Tasks.Task; // not the game's TelreVo.Task
+
     public class GameServer
     {
         /// <summary>

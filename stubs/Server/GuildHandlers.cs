@@ -8,6 +8,8 @@ using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 namespace TelreVo.Server
 {
+    using Math = System.Math; // not the game's TelreVo.Math
+
     internal static class GuildHandlers
     {
         // Rules of this stand-in (the numbers are the client's GameDefinitions where it has them).

@@ -8,6 +8,8 @@ using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 namespace TelreVo.Server
 {
+    using Math = System.Math; // not the game's TelreVo.Math
+
     internal static class PlayerHandlers
     {
         // Crystal shop immunity shields: shop id -> (immunity spell, price in crystals, hours). Plain values of this

@@ -10,6 +10,8 @@ using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 namespace TelreVo.Server
 {
+    using Math = System.Math; // not the game's TelreVo.Math
+
     internal class Store
     {
         // Message types as the client numbers them (MessageType in the game's Store.cs).
