@@ -259,7 +259,10 @@ public class ActionList : MonoBehaviour
 		// Update the current player game data to be elder
 		PlayerSummaryDto summaryDto = Player.Instance.UserState.Summary;
 		// After handing over leadership, the local player's cached role becomes Elder.
-		summaryDto.GuildRole = (int)GuildRoleType.GRT_ELDER;
+		if (responseDto.IsOk)
+		{
+			summaryDto.GuildRole = (int)GuildRoleType.GRT_ELDER;
+		}
 		
 		RefershGuildPanel ();
 		
