@@ -639,6 +639,7 @@ public class UIChannelChat_Panel : UIVListDynamic
 			if (msg.data == null) continue;
 			
 			if (msg.data.Type != ChannelMessage.GUILD_INVITE) continue;
+			if (JsonReader.Deserialize<ChannelMessage.GuildInviteData>(msg.data.Data).InvitedPlayerId != playerId) continue;
 
 			return i;
 		}
