@@ -589,7 +589,6 @@ public class UIInboxMessage_Item : UIEntity
 		}
 		// Row width used to wrap the message text.
 		int width = (int)this.GetSize().x;
-		UIRightPanel rightPanel = UIMain.Instance.rightPanel;
 		switch (this.data.Type)
 		{
 		case 2:
@@ -644,11 +643,6 @@ public class UIInboxMessage_Item : UIEntity
 			this.textMessage.SetText(eLocalizationId.MSG_GEN_KICK_DEFAULT_MESSAGE);
 			offsetY += this.textMessage.GetSize().y;
 			offsetY += this.SetExpire(offsetY);
-			// Leaving the guild is skipped while the right panel's isFirstRequest is set.
-			if (!rightPanel.isFirstRequest)
-			{
-				UIMain.Instance.guild._Leave();
-			}
 			break;
 		}
 		case 14:

@@ -108,6 +108,10 @@ public class UIInboxMessage_Panel : UIVListDynamic
 				UIMain.Instance.leftPanel.CleanRefershGuild();
 			}
 		}
+		else if(msg.Type == 9 && !UIMain.Instance.rightPanel.isFirstRequest)
+		{
+			UIMain.Instance.guild._Leave();
+		}
 
 		MessageItem m = new MessageItem();
 		m.data = msg;
