@@ -171,26 +171,24 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J51_BoardsResetOnceTheStoredResetDateHasPassed()
+    public void J51_BoardsResetOnceTheirStoredResetDateHasPassed()
     {
         string past = DateTime.UtcNow.AddSeconds(-1).ToIso8601String(), next = DateTime.UtcNow.AddDays(1).ToIso8601String();
-
-        // Current: the season's wins are cleared and the ranks counted again from the ratings.
         Harness.NewEngine();
         var summaries = new List<PlayerSummaryDto> { Summary("a", 100, 5), Summary("b", 300, 7) };
         LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, string.Empty);
         summaries[0].Rating = 500;
-        Assert.Equal("a:500@1 b:300@0", Ranking(LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, past)));
-        LeaderboardDto reset = LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, next);
-        Assert.Equal("a:500@0 b:300@1", Ranking(reset));
-        Assert.All(reset.Entries, e => Assert.Equal(0, e.AttacksWon));
-        Assert.Equal(next, LeaderboardHelper.GetResetDate());
-
-        // All-time: the wins stay.
-        Harness.NewEngine();
+        // Each board keeps its own reset date; the friends page updates all-time first, then current.
         LeaderboardHelper.UpdateLeaderboard(AllTime, 10, summaries, past);
-        reset = LeaderboardHelper.UpdateLeaderboard(AllTime, 10, summaries, next);
-        Assert.Equal(new[] { 5, 7 }, reset.Entries.Select(e => e.AttacksWon).OrderBy(w => w));
+        Assert.Equal("a:500@1 b:300@0", Ranking(LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, past)));
+        LeaderboardDto allTime = LeaderboardHelper.UpdateLeaderboard(AllTime, 10, summaries, next);
+        LeaderboardDto current = LeaderboardHelper.UpdateLeaderboard(Current, 10, summaries, next);
+
+        // Current: the season's wins are cleared and the ranks counted again from the ratings.
+        Assert.Equal("a:500@0 b:300@1", Ranking(current));
+        Assert.All(current.Entries, e => Assert.Equal(0, e.AttacksWon));
+        // All-time: the wins stay.
+        Assert.Equal(new[] { 5, 7 }, allTime.Entries.Select(e => e.AttacksWon).OrderBy(w => w));
     }
 
     [Fact]

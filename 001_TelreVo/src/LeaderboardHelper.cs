@@ -81,12 +81,12 @@ public static class LeaderboardHelper
         if (String.IsNullOrEmpty(nextResetDateStr))
             return;
         DateTime now = DateTime.UtcNow;
-        string resetDateStr = GetResetDate();
+        string resetDateStr = GetResetDate(lb.Id);
         // Without a stored reset date, only remember the next one
         if (String.IsNullOrEmpty(resetDateStr))
         {
             // The first run only records the schedule and never clears the board.
-            StoreResetDate(nextResetDateStr);
+            StoreResetDate(lb.Id, nextResetDateStr);
             resetDateStr = nextResetDateStr;
             return;
         }
@@ -97,7 +97,7 @@ public static class LeaderboardHelper
         // is saved and the board is cleared.
         if (now < resetDate && nextResetDate >= resetDate)
             return;
-        StoreResetDate(nextResetDateStr);
+        StoreResetDate(lb.Id, nextResetDateStr);
         UniversalLogger.LogInfo("[UpdateLeaderboard] Resetting leaderboards");
         lb.Reset();
     }
@@ -158,13 +158,13 @@ public static class LeaderboardHelper
         return Create(lbDto, maxEntries, nextResetDate);
     }
 
-    public static string GetResetDate()
+    public static string GetResetDate(string id)
     {
         try
         {
             // Unity returns an empty string for a missing key, and the reset logic treats that as
             // "no stored date".
-            return PlayerPrefs.GetString("lb_next_reset_date");
+            return PlayerPrefs.GetString(id + "_next_reset_date");
         }
         
         catch (Exception ex)
@@ -174,11 +174,11 @@ public static class LeaderboardHelper
         }
     }
 
-    public static bool StoreResetDate(string date)
+    public static bool StoreResetDate(string id, string date)
     {
         try
         {
-            PlayerPrefs.SetString("lb_next_reset_date", date);
+            PlayerPrefs.SetString(id + "_next_reset_date", date);
             PlayerPrefs.Save();
             return true;
         }
