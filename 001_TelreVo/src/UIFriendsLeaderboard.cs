@@ -115,6 +115,7 @@ public class UIFriendsLeaderboard : UIPanel
         // It only changes while data is Ready, although the button highlight above changes
         // regardless.
         leaderboardId = "lb_friends_" + sel.name;
+        Refresh();
     }
 
     private void SetupLeaderboard()
