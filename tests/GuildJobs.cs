@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using JsonFx.Json;
 using TelreVo;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
@@ -10,9 +9,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 12: guilds, chat and inbox (J32-J47). Every request is built as the UI handler builds it and
-/// goes through the game's ServiceClient (Connection.Instance.Server for the player the engine runs,
-/// an Account of its own for the others) to the server stand-in.
+/// Issue 12: guilds, chat and inbox (J32-J47). Every request is sent by the UI handler (on the scene parts
+/// UiScene makes) or built as it builds it, and goes through the game's ServiceClient
+/// (Connection.Instance.Server for the player the engine runs, an Account of its own for the others) to the
+/// server stand-in.
 /// </summary>
 public class GuildJobs
 {
@@ -97,6 +97,53 @@ public class GuildJobs
         return Call<GuildRequestTroopsResponseDto>(done => account.Client.GuildRequestTroops(new GuildRequestTroops { Message = "troops please" }, done));
     }
 
+    static void Invite(Account by, string playerId)
+    {
+        Call<GuildInviteResponseDto>(done => by.Client.GuildInvite(new GuildInvite { PlayerId = playerId }, done));
+    }
+
+    /// <summary>A line the account says in its guild's chat, as the channel holds it.</summary>
+    static ChannelMessage Say(Account account, string guildId)
+    {
+        var say = new SendChannelMessage { ChannelId = guildId, Message = "hello", Country = "sg" };
+        Call<SendChannelMessageResponseDto>(done => account.Client.SendChannelMessage(say, done));
+        return Channel(account, guildId).First(m => m.PlayerId == account.Id);
+    }
+
+    /// <summary>The player's chat line once the reader's channel holds it.</summary>
+    static ChannelMessage Heard(Account reader, string channelId)
+    {
+        ChannelMessage line = null;
+        Harness.RunUntil(() => (line = Channel(reader, channelId).FirstOrDefault(m => m.PlayerId == MyId &&
+            (m.Type == ChannelMessage.PUBLIC_MESSAGE || m.Type == ChannelMessage.GUILD_MESSAGE))) != null);
+        return line;
+    }
+
+    /// <summary>The player as the game holds him from the server's answer, as on the next login.</summary>
+    static PlayerState Sync()
+    {
+        Player.Instance.InitializeFromServerLocal(Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)));
+        return Player.Instance.UserState;
+    }
+
+    /// <summary>The menu ActionList.Show opens on that guild-chat line.</summary>
+    static ActionList Tap(ActionList menu, ChannelMessage line)
+    {
+        var row = UiScene.Make<UIChannelChat_Item>();
+        row.data = line;
+        menu.Show(row, UiScene.Make<exClipping>());
+        return menu;
+    }
+
+    /// <summary>The inbox as UIRightPanel's poll fetches it (UIRightPanel._GetMsg, on the world's clock).</summary>
+    static UIInboxMessage_Panel Poll(UIMain hud)
+    {
+        World.Instance.Clock.Update();
+        hud.rightPanel._GetMsg();
+        Harness.RunUntil(() => !hud.rightPanel.isRequesting);
+        return hud.rightPanel.inbox;
+    }
+
     [Fact]
     public void J32_BrowseSuggestsOpenGuildsWithTheirMembers()
     {
@@ -149,27 +196,30 @@ public class GuildJobs
     public void J35_CreateAGuildPaysItsCostAndMakesTheFounderLeader()
     {
         Harness.HomeWorld();
+        UIMain hud = UiScene.Hud();
         PlayerState me = Player.Instance.UserState;
+        int cost = (int)GameDefinitions.DEF_GUILD_CREATE_COST, gold = me.Dto.Inventory.GoldDust, crystals = me.Dto.Inventory.Crystal;
+        UIGuild_Create page = hud.guild.pageCreate;
+        page.selectionType.sprite = page.selectionMinPointToJoin.sprite = null; // only the language selection shows flags
+        StandIn.RunFrame(); // Start fills the selections
         string name = "Founders " + Guid.NewGuid().ToString("N").Substring(0, 6);
-        Assert.True(GameData.Instance.profanityChecker.IsValid(name));
+        page.textCreateName.SetText(name);
+        page.textDescription.SetText("we build");
+        page.SetCrestId(7);
 
-        // UIPurchaser.OnUseCrystalClick for the gold the player lacks, then UIGuild_Create.OnCreateChecked.
-        int cost = (int)GameDefinitions.DEF_GUILD_CREATE_COST;
-        int shortfall = cost - me.Dto.Inventory.GoldDust;
-        int crystals = CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, shortfall);
-        Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, me.InventoryMax, eItemTypeId.ITY_CRYSTAL, -crystals, "test"));
-        Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, me.InventoryMax, eItemTypeId.ITY_GOLD_DUST, shortfall, "test", true));
-        Assert.True(Harness.Send(new ConvertCrystalToResourceCommandDto { Crystal = crystals, ToItemTypeId = (int)eItemTypeId.ITY_GOLD_DUST, ToAmount = shortfall }).IsOk);
-        InventoryMax max = WorldDtoHelper.GetInventoryMax(me.Dto.World, GameData.Instance.data.BuildingFunctionData);
-        Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, max, eItemTypeId.ITY_GOLD_DUST, -cost, "test"));
-        var request = new GuildCreate { Name = name, Crest = 7, Description = "we build", GuildType = (int)GuildType.GLT_ANYONE, MinPointToJoin = 0, Langauge = 0 };
-        GuildCreateResponseDto created = Call<GuildCreateResponseDto>(done => Server.GuildCreate(request, done));
-        Assert.True(created.IsOk);
-        Assert.Equal(name, created.Name);
-        Assert.Equal(7, created.Crest);
+        // UIGuild_Create.OnCreate; the purchaser sells the missing gold for crystals (UIPurchaser.OnUseCrystalClick),
+        // then OnCreateChecked pays and sends the request, and OnCmdGuildCreate makes the founder leader.
+        page.OnCreate(null);
+        hud.purchaser.OnUseCrystalClick(null);
+        Harness.RunUntil(() => !string.IsNullOrEmpty(me.Summary.GuildId));
+        Assert.Equal(name, me.Summary.GuildName);
+        Assert.Equal(7, me.Summary.GuildCrest);
+        Assert.Equal((int)GuildRoleType.GRT_LEADER, me.Summary.GuildRole);
+        Assert.Equal(0, me.Dto.Inventory.GoldDust);
+        Assert.Equal(crystals - CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, cost - gold), me.Dto.Inventory.Crystal);
 
         GetPlayerResponseDto home = Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done));
-        Assert.Equal(created.Id, home.Summary.GuildId);
+        Assert.Equal(me.Summary.GuildId, home.Summary.GuildId);
         Assert.Equal((int)GuildRoleType.GRT_LEADER, home.Summary.GuildRole);
         Assert.Equal(me.Dto.Inventory.GoldDust, home.Inventory.GoldDust);
         Assert.Equal(me.Dto.Inventory.Crystal, home.Inventory.Crystal);
@@ -278,22 +328,34 @@ public class GuildJobs
         Harness.HomeWorld();
         GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_ANYONE);
         var member = Account.Create();
+        var gone = Account.Create();
         Join(member, guild.Id);
-        Account me = Account.Engine;
+        Join(gone, guild.Id);
+        ChannelMessage line = Say(member, guild.Id), left = Say(gone, guild.Id);
+        Call<GuildLeaveResponseDto>(done => gone.Client.GuildLeave(new GuildLeave { GuildId = guild.Id }, done));
+        PlayerSummaryDto me = Sync().Summary;
+        UiScene.Hud();
+        var menu = UiScene.Make<ActionList>();
+        Account engine = Account.Engine;
 
-        // ActionList.*_SendCmd
-        Assert.Equal(1, Promote(me, member.Id, GuildRoleType.GRT_ELDER));
-        Assert.Equal((int)GuildRoleType.GRT_ELDER, GuildOf(me, member.Id).GuildRole);
-        Assert.Equal(1, Promote(me, member.Id, GuildRoleType.GRT_MEMBER));
-        Assert.Equal((int)GuildRoleType.GRT_MEMBER, GuildOf(me, member.Id).GuildRole);
-        Assert.Equal(1, Promote(me, member.Id, GuildRoleType.GRT_LEADER));
-        Assert.Equal((int)GuildRoleType.GRT_LEADER, GuildOf(me, member.Id).GuildRole);
+        // A guild-chat line's menu (ActionList.Show), then each confirmed action (*_SendCmd); the server answers in turn.
+        Tap(menu, line).OnPromoteToElder_SendCmd(true);
+        Assert.Equal((int)GuildRoleType.GRT_ELDER, GuildOf(engine, member.Id).GuildRole);
+        Tap(menu, line).OnDemoteToMember_SendCmd(true);
+        Assert.Equal((int)GuildRoleType.GRT_MEMBER, GuildOf(engine, member.Id).GuildRole);
+        // A refused hand-over (the player has left) keeps the leader a leader, here as on the server.
+        Tap(menu, left).OnPromoteToLeader_SendCmd(true);
+        Assert.Equal((int)GuildRoleType.GRT_LEADER, GuildOf(engine, MyId).GuildRole);
+        Assert.Equal((int)GuildRoleType.GRT_LEADER, me.GuildRole);
         // OnCmdPromoteToLeader makes the old leader an elder locally; so does the server.
-        Assert.Equal((int)GuildRoleType.GRT_ELDER, GuildOf(me, MyId).GuildRole);
+        Tap(menu, line).OnPromoteToLeader_SendCmd(true);
+        Assert.Equal((int)GuildRoleType.GRT_LEADER, GuildOf(engine, member.Id).GuildRole);
+        Assert.Equal((int)GuildRoleType.GRT_ELDER, GuildOf(engine, MyId).GuildRole);
+        Assert.Equal((int)GuildRoleType.GRT_ELDER, me.GuildRole);
 
         Assert.Equal(1, Promote(member, MyId, GuildRoleType.GRT_NULL));
-        Assert.True(string.IsNullOrEmpty(GuildOf(me, MyId).GuildId));
-        InboxMessage kicked = Inbox(me).Single(m => m.Type == (int)MessageType.GuildLeave);
+        Assert.True(string.IsNullOrEmpty(GuildOf(engine, MyId).GuildId));
+        InboxMessage kicked = Inbox(engine).Single(m => m.Type == (int)MessageType.GuildLeave);
         Assert.Equal(guild.Name, JsonReader.Deserialize<InboxMessage.GuildLeaveData>(kicked.Data).GuildName);
     }
 
@@ -364,23 +426,30 @@ public class GuildJobs
         GuildCreateResponseDto wanted = Found(first, GuildType.GLT_CLOSED);
         var second = Account.Create();
         Found(second, GuildType.GLT_CLOSED);
-        foreach (var leader in new[] { first, second })
-        {
-            Call<GuildInviteResponseDto>(done => leader.Client.GuildInvite(new GuildInvite { PlayerId = MyId }, done));
-        }
-        List<InboxMessage> invites = Inbox(Account.Engine);
-        InboxMessage keep = invites.Single(m => m.PlayerId == first.Id);
-        InboxMessage drop = invites.Single(m => m.PlayerId == second.Id);
+        var other = Account.Create();
+        Invite(first, MyId);
+        Invite(second, MyId);
+        Invite(first, other.Id);
+        UIMain hud = UiScene.Hud();
+        UIInboxMessage_Panel inbox = Poll(hud);
+        PlayerSummaryDto me = Player.Instance.UserState.Summary;
 
-        // UIInboxMessage_Item.OnReject / OnAccept (type 7 only)
-        Assert.True(Call<GuildInviteRejectResponseDto>(done => Server.GuildInviteReject(new GuildInviteReject { InboxMsgId = drop.Id }, done)).IsOk);
-        GuildInviteAcceptResponseDto accepted = Call<GuildInviteAcceptResponseDto>(done => Server.GuildInviteAccept(new GuildInviteAccept { InboxMsgId = keep.Id }, done));
-        Assert.Equal(0, accepted.RespondCode);
-        Assert.Equal(wanted.Id, accepted.Id);
-        // The item joins locally with role 3, the member role.
-        Assert.Equal(3, (int)GuildRoleType.GRT_MEMBER);
-        Assert.Equal(3, GuildOf(Account.Engine, MyId).GuildRole);
+        // UIInboxMessage_Item.OnReject / OnAccept on the invitations' rows; the accepted one joins as a member.
+        UiScene.Row<UIInboxMessage_Item>(inbox, r => r.data.PlayerId == second.Id).OnReject(null);
+        UiScene.Row<UIInboxMessage_Item>(inbox, r => r.data.PlayerId == first.Id).OnAccept(null);
+        Harness.RunUntil(() => me.GuildId == wanted.Id);
+        Assert.Equal((int)GuildRoleType.GRT_MEMBER, me.GuildRole);
+        Assert.Equal((int)GuildRoleType.GRT_MEMBER, GuildOf(Account.Engine, MyId).GuildRole);
         Assert.DoesNotContain(Inbox(Account.Engine), m => m.Type == (int)MessageType.GuildInvite);
+
+        // The guild chat the join refreshes marks this player's invitation accepted, not the other's (UIChannelChat_Panel.Add).
+        UIChannelChat chat = hud.leftPanel.guildChat;
+        Harness.RunUntil(() => !chat.isFirstRequestUpdate);
+        var texts = GameData.Instance.data.Localization;
+        Func<string, string> answer = id => UiScene.Row<UIChannelChat_Item>(chat.panel, r => r.data.Type == ChannelMessage.GUILD_INVITE &&
+            JsonReader.Deserialize<ChannelMessage.GuildInviteData>(r.data.Data).InvitedPlayerId == id).textGuildInviteResult.GetText();
+        Assert.Equal(string.Format(texts.Get(eLocalizationId.MSG_GEN_GUILD_ACCEPTED_BY), texts.Get(eLocalizationId.MSG_GEN_NOTIFY_SENDER_YOU)), answer(MyId));
+        Assert.Empty(answer(other.Id));
     }
 
     [Fact]
@@ -418,27 +487,28 @@ public class GuildJobs
     {
         Harness.HomeWorld();
         Join(Account.Engine, Found(Account.Create(), GuildType.GLT_ANYONE).Id);
-        InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
-        var dialog = new GameObject("RequestTroops").AddComponent<UIRequestTroops>();
-        dialog.enabled = false; // its buttons are scene content
-        Assert.True(dialog.CanSendRequest());
+        InventoryDto inventory = Sync().Dto.Inventory;
+        UIMain hud = UiScene.Hud();
+        StandIn.RunFrame(); // UIRequestTroops.Start puts the saved message in the box
 
-        // UIRequestTroops.OnSend, OnCmdRequestTroops
-        Assert.True(RequestTroops(Account.Engine).IsOk);
-        inventory.GuildLastRequestToopsTicks = World.Instance.Clock.Ticks;
-        Assert.False(dialog.CanSendRequest());
-        Assert.False(RequestTroops(Account.Engine).IsOk);
+        // UIRequestTroops.OnSend; OnCmdRequestTroops starts the cooldown.
+        hud.requestTroops.OnSend(null);
+        Harness.RunUntil(() => inventory.GuildLastRequestToopsTicks != 0);
+        Assert.False(hud.requestTroops.CanSendRequest());
+        Assert.NotEqual(0, Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Inventory.GuildLastRequestToopsTicks);
 
-        // UIMain.CalcRequestTroopsNowCost and OnRequestTroopsNow_SendCmd, then its response
-        int crystals = CrystalHelper.CalculateRequestNowCost(World.Instance.Clock.Ticks, dialog.NextSendTime());
-        Assert.InRange(crystals, 1, inventory.Crystal);
-        var skip = new GuildResetRequestTroopsTimer { Crystal = crystals };
-        Assert.True(Call<GuildResetRequestTroopsTimerResponseDto>(done => Server.GuildResetRequestTroopsTimer(skip, done)).IsOk);
-        inventory.Crystal -= crystals;
-        inventory.GuildLastRequestToopsTicks = 0;
-        Assert.True(dialog.CanSendRequest());
-        Assert.True(RequestTroops(Account.Engine).IsOk);
-        Assert.Equal(inventory.Crystal, Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Inventory.Crystal);
+        // During it: the price UIMain.CalcRequestTroopsNowCost shows, OnRequestTroopsNow_CheckCrystal, then its response.
+        int crystals = inventory.Crystal;
+        hud.CalcRequestTroopsNowCost();
+        int cost = int.Parse(hud.textRequestTroopsNowCost.GetText());
+        Assert.InRange(cost, 1, crystals);
+        hud.OnRequestTroopsNow_CheckCrystal();
+        Harness.RunUntil(() => inventory.GuildLastRequestToopsTicks == 0);
+        Assert.Equal(crystals - cost, inventory.Crystal);
+        Assert.True(hud.requestTroops.CanSendRequest());
+        InventoryDto stored = Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Inventory;
+        Assert.Equal(inventory.Crystal, stored.Crystal);
+        Assert.Equal(0, stored.GuildLastRequestToopsTicks);
     }
 
     [Fact]
@@ -511,24 +581,24 @@ public class GuildJobs
     public void J45_ChatInTheCountryAndGuildChannelsWithProfanityMasked()
     {
         Harness.HomeWorld();
+        UILeftPanel chats = UiScene.Hud().leftPanel;
         var friend = Account.Create();
-        // UIChannelChat.SendMessage / SendMsg
-        string typed = "hello you Bastard ";
-        string text = DrUtils.StringTruncate(Regex.Unescape(GameData.Instance.profanityChecker.Filter(typed)).Trim(),
-            (int)GameDefinitions.DEF_GENERAL_CHAT_MESSAGE_LENGTH).Trim();
-        Assert.Equal("hello you *******", text);
-        var say = new SendChannelMessage { ChannelId = string.Empty, Message = text, Country = "sg" };
-        Assert.Equal(0, Call<SendChannelMessageResponseDto>(done => Server.SendChannelMessage(say, done)).RespondCode);
-        ChannelMessage heard = Channel(friend, string.Empty).First();
-        Assert.Equal(MyId, heard.PlayerId);
-        Assert.Equal(text, JsonReader.Deserialize<ChannelMessage.PublicMessageData>(heard.Data).Message);
+        StandIn.RunFrame(); // UILeftPanel.Start names the channels
+
+        // UIChannelChat.OnSendMessage (SendMessage, SendMsg): the typed text filtered, trimmed and sent; the box emptied.
+        chats.publicChat.editBox.SetText("hello you Bastard ");
+        chats.publicChat.OnSendMessage(null);
+        Assert.Equal(string.Empty, chats.publicChat.editBox.GetText());
+        ChannelMessage heard = Heard(friend, string.Empty);
+        Assert.Equal("hello you *******", JsonReader.Deserialize<ChannelMessage.PublicMessageData>(heard.Data).Message);
 
         // The guild channel is the guild's id, for its members only.
         GuildCreateResponseDto guild = Found(friend, GuildType.GLT_ANYONE);
         Join(Account.Engine, guild.Id);
-        say = new SendChannelMessage { ChannelId = guild.Id, Message = "guild hello", Country = "sg" };
-        Assert.Equal(0, Call<SendChannelMessageResponseDto>(done => Server.SendChannelMessage(say, done)).RespondCode);
-        ChannelMessage said = Channel(friend, guild.Id).First(m => m.Type == ChannelMessage.GUILD_MESSAGE);
+        Sync();
+        chats.guildChat.editBox.SetText("guild hello");
+        chats.guildChat.OnSendMessage(null);
+        ChannelMessage said = Heard(friend, guild.Id);
         Assert.Equal("guild hello", JsonReader.Deserialize<ChannelMessage.GuildMessageData>(said.Data).Message);
         Assert.Null(Channel(Account.Create(), guild.Id));
     }
@@ -593,24 +663,46 @@ public class GuildJobs
     public void J47_InboxResourceMailIsClaimedOnce()
     {
         Harness.HomeWorld();
-        PlayerState me = Player.Instance.UserState;
+        InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
+        int gold = inventory.GoldDust, crystals = inventory.Crystal;
         Assert.True(Harness.Server.SendResource(MyId, new InboxMessage.ResourceData { GoldDust = 300, Crystal = 5 }));
 
-        // UIRightPanel._GetMsg, then UIInboxMessage_Item.Claim: into the local inventory, then ClaimResource.
-        InboxMessage mail = Inbox(Account.Engine).Single();
-        Assert.True(UIInboxMessage_Item.CanClaim(mail));
-        var resource = JsonReader.Deserialize<InboxMessage.ResourceData>(mail.Data);
-        Assert.True(InventoryHelper.CanAdd(me.Dto.Id, me.Dto.Inventory, resource, me.InventoryMax));
-        InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, resource, me.InventoryMax, me.Transaction, "InboxMessage");
-        var claim = new ClaimResource { MsgId = mail.Id };
-        Assert.True(Call<ClaimResourceResponseDto>(done => Server.ClaimResource(claim, done)).IsOk);
+        // UIRightPanel._GetMsg, then the mail's row: UIInboxMessage_Item.OnClaim (Claim: into the local inventory, then ClaimResource).
+        UIInboxMessage_Item mail = UiScene.Row<UIInboxMessage_Item>(Poll(UiScene.Hud()), r => UIInboxMessage_Item.CanClaim(r.data));
+        mail.OnClaim(null);
+        Assert.False(mail.btnClaim.Enabled);
+        Assert.Equal(gold + 300, inventory.GoldDust);
+        Assert.Equal(crystals + 5, inventory.Crystal);
         InventoryDto stored = Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Inventory;
-        Assert.Equal(1300, stored.GoldDust);
-        Assert.Equal(me.Dto.Inventory.GoldDust, stored.GoldDust);
-        Assert.Equal(me.Dto.Inventory.Crystal, stored.Crystal);
+        Assert.Equal(inventory.GoldDust, stored.GoldDust);
+        Assert.Equal(inventory.Crystal, stored.Crystal);
 
         // Claimed once: a second claim is refused (OnCmdClaim then restarts the game out of sync).
-        Assert.False(Call<ClaimResourceResponseDto>(done => Server.ClaimResource(claim, done)).IsOk);
+        Assert.False(Call<ClaimResourceResponseDto>(done => Server.ClaimResource(new ClaimResource { MsgId = mail.data.Id }, done)).IsOk);
         Assert.Empty(Inbox(Account.Engine));
+    }
+
+    [Fact]
+    public void ARemovalNoticeClearsTheGuildWhenItArrivesNotWhenItsRowIsDrawn()
+    {
+        Harness.HomeWorld();
+        var leader = Account.Create();
+        GuildCreateResponseDto guild = Found(leader, GuildType.GLT_ANYONE);
+        Join(Account.Engine, guild.Id);
+        Promote(leader, MyId, GuildRoleType.GRT_NULL);
+        Join(Account.Engine, guild.Id);
+        PlayerSummaryDto me = Sync().Summary;
+        UIMain hud = UiScene.Hud();
+
+        // The first fetch brings the old notice; drawing its row leaves the player in the guild he is in again.
+        UiScene.Row<UIInboxMessage_Item>(Poll(hud), r => r.data.Type == (int)MessageType.GuildLeave);
+        Assert.Equal(guild.Id, me.GuildId);
+        Assert.Equal(guild.Id, GuildOf(Account.Engine, MyId).GuildId);
+
+        // A notice that arrives later (UIInboxMessage_Panel.AddInsert) clears the guild at once, as the server has.
+        Promote(leader, MyId, GuildRoleType.GRT_NULL);
+        Poll(hud);
+        Assert.True(string.IsNullOrEmpty(me.GuildId));
+        Assert.True(string.IsNullOrEmpty(GuildOf(Account.Engine, MyId).GuildId));
     }
 }

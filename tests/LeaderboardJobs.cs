@@ -99,24 +99,33 @@ public class LeaderboardJobs
         Connection.Instance.Server.LinkGameCenter(GameCenter.Instance.GameCenterIdToServerId(friendGc),
             Connection.Instance.Password, response => linked = true);
         Harness.RunUntil(() => linked);
-        Harness.Home();
+        Harness.HomeWorld();
+        PlayerSummaryDto me = Player.Instance.UserState.Summary;
 
-        // The request and the boards as UIFriendsLeaderboard makes them (Game Center friend ids hashed).
+        // The server finds the friends by the ids UIFriendsLeaderboard sends (Game Center ids hashed).
         GetFriendsPlayerSummaryResponseDto friends = null;
         Connection.Instance.Server.GetFriendsPlayerSummaries(null, null,
             new List<string> { GameCenter.Instance.GameCenterIdToServerId(friendGc) },
             response => friends = (GetFriendsPlayerSummaryResponseDto)response.Object, error => true);
         Harness.RunUntil(() => friends != null);
-        List<PlayerSummaryDto> summaries = friends.PlayerSummaries;
-        summaries.Add(Player.Instance.UserState.Summary);
-        foreach (string id in new[] { AllTime, Current })
-        {
-            GetLeaderboardResponseDto board = LeaderboardHelper.UpdateAndSaveLeaderboard(id, summaries.Count, summaries, friends.NextLeaderboardResetDate);
-            Assert.Equal(new[] { friendId, Player.Instance.UserState.Summary.PlayerId }.OrderBy(s => s),
-                board.Leaderboard.Entries.Select(e => e.PlayerId).OrderBy(s => s));
-            Assert.Equal(summaries.Single(s => s.PlayerId == board.Leaderboard.Entries[0].PlayerId).Name, board.PlayerDetails[0].Name);
-            Assert.Equal(Ranking(board.Leaderboard), Ranking(LeaderboardHelper.GetLeaderboardDto(id)));
-        }
+        Assert.Equal(friendId, friends.PlayerSummaries.Single().PlayerId);
+
+        // UIFriendsLeaderboard.Reload: nobody is signed in to a social network here, so both boards hold the player
+        // alone, and the page hides the board again once drawn; the player's pinned row keeps what was drawn. The
+        // all-time board an earlier visit stored keeps his best rating.
+        var best = new PlayerSummaryDto { PlayerId = me.PlayerId, Name = me.Name, Rating = me.Rating + 100, Level = 1 };
+        LeaderboardHelper.UpdateLeaderboard(AllTime, 1, new List<PlayerSummaryDto> { best }, string.Empty);
+        UiScene.Hud();
+        UIFriendsLeaderboard page = GUIController.Instance.FriendsWindow.leaderboard;
+        var pinned = GUIController.Instance.leaderboard.rankingList.playerRankAnchor;
+        Func<LeaderboardDto.Entry> shown = () => pinned.GetComponentsInChildren<UILeaderboard_RankingListItem>(true).Select(r => r.Entry).SingleOrDefault();
+        UnityEngine.StandIn.RunFrame();
+        page.Reload();
+        Harness.RunUntil(() => shown() != null);
+        Assert.Equal(me.Rating, shown().Rating);
+        // OnSelectCategory draws the chosen board.
+        page.OnSelectCategory(page.btnSelectAllTime);
+        Assert.Equal(best.Rating, shown().Rating);
     }
 
     [Fact]
