@@ -91,6 +91,9 @@ public class BattleJobs
         result.DamagedBuildings.Add(new DamagedBuildingInfoDto { Id = "3", Health = 300, HealthRemain = 0 });
         result.OnBattleEnd(true);
         Assert.Equal(OperationStatus.Success, Send(PvEResultGameState.CreateEndBattle(new byte[0], result)).Status);
+        // PvEResultGameState adds the map's reward pack on the client, rolled with the player's seed, which moves on.
+        PlayerDto played = Player.Instance.UserState.Dto;
+        PlayerDtoHelper.AddRewardPack(played, played.Inventory, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL, result.Stars, GameData.Instance.data);
 
         // PvEResultGameState, once the server and the player agree: home again, through GetPlayer. The map
         // keeps its stars, the loot left and the storage destroyed.
@@ -106,26 +109,38 @@ public class BattleJobs
         Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL), "Battle");
         Assert.Equal(400, Player.Instance.MapState.Dto.Inventory.GoldDust);
         Assert.Equal(new[] { "3" }, Player.Instance.MapState.Dto.DestroyedBuildingIds);
+
+        // The server added the same reward pack with the same seed, and keeps the seed it moved on to.
+        Assert.Equal(played.RandomSeed, home.RandomSeed);
+        Assert.Equal(played.Inventory.Crystal, home.Inventory.Crystal);
+        Assert.Equal(played.Inventory.Relics, home.Inventory.Relics);
     }
 
     [Fact]
     public void J27_PvPMatchmakingFindsAnOpponentAndTheResultMovesRatingAndLoot()
     {
-        Harness.HomeWorld();
-        Account.Create();
+        // The one opponent there is has won a raid (and the XP of what it destroyed), so its rating is above the player's.
+        Harness.NewServer();
+        World world = Harness.HomeWorld();
+        Account rival = Account.Create();
+        rival.Raid(Account.Create().Id, new EndBattle { NumStars = 3, XPOnDestroyed = 5 });
         // A shield bought before (UIShop_ShopPanel) is lost by attacking, as OnMatchCostCheck warns.
         var shield = Account.Call<MakePurchaseResponseDto>(done => Connection.Instance.Server.MakePurchase("SCT_IMMUNITY", "SHP_ONE_DAY_IMMUNITY", done));
         Assert.True(shield.Immunity.EndTicks > World.Instance.Clock.Ticks);
         LoadingScreen();
         PvPLoadGameState.excludedSummaryIds.Clear();
+        int gold = Player.Instance.UserState.Dto.Inventory.GoldDust, cost;
+        eItemTypeId pay;
+        Assert.True(GameData.Instance.data.ProgressionData.GetMatchCost(WorldDtoHelper.TreeOfLifeLevel(world.Dto), out pay, out cost));
         Load(() => FindMatch(), "Battle");
         string opponent = Player.Instance.MapState.Dto.Id;
-        Assert.NotEqual(MyId, opponent);
+        Assert.Equal(rival.Id, opponent);
         Assert.Equal(new[] { "s_" + opponent }, PvPLoadGameState.excludedSummaryIds);
         Assert.Equal(World.eMode.PVP, World.Instance.mode);
         Assert.False(World.Instance.RevengeFlag);
 
-        int rating = Player.Instance.UserState.Summary.Rating;
+        int rating = Player.Instance.UserState.Summary.Rating, rivalRating = Player.Instance.MapState.Summary.Rating;
+        Assert.True(rivalRating > rating);
         var result = new BattleResult(World.Instance.Clock.Ticks, 500, 500, 0, eMapId.LBS_PLAYER_BASE_000, eMapModeId.LMT_NULL)
         {
             Stars = 2,
@@ -139,7 +154,10 @@ public class BattleJobs
 
         GetPlayerResponseDto home = GetPlayer();
         Assert.Equal(rating + result.RatingDelta, home.Summary.Rating);
-        Assert.Equal(1000 + 120, home.Inventory.GoldDust);
+        PlayerSummaryDto defended = Account.Call<GetPlayerResponseDto>(done => rival.Client.GetPlayer(null, done)).Summary;
+        Assert.Equal(rivalRating - result.RatingDelta, defended.Rating);
+        Assert.Equal(5, defended.XP);
+        Assert.Equal(gold - cost + 120, home.Inventory.GoldDust);
         Assert.Equal(1, home.Summary.AttacksWon);
         Assert.Equal(0, home.Immunity.EndTicks);
     }

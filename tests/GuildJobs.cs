@@ -92,6 +92,21 @@ public class GuildJobs
         return Call<GuildPromoteResponseDto>(done => by.Client.GuildPromote(request, done)).IsOk ? 1 : 0;
     }
 
+    /// <summary>
+    /// A level-1 guild fort in the account's stored world, as building one leaves it (the server stand-in
+    /// acknowledges the building commands without replaying them).
+    /// </summary>
+    static void Fort(Account account)
+    {
+        lock (Harness.Server.Store)
+        {
+            Harness.Server.Store.FindPlayer(account.Id).Dto.World.Entities.Add(new WorldEntityDto
+            {
+                Id = "fort", AssetId = eEntityAssetId.BBS_GUILD_FORT.ToString(), AssetType = "BTY_ARM_GUILDFORT", Level = 1, State = WorldEntityState.Idle
+            });
+        }
+    }
+
     static GuildRequestTroopsResponseDto RequestTroops(Account account)
     {
         return Call<GuildRequestTroopsResponseDto>(done => account.Client.GuildRequestTroops(new GuildRequestTroops { Message = "troops please" }, done));
@@ -466,26 +481,33 @@ public class GuildJobs
         var requester = Account.Create();
         GuildCreateResponseDto guild = Found(requester, GuildType.GLT_ANYONE);
         Join(Account.Engine, guild.Id);
+        Fort(requester);
         RequestTroops(requester);
 
+        // The request row offers the room of the requester's fort (UIChannelChat_Panel reads MaxCap and CurrCap).
         ChannelMessage request = Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_REQUEST_TROOPS);
-        // UISendTroops_Panel.OnTroopsClick, OnCmdGuildSendTroops
-        var gift = new GuildSendTroops { ChannelMsgId = request.Id, CharId = (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR };
+        var room = JsonReader.Deserialize<ChannelMessage.RequestTroopsData>(request.Data);
+        Assert.Equal(InventoryHelper.GuildTroopsCapacityMax(new InventoryDto(), GameData.Instance.data.BuildingFunctionData, 1), room.MaxCap);
+        // UISendTroops_Panel.OnTroopsClick, OnCmdGuildSendTroops: a tanker takes the room of several troops.
+        var gift = new GuildSendTroops { ChannelMsgId = request.Id, CharId = (int)eEntityAssetId.CBS_CHAR_T2_TANKER };
         GuildSendTroopsResponseDto sent = Call<GuildSendTroopsResponseDto>(done => Server.GuildSendTroops(gift, done));
         Assert.True(sent.IsOk);
-        CharacterProperties gladiator = GameData.Instance.data.CharacterData.GetProperties((eEntityAssetId)sent.CharId);
-        Assert.Equal(gladiator.storeCapacity, Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Summary.TroopsDonated);
+        CharacterProperties tanker = GameData.Instance.data.CharacterData.GetProperties((eEntityAssetId)sent.CharId);
+        Assert.True(tanker.storeCapacity > 1);
+        Assert.Equal(tanker.storeCapacity, Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Summary.TroopsDonated);
+        Assert.Equal(tanker.storeCapacity, JsonReader.Deserialize<ChannelMessage.SendTroopsData>(
+            Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_SEND_TROOPS).Data).StorageCapacity);
 
         // The requester's inbox brings the troop (type 5); UIInboxMessage_Panel confirms it with GuildRefershTroops.
         InboxMessage arrival = Inbox(requester).Single(m => m.Type == (int)MessageType.SendTroops);
         eEntityAssetId troop;
         Assert.True(DrUtils.GetEnum(out troop, JsonReader.Deserialize<InboxMessage.SendTroopsData>(arrival.Data).CharId));
-        Assert.Equal(eEntityAssetId.CBS_CHAR_T1_GLADIATOR, troop);
+        Assert.Equal(eEntityAssetId.CBS_CHAR_T2_TANKER, troop);
         var refresh = new GuildRefershTroops();
         refresh.msgIds.Add(arrival.Id);
         Assert.True(Call<GuildRefershTroopsResponseDto>(done => requester.Client.GuildRefershTroops(refresh, done)).IsOk);
         InventoryDto received = Call<GetPlayerResponseDto>(done => requester.Client.GetPlayer(null, done)).Inventory;
-        Assert.Equal(gladiator.storeCapacity, InventoryHelper.GuildTroopsCapacityCount(received, GameData.Instance.data.CharacterData));
+        Assert.Equal(tanker.storeCapacity, InventoryHelper.GuildTroopsCapacityCount(received, GameData.Instance.data.CharacterData));
     }
 
     [Fact]
@@ -495,6 +517,7 @@ public class GuildJobs
         var requester = Account.Create();
         GuildCreateResponseDto guild = Found(requester, GuildType.GLT_ANYONE);
         Join(Account.Engine, guild.Id);
+        Fort(requester);
         RequestTroops(requester);
         ChannelMessage request = Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_REQUEST_TROOPS);
         var gift = new GuildSendTroops { ChannelMsgId = request.Id, CharId = (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR };

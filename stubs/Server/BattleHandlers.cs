@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 
 namespace TelreVo.Server
 {
@@ -14,9 +15,6 @@ namespace TelreVo.Server
         // A raid keeps its defender locked (out of the search, GetPlayer refused) until it ends, or at most this
         // long after the opponent was found (preparation and battle time with some slack).
         private static readonly long LockTicks = TimeSpan.FromMinutes(5).Ticks;
-
-        // Rating change: Elo with this K, scaled by stars out of three on a win (as the client's rule does).
-        private const float RatingK = 32f;
 
         // Entries kept in a player's battle log (each with its replay) and raid history.
         private const int LogLength = 20;
@@ -85,8 +83,9 @@ namespace TelreVo.Server
         /// Revenge (OpponentId given): that player unless unknown (NotFound), immune (Immunity), in the caller's
         /// guild (SameGuild) or under attack (PlayerStateLocked). Otherwise the stored player whose rating is
         /// nearest the caller's, never the caller, none in ExcludeIds (player or summary id), immune, under
-        /// attack or in the caller's guild; NotFound when there is none. The found player is locked for the raid;
-        /// a new search drops the caller's previous target. Attacking ends the caller's own shield (the client
+        /// attack or in the caller's guild; NotFound when there is none. Such a search costs the match cost of the
+        /// caller's Tree of Life level, as the client deducts it before it searches. The found player is locked for
+        /// the raid; a new search drops the caller's previous target. Attacking ends the caller's own shield (the client
         /// warns of that before it searches).
         /// </summary>
         private static object FindOpponent(GameServer.Call call, FindOpponent req)
@@ -117,6 +116,13 @@ namespace TelreVo.Server
             }
             else
             {
+                eItemTypeId payType;
+                int cost;
+                if (Rules.Data.ProgressionData.GetMatchCost(WorldDtoHelper.TreeOfLifeLevel(me.Dto.World), out payType, out cost))
+                {
+                    InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, WorldDtoHelper.GetInventoryMax(me.Dto.World, Rules.Data.BuildingFunctionData),
+                        payType, -cost, "FindOpponent");
+                }
                 var excluded = new HashSet<string>(req.ExcludeIds ?? new List<string>());
                 target = store.Players.Values
                     .Where(p => p != me && !excluded.Contains(p.Dto.Id) && !excluded.Contains(p.Summary.Id) &&
@@ -197,8 +203,12 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// Stores a battle's result. PvE: the attacker gains the loot, the map's progression is kept. PvP (the caller's raid in progress on
-        /// OpponentId, else FailedInvalidState): loot moves from defender to attacker, ratings change, the
+        /// Stores a battle's result. The attacker gains the XP of what was destroyed and the reward pack that the result
+        /// state adds with the caller's seed (PvE with a star or more, PvP always), which moves the seed on as on the
+        /// client. PvE: the attacker gains the loot, the map's progression is kept. PvP (the caller's raid in progress
+        /// on OpponentId, else FailedInvalidState): loot moves from defender to attacker, ratings change (the
+        /// attacker's by the client's rule, PlayerData.CalculateAttackerRatingDelta; the defender's the opposite, never
+        /// below a rating of 0), the
         /// defender gets immunity, its destroyed buildings, the spectres, a battle log entry with the replay
         /// (both bases as they were when the opponent was found), and the attacker a raid history entry.
         /// </summary>
@@ -215,11 +225,18 @@ namespace TelreVo.Server
             inventory.Essence += battle.EssenceGained;
             inventory.RainbowEssence += battle.RainbowEssenceGained;
             RemoveGuildTroops(inventory, battle.AttackerGuildTroopsDamageInfo);
+            AwardXP(me.Summary, battle.XPOnDestroyed);
             if (IsPvE(battle))
             {
+                if (battle.NumStars > 0)
+                {
+                    PlayerDtoHelper.AddRewardPack(me.Dto, inventory, (eMapId)Enum.Parse(typeof(eMapId), battle.OpponentId),
+                        (eMapModeId)Enum.Parse(typeof(eMapModeId), battle.PvEMapMode), battle.NumStars, Rules.Data);
+                }
                 Progress(me.Dto.Progression, battle);
                 return OperationStatus.Ok;
             }
+            PlayerDtoHelper.AddRewardPack(me.Dto, inventory, eMapId.LBS_PLAYER_BASE_000, eMapModeId.LMT_NULL, battle.NumStars, Rules.Data);
 
             me.BattleLog.ActiveBattle = null;
             me.BattleLog.FailedClientBattle = null;
@@ -230,7 +247,8 @@ namespace TelreVo.Server
             lost.RainbowEssence = Math.Max(0, lost.RainbowEssence - battle.RainbowEssenceTaken);
             RemoveGuildTroops(lost, battle.OpponentGuildTroopsDamageInfo);
 
-            int delta = RatingDelta(me.Summary.Rating, defender.Summary.Rating, battle.NumStars);
+            int delta;
+            Rules.Data.PlayerData.CalculateAttackerRatingDelta(me.Summary.Rating, defender.Summary.Rating, battle.NumStars, out delta);
             int defenderDelta = Math.Max(-delta, -defender.Summary.Rating);
             Rate(me.Summary, delta);
             Rate(defender.Summary, defenderDelta);
@@ -336,15 +354,17 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// Expected win 1 / (1 + 10^((defender - attacker) / 400)); a win gains K (1 - expected) times stars / 3,
-        /// a loss loses K expected; rounded away from zero, never below a rating of 0.
+        /// XP as the client awards it (PlayerState.AwardXP): at most one level a time, the rest carried over.
         /// </summary>
-        private static int RatingDelta(int attacker, int defender, int stars)
+        private static void AwardXP(PlayerSummaryDto summary, int amount)
         {
-            double expected = 1.0 / (1.0 + Math.Pow(10, (defender - attacker) / 400.0));
-            double delta = stars > 0 ? RatingK * (1 - expected) * stars / 3.0 : -RatingK * expected;
-            delta = Math.Max(delta, -attacker);
-            return (int)(delta < 0 ? Math.Floor(delta) : Math.Ceiling(delta));
+            int required = Rules.Data.PlayerData.GetLevelRequiredXP(summary.Level);
+            summary.XP += amount;
+            if (summary.XP >= required)
+            {
+                summary.Level++;
+                summary.XP -= required;
+            }
         }
 
         /// <summary>

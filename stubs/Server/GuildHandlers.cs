@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 
 namespace TelreVo.Server
 {
@@ -15,7 +16,6 @@ namespace TelreVo.Server
         // Rules of this stand-in (the numbers are the client's GameDefinitions where it has them).
         private const int MaxMembers = 50;                   // DEF_GUILD_MAX_SIZE
         private const int MaxDonationsPerRequest = 5;        // DEF_GUILD_MAX_TROOP_DONATION_COUNT, per donor
-        private const int RequestCapacity = 15;              // troops one request can receive (each counts 1)
         private const int CreateCost = 35000;                // DEF_GUILD_CREATE_COST, in gold dust
         private static readonly long RequestCooldown = TimeSpan.FromSeconds(15 * 60).Ticks; // DEF_GUILD_GUILD_TROOP_REQUEST_COOLDOWN
 
@@ -468,7 +468,8 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// A troop request in the guild channel, at most once per cooldown.
+        /// A troop request in the guild channel, at most once per cooldown: the room of the requester's guild fort
+        /// and the room its guild troops take, by the tables.
         /// </summary>
         private static object RequestTroops(GameServer.Call call, GuildRequestTroops req)
         {
@@ -482,14 +483,18 @@ namespace TelreVo.Server
             inventory.GuildLastRequestToopsTicks = now;
             call.Store.Post(me.Summary.GuildId, me.Summary.GuildId, Store.MsgRequestTroops, me, new ChannelMessage.RequestTroopsData
             {
-                GuildRole = me.Summary.GuildRole, MaxCap = RequestCapacity, CurrCap = inventory.GuildTroops.Count, Message = req.Message
+                GuildRole = me.Summary.GuildRole,
+                MaxCap = InventoryHelper.GuildTroopsCapacityMax(inventory, Rules.Data.BuildingFunctionData, WorldDtoHelper.GuildLevel(me.Dto.World)),
+                CurrCap = InventoryHelper.GuildTroopsCapacityCount(inventory, Rules.Data.CharacterData),
+                Message = req.Message
             });
             return new GuildRequestTroopsResponseDto(true) { Ticks = now };
         }
 
         /// <summary>
-        /// Donates one troop to a guild mate's request: each donor at most MaxDonationsPerRequest times, until
-        /// the request holds RequestCapacity troops. The troop reaches the requester by inbox.
+        /// Donates one troop to a guild mate's request: each donor at most MaxDonationsPerRequest times, while the
+        /// troop's capacity still fits the room the request has left. The troop reaches the requester by inbox; the
+        /// donated and received counts grow by its capacity.
         /// </summary>
         private static object SendTroops(GameServer.Call call, GuildSendTroops req)
         {
@@ -509,8 +514,9 @@ namespace TelreVo.Server
                             JsonConvert.DeserializeObject<ChannelMessage.SendTroopsData>(m.Data).RequestMsgId == request.Id)
                 .ToList();
             var requested = JsonConvert.DeserializeObject<ChannelMessage.RequestTroopsData>(request.Data);
+            int capacity = Rules.Data.CharacterData.GetProperties(Characters[index]).storeCapacity;
             if (donations.Count(m => m.PlayerId == me.Dto.Id) >= MaxDonationsPerRequest ||
-                requested.CurrCap + donations.Count >= requested.MaxCap)
+                requested.CurrCap + donations.Sum(m => JsonConvert.DeserializeObject<ChannelMessage.SendTroopsData>(m.Data).StorageCapacity) + capacity > requested.MaxCap)
             {
                 return reply;
             }
@@ -518,13 +524,13 @@ namespace TelreVo.Server
             var troops = me.Dto.Inventory.Troops;
             troops[index] = Math.Max(0, troops[index] - 1);
             store.Post(me.Summary.GuildId, me.Summary.GuildId, Store.MsgSendTroops, me,
-                new ChannelMessage.SendTroopsData { RequestMsgId = request.Id, CharId = Characters[index], StorageCapacity = 1 });
+                new ChannelMessage.SendTroopsData { RequestMsgId = request.Id, CharId = Characters[index], StorageCapacity = capacity });
             store.Send(requester, Store.MsgSendTroops, me, new InboxMessage.SendTroopsData
             {
                 CharId = Characters[index], CharLLevel = me.Dto.Inventory.ResearchState.TroopsLevel[index]
             });
-            me.Summary.TroopsDonated++;
-            requester.Summary.TroopsReceived++;
+            me.Summary.TroopsDonated += capacity;
+            requester.Summary.TroopsReceived += capacity;
             var guild = store.GuildOf(me);
             guild.PlayerList.First(m => m.Id == me.Dto.Id).SendCount++;
             guild.PlayerList.First(m => m.Id == requester.Dto.Id).RevCount++;
