@@ -1,34 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Leaderboard.Tool;
+using TelreVo;
 using TelreVo.Extensions;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Issue 13: leaderboards (J48-J51).</summary>
 public class LeaderboardJobs
 {
     const string Current = "__lb_friends_current", AllTime = "__lb_friends_all_time";
-
-    static GetLeaderboardResponseDto Board(string name, string category, string id)
-    {
-        GetLeaderboardResponseDto answer = null;
-        Connection.Instance.Server.GetLeaderboard(name, category, id,
-            response => answer = (GetLeaderboardResponseDto)response.Object, error => true);
-        Harness.RunUntil(() => answer != null);
-        Assert.Equal(OperationStatus.Success, answer.Status);
-        Assert.Equal(answer.Leaderboard.Entries.Count, answer.PlayerDetails.Count);
-        return answer;
-    }
-
-    /// <summary>The entry the ranking list pins as the player's own: PlayerRank counts from 0.</summary>
-    static LeaderboardDto.Entry Pinned(GetLeaderboardResponseDto board)
-    {
-        Assert.True(board.ShowLocalDetails);
-        return board.Leaderboard.Entries[board.PlayerRank];
-    }
 
     static PlayerSummaryDto Summary(string id, int rating, int attacksWon = 0)
     {
@@ -40,18 +25,129 @@ public class LeaderboardJobs
         return string.Join(" ", board.Entries.Select(e => e.PlayerId + ":" + e.Rating + "@" + e.BaseRank));
     }
 
-    [Fact]
-    public void J48_GlobalCountryAndGuildBoardsShowThePlayerAtTheirRank()
+    /// <summary>
+    /// The scene parts the ranking panels reach: the cameras and the input manager, whose GUI input the HUD
+    /// (UIMain) refreshes once a list is drawn, and GUIController's one UILeaderboard, wired as the scene wires it.
+    /// </summary>
+    static UILeaderboard Rankings()
     {
-        // A board the earlier tests' players don't fill past its 100 rows.
-        Harness.NewServer();
-        Harness.Home();
-        PlayerSummaryDto me = Player.Instance.UserState.Summary;
-        LeaderboardDto.Entry entry = Pinned(Board("default", "current", "global"));
-        Assert.Equal(me.PlayerId, entry.PlayerId);
-        Assert.Equal(me.PlayerId, Pinned(Board("default", "all_time", me.Country.ToUpperInvariant())).PlayerId);
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        Camera view = camera.AddComponent<Camera>();
+        camera.AddComponent<DRCamera>();
+        var input = new GameObject("InputManager");
+        input.SetActive(false);
+        InputManager manager = input.AddComponent<InputManager>();
+        manager.GUICamera = view;
+        manager.enabled = false; // touches are engine input
+        input.SetActive(true);
+        UIMain hud = new GameObject("UIMain").AddComponent<UIMain>();
+        hud.enabled = false; // its buttons and panels are scene content
+        hud.CancelInvoke();
+        manager.hudObject = hud.gameObject;
+        GUIController gui = new GameObject("GUIController").AddComponent<GUIController>();
+        gui.leaderboard = Wire(new GameObject("Leaderboard").AddComponent<UILeaderboard>(), 3);
+        gui.leaderboard.rankingList.actionList.Hide(); // shown by a tap on a row
+        return gui.leaderboard;
+    }
 
-        // The gold a guild costs, bought with crystals as UIPurchaser does.
+    /// <summary>
+    /// Gives each public field of the component that the scene would set an object of its own: a child named
+    /// after the field (labels with their TextMesh and a plain skin, buttons without animation), wired in turn
+    /// down to <paramref name="depth"/>; an asset (ScriptableObject) for asset fields.
+    /// </summary>
+    static T Wire<T>(T component, int depth) where T : Component
+    {
+        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type type = field.FieldType;
+            if (field.GetValue(component) as UnityEngine.Object != null || type == typeof(Transform))
+                continue;
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+                field.SetValue(component, ScriptableObject.CreateInstance(type));
+            else if (type == typeof(GameObject))
+                field.SetValue(component, Child(component, field.Name));
+            else if (type == typeof(GameObject[]))
+                field.SetValue(component, Enumerable.Range(0, 4).Select(i => Child(component, field.Name + i)).ToArray());
+            else if (typeof(Component).IsAssignableFrom(type) && depth > 0)
+            {
+                GameObject child = Child(component, field.Name);
+                if (type == typeof(UITextMeshShadow))
+                    child.AddComponent<TextMesh>();
+                Component part = child.AddComponent(type);
+                if (part is UITextMeshShadow label)
+                    label.skinColor = UITextMeshShadow.SkinColor.Deault;
+                if (part is UIButton button)
+                    button.isAnimate = false;
+                field.SetValue(component, Wire(part, depth - 1));
+            }
+        }
+        return component;
+    }
+
+    static GameObject Child(Component parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child;
+    }
+
+    static void Click(UIButton button)
+    {
+        Assert.True(button.OnDown(Vector2.zero));
+        button.OnUp(Vector2.zero, true);
+    }
+
+    /// <summary>The player as the server keeps it.</summary>
+    static PlayerSummaryDto Stored()
+    {
+        return Account.Call<GetPlayerResponseDto>(done => Connection.Instance.Server.GetPlayer(null, done)).Summary;
+    }
+
+    /// <summary>The rows the ranking list holds once the board has come, as id:rating.</summary>
+    static string[] Rows(UILeaderboard board)
+    {
+        Harness.RunUntil(() => board.rankingList._items.Count > 0);
+        return board.rankingList._items.Where(i => i.entry != null).Select(i => i.entry.PlayerId + ":" + i.entry.Rating).ToArray();
+    }
+
+    /// <summary>The player's own row pinned below the list: its rank and rating as shown.</summary>
+    static string Pinned(UILeaderboard board)
+    {
+        var item = board.rankingList.playerRankAnchor.GetComponentInChildren<UILeaderboard_RankingListItem>();
+        return item.rankLabel.GetText() + " " + item.valorPointsLabel.GetText();
+    }
+
+    [Fact]
+    public void J48_RankingsShowThePlayerAmongOthersByCurrentAndByBestRating()
+    {
+        // The player wins two raids and loses one to a rival: now below the rival, at its best above it.
+        Harness.NewServer();
+        Harness.HomeWorld();
+        string me = Player.Instance.UserState.Dto.Id;
+        Account rival = Account.Create();
+        Account.Engine.Raid(Account.Create().Id, new EndBattle { NumStars = 3 });
+        Account.Engine.Raid(Account.Create().Id, new EndBattle { NumStars = 3 });
+        rival.Raid(me, new EndBattle { NumStars = 3 });
+        int rating = Stored().Rating;
+
+        // UIRankings' first tab (UILeaderboardTab.OnShow), then the all-time toggle (UILeaderboard.OnSelectCategory)
+        // and the country toggle (OnSelectId).
+        UILeaderboard board = Rankings();
+        var tab = new GameObject("Tab").AddComponent<UILeaderboardTab>();
+        tab.leaderboardName = "default";
+        tab.OnShow();
+        Assert.Equal(new[] { rival.Id + ":17", me + ":" + rating }, Rows(board).Take(2));
+        Assert.Equal("2. " + rating, Pinned(board));
+        Click(board.btnSelectAllTime);
+        Assert.Equal(new[] { me + ":32", rival.Id + ":17" }, Rows(board).Take(2));
+        Assert.Equal("1. 32", Pinned(board));
+        Click(board.btnSelectLocal);
+        Assert.Equal("SG", board.leaderboardId);
+        Assert.Equal(me + ":32", Rows(board)[0]);
+        Assert.Equal(rating, Stored().Rating);
+
+        // The gold a guild costs, bought with crystals as UIPurchaser does; then its members (UIGuild_Info's
+        // ShowGuild) and the top guilds (the "guild" tab).
         int shortfall = (int)GameDefinitions.DEF_GUILD_CREATE_COST - Player.Instance.UserState.Dto.Inventory.GoldDust;
         Assert.True(Harness.Send(new ConvertCrystalToResourceCommandDto
         {
@@ -63,29 +159,56 @@ public class LeaderboardJobs
         Connection.Instance.Server.GuildCreate(new GuildCreate { Name = "Guild " + Guid.NewGuid(), GuildType = 1 },
             response => guild = (GuildCreateResponseDto)response.Object);
         Harness.RunUntil(() => guild != null);
-        GetLeaderboardResponseDto members = Board("guild", "current", guild.Id);
-        Assert.Equal(me.PlayerId, Pinned(members).PlayerId);
-        Assert.Equal(1, members.GuildMemberCount);
-        Assert.Equal(guild.Id, Pinned(Board("guild", "current", "global")).PlayerId);
+        Player.Instance.UserState.Summary.GuildId = guild.Id; // as UIGuild_Create's answer sets it
+        board.ShowGuild(guild.Id, true);
+        Assert.Equal(new[] { me + ":" + rating }, Rows(board));
+        tab.leaderboardName = "guild";
+        tab.OnShow();
+        Assert.Equal(new[] { guild.Id + ":" + rating }, Rows(board));
+        Assert.Equal("1. " + rating, Pinned(board));
     }
 
     [Fact]
-    public void J49_LeagueBoardsCountDownToTheirReset()
+    public void J49_LeaguePanelShowsTheLeaguesBoardOfTodayAndOfAnEarlierDay()
     {
-        // A board the earlier tests' players don't fill past its 100 rows.
+        // On the first day of a league week a rival gains 16 and the player 6; on the second the player gains 11.
         Harness.NewServer();
-        Harness.Home();
-        PlayerSummaryDto me = Player.Instance.UserState.Summary;
-        DateTime now = DateTime.UtcNow;
-        GetLeaderboardResponseDto daily = Board("league0", "current", me.LeagueDay + "_daily");
-        Assert.Equal(me.DailyRatingDelta, Pinned(daily).Rating);
-        Assert.True(daily.Leaderboard.ShowCountdown);
-        DateTime dailyReset = daily.Leaderboard.NextResetDate.FromIso8601String();
-        Assert.InRange(dailyReset, now, now.AddDays(1));
+        long start = TelreVo.Server.Store.NextWeeklyReset(DateTime.UtcNow.Ticks) + TimeSpan.TicksPerHour;
+        TelreVo.Server.Store.ClockOffset = start - DateTime.UtcNow.Ticks;
+        try
+        {
+            Harness.HomeWorld();
+            string me = Player.Instance.UserState.Dto.Id;
+            Account rival = Account.Create();
+            rival.Raid(Account.Create().Id, new EndBattle { NumStars = 3 });
+            Account.Engine.Raid(Account.Create().Id, new EndBattle { NumStars = 1 });
+            TelreVo.Server.Store.ClockOffset += TimeSpan.TicksPerDay;
+            Account.Engine.Raid(Account.Create().Id, new EndBattle { NumStars = 2 });
+            // The next login brings the player's league, its day and the day's change.
+            Player.Instance.InitializeFromServerLocal(Account.Call<GetPlayerResponseDto>(done => Connection.Instance.Server.GetPlayer(null, done)));
+            PlayerSummaryDto summary = Player.Instance.UserState.Summary;
+            Assert.Equal(new object[] { "league0", 1, 11, 17 }, new object[] { summary.League, summary.LeagueDay, summary.DailyRatingDelta, summary.WeeklyRatingDelta });
 
-        GetLeaderboardResponseDto weekly = Board("league0", "current", "0_weekly");
-        Assert.Equal(me.WeeklyRatingDelta, Pinned(weekly).Rating);
-        Assert.InRange(weekly.Leaderboard.NextResetDate.FromIso8601String(), dailyReset, now.AddDays(7));
+            // UIRankings' league page (UILeaguePanel.OnShow), then its day arrow back (OnSelectDay) and the
+            // weekly toggle (UILeaderboard.OnSelectId).
+            UILeaderboard board = Rankings();
+            UILeaguePanel panel = Wire(new GameObject("LeaguePanel").AddComponent<UILeaguePanel>(), 1);
+            panel.OnShow();
+            Assert.Equal(new[] { me + ":11", rival.Id + ":0" }, Rows(board).Take(2));
+            Assert.Equal("1. +11", Pinned(board));
+            Assert.True(panel.daySelection.activeSelf && panel.btnDayLeft.activeSelf() && !panel.btnDayRight.activeSelf());
+            Click(panel.btnDayLeft);
+            Assert.Equal("0_daily", board.leaderboardId);
+            Assert.Equal(new[] { rival.Id + ":16", me + ":6" }, Rows(board).Take(2));
+            Assert.Equal("2. +6", Pinned(board));
+            Assert.True(!panel.btnDayLeft.activeSelf() && panel.btnDayRight.activeSelf());
+            Click(board.btnSelectLocal);
+            Assert.Equal(new[] { me + ":17", rival.Id + ":16" }, Rows(board).Take(2));
+        }
+        finally
+        {
+            TelreVo.Server.Store.ClockOffset = 0;
+        }
     }
 
     [Fact]

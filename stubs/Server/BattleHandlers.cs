@@ -250,8 +250,8 @@ namespace TelreVo.Server
             int delta;
             Rules.Data.PlayerData.CalculateAttackerRatingDelta(me.Summary.Rating, defender.Summary.Rating, battle.NumStars, out delta);
             int defenderDelta = Math.Max(-delta, -defender.Summary.Rating);
-            Rate(me.Summary, delta);
-            Rate(defender.Summary, defenderDelta);
+            Rate(me, delta);
+            Rate(defender, defenderDelta);
             if (battle.NumStars > 0)
             {
                 me.Summary.AttacksWon++;
@@ -346,11 +346,17 @@ namespace TelreVo.Server
             }
         }
 
-        private static void Rate(PlayerSummaryDto summary, int delta)
+        /// <summary>
+        /// A rating change, also counted into the day and week of the player's league and the best rating.
+        /// </summary>
+        private static void Rate(Store.Player player, int delta)
         {
+            Store.Roll(player);
+            var summary = player.Summary;
             summary.Rating += delta;
             summary.DailyRatingDelta += delta;
             summary.WeeklyRatingDelta += delta;
+            player.BestRating = Math.Max(player.BestRating, summary.Rating);
         }
 
         /// <summary>

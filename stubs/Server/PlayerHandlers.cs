@@ -40,8 +40,8 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// The caller's stored player. A raid's battle state sent along (one the client could not end) is ended
-        /// first; while someone attacks the caller, the player is locked.
+        /// The caller's stored player, its league brought up to the day. A raid's battle state sent along (one the
+        /// client could not end) is ended first; while someone attacks the caller, the player is locked.
         /// </summary>
         private static object GetPlayer(GameServer.Call call, GetPlayer req)
         {
@@ -55,6 +55,7 @@ namespace TelreVo.Server
             {
                 return new GetPlayerResponseDto { Status = OperationStatus.PlayerStateLocked, ServerTicks = Store.Now };
             }
+            Store.Roll(me);
             var reply = new GetPlayerResponseDto
             {
                 Status = OperationStatus.Ok,
@@ -248,10 +249,12 @@ namespace TelreVo.Server
 
         /// <summary>
         /// Rankings from the stored players. Name "guild" with a guild's id ranks its members; "guild" with any
-        /// other id ranks the guilds by their members' summed rating. Other boards rank players by rating
-        /// ("n_daily"/"n_weekly": by the daily/weekly rating change), all of them for "global", else those of
-        /// the country whose code is the id. At most 100 entries. Ranks count from 0, as the client reads them
-        /// (BaseRank, and PlayerRank: the caller's or its guild's place, shown when ShowLocalDetails is set).
+        /// other id ranks the guilds by their members' summed rating. Other boards rank players by rating (category
+        /// "all_time": by each one's best rating), all of them for "global", else those of the country whose code is
+        /// the id; "n_daily" and "0_weekly" rank the players of league Name by the rating change of day n of the
+        /// league week (of an earlier day as that day ended) and of the week. At most 100 entries. Ranks count from
+        /// 0, as the client reads them (BaseRank, and PlayerRank: the caller's or its guild's place, shown when
+        /// ShowLocalDetails is set).
         /// </summary>
         private static object GetLeaderboard(GameServer.Call call, GetLeaderboard req)
         {
@@ -259,10 +262,12 @@ namespace TelreVo.Server
             var me = call.Player;
             string id = req.Id ?? string.Empty;
             bool daily = id.Contains("daily"), weekly = id.Contains("weekly");
-            long reset = Store.NextDailyReset(Store.Now);
-            if (weekly)
+            long reset = weekly ? Store.NextWeeklyReset(Store.Now) : Store.NextDailyReset(Store.Now);
+            int day;
+            int.TryParse(id.Split('_')[0], out day);
+            foreach (var player in store.Players.Values)
             {
-                reset += TimeSpan.TicksPerDay * (((int)DayOfWeek.Monday - (int)new DateTime(reset).DayOfWeek + 7) % 7);
+                Store.Roll(player);
             }
             var board = new LeaderboardDto
             {
@@ -315,16 +320,23 @@ namespace TelreVo.Server
             else
             {
                 IEnumerable<Store.Player> players = shownGuild != null ? Members(store, shownGuild) : store.Players.Values;
-                if (shownGuild == null && !daily && !weekly && id != "global" && id != string.Empty)
+                if (daily || weekly)
+                {
+                    players = players.Where(p => p.Summary.League == req.Name);
+                }
+                else if (shownGuild == null && id != "global" && id != string.Empty)
                 {
                     players = players.Where(p => string.Equals(p.Summary.Country, id, StringComparison.OrdinalIgnoreCase));
                 }
-                Func<Store.Player, int> score = p => daily ? p.Summary.DailyRatingDelta : weekly ? p.Summary.WeeklyRatingDelta : p.Summary.Rating;
-                var ranked = players.OrderByDescending(score).ThenBy(p => p.Summary.JoinDate).ToList();
+                Func<Store.Player, PlayerSummaryDto> summaryOf = p => !daily || day == p.Summary.LeagueDay ? p.Summary
+                    : p.LeagueDays.ContainsKey(day) ? p.LeagueDays[day] : null;
+                Func<Store.Player, int> score = p => daily ? summaryOf(p).DailyRatingDelta : weekly ? p.Summary.WeeklyRatingDelta
+                    : req.Category == "all_time" ? p.BestRating : p.Summary.Rating;
+                var ranked = players.Where(p => summaryOf(p) != null).OrderByDescending(score).ThenBy(p => p.Summary.JoinDate).ToList();
                 reply.PlayerRank = ranked.IndexOf(me);
                 foreach (var player in ranked.Take(100))
                 {
-                    var s = player.Summary;
+                    var s = summaryOf(player);
                     board.Entries.Add(new LeaderboardDto.Entry
                     {
                         PlayerId = player.Dto.Id,

@@ -44,6 +44,11 @@ namespace TelreVo.Server
             public readonly HashSet<string> ReportedBy = new HashSet<string>();
             public readonly List<long> ReportsSent = new List<long>();
             public long ChatBanEndTicks;
+            public int BestRating;                  // the highest rating so far, which the all-time boards rank by
+            public long DailyResetTicks;            // the daily and weekly resets the Summary's daily and weekly
+            public long WeeklyResetTicks;           // figures count up to
+            public readonly Dictionary<int, PlayerSummaryDto> LeagueDays = new Dictionary<int, PlayerSummaryDto>();
+                                                    // the Summary as each earlier day of the league week ended
         }
 
         public readonly Dictionary<string, Player> Players = new Dictionary<string, Player>();
@@ -56,7 +61,13 @@ namespace TelreVo.Server
         private int playerCount;
         private int guildCount;
 
-        public static long Now { get { return DateTime.UtcNow.Ticks; } }
+        // The one league of this stand-in: every player is in it.
+        public const string League = "league0";
+
+        public static long Now { get { return DateTime.UtcNow.Ticks + ClockOffset; } }
+
+        // How far the stand-in's clock is moved on from the machine's (the tests move it across the daily resets).
+        internal static long ClockOffset;
 
         /// <summary>
         /// Ticks for a new message: now, but always later than the previous message, so "newer than" queries
@@ -325,6 +336,51 @@ namespace TelreVo.Server
             var now = new DateTime(ticks, DateTimeKind.Utc);
             var reset = new DateTime(now.Year, now.Month, now.Day, 15, 0, 0, DateTimeKind.Utc);
             return (now >= reset ? reset.AddDays(1) : reset).Ticks;
+        }
+
+        /// <summary>
+        /// The next weekly reset: the next daily reset that falls on a Monday.
+        /// </summary>
+        public static long NextWeeklyReset(long ticks)
+        {
+            long reset = NextDailyReset(ticks);
+            return reset + TimeSpan.TicksPerDay * (((int)DayOfWeek.Monday - (int)new DateTime(reset).DayOfWeek + 7) % 7);
+        }
+
+        /// <summary>
+        /// The player's league as of now: the league week runs from one weekly reset to the next, its days (LeagueDay
+        /// 0..6) from one daily reset to the next. Once a daily reset has passed, the Summary as that day ended is kept
+        /// for the day's board and the daily figures start again from 0; once the weekly reset has passed, the weekly
+        /// figure too, and the days kept go.
+        /// </summary>
+        public static void Roll(Player player)
+        {
+            long now = Now, day = NextDailyReset(now), week = NextWeeklyReset(now);
+            var summary = player.Summary;
+            if (player.DailyResetTicks != day)
+            {
+                if (player.WeeklyResetTicks == week)
+                {
+                    player.LeagueDays[LeagueDay(player.DailyResetTicks, week)] = Copy(summary);
+                }
+                else
+                {
+                    player.LeagueDays.Clear();
+                    summary.WeeklyRatingDelta = 0;
+                }
+                summary.DailyRatingDelta = 0;
+                summary.DailyAttacksWon = 0;
+                summary.DailyDefendsWon = 0;
+                player.DailyResetTicks = day;
+                player.WeeklyResetTicks = week;
+            }
+            summary.League = League;
+            summary.LeagueDay = LeagueDay(day, week);
+        }
+
+        private static int LeagueDay(long dailyReset, long weeklyReset)
+        {
+            return 6 - (int)((weeklyReset - dailyReset) / TimeSpan.TicksPerDay);
         }
     }
 }
