@@ -47,6 +47,7 @@ public class LeaderboardJobs
         GUIController gui = new GameObject("GUIController").AddComponent<GUIController>();
         gui.leaderboard = Wire(new GameObject("Leaderboard").AddComponent<UILeaderboard>(), 3);
         gui.leaderboard.rankingList.actionList.Hide(); // shown by a tap on a row
+        UILeaderboard.enableRefresh = true; // as the rankings page's OnShow leaves it (an earlier page's Awake clears it)
         return gui.leaderboard;
     }
 
