@@ -22,48 +22,48 @@ public class ShopJobs
     }
 
     [Fact]
-    public void J52_ShopTabsListTheirItemsWithWhatThePanelsNeed()
+    public void J52_ShopTabsListTheirItemsOnPricedTiles()
     {
-        Harness.Home();
-        GameData.Data data = GameData.Instance.data;
-        ShopData shop = data.ShopData;
-        Assert.Equal(eItemTypeId.ITY_CRYSTAL, CrystalPack().typeId);
-        Assert.Contains(shop.data[(int)eShop_CategoryId.SCT_SPECIAL], i => i.payType == eItemTypeId.ITY_CRYSTAL && i.itemPercent == 10);
-        ShopData.ShopItem shield = shop.data[(int)eShop_CategoryId.SCT_IMMUNITY].Single();
-        eSpellId spell;
-        Assert.True(DrUtils.GetEnum(out spell, shield.itemId));
-        Assert.True(SpellHelper.IsImmunitySpell(spell, data));
+        Harness.HomeWorld();
+        UIShop shop = Scene.Hud().shop;
+        shop.PreLoad();
 
-        foreach (ShopData.ShopItem item in shop.data.SelectMany(items => items).Where(i => i.typeId == eItemTypeId.ITY_BUILD))
-        {
-            eEntityAssetId building;
-            Assert.True(DrUtils.GetEnum(out building, item.itemId), item.itemId);
-            Assert.NotNull(data.BuildingData.GetProperties(building).GetLevelData(1));
-            Assert.True(data.BuildingTreeData.GetNumAvailable(1, building) >= 0, item.itemId);
-        }
+        // The shield's tile is priced from its spell's level-1 requirement: the shop's 100 crystals.
+        shop.OpenCategory(eShop_CategoryId.SCT_IMMUNITY);
+        UIShop_ShopItem shield = shop.GetCurrentShopPanel().GetMenuItemByShopId(eShop_Id.SHP_ONE_DAY_IMMUNITY);
+        Assert.Equal(shield.data.payAmount.ToString(), shield.resourceLabel.label.GetText());
+        Assert.True(shield.canBuy);
+
+        // A resource pack costs the crystals of what it adds; a building its first level, while the tree allows one more.
+        InventoryMax max = Player.Instance.UserState.InventoryMax;
+        shop.OpenCategory(eShop_CategoryId.SCT_SPECIAL);
+        UIShop_ShopItem gold = shop.GetCurrentShopPanel().GetMenuItemByShopId(eShop_Id.SHP_GOLDDUST_10_PERCENT);
+        Assert.Equal(CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, max.GoldDustMax / 10), gold.crystalAmount);
+        shop.OpenCategory(eShop_CategoryId.SCT_TROOP);
+        UIShop_ShopItem shed = shop.GetCurrentShopPanel().GetMenuItemByAssetId(eEntityAssetId.BBS_TRAINING_SHED);
+        Assert.Equal("200", shed.resourceLabel.label.GetText());
+        Assert.Equal(GameData.Instance.data.ShopData.data[(int)eShop_CategoryId.SCT_TROOP].Count, shop.GetCurrentShopPanel().transform.Cast<Transform>().Count(t => t.GetComponent<UIShop_ShopItem>() != null && t.gameObject.activeSelf));
     }
 
     [Fact]
     public void J53_CrystalsBuyTheMissingResourceAndTheServerAgrees()
     {
         World world = Harness.HomeWorld();
-        PlayerState me = Player.Instance.UserState;
-        InventoryDto inventory = me.Dto.Inventory;
+        UIPurchaser purchaser = Scene.Hud().purchaser;
+        StandIn.RunFrame();
+        InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
+        int crystals = inventory.Crystal, gold = inventory.GoldDust;
 
-        // As UIPurchaser.OnUseCrystalClick covers a price 400 gold dust above what is held.
-        int missing = 400;
-        int crystal = CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, missing);
-        Assert.True(InventoryHelper.CanAdd(me.Dto.Id, inventory, me.InventoryMax, eItemTypeId.ITY_CRYSTAL, -crystal));
-        Assert.True(InventoryHelper.Add(me.Dto.Id, inventory, me.InventoryMax, eItemTypeId.ITY_CRYSTAL, -crystal, "UIPurchaser_OnUseCrystalClick"));
-        Assert.True(InventoryHelper.Add(me.Dto.Id, inventory, me.InventoryMax, eItemTypeId.ITY_GOLD_DUST, missing, "UIPurchaser_OnUseCrystalClick", true));
-        world.FlushCommands(new ConvertCrystalToResourceCommandDto
-        {
-            Crystal = crystal, ToItemTypeId = (int)eItemTypeId.ITY_GOLD_DUST, ToAmount = missing
-        }, world.Clock.Ticks);
+        // A price 400 gold dust above what is held: the purchaser offers the missing dust for crystals.
+        bool? paid = null;
+        purchaser.Check(eItemTypeId.ITY_GOLD_DUST, gold + 400, ok => paid = ok);
+        Assert.True(purchaser.gameObject.activeSelf);
+        Scene.Click(purchaser.useCrystalButton);
         Harness.RunUntil(() => world.IsCommandSynced());
 
-        Assert.Equal(500 - crystal, inventory.Crystal);
-        Assert.Equal(1000 + missing, inventory.GoldDust);
+        Assert.True(paid);
+        Assert.Equal(crystals - CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, 400), inventory.Crystal);
+        Assert.Equal(gold + 400, inventory.GoldDust);
         InventoryDto stored = ServerInventory();
         Assert.Equal(inventory.Crystal, stored.Crystal);
         Assert.Equal(inventory.GoldDust, stored.GoldDust);
@@ -88,33 +88,60 @@ public class ShopJobs
         me.RefreshInventoryMax();
         InventoryDto inventory = me.Dto.Inventory;
         Assert.False(InventoryHelper.CanAdd(me.Dto.Id, inventory, me.InventoryMax, eItemTypeId.ITY_CRYSTAL, -(inventory.Crystal + 1)));
-        int room = me.InventoryMax.GoldDustMax - inventory.GoldDust;
+        int gold = inventory.GoldDust, room = me.InventoryMax.GoldDustMax - gold;
         Assert.False(InventoryHelper.Add(me.Dto.Id, inventory, me.InventoryMax, eItemTypeId.ITY_GOLD_DUST, room + 1, "UIPurchaser_OnUseCrystalClick"));
-        Assert.Equal(1000, inventory.GoldDust);
+        Assert.Equal(gold, inventory.GoldDust);
+    }
+
+    /// <summary>The immunity tab open on the home scene's HUD, its tiles started; the shield's tile.</summary>
+    static UIShop_ShopItem ShieldTile()
+    {
+        UIShop shop = Scene.Hud().shop;
+        shop.PreLoad();
+        shop.OpenCategory(eShop_CategoryId.SCT_IMMUNITY);
+        StandIn.RunFrame();
+        return shop.GetCurrentShopPanel().GetMenuItemByShopId(eShop_Id.SHP_ONE_DAY_IMMUNITY);
     }
 
     [Fact]
     public void J54_ImmunityShieldBoughtWithCrystalsProtectsForTheSpellsDuration()
     {
-        World world = Harness.HomeWorld();
-        GameData.Data data = GameData.Instance.data;
+        Harness.HomeWorld();
+        UIShop_ShopItem shield = ShieldTile();
         PlayerState me = Player.Instance.UserState;
-        ShopData.ShopItem shield = data.ShopData.data[(int)eShop_CategoryId.SCT_IMMUNITY].Single();
+        int crystals = me.Dto.Inventory.Crystal;
+
+        // The tile asks first; OK pays through the purchaser and asks the server.
+        Scene.Click(shield);
+        Scene.Click(GUIController.Instance.ModalPopup.btnOkay);
+        Harness.RunUntil(() => me.GetImmunityTicksLeft() > 0);
+
         eSpellId spell;
-        DrUtils.GetEnum(out spell, shield.itemId);
-        Assert.True(PlayerDtoHelper.HasImmunitySpellCooldowned(me.Dto, spell, world.Clock.Ticks, data));
-
-        // As UIShop_ShopPanel.OnItemClick_PurchaseImmunitySpell_Check pays, asks, and applies the answer.
-        Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, me.InventoryMax, shield.payType, -(int)shield.payAmount, "ShopPanel_OnItemClick_PurchaseImmunitySpell_Check"));
-        var answer = Account.Call<MakePurchaseResponseDto>(cb => Connection.Instance.Server.MakePurchase(shield.category.ToString(), shield.id.ToString(), cb));
-        Assert.Equal(OperationStatus.Success, answer.Status);
-        me.Dto.Immunity = answer.Immunity;
-
-        long duration = SpellHelper.GetImmunityDurationTicks(spell, 1, data);
+        Assert.True(shield.IsImmunitySpell(out spell));
+        long duration = SpellHelper.GetImmunityDurationTicks(spell, 1, GameData.Instance.data);
         Assert.Equal(24, TimeSpan.FromTicks(duration).TotalHours);
         Assert.InRange(me.GetImmunityTicksLeft(), duration - TimeSpan.TicksPerMinute, duration + TimeSpan.TicksPerMinute);
-        Assert.False(PlayerDtoHelper.HasImmunitySpellCooldowned(me.Dto, spell, world.Clock.Ticks, data));
+        Assert.Contains(string.Format(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_IMMUNITY_1), 24), UIStatic.Instance.logger.ToString());
+        Assert.False(shield.canBuy);
+        Assert.Equal(crystals - (int)shield.data.payAmount, me.Dto.Inventory.Crystal);
         Assert.Equal(me.Dto.Inventory.Crystal, ServerInventory().Crystal);
+    }
+
+    /// <summary>A purchase the server refuses (here: it holds fewer crystals than the client shows) reboots the game, and nothing is granted.</summary>
+    [Fact]
+    public void J54_RefusedPurchaseRebootsWithoutGrantingTheShield()
+    {
+        Harness.HomeWorld();
+        UIShop_ShopItem shield = ShieldTile();
+        PlayerState me = Player.Instance.UserState;
+        Harness.Send(new ConvertCrystalToResourceCommandDto { Crystal = me.Dto.Inventory.Crystal });
+
+        Scene.Click(shield);
+        Scene.Click(GUIController.Instance.ModalPopup.btnOkay);
+        string log = string.Empty;
+        Harness.RunUntil(() => (log += Harness.TakeLog()).Contains("[Application] LoadLevel Boot"));
+        Assert.Equal(0, me.GetImmunityTicksLeft());
+        Assert.DoesNotContain(string.Format(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_IMMUNITY_1), 24), UIStatic.Instance.logger.ToString());
     }
 
     [Fact]

@@ -473,6 +473,7 @@ public class UIShop_ShopPanel : UIHBox
 				{
 				GameStateManager.Instance.Reboot();}
 			, true);
+			return;
 		}
 		
 		//Update dto in game
