@@ -36,8 +36,15 @@ public class ProgressionJobs
     public void J56_MissionCompletesIsRewardedAndClaimedOnTheServer()
     {
         World world = ArmyJobs.Home();
+        UIMain main = Scene.Hud();
+        StandIn.RunFrame();
         PlayerMissionItem item = Mission(PlayerMissionBaseId.PMB_TRAIN_START_CHAR_ANY);
         Assert.False(IsComplete(item, world));
+
+        // The HUD's button opens the list of every mission the code counts; the GUI input refreshes it.
+        main.OnMissionClick(null);
+        InputManager.Instance.modeGUI.OnUpdate(1f);
+        main.mission.Close();
 
         BuildingEntity.Data shed = ArmyJobs.Building(eEntityAssetId.BBS_TRAINING_SHED);
         var pd = TrainingShedParamData.Create(shed.entity);
@@ -45,14 +52,21 @@ public class ProgressionJobs
         pd.OnBuildTroops(world.Clock.Ticks, eEntityAssetId.CBS_CHAR_T1_GLADIATOR, 1);
         Assert.True(IsComplete(item, world));
 
-        // UIMissionPopup: Reward, then SendClaim with its command one tick on.
+        // UIBuildTroops_Panel reports the training: the popup claims the mission, its close pays the one reward.
         int crystal = Me.Dto.Inventory.Crystal;
-        Assert.True(InventoryHelper.Add(Me.Dto.Id, Me.Dto.Inventory, item, Me.InventoryMax, Me.Transaction));
+        Assert.Equal(item.baseId, main.mission.CharTrainStart(eEntityAssetId.CBS_CHAR_T1_GLADIATOR));
+        Harness.TakeLog();
+        Scene.Click(main.missionPopup.btnClose);
+        Assert.DoesNotContain("not support add reward", Harness.TakeLog());
+        Assert.Equal("+5", UIStatic.Instance.splashNotify.message.GetText());
         Assert.Equal(crystal + 5, Me.Dto.Inventory.Crystal);
-        Me.Dto.Mission.Claim(item.baseId.ToString());
+        Assert.DoesNotContain(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_GUILD_STREAM_REWARD), UIStatic.Instance.logger.ToString());
         Assert.Equal((int)PlayerMissionBaseId.COUNT - 1, MissionHelper.AvailableMissionCount(Me.Dto.Mission));
-        Send(world, new MissionCompleteCommandDto { MissionBaseId = item.baseId.ToString() }, world.Clock.Ticks + 1L);
-        Assert.True(ArmyJobs.Reload().Mission.IsClaim(item.baseId.ToString()));
+        world.FlushCommands();
+        Harness.RunUntil(() => world.IsCommandSynced());
+        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        Assert.True(stored.Mission.IsClaim(item.baseId.ToString()));
+        Assert.Equal(crystal + 5, stored.Inventory.Crystal);
     }
 
     [Fact]
@@ -69,15 +83,19 @@ public class ProgressionJobs
         PlayerMissionItem collect = Mission(PlayerMissionBaseId.PMB_COLLECT_RES_GOLD_DUST_PIT);
         Assert.False(IsComplete(collect, world));
         BuildingEntity.Data pit = ArmyJobs.Building(eEntityAssetId.BBS_GOLD_DUST_PIT);
+        int crystal = Me.Dto.Inventory.Crystal;
         Me.Dto.Mission.Claim(collect.baseId.ToString());
         Send(world, new BuildingCollectCommandDto(pit.entity.Id) { MissionId = collect.baseId.ToString() }, world.Clock.Ticks);
-        Assert.True(ArmyJobs.Reload().Mission.IsClaim(collect.baseId.ToString()));
+        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        Assert.True(stored.Mission.IsClaim(collect.baseId.ToString()));
+        Assert.Equal(crystal + (int)collect.reward1Amount, stored.Inventory.Crystal);
     }
 
     [Fact]
     public void J57_AchievementReachedIsClaimedWithItsCrystalsAndXP()
     {
         World world = ArmyJobs.Home();
+        UIMain main = Scene.Hud();
         PlayerAchievementItem item = GameData.Instance.data.PlayerAchievementData.Get(PlayerAchievementFuncId.PFN_OBSTACLE_REMOVE_LV1);
         float current, required;
         Assert.True(AchievementHelper.GetProgress(Me.Dto, world.Dto, item, out current, out required));
@@ -87,15 +105,22 @@ public class ProgressionJobs
         Assert.True(AchievementHelper.GetProgress(Me.Dto, world.Dto, item, out current, out required));
         Assert.True(current >= required);
 
-        // UIAchievement.Claim.
-        int crystal = Me.Dto.Inventory.Crystal;
-        Assert.True(Me.Dto.Achievement.Claim(item.id.ToString()));
-        Assert.True(InventoryHelper.Add(Me.Dto.Id, Me.Dto.Inventory, item, Me.InventoryMax, Me.Transaction));
-        Me.AwardXP((int)item.reward2Amount);
+        // The HUD's button opens the list; the row the panel makes for the reached achievement claims it.
+        main.OnAchieveClick(null);
+        UIAchievement_Panel panel = main.achievement.panel;
+        var row = (UIAchievement_Item)panel.CreateItem(panel._items.FindIndex(i => i.baseData.baseId == item.baseId));
+        StandIn.RunFrame();
+        int crystal = Me.Dto.Inventory.Crystal, xp = Me.Summary.XP;
+        Scene.Click(row.btnClaim);
+        Assert.Equal("+5", UIStatic.Instance.splashNotify.message.GetText());
         Assert.Equal(crystal + 5, Me.Dto.Inventory.Crystal);
-        Assert.Equal(10, Me.Summary.XP);
-        Send(world, new AchievementCompleteCommandDto { AchievementFuncId = item.id.ToString() }, world.Clock.Ticks);
-        Assert.True(ArmyJobs.Reload().Achievement.IsClaim(item.id.ToString()));
+        Assert.Equal(xp + 10, Me.Summary.XP);
+        world.FlushCommands();
+        Harness.RunUntil(() => world.IsCommandSynced());
+        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        Assert.True(stored.Achievement.IsClaim(item.id.ToString()));
+        Assert.Equal(crystal + 5, stored.Inventory.Crystal);
+        Assert.Equal(xp + 10, stored.Summary.XP);
     }
 
     [Fact]

@@ -10,7 +10,10 @@ using UnityEngine;
 /// </summary>
 public static class Scene
 {
-    /// <summary>A component on a new object under parent, set as given, its other fields wired depth levels deep.</summary>
+    /// <summary>
+    /// A component on a new object under parent, set as given; its other empty fields wired: arrays and assets
+    /// (ScriptableObjects) always, parts and objects depth levels deep.
+    /// </summary>
     public static T Make<T>(string name, Transform parent = null, int depth = 1, Action<T> set = null) where T : Component
     {
         var go = new GameObject(name);
@@ -45,10 +48,6 @@ public static class Scene
         {
             renderer.sharedMaterial = renderer.sharedMaterial ?? new Material(null);
         }
-        if (depth == 0)
-        {
-            return;
-        }
         foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type type = field.FieldType;
@@ -64,7 +63,7 @@ public static class Scene
             {
                 field.SetValue(component, ScriptableObject.CreateInstance(type));
             }
-            else if (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            else if (depth > 0 && (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
             {
                 var child = new GameObject(field.Name);
                 child.transform.parent = go.transform;
@@ -84,6 +83,13 @@ public static class Scene
         }
     }
 
+    static Transform Holder(Component list)
+    {
+        var holder = new GameObject("Template");
+        holder.transform.parent = list.transform;
+        return holder.transform;
+    }
+
     /// <summary>Taps a button as InputModeGUI delivers a touch: down, up over it, then the tap.</summary>
     public static void Click(UIEntity button)
     {
@@ -93,7 +99,7 @@ public static class Scene
     }
 
     /// <summary>
-    /// The home scene's HUD over Harness.HomeWorld: the main camera World.Start looks for, InputManager,
+    /// The home scene's HUD over Harness.HomeWorld: the main camera World.Start looks for, InputManager (the HUD its object),
     /// UIStatic with its logger and text templates, GUIController with its message box, and UIMain with
     /// the panels and popups the handlers reach (UIMain itself not started: its Start binds the whole HUD).
     /// </summary>
@@ -102,22 +108,38 @@ public static class Scene
         new GameObject("AudioListener");
         DRCamera camera = Make<DRCamera>("Main Camera", null, 0, c => { c.gameObject.tag = "MainCamera"; c.gameObject.AddComponent<Camera>(); });
         camera.Init();
-        SessionJobs.AddInputManager();
+        InputManager input = SessionJobs.AddInputManager();
+        Make<Camera>("2DCamera", null, 0);
         Make<UIStatic>("UIStatic", null, 1, s =>
         {
             s.textShadowTemplate = Make<UIShadowGroup>("TextShadow", s.transform).gameObject;
             s.textDropShadowTemplate = Make<UIShadowGroup>("TextDropShadow", s.transform).gameObject;
             GameObject message = Make<TextMesh>("LogMessage", s.transform, 0, t => Make<exSpriteBorder>("Background", t.transform)).gameObject;
             s.logger = Make<UILogger>("Logger", s.transform, 1, l => l.logMessagePrefab = message);
+            s.splashNotify = Make<UISplashNotify>("SplashNotify", s.transform, 1, n => n.gameObject.AddComponent<exSprite>());
         });
         Make<GUIController>("GUI", null, 1, g => g.ModalPopup = Make<UIMessageBox>("MessageBox", g.transform, 2));
-        return Make<UIMain>("UIMain", null, 0, m =>
+        UIMain main = Make<UIMain>("UIMain", null, 0, m =>
         {
             m.enabled = false;
-            // The panel template's item template sits below it, out of the panel's own list of items.
+            // A list's item template sits in a holder of its own, out of the list's items.
             m.shop = Make<UIShop>("Shop", m.transform, 3, s => s.shopPanelTemplate = Make<UIShop_ShopPanel>("ShopPanel", s.transform, 2,
-                p => p.itemObject = Make<UIShop_ShopItem>("ShopItem", new GameObject("Template") { transform = { parent = p.transform } }.transform, 3)));
+                p => p.itemObject = Make<UIShop_ShopItem>("ShopItem", Holder(p), 3)));
             m.purchaser = Make<UIPurchaser>("Purchaser", m.transform, 3);
+            // The mission list's view holds four rows.
+            m.mission = Make<UIMission>("Mission", m.transform, 1, x => x.panel = Make<UIMission_Panel>("MissionPanel", x.transform, 2, p =>
+            {
+                p.gameObject.AddComponent<BoxCollider>().size = new Vector3(1000f, 600f, 1f);
+                p.itemObject = Make<UIMission_Item>("MissionItem", Holder(p), 3, i => i.gameObject.AddComponent<BoxCollider>().size = new Vector3(1000f, 150f, 1f));
+            }));
+            m.missionPopup = Make<UIMissionPopup>("MissionPopup", m.transform, 3);
+            m.missionArrow = Make<UIHintArrow>("MissionArrow", m.transform, 1);
+            m.achievement = Make<UIAchievement>("Achievement", m.transform, 1, a => a.panel = Make<UIAchievement_Panel>("AchievementPanel", a.transform, 2,
+                p => p.itemObject = Make<UIAchievement_Item>("AchievementItem", Holder(p), 3)));
+            m.achievementNewBg = Make<exSpriteBorder>("AchievementNew", m.transform, 0);
+            m.achievementNewText = Make<UITextMeshShadow>("AchievementNewText", m.achievementNewBg.transform, 0);
         });
+        input.hudObject = main.gameObject;
+        return main;
     }
 }

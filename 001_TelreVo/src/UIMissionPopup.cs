@@ -302,7 +302,7 @@ public class UIMissionPopup : UIEntity {
         speech.Set(loc.Get(n.chatMessage), false);
 
         // Each reward slot shows a character icon with a count for characters, a resource label
-        // for other types, and neither for ITY_NONE.
+        // for other types, and neither for NULL, the empty slot.
         if (item.reward1Type == eItemTypeId.NULL)
         {
             rewards1.SetActive(false);

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 
 namespace TelreVo.Server
 {
@@ -85,9 +86,9 @@ namespace TelreVo.Server
 
         /// <summary>
         /// Records the batch and acknowledges its Id. The client has already applied each command with the
-        /// game's rules and tables, which this stand-in does not hold; it applies to the stored player only
-        /// what needs no table: tutorial step and name, title, moves, sales, mission and achievement claims,
-        /// spectre collection and crystals spent. A command it cannot decode makes the batch fail.
+        /// game's rules and tables; this stand-in applies to the stored player only tutorial step and name,
+        /// title, moves, sales, mission and achievement claims with their rewards (Rules.Data), spectre
+        /// collection and crystals spent. A command it cannot decode makes the batch fail.
         /// </summary>
         private static object ProcessCommands(GameServer.Call call, ProcessCommands req)
         {
@@ -128,7 +129,7 @@ namespace TelreVo.Server
             var missionId = command.GetType().GetProperty("MissionId")?.GetValue(command) as string;
             if (!string.IsNullOrEmpty(missionId))
             {
-                dto.Mission.Claim(missionId);
+                ClaimMission(me, missionId);
             }
             switch (command)
             {
@@ -154,10 +155,10 @@ namespace TelreVo.Server
                     dto.World.Entities.Remove(entity);
                     break;
                 case MissionCompleteCommandDto c:
-                    dto.Mission.Claim(c.MissionBaseId);
+                    ClaimMission(me, c.MissionBaseId);
                     break;
                 case AchievementCompleteCommandDto c:
-                    dto.Achievement.Claim(c.AchievementFuncId);
+                    ClaimAchievement(me, c.AchievementFuncId);
                     break;
                 case SpectreCollectCommandDto _:
                     dto.SpectreBuildingsInfo.Clear();
@@ -181,6 +182,49 @@ namespace TelreVo.Server
                 case HeroUpgradeFinishNowCommandDto c:
                     inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
                     break;
+            }
+        }
+
+        /// <summary>
+        /// A mission's first claim adds its rewards from the mission table, as UIMissionPopup.Reward does.
+        /// </summary>
+        private static void ClaimMission(Store.Player me, string missionId)
+        {
+            PlayerMissionBaseId id;
+            if (me.Dto.Mission.Claim(missionId) && DrUtils.GetEnum(out id, missionId) && Rules.Data.PlayerMissionData.Get(id) != null)
+            {
+                InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, Rules.Data.PlayerMissionData.Get(id),
+                    WorldDtoHelper.GetInventoryMax(me.Dto.World, Rules.Data.BuildingFunctionData), new TransactionData { PlayerId = me.Dto.Id });
+            }
+        }
+
+        /// <summary>
+        /// An achievement's first claim adds its rewards from the achievement table, as UIAchievement.Claim
+        /// does: the resources, and the XP as PlayerState.AwardXP gives it (at most one level a claim, the
+        /// rest carried over).
+        /// </summary>
+        private static void ClaimAchievement(Store.Player me, string funcId)
+        {
+            PlayerAchievementFuncId id;
+            if (!me.Dto.Achievement.Claim(funcId) || !DrUtils.GetEnum(out id, funcId) || Rules.Data.PlayerAchievementData.Get(id) == null)
+            {
+                return;
+            }
+            PlayerAchievementItem item = Rules.Data.PlayerAchievementData.Get(id);
+            InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, item,
+                WorldDtoHelper.GetInventoryMax(me.Dto.World, Rules.Data.BuildingFunctionData), new TransactionData { PlayerId = me.Dto.Id });
+            int xp = (item.reward1Type == eItemTypeId.ITY_XP ? (int)item.reward1Amount : 0)
+                + (item.reward2Type == eItemTypeId.ITY_XP ? (int)item.reward2Amount : 0);
+            if (xp > 0)
+            {
+                int required = Rules.Data.PlayerData.GetLevelRequiredXP(me.Summary.Level);
+                xp += me.Summary.XP;
+                if (xp >= required)
+                {
+                    me.Summary.Level += 1;
+                    xp -= required;
+                }
+                me.Summary.XP = xp;
             }
         }
 

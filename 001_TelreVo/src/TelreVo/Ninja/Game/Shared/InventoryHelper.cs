@@ -249,8 +249,8 @@ namespace TelreVo.Ninja.Game.Shared {
     }
 
     /// <summary>
-    /// The float amount is truncated to int, so 2.9 grants 2. XP and ITY_NULL change no inventory
-    /// and count as success.
+    /// The float amount is truncated to int, so 2.9 grants 2. XP, ITY_NULL and NULL (the empty
+    /// reward slot of the mission table) change no inventory and count as success.
     /// </summary>
     public static bool Add(string playerId, InventoryDto invDto, eItemTypeId rewardType,float rewardAmount, eEntityAssetId rewardId,
       InventoryMax invMax, string source, string userId, string gameCenterId)
@@ -259,6 +259,7 @@ namespace TelreVo.Ninja.Game.Shared {
       switch (rewardType) {
         case eItemTypeId.ITY_XP:
         case eItemTypeId.ITY_NULL:
+        case eItemTypeId.NULL:
           break;
         case eItemTypeId.ITY_GOLD_DUST:
         case eItemTypeId.ITY_ESSENCE:
