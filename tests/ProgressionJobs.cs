@@ -136,19 +136,25 @@ public class ProgressionJobs
     public void J58_DailyLoginRewardClaimedOnceADay()
     {
         World world = ArmyJobs.Home();
+        UIMain main = Scene.Hud();
+        UILoginReward calendar = main.loginReward;
         InventoryDto inventory = Me.Dto.Inventory;
-        Assert.True(InventoryHelper.CanIncreaseLoginCounter(world.Clock.Ticks, inventory.LoginRewardLastRequestTicks));
-        inventory.LoginRewardCounter = InventoryHelper.IncreaseLoginCounter(inventory.LoginRewardCounter, GameData.Instance.data.LoginReward);
-
-        // UILoginReward.SendClaimCommand, then OnClose adds what the server granted.
-        var reward = Account.Call<ClaimLoginRewardResponseDto>(cb => Connection.Instance.Server.ClaimLoginReward(new ClaimLoginReward(), cb));
-        Assert.True(reward.IsOk);
-        Assert.False(reward.IsSentByMail);
-        Assert.Equal(eItemTypeId.ITY_CRYSTAL, (eItemTypeId)reward.ItemType);
         int crystal = inventory.Crystal;
-        Assert.True(InventoryHelper.Add(Me.Dto.Id, inventory, Me.InventoryMax, (eItemTypeId)reward.ItemType, reward.ItemNum, "LoginReward"));
-        Assert.Equal(crystal + reward.ItemNum, inventory.Crystal);
 
+        // Entering home offers the calendar; Go stamps today's tile, whose animation sends the claim; closing adds the reward.
+        main.CheckLoginBonus();
+        Assert.True(calendar.gameObject.activeSelf);
+        StandIn.RunFrame();
+        Scene.Click(calendar.btnGo);
+        Harness.RunUntil(() => calendar.dialogReward.activeSelf);
+        int shown = int.Parse(calendar.resourceReward.label.GetText().Split(' ')[0]);
+        Scene.Click(calendar.btnClose);
+        Assert.False(calendar.gameObject.activeSelf);
+        Assert.Equal(crystal + shown, inventory.Crystal);
+
+        // Back on the home state later that day (e.g. after the shop's BlockInputGameState) it is not offered again.
+        main.CheckLoginBonus();
+        Assert.False(calendar.gameObject.activeSelf);
         Assert.False(Account.Call<ClaimLoginRewardResponseDto>(cb => Connection.Instance.Server.ClaimLoginReward(new ClaimLoginReward(), cb)).IsOk);
         InventoryDto stored = ArmyJobs.Reload().Inventory;
         Assert.Equal(inventory.Crystal, stored.Crystal);

@@ -24,12 +24,13 @@ public static class Scene
         {
             set(component);
         }
+        Dress(component);
         Wire(component, depth);
         go.SetActive(true);
         return component;
     }
 
-    static void Wire(Component component, int depth)
+    static void Dress(Component component)
     {
         GameObject go = component.gameObject;
         if (component is UITextMeshShadow && go.GetComponent<TextMesh>() == null)
@@ -48,6 +49,11 @@ public static class Scene
         {
             renderer.sharedMaterial = renderer.sharedMaterial ?? new Material(null);
         }
+    }
+
+    /// <summary>Fills the empty public fields the component's own classes declare; a curve is a short one at scale 1.</summary>
+    static void Wire(Component component, int depth)
+    {
         foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type type = field.FieldType;
@@ -59,6 +65,10 @@ public static class Scene
             {
                 field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
             }
+            else if (type == typeof(AnimationCurve))
+            {
+                field.SetValue(component, new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.1f, 1f)));
+            }
             else if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 field.SetValue(component, ScriptableObject.CreateInstance(type));
@@ -66,7 +76,7 @@ public static class Scene
             else if (depth > 0 && (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
             {
                 var child = new GameObject(field.Name);
-                child.transform.parent = go.transform;
+                child.transform.parent = component.transform;
                 if (type == typeof(GameObject) || type == typeof(Transform))
                 {
                     child.AddComponent<MeshRenderer>().sharedMaterial = new Material(null);
@@ -77,6 +87,7 @@ public static class Scene
                 var inner = new GameObject(field.Name);
                 inner.transform.parent = child.transform;
                 Component part = inner.AddComponent(type);
+                Dress(part);
                 Wire(part, depth - 1);
                 field.SetValue(component, part);
             }
@@ -99,12 +110,14 @@ public static class Scene
     }
 
     /// <summary>
-    /// The home scene's HUD over Harness.HomeWorld: the main camera World.Start looks for, InputManager (the HUD its object),
-    /// UIStatic with its logger and text templates, GUIController with its message box, and UIMain with
-    /// the panels and popups the handlers reach (UIMain itself not started: its Start binds the whole HUD).
+    /// The home scene's HUD over Harness.HomeWorld: the Boot scene's tuning curves (Boot makes CurveHelper bare),
+    /// the main camera World.Start looks for, InputManager (the HUD its object), UIStatic with its logger, splash and
+    /// text templates, GUIController with its message box, and UIMain with the panels and popups the handlers reach
+    /// (UIMain itself not started: its Start binds the whole HUD).
     /// </summary>
     public static UIMain Hud()
     {
+        Wire(CurveHelper.Instance, 0);
         new GameObject("AudioListener");
         DRCamera camera = Make<DRCamera>("Main Camera", null, 0, c => { c.gameObject.tag = "MainCamera"; c.gameObject.AddComponent<Camera>(); });
         camera.Init();
@@ -138,6 +151,7 @@ public static class Scene
                 p => p.itemObject = Make<UIAchievement_Item>("AchievementItem", Holder(p), 3)));
             m.achievementNewBg = Make<exSpriteBorder>("AchievementNew", m.transform, 0);
             m.achievementNewText = Make<UITextMeshShadow>("AchievementNewText", m.achievementNewBg.transform, 0);
+            m.loginReward = Make<UILoginReward>("LoginReward", m.transform, 2, l => l.itemTemplate = Make<UILoginReward_Item>("Day", Holder(l), 2));
         });
         input.hudObject = main.gameObject;
         return main;

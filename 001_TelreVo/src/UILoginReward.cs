@@ -130,6 +130,7 @@ public class UILoginReward : UIEntity
         // A failed claim, or one whose item type is None, closes the dialog immediately.
         if (dto.IsOk)
         {
+            Player.Instance.UserState.Dto.Inventory.LoginRewardLastRequestTicks = World.Instance.Clock.Ticks;
             eItemTypeId item = (eItemTypeId)dto.ItemType;
             if (item == eItemTypeId.NULL)
             {
