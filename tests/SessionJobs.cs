@@ -68,27 +68,35 @@ public class SessionJobs
         Harness.RunUntil(() => (log += Harness.TakeLog()).Contains("[Server] keepalive"));
         Connection.Instance.Server.EnableKeepAliveTimer(false, TimeSpan.Zero);
 
-        DateTime start = DateTime.UtcNow.AddHours(2);
+        // Raids stay open two hours before; the warnings are scheduled as the game resigns.
+        Assert.True(CheckMaintenance(world, DateTime.UtcNow.AddHours(2)));
+        Harness.TakeLog();
+        Notifier.Update();
+        string[] lines = Harness.TakeLog().Split('\n');
+        Assert.Equal(3, Array.FindAll(lines, l => l.Contains("msg=MSG_GEN_MAINTENANCE_SOON_TEXT")).Length);
+
+        // Five minutes before, raids are refused with a countdown; once the server reports none, they open again.
+        Scene.Hud();
+        Assert.False(CheckMaintenance(world, DateTime.UtcNow.AddMinutes(2)));
+        Assert.True(CheckMaintenance(world, null));
+    }
+
+    /// <summary>Lets the server report maintenance from start (none when null), then asks the attack selection.</summary>
+    static bool CheckMaintenance(World world, DateTime? start)
+    {
         Harness.Server.MaintenanceStart = start;
-        Harness.Server.MaintenanceEnd = start.AddHours(1);
+        Harness.Server.MaintenanceEnd = start?.AddHours(1);
         try
         {
             world.FlushCommands(new TutorialAdvanceCommandDto { Step = 17 }, world.Clock.Ticks);
-            Harness.RunUntil(() => Player.Instance.MaintenanceTicks != 0);
+            Harness.RunUntil(() => Player.Instance.MaintenanceTicks == (start?.Ticks ?? 0));
         }
         finally
         {
             Harness.Server.MaintenanceStart = null;
             Harness.Server.MaintenanceEnd = null;
         }
-        Assert.Equal(start.Ticks, Player.Instance.MaintenanceTicks);
-
-        // Raids stay open two hours before; the warnings are scheduled as the game resigns.
-        Assert.True(UIAttackSelection.CheckMaintenanceWarning());
-        Harness.TakeLog();
-        Notifier.Update();
-        string[] lines = Harness.TakeLog().Split('\n');
-        Assert.Equal(3, Array.FindAll(lines, l => l.Contains("msg=MSG_GEN_MAINTENANCE_SOON_TEXT")).Length);
+        return UIAttackSelection.CheckMaintenanceWarning();
     }
 
     /// <summary>

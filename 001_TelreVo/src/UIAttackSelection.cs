@@ -235,7 +235,9 @@ public override void Start ()
 		long maintenanceTicks = Player.Instance.MaintenanceTicks;
 	
 		// hasEnteredMaintenance is static, so once set it latches for every instance and every
-		// later call shows the popup.
+		// later call shows the popup, until no maintenance is reported (also after a reboot).
+		if (maintenanceTicks == 0)
+			hasEnteredMaintenance = false;
 		if (World.Instance.Clock.Ticks > maintenanceTicks && !hasEnteredMaintenance)
 		{
 			return true;
