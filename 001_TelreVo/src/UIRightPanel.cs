@@ -8,6 +8,7 @@ public class UIRightPanel : UIEntity
 	public UIInboxMessage_Panel inbox;
 	public UIButton openClose;
 	public UIButton claimAll;
+	public UIButton promotion;
 	public GameObject openSprite;
 	public GameObject closeSprite;
 	public bool isOpen
@@ -55,6 +56,7 @@ public class UIRightPanel : UIEntity
 
 		openClose.evClick += OnOpenClose;
 		claimAll.evClick += OnClaimAll;
+		promotion.evClick += OnPromotion;
 
 		InBoxLastRead_GetFromDevice();
 	}
