@@ -5,8 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// The home scene's UI as the scene wires it (the scene itself is engine content): each part a component
-/// on a bare GameObject with a renderer and its material, whose empty public fields hold bare children of the
-/// types they name; a text carries both its TextMesh and its UITextMeshShadow.
+/// on a bare GameObject whose empty public fields hold bare children of the types they name.
 /// </summary>
 public static class Scene
 {
@@ -30,6 +29,7 @@ public static class Scene
         return component;
     }
 
+    /// <summary>What a part's object carries in the scene: a renderer with its material; a text both its TextMesh and UITextMeshShadow.</summary>
     static void Dress(Component component)
     {
         GameObject go = component.gameObject;

@@ -21,16 +21,24 @@ public class ShopJobs
             .Single(i => i.payType == eItemTypeId.ITY_US_CURRENCY);
     }
 
+    /// <summary>The immunity tab open on the home scene's HUD, its tiles started; the shield's tile.</summary>
+    static UIShop_ShopItem ShieldTile()
+    {
+        UIShop shop = Scene.Hud().shop;
+        shop.PreLoad();
+        shop.OpenCategory(eShop_CategoryId.SCT_IMMUNITY);
+        StandIn.RunFrame();
+        return shop.GetCurrentShopPanel().GetMenuItemByShopId(eShop_Id.SHP_ONE_DAY_IMMUNITY);
+    }
+
     [Fact]
     public void J52_ShopTabsListTheirItemsOnPricedTiles()
     {
         Harness.HomeWorld();
-        UIShop shop = Scene.Hud().shop;
-        shop.PreLoad();
 
         // The shield's tile is priced from its spell's level-1 requirement: the shop's 100 crystals.
-        shop.OpenCategory(eShop_CategoryId.SCT_IMMUNITY);
-        UIShop_ShopItem shield = shop.GetCurrentShopPanel().GetMenuItemByShopId(eShop_Id.SHP_ONE_DAY_IMMUNITY);
+        UIShop_ShopItem shield = ShieldTile();
+        UIShop shop = UIMain.Instance.shop;
         Assert.Equal(shield.data.payAmount.ToString(), shield.resourceLabel.label.GetText());
         Assert.True(shield.canBuy);
 
@@ -42,7 +50,8 @@ public class ShopJobs
         shop.OpenCategory(eShop_CategoryId.SCT_TROOP);
         UIShop_ShopItem shed = shop.GetCurrentShopPanel().GetMenuItemByAssetId(eEntityAssetId.BBS_TRAINING_SHED);
         Assert.Equal("200", shed.resourceLabel.label.GetText());
-        Assert.Equal(GameData.Instance.data.ShopData.data[(int)eShop_CategoryId.SCT_TROOP].Count, shop.GetCurrentShopPanel().transform.Cast<Transform>().Count(t => t.GetComponent<UIShop_ShopItem>() != null && t.gameObject.activeSelf));
+        Assert.Equal(GameData.Instance.data.ShopData.data[(int)eShop_CategoryId.SCT_TROOP].Count,
+            shop.GetCurrentShopPanel().transform.Cast<Transform>().Count(t => t.GetComponent<UIShop_ShopItem>() != null && t.gameObject.activeSelf));
     }
 
     [Fact]
@@ -91,16 +100,6 @@ public class ShopJobs
         int gold = inventory.GoldDust, room = me.InventoryMax.GoldDustMax - gold;
         Assert.False(InventoryHelper.Add(me.Dto.Id, inventory, me.InventoryMax, eItemTypeId.ITY_GOLD_DUST, room + 1, "UIPurchaser_OnUseCrystalClick"));
         Assert.Equal(gold, inventory.GoldDust);
-    }
-
-    /// <summary>The immunity tab open on the home scene's HUD, its tiles started; the shield's tile.</summary>
-    static UIShop_ShopItem ShieldTile()
-    {
-        UIShop shop = Scene.Hud().shop;
-        shop.PreLoad();
-        shop.OpenCategory(eShop_CategoryId.SCT_IMMUNITY);
-        StandIn.RunFrame();
-        return shop.GetCurrentShopPanel().GetMenuItemByShopId(eShop_Id.SHP_ONE_DAY_IMMUNITY);
     }
 
     [Fact]
