@@ -98,7 +98,7 @@ public class ArmyJobs
         Building(eEntityAssetId.BBS_ARMY_FORT);
         var pd = TrainingShedParamData.Create(shed.entity);
         pd.SetData(shed);
-        int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
+        int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal, troops = TroopCount(Gladiator);
 
         Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
         Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
@@ -112,7 +112,7 @@ public class ArmyJobs
         Assert.True(cost > 0);
         Assert.True(InventoryHelper.Add(Player_.Id, Player_.Inventory, Player.Instance.UserState.InventoryMax, eItemTypeId.ITY_CRYSTAL, -cost, "test"));
         Assert.True(pd.OnBuildAll());
-        Assert.Equal(1, TroopCount(Gladiator));
+        Assert.Equal(troops + 1, TroopCount(Gladiator));
         Assert.Equal(WorldEntityState.Idle, shed.entity.State);
         Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
 
@@ -341,13 +341,14 @@ public class ArmyJobs
         Building(eEntityAssetId.BBS_ARMY_FORT);
         var pd = TrainingShedParamData.Create(shed.entity);
         pd.SetData(shed);
+        int troops = TroopCount(Gladiator);
         pd.OnBuildTroops(Now, Gladiator, 3);
         long trigger = shed.FindEvent().TicksTrigger;
         Assert.Equal(Secs(20), trigger);
 
         // Collected 45 s after the first troop's timer: that one and two more of 20 s each.
         pd.OnEvent(trigger, trigger + System.TimeSpan.FromSeconds(45).Ticks);
-        Assert.Equal(3, TroopCount(Gladiator));
+        Assert.Equal(troops + 3, TroopCount(Gladiator));
         Assert.Null(pd.GetFirstData());
         Assert.Equal(WorldEntityState.Idle, shed.entity.State);
     }

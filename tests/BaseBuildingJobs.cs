@@ -16,6 +16,7 @@ public class BaseBuildingJobs
     readonly PlayerDto player;
     readonly InventoryDto inv;
     readonly long now;
+    readonly int gold, essence, crystal;
 
     /// <summary>The home base as World.Load leaves it for the rules.</summary>
     public BaseBuildingJobs()
@@ -24,6 +25,9 @@ public class BaseBuildingJobs
         player = Player.Instance.MapState.Dto;
         inv = player.Inventory;
         now = world.Clock.Ticks;
+        gold = inv.GoldDust;
+        essence = inv.Essence;
+        crystal = inv.Crystal;
     }
 
     /// <summary>The rules object of an entity, set up as BuildingEntity.SetDto does.</summary>
@@ -107,7 +111,7 @@ public class BaseBuildingJobs
         Assert.True(pit.OnBuild(now));
         Send(new BuildingBuildCommandDto(pit.entity.AssetId, pit.entity.GridX, pit.entity.GridZ), now);
 
-        Assert.Equal(850, inv.Essence);
+        Assert.Equal(essence - 150, inv.Essence);
         Assert.Equal(WorldEntityState.Busy, pit.entity.State);
         Assert.Equal(Seconds(10), pit.FindEvent().TicksTrigger);
         Finish(pit);
@@ -134,7 +138,7 @@ public class BaseBuildingJobs
         WorldDtoHelper.GetEarliestFinishBuilding(world.Dto, out earliest, out ev);
         Assert.Same(pit.entity, earliest);
         Assert.Equal(1, CrystalHelper.CalculateSpeedupCost(now, ev.TicksTrigger));
-        Assert.Equal(1000, inv.GoldDust);
+        Assert.Equal(gold, inv.GoldDust);
         Assert.Null(pump.FindEvent());
 
         // With the fairy free again, 999 gold does not pay for a 1000-gold building; the purchaser's
@@ -155,14 +159,14 @@ public class BaseBuildingJobs
         // The first copy of a building allowed once is built; a second is refused.
         Build(eEntityAssetId.BBS_LIGHT_BEACON, 5, 5);
         Assert.False(Place(eEntityAssetId.BBS_LIGHT_BEACON, 7, 5).OnBuild(now));
-        Assert.Equal(900, inv.GoldDust);
+        Assert.Equal(gold - 100, inv.GoldDust);
 
         // A second nest costs twice the first (250 crystals) and needs no free fairy; a third is over
         // the Tree of Life's cap of two.
         BuildingEntity.Data nest = Place(eEntityAssetId.BBS_FAIRYS_NEST, 10, 10);
         Assert.Equal(500, WorldDtoHelper.GetBuildCost(world.Dto, eEntityAssetId.BBS_FAIRYS_NEST, GameData.Instance.data.BuildingData));
         Assert.True(nest.OnBuild(now));
-        Assert.Equal(0, inv.Crystal);
+        Assert.Equal(crystal - 500, inv.Crystal);
         Finish(nest);
         inv.Crystal = 5000;
         Assert.False(Place(eEntityAssetId.BBS_FAIRYS_NEST, 14, 10).OnBuild(now));
@@ -185,7 +189,7 @@ public class BaseBuildingJobs
         world.QueueCommand(new UnknownCommandDto(), now);
         world.FlushCommands();
 
-        Harness.RunUntil(() => Harness.TakeLog().Contains("Command Response Failure for Id: 1 FailedToProcessCommands"));
+        Harness.RunUntil(() => Harness.TakeLog().Contains("FailedToProcessCommands"));
         Assert.False(world.IsCommandSynced());
     }
 
@@ -197,7 +201,7 @@ public class BaseBuildingJobs
         Assert.True(tree.OnStartUpgrade(now));
         Send(new BuildingUpgradeCommandDto(tree.entity.Id), now);
 
-        Assert.Equal(0, inv.GoldDust);
+        Assert.Equal(gold - 1000, inv.GoldDust);
         Assert.Equal(WorldEntityState.Busy, tree.entity.State);
         Assert.Equal(Seconds(600), tree.FindEvent().TicksTrigger);
         Finish(tree);
@@ -220,7 +224,7 @@ public class BaseBuildingJobs
         BuildingEntity.Data nest = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_FAIRYS_NEST));
         Assert.True(nest.CanUpgrade());
         Assert.False(nest.OnStartUpgrade(now));
-        Assert.Equal(500, inv.Crystal);
+        Assert.Equal(crystal, inv.Crystal);
         Assert.Equal(WorldEntityState.Idle, nest.entity.State);
     }
 
@@ -240,8 +244,8 @@ public class BaseBuildingJobs
         Assert.True(tree.OnEvent(now, now));
 
         Assert.Equal(2, tree.entity.Level);
-        Assert.Equal(496, inv.Crystal);
-        Assert.Equal(496, ArmyJobs.Reload().Inventory.Crystal);
+        Assert.Equal(this.crystal - crystal, inv.Crystal);
+        Assert.Equal(this.crystal - crystal, ArmyJobs.Reload().Inventory.Crystal);
 
         // Without the crystals nothing is paid.
         inv.Crystal = 3;
@@ -259,7 +263,7 @@ public class BaseBuildingJobs
         Assert.True(pit.OnCancel(now));
         Send(new BuildingCancelCommandDto(pit.entity.Id), now);
 
-        Assert.Equal(1000 - 150 + 75, inv.Essence);
+        Assert.Equal(essence - 150 + 75, inv.Essence);
         Assert.Equal(WorldEntityState.Idle, pit.entity.State);
         Assert.Equal(0, pit.entity.Level);
         Assert.True(EventDto.IsInvalid(ev));
@@ -274,10 +278,10 @@ public class BaseBuildingJobs
         Assert.Equal(100, pit.ProduceAmount(t));
 
         Assert.True(pit.OnStartUpgrade(t));
-        Assert.Equal(850 - 300, inv.Essence);
+        Assert.Equal(essence - 150 - 300, inv.Essence);
         Assert.True(pit.OnCancel(t));
 
-        Assert.Equal(850 - 300 + 150, inv.Essence);
+        Assert.Equal(essence - 150 - 300 + 150, inv.Essence);
         Assert.Equal(1, pit.entity.Level);
         Assert.Equal(WorldEntityState.Active, pit.entity.State);
         Assert.Equal(100, pit.ProduceAmount(t));
@@ -288,13 +292,13 @@ public class BaseBuildingJobs
     public void J09_SellBuildingRefundsItsSellPercentOfTheFirstLevelCost()
     {
         BuildingEntity.Data beacon = Build(eEntityAssetId.BBS_LIGHT_BEACON, 5, 5);
-        Assert.Equal(900, inv.GoldDust);
+        Assert.Equal(gold - 100, inv.GoldDust);
         Assert.True(beacon.CanSell());
 
         Assert.True(beacon.OnSell());
         Send(new BuildingSellCommandDto(beacon.entity.Id), now);
 
-        Assert.Equal(950, inv.GoldDust);
+        Assert.Equal(gold - 50, inv.GoldDust);
         // Buildings with no sell percent, and buildings under construction, cannot be sold.
         Assert.False(Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE)).CanSell());
         beacon.entity.State = WorldEntityState.Busy;
@@ -314,11 +318,11 @@ public class BaseBuildingJobs
         Assert.True(pit.OnBoostApplied(t0));
         Send(new BuildingBoostCommandDto(pit.entity.Id, true, t0) { Crystal = cost }, t0);
 
-        Assert.Equal(490, inv.Crystal);
+        Assert.Equal(crystal - 10, inv.Crystal);
         Assert.Equal(2.5 * 3600, SecondsFrom(t0, pit.FindEvent().TicksTrigger));
         Assert.Equal(2f, pit.GetBoostMultiplier(t0));
         Assert.Equal(TimeSpan.FromHours(1).Ticks, pit.GetBoostRemainTicks(t0));
-        Assert.Equal(490, ArmyJobs.Reload().Inventory.Crystal);
+        Assert.Equal(crystal - 10, ArmyJobs.Reload().Inventory.Crystal);
     }
 
     [Fact]
@@ -364,7 +368,7 @@ public class BaseBuildingJobs
         BuildingEntity.Data left = Build(eEntityAssetId.BBS_BARRIERS, 5, 5);
         BuildingEntity.Data anchor = Build(eEntityAssetId.BBS_BARRIERS, 6, 5);
         BuildingEntity.Data right = Build(eEntityAssetId.BBS_BARRIERS, 7, 5);
-        Assert.Equal(850, inv.GoldDust);
+        Assert.Equal(gold - 150, inv.GoldDust);
 
         // InputGame_MoveBarrier: the row spans X offsets -1..1; one quarter turn places each member at
         // its rotated offset, and the command carries the extents before the move and the turn.
@@ -392,7 +396,7 @@ public class BaseBuildingJobs
         Assert.True(pit.CollectProduct(t));
         Send(new BuildingCollectCommandDto(pit.entity.Id), t);
 
-        Assert.Equal(1100, inv.GoldDust);
+        Assert.Equal(gold + 100, inv.GoldDust);
         Assert.Equal(0, pit.ProduceAmount(t));
         Assert.Equal(t + TimeSpan.FromHours(5).Ticks, pit.FindEvent().TicksTrigger);
     }
@@ -434,13 +438,13 @@ public class BaseBuildingJobs
         Assert.True(data.AddEvent(now, fee.TotalBuildTimeSecs));
         toadstool.State = WorldEntityState.Building;
         Send(new BuildingCollectCommandDto(toadstool.Id), now);
-        Assert.Equal(950, inv.GoldDust);
+        Assert.Equal(gold - 50, inv.GoldDust);
         Assert.Equal(Seconds(10), data.FindEvent().TicksTrigger);
 
         // Obstacle.OnEvent: the reward named by its Param.
         var reward = (eItemTypeId)Enum.Parse(typeof(eItemTypeId), toadstool.Param[Obstacle.RewardTypeKey]);
         Assert.True(InventoryHelper.Add(player.Id, inv, data.GetInventoryMax(), reward, int.Parse(toadstool.Param[Obstacle.RewardAmountKey]), "Obstacle_OnEvent"));
-        Assert.Equal(502, inv.Crystal);
+        Assert.Equal(crystal + 2, inv.Crystal);
     }
 
     [Fact]
@@ -454,7 +458,7 @@ public class BaseBuildingJobs
         player.SpectreBuildingsInfo.Clear();
         Send(new SpectreCollectCommandDto(now), now);
 
-        Assert.Equal(1100, inv.Essence);
+        Assert.Equal(essence + 100, inv.Essence);
         Assert.Empty(ArmyJobs.Reload().SpectreBuildingsInfo);
 
         // A hero spectre's rainbow essence needs storage for it: without, the reward fails and World keeps
@@ -481,7 +485,7 @@ public class BaseBuildingJobs
         Assert.True(shooter.OnReload());
         Send(new BuildingReloadCommandDto(shooter.entity.Id, now), now);
 
-        Assert.Equal(1000 - 500 - 100, inv.GoldDust);
+        Assert.Equal(gold - 500 - 100, inv.GoldDust);
         Assert.Equal(10, shooter.GetAmmoCount());
     }
 

@@ -73,17 +73,19 @@ public class BattleJobs
     {
         Harness.HomeWorld();
         ProgressionDto progression = Player.Instance.UserState.Dto.Progression;
-        progression.Loot[0].GoldDust[0] = 700; // what LBS_NPC_PVE_001 still holds in NORMAL (a fresh node holds none)
+        // What LBS_NPC_PVE_001 holds in NORMAL, as the server gave it (its table's loot).
+        int gold = Player.Instance.UserState.Dto.Inventory.GoldDust, loot = progression.Loot[0].GoldDust[0];
+        Assert.Equal(GameData.Instance.data.ProgressionData.GetFunc(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL).GoldDust, loot);
         Assert.False(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, progression, GameData.Instance.data.ProgressionData));
 
         Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL), "Battle");
         PlayerDto map = Player.Instance.MapState.Dto;
         Assert.Equal("LBS_NPC_PVE_001", map.Id);
         Assert.Equal(8, map.World.Entities.Count); // Resources/Maps/NPC_PVE_001
-        Assert.Equal(700, map.Inventory.GoldDust);
+        Assert.Equal(loot, map.Inventory.GoldDust);
         Assert.Equal(World.eMode.PVE, World.Instance.mode);
 
-        var result = new BattleResult(World.Instance.Clock.Ticks, 700, 0, 0, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL)
+        var result = new BattleResult(World.Instance.Clock.Ticks, loot, 0, 0, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL)
         {
             Stars = 1,
             StolenGoldDust = 299.5f
@@ -97,14 +99,14 @@ public class BattleJobs
         Load(() => GameStateManager.Instance.LoadPvETransition("Main", true, eMapId.LBS_NULL, eMapModeId.NULL), "Main");
         PlayerDto home = Player.Instance.UserState.Dto;
         Assert.Equal(World.eMode.normalonline, World.Instance.mode);
-        Assert.Equal(1300, home.Inventory.GoldDust);
+        Assert.Equal(gold + 300, home.Inventory.GoldDust);
         Assert.Equal(new[] { 1, -1, -1 }, home.Progression.Loot[0].StarCount);
         Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, home.Progression, GameData.Instance.data.ProgressionData));
         Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_002, eMapModeId.LMT_NORMAL, home.Progression, GameData.Instance.data.ProgressionData));
 
         // The next attack on the map offers what is left, without the storage destroyed before.
         Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL), "Battle");
-        Assert.Equal(400, Player.Instance.MapState.Dto.Inventory.GoldDust);
+        Assert.Equal(loot - 300, Player.Instance.MapState.Dto.Inventory.GoldDust);
         Assert.Equal(new[] { "3" }, Player.Instance.MapState.Dto.DestroyedBuildingIds);
     }
 
@@ -113,6 +115,7 @@ public class BattleJobs
     {
         Harness.HomeWorld();
         Account.Create();
+        int gold = Player.Instance.UserState.Dto.Inventory.GoldDust;
         // A shield bought before (UIShop_ShopPanel) is lost by attacking, as OnMatchCostCheck warns.
         var shield = Account.Call<MakePurchaseResponseDto>(done => Connection.Instance.Server.MakePurchase("SCT_IMMUNITY", "SHP_ONE_DAY_IMMUNITY", done));
         Assert.True(shield.Immunity.EndTicks > World.Instance.Clock.Ticks);
@@ -139,7 +142,7 @@ public class BattleJobs
 
         GetPlayerResponseDto home = GetPlayer();
         Assert.Equal(rating + result.RatingDelta, home.Summary.Rating);
-        Assert.Equal(1000 + 120, home.Inventory.GoldDust);
+        Assert.Equal(gold + 120, home.Inventory.GoldDust);
         Assert.Equal(1, home.Summary.AttacksWon);
         Assert.Equal(0, home.Immunity.EndTicks);
     }
@@ -200,6 +203,7 @@ public class BattleJobs
     {
         Harness.HomeWorld();
         var attacker = Account.Create();
+        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
         attacker.Raid(MyId, new EndBattle());
         Player.Instance.InitializeFromServerLocal(GetPlayer());
         AttackInfoDto row = Player.Instance.UserState.BattleLog[0];
@@ -220,6 +224,7 @@ public class BattleJobs
     {
         Harness.HomeWorld();
         var attacker = Account.Create();
+        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
         attacker.Raid(MyId, new EndBattle());
         UILoadingScreenMinor screen = LoadingScreen();
         var texts = GameData.Instance.data.Localization;
@@ -252,6 +257,7 @@ public class BattleJobs
         var recorded = new BattleActionBuffer(null);
         recorded.WriteSelect(eItemTypeId.ITY_CHAR, (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR, 0);
         recorded.WriteDeploy(new Vector3(-3.6f, 0f, 12.2f), 240);
+        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
         attacker.Raid(me, new EndBattle { Actions = Convert.ToBase64String(recorded.GetBuffer()), Seed = 77, BattleEndFrame = 900 });
         Player.Instance.InitializeFromServerLocal(GetPlayer());
         Assert.True(Player.Instance.UserState.BattleLog[0].ReplayAvailable);
@@ -333,7 +339,9 @@ public class BattleJobs
     public void J31_RaidsReachTheBattleLogNewestFirstForTheRaidAlert()
     {
         Harness.HomeWorld();
+        int gold = Player.Instance.UserState.Dto.Inventory.GoldDust;
         var first = Account.Create();
+        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
         first.Raid(MyId, new EndBattle());
         var second = Account.Create();
         second.Raid(MyId, new EndBattle { GoldDustTaken = 50 });
@@ -342,7 +350,7 @@ public class BattleJobs
         Player.Instance.InitializeFromServerLocal(home);
         List<AttackInfoDto> log = Player.Instance.UserState.BattleLog;
         Assert.Equal(new[] { second.Id, first.Id }, log.Select(a => a.AttackerId));
-        Assert.Equal(950, home.Inventory.GoldDust);
+        Assert.Equal(gold - 50, home.Inventory.GoldDust);
         // GamePlayGameState.CheckNewRaids keeps the first entry newer than the last check.
         long lastCheck = long.Parse(Preferences.Instance.GetSet(Preferences.ePreferences.lastBattleLogCheckTime, "0"));
         Assert.True(log[0].TimeOfAttackTicks > log[1].TimeOfAttackTicks && log[1].TimeOfAttackTicks > lastCheck);

@@ -594,6 +594,7 @@ public class GuildJobs
     {
         Harness.HomeWorld();
         PlayerState me = Player.Instance.UserState;
+        int gold = me.Dto.Inventory.GoldDust;
         Assert.True(Harness.Server.SendResource(MyId, new InboxMessage.ResourceData { GoldDust = 300, Crystal = 5 }));
 
         // UIRightPanel._GetMsg, then UIInboxMessage_Item.Claim: into the local inventory, then ClaimResource.
@@ -605,7 +606,7 @@ public class GuildJobs
         var claim = new ClaimResource { MsgId = mail.Id };
         Assert.True(Call<ClaimResourceResponseDto>(done => Server.ClaimResource(claim, done)).IsOk);
         InventoryDto stored = Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Inventory;
-        Assert.Equal(1300, stored.GoldDust);
+        Assert.Equal(gold + 300, stored.GoldDust);
         Assert.Equal(me.Dto.Inventory.GoldDust, stored.GoldDust);
         Assert.Equal(me.Dto.Inventory.Crystal, stored.Crystal);
 

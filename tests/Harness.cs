@@ -105,14 +105,20 @@ public static class Harness
     /// <summary>
     /// Home, plus the home base's World without its scene content (buildings need prefabs): the Main
     /// scene never arrives here, so the login state's wait for it is dropped, and the World gets the
-    /// player's world and the server's clock as World.InitializeFromServer gives them.
+    /// player's world and the server's clock as World.InitializeFromServer gives them. The new player
+    /// first goes through the tutorial by its own commands (Tutorial), and the server's answer after it
+    /// sets up the player.
     /// </summary>
     public static World HomeWorld()
     {
         GetPlayerResponseDto dto = Home();
-        GameStateManager.Instance.async = null;
         World world = new GameObject("World").AddComponent<World>();
         world.mode = World.eMode.normalonline;
+        world.Clock.SetServerTime(dto.ServerTicks);
+        Tutorial(eTutorialStep.Complete);
+        dto = Reload();
+        GameStateManager.Instance.async = null;
+        Player.Instance.InitializeFromServerLocal(dto);
         world.Dto = dto.World;
         world.Clock.SetServerTime(dto.ServerTicks);
         foreach (WorldEntityDto entity in dto.World.Entities)
@@ -120,6 +126,36 @@ public static class Harness
             Keep(entity);
         }
         return world;
+    }
+
+    /// <summary>
+    /// The tutorial's commands from the player's step on until <paramref name="until"/> is reached, as
+    /// TutorialController.AdvanceTutorial flushes them on leaving each step (with the name chosen in
+    /// SetName); leaving AttackPVE01 and AttackPVE02 (AdvanceTutorialLocal) sends none.
+    /// </summary>
+    public static void Tutorial(eTutorialStep until)
+    {
+        World world = World.Instance;
+        for (int step = Player.Instance.UserState.GetTutorialProgression() + 1; step <= (int)until; step++)
+        {
+            Player.Instance.UserState.AdvanceTutorial(step);
+            if (step - 1 == (int)eTutorialStep.AttackPVE01 || step - 1 == (int)eTutorialStep.AttackPVE02)
+            {
+                continue;
+            }
+            string name = step - 1 == (int)eTutorialStep.SetName ? "player_" + Player.Instance.UserState.Dto.Id : null;
+            world.FlushCommands(new TutorialAdvanceCommandDto { Step = step, Name = name }, world.Clock.Ticks);
+            RunUntil(world.IsCommandSynced);
+        }
+    }
+
+    /// <summary>The player as the server now holds it (a fresh GetPlayer).</summary>
+    public static GetPlayerResponseDto Reload()
+    {
+        GetPlayerResponseDto last = LastPlayer;
+        Connection.Instance.GetPlayerMap();
+        RunUntil(() => LastPlayer != last);
+        return LastPlayer;
     }
 
     /// <summary>

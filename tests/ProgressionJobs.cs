@@ -243,8 +243,7 @@ public class ProgressionJobs
     public void J63_LocalNotificationsForImmunityAndComingBackMaintenanceInGameOnly()
     {
         World world = ArmyJobs.Home();
-        // As the tutorial's end gives it: three days of freshman immunity.
-        Assert.True(PlayerDtoHelper.SetImmunitySpell(Me.Dto, eSpellId.SPB_BASE_THREE_DAY_FRESHMAN_IMMUNITY, 1, world.Clock.Ticks, GameData.Instance.data));
+        // The tutorial's end gave three days of freshman immunity.
         Player.Instance.HandleMaintenance(world.Clock.Ticks + TimeSpan.FromHours(1).Ticks);
 
         Notifier.Update();

@@ -49,6 +49,7 @@ public class ShopJobs
         World world = Harness.HomeWorld();
         PlayerState me = Player.Instance.UserState;
         InventoryDto inventory = me.Dto.Inventory;
+        int crystals = inventory.Crystal, gold = inventory.GoldDust;
 
         // As UIPurchaser.OnUseCrystalClick covers a price 400 gold dust above what is held.
         int missing = 400;
@@ -62,8 +63,8 @@ public class ShopJobs
         }, world.Clock.Ticks);
         Harness.RunUntil(() => world.IsCommandSynced());
 
-        Assert.Equal(500 - crystal, inventory.Crystal);
-        Assert.Equal(1000 + missing, inventory.GoldDust);
+        Assert.Equal(crystals - crystal, inventory.Crystal);
+        Assert.Equal(gold + missing, inventory.GoldDust);
         InventoryDto stored = ServerInventory();
         Assert.Equal(inventory.Crystal, stored.Crystal);
         Assert.Equal(inventory.GoldDust, stored.GoldDust);
@@ -105,6 +106,7 @@ public class ShopJobs
         Assert.True(PlayerDtoHelper.HasImmunitySpellCooldowned(me.Dto, spell, world.Clock.Ticks, data));
 
         // As UIShop_ShopPanel.OnItemClick_PurchaseImmunitySpell_Check pays, asks, and applies the answer.
+        long left = me.GetImmunityTicksLeft();
         Assert.True(InventoryHelper.Add(me.Dto.Id, me.Dto.Inventory, me.InventoryMax, shield.payType, -(int)shield.payAmount, "ShopPanel_OnItemClick_PurchaseImmunitySpell_Check"));
         var answer = Account.Call<MakePurchaseResponseDto>(cb => Connection.Instance.Server.MakePurchase(shield.category.ToString(), shield.id.ToString(), cb));
         Assert.Equal(OperationStatus.Success, answer.Status);
@@ -112,7 +114,7 @@ public class ShopJobs
 
         long duration = SpellHelper.GetImmunityDurationTicks(spell, 1, data);
         Assert.Equal(24, TimeSpan.FromTicks(duration).TotalHours);
-        Assert.InRange(me.GetImmunityTicksLeft(), duration - TimeSpan.TicksPerMinute, duration + TimeSpan.TicksPerMinute);
+        Assert.InRange(me.GetImmunityTicksLeft(), left + duration - TimeSpan.TicksPerMinute, left + duration + TimeSpan.TicksPerMinute);
         Assert.False(PlayerDtoHelper.HasImmunitySpellCooldowned(me.Dto, spell, world.Clock.Ticks, data));
         Assert.Equal(me.Dto.Inventory.Crystal, ServerInventory().Crystal);
     }

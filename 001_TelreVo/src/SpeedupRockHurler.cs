@@ -17,9 +17,9 @@ public class SpeedupRockHurler : TutorialStep
     {
         rockHurler = World.Instance.Buildings.Find(e => e.assetId == eEntityAssetId.BBS_ROCK_HURLER);
 
-        // If the rock hurler already exists and is Ready, the step finishes at once without
+        // If the rock hurler already exists and is built (Idle), the step finishes at once without
         // showing anything. Otherwise the HUD is hidden and AskSpeedUp runs.
-        if (rockHurler != null && rockHurler.Dto.State == WorldEntityState.Ready)
+        if (rockHurler != null && rockHurler.Dto.State == WorldEntityState.Idle)
         {
             InternalStep = eStep.Complete;
         }

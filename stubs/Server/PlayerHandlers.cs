@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 
 namespace TelreVo.Server
 {
@@ -133,7 +134,7 @@ namespace TelreVo.Server
             switch (command)
             {
                 case TutorialAdvanceCommandDto c:
-                    dto.Progression.TutorialStep = c.Step;
+                    Tutorial(dto, c.Step);
                     if (!string.IsNullOrEmpty(c.Name))
                     {
                         dto.Name = c.Name;
@@ -182,6 +183,45 @@ namespace TelreVo.Server
                     inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
                     break;
             }
+        }
+
+        /// <summary>
+        /// The tutorial reaching a step, with what the client gives on the way (TutorialController): crystals on
+        /// leaving BuildHut and BuildTrainingShed (AdvanceTutorial), and on reaching Complete what
+        /// OnFinishTutorials gives: the freshman immunity, gold dust and essence set to 2000, the part-3 crystals
+        /// and 25 troops of id 100.
+        /// </summary>
+        private static void Tutorial(PlayerDto dto, int step)
+        {
+            var inventory = dto.Inventory;
+            bool reached = step > dto.Progression.TutorialStep;
+            dto.Progression.TutorialStep = step;
+            if (!reached)
+            {
+                return;
+            }
+            if (step == (int)eTutorialStep.BuildHut + 1)
+            {
+                AwardCrystals(dto, (int)GameDefinitions.DEF_TUTORIAL_PART_1_REWARD_CRYSTAL_COUNT);
+            }
+            if (step == (int)eTutorialStep.BuildTrainingShed + 1)
+            {
+                AwardCrystals(dto, (int)GameDefinitions.DEF_TUTORIAL_PART_2_REWARD_CRYSTAL_COUNT);
+            }
+            if (step == (int)eTutorialStep.Complete)
+            {
+                PlayerDtoHelper.SetImmunitySpell(dto, eSpellId.SPB_BASE_THREE_DAY_FRESHMAN_IMMUNITY, 1, Store.Now, Rules.Data);
+                inventory.GoldDust = 2000;
+                inventory.Essence = 2000;
+                AwardCrystals(dto, (int)GameDefinitions.DEF_TUTORIAL_PART_3_REWARD_CRYSTAL_COUNT);
+                inventory.Troops[100 - (int)eEntityAssetIdEnums.CharactersFirst] = 25;
+            }
+        }
+
+        private static void AwardCrystals(PlayerDto dto, int amount)
+        {
+            InventoryHelper.Add(dto.Id, dto.Inventory, WorldDtoHelper.GetInventoryMax(dto.World, Rules.Data.BuildingFunctionData),
+                eItemTypeId.ITY_CRYSTAL, amount, "TutorialController_AwardCrystals", false, string.Empty, string.Empty);
         }
 
         /// <summary>

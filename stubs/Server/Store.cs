@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 
 namespace TelreVo.Server
 {
@@ -97,8 +98,11 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// A new account with the smallest player the client loads (see notes/NEW_PLAYER.md): the Tree of Life
-        /// and a Fairy's Nest, starting resources, no troops, tutorial done.
+        /// A new account as the game's shared rules make one (Rules.Data over the shipped tables): tutorial step 0,
+        /// campaign progression and research from PlayerDtoHelper's defaults, the daily maps resolved; the start base
+        /// with what the tutorial's steps need (the Tree of Life, a Fairy's Nest for its builder, the Army Fort that
+        /// AttackPVE01 fills) and an obstacle of the default repop pack carrying its destroy reward. The starting
+        /// resources are plain values of this stand-in.
         /// </summary>
         public Player CreatePlayer(CreateUser request)
         {
@@ -106,22 +110,6 @@ namespace TelreVo.Server
             string id = "p" + (++playerCount);
             var salt = Guid.NewGuid().ToString("N");
             var inventory = new InventoryDto(1000, 1000, 0, 500, 17, 13);
-            inventory.ResearchState = new ResearchStateDto
-            {
-                TroopsLevel = Enumerable.Repeat(1, 17).ToArray(),
-                SpellLevel = new Dictionary<string, int> { { "SPB_ORB_FURY00", 1 }, { "SPB_ORB_MAELSTROM00", 1 } }
-            };
-            var progression = new ProgressionDto { TutorialStep = 17 };
-            for (int map = 10; map <= 59; map++)
-            {
-                // Named by eMapId (LBS_NPC_PVE_001 is 10), as the client finds a map's node.
-                progression.Loot.Add(new ProgressionNode { Id = "LBS_NPC_PVE_" + (map - 9).ToString("000") });
-            }
-            progression.NextDailyMap = new[] { "LBS_NULL", "LBS_NULL", "LBS_NULL" };
-            progression.DailyMapAppearAfter = new[]
-            {
-                "LBS_PLAYER_BASE_000", "LBS_PLAYER_RATING01_NPC_BASE_000", "LBS_PLAYER_RATING02_NPC_BASE_000"
-            };
 
             var player = new Player
             {
@@ -144,8 +132,9 @@ namespace TelreVo.Server
                     {
                         Entities = new List<WorldEntityDto>
                         {
-                            Building("1", "BBS_TREE_OF_LIFE", "BTY_ARM_TREEOFLIFE", 18, 18),
-                            Building("2", "BBS_FAIRYS_NEST", "BTY_RES_FAIRY", 24, 18)
+                            Building("1", eEntityAssetId.BBS_TREE_OF_LIFE, 1, 18, 18),
+                            Building("2", eEntityAssetId.BBS_FAIRYS_NEST, 1, 24, 18),
+                            Building("3", eEntityAssetId.BBS_ARMY_FORT, 1, 12, 20)
                         },
                         Events = new List<EventDto>()
                     },
@@ -153,7 +142,7 @@ namespace TelreVo.Server
                     Immunity = new ImmunityDto(),
                     DestroyedBuildingIds = new List<string>(),
                     SpectreBuildingsInfo = new List<SpectreInfoDto>(),
-                    Progression = progression,
+                    Progression = PlayerDtoHelper.CreateDefaultProgressionDto(Rules.Data.ProgressionData),
                     Achievement = new AchievementDto
                     {
                         ClaimList = new List<AchievementDto.ClaimNode>(),
@@ -161,8 +150,7 @@ namespace TelreVo.Server
                     },
                     Mission = new MissionDto { ClaimList = new List<MissionDto.ClaimNode>() },
                     UnlockedTitles = new List<string>(),
-                    RandomSeed = random.Next(),
-                    NextDailyMap = NextDailyReset(now)
+                    RandomSeed = random.Next()
                 },
                 Summary = new PlayerSummaryDto
                 {
@@ -182,18 +170,35 @@ namespace TelreVo.Server
                     RaidHistory = new List<RaidInfoDto>()
                 }
             };
+            var dto = player.Dto;
+            inventory.ResearchState = PlayerDtoHelper.CreateDefaultResearchState(dto, Rules.Data);
+            ProgressionDtoHelper.ResolveDailyMap(now, dto, Rules.Data.ProgressionData);
+            eEntityAssetId obstacle;
+            int level;
+            if (Rules.Data.RepopPackData.GetPlayerRandomRepopItem(out obstacle, out level))
+            {
+                var entity = Building("4", obstacle, level, 28, 24);
+                var pack = Rules.Data.RewardPackData.GetProperties(Rules.Data.BuildingFunctionData.Get(obstacle, level).destoryRewardID);
+                var reward = PlayerDtoHelper.CalculateRewardItem(random, pack, dto);
+                if (reward != null)
+                {
+                    entity.Param[Obstacle.RewardTypeKey] = reward.itemType.ToString();
+                    entity.Param[Obstacle.RewardAmountKey] = reward.itemNum.ToString();
+                }
+                dto.World.Entities.Add(entity);
+            }
             Players[id] = player;
             return player;
         }
 
-        private static WorldEntityDto Building(string id, string assetId, string assetType, int x, int z)
+        private static WorldEntityDto Building(string id, eEntityAssetId assetId, int level, int x, int z)
         {
             return new WorldEntityDto
             {
                 Id = id,
-                AssetId = assetId,
-                AssetType = assetType,
-                Level = 1,
+                AssetId = assetId.ToString(),
+                AssetType = Rules.Data.BuildingData.GetProperties(assetId).Type.ToString(),
+                Level = level,
                 GridX = x,
                 GridZ = z,
                 State = WorldEntityState.Idle,
