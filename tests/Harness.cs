@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
@@ -106,16 +107,16 @@ public static class Harness
     /// Home, plus the home base's World without its scene content (buildings need prefabs): the Main
     /// scene never arrives here, so the login state's wait for it is dropped, and the World gets the
     /// player's world and the server's clock as World.InitializeFromServer gives them. The new player
-    /// first goes through the tutorial by its own commands (Tutorial), and the server's answer after it
-    /// sets up the player.
+    /// first goes through the tutorial by its own commands (Tutorial) until <paramref name="until"/>, and
+    /// the server's answer after it sets up the player.
     /// </summary>
-    public static World HomeWorld()
+    public static World HomeWorld(eTutorialStep until = eTutorialStep.Complete)
     {
         GetPlayerResponseDto dto = Home();
         World world = new GameObject("World").AddComponent<World>();
         world.mode = World.eMode.normalonline;
         world.Clock.SetServerTime(dto.ServerTicks);
-        Tutorial(eTutorialStep.Complete);
+        Tutorial(until);
         dto = Reload();
         GameStateManager.Instance.async = null;
         Player.Instance.InitializeFromServerLocal(dto);
@@ -185,6 +186,83 @@ public static class Harness
         { eEntityAssetId.BBS_SPELL_FORGE.ToString(), "CachedSpellForge" },
         { eEntityAssetId.BBS_HERO_PORTAL.ToString(), "CachedHeroPortal" }
     };
+
+    /// <summary>
+    /// A scene object with its component (engine content): every public field of a GameObject,
+    /// component or asset type that is still unset gets an object of its own (under it), down to
+    /// <paramref name="depth"/> levels, before Awake runs, as the scene has them wired; what the
+    /// scene's prefabs hold is added by <paramref name="prefabs"/>.
+    /// </summary>
+    public static T Scene<T>(Action<T> prefabs = null, int depth = 3) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        var component = (T)Wire(go, typeof(T), depth);
+        if (prefabs != null)
+        {
+            prefabs(component);
+        }
+        go.SetActive(true);
+        return component;
+    }
+
+    /// <summary>Adds the component to an object of the scene, wired as Scene wires it.</summary>
+    public static T Scene<T>(GameObject go, int depth = 3) where T : Component
+    {
+        return (T)Wire(go, typeof(T), depth);
+    }
+
+    // What the scene's objects carry beside a component that the component looks up on its own object.
+    static readonly Dictionary<Type, Type> Beside = new Dictionary<Type, Type>
+    {
+        { typeof(UITextMeshShadow), typeof(TextMesh) },
+        { typeof(UIButton), typeof(exSprite) }
+    };
+
+    static Component Wire(GameObject go, Type type, int depth)
+    {
+        foreach (KeyValuePair<Type, Type> beside in Beside)
+        {
+            if (beside.Key.IsAssignableFrom(type) && go.GetComponent(beside.Value) == null)
+            {
+                go.AddComponent(beside.Value);
+            }
+        }
+        Component component = go.GetComponent(type) ?? go.AddComponent(type);
+        foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            object value = field.GetValue(component);
+            if (value != null && !(value is UnityEngine.Object o && o == null))
+            {
+                continue;
+            }
+            Type fieldType = field.FieldType;
+            if (fieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(fieldType.GetElementType()))
+            {
+                field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
+            }
+            else if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)
+            {
+                field.SetValue(component, ScriptableObject.CreateInstance(fieldType));
+            }
+            else if (depth > 0 && (fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)))
+            {
+                var child = new GameObject(field.Name);
+                child.transform.parent = go.transform;
+                field.SetValue(component, fieldType == typeof(GameObject) ? (object)child
+                    : fieldType == typeof(Transform) ? child.transform : Wire(child, fieldType, depth - 1));
+            }
+        }
+        return component;
+    }
+
+    /// <summary>A tap on the button, as InputModeGUI hands it down and up.</summary>
+    public static void Click(UIButton button)
+    {
+        button.isAnimate = false;
+        button.OnDown(Vector2.zero);
+        button.OnUp(Vector2.zero, true);
+    }
 
     /// <summary>Sends commands through the game's ServiceClient as World does and waits for the answer.</summary>
     public static CommandResponseDto Send(params CommandDto[] commands)

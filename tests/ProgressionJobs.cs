@@ -171,25 +171,59 @@ public class ProgressionJobs
         Assert.False(PlayerDtoHelper.UnlockTitle(ePlayerTitleId.TBS_GLOBALRNK_ALL_1.ToString(), Me.Dto, data));
     }
 
-    [Fact]
-    public void J60_ChosenNamePassesTheChecksAndTheTutorialStepCarriesIt()
+    /// <summary>The home scene's parts the tutorial's steps reach (engine content), wired as the scene has them.</summary>
+    static TutorialController TutorialScene()
     {
-        World world = ArmyJobs.Home();
-        ProfanityDB checker = GameData.Instance.profanityChecker;
-        string name = "player_407";
-        Assert.InRange(name.Length, (int)GameDefinitions.DEF_GENERAL_MIN_PLAYER_NAME_MESSAGE_LENGTH, (int)GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH);
-        Assert.True(checker.IsValid(name));
-        Assert.False(checker.IsValid("BigShitHead"));
+        SessionJobs.AddInputManager();
+        Harness.Scene<UIStatic>(ui =>
+        {
+            Harness.Scene<UIShadowGroup>(ui.textShadowTemplate);
+            Harness.Scene<UIShadowGroup>(ui.textDropShadowTemplate);
+            ui.logger.logMessagePrefab.AddComponent<TextMesh>();
+            Harness.Scene<exSpriteBorder>(new GameObject("Background")).transform.parent = ui.logger.logMessagePrefab.transform;
+        });
+        Harness.Scene<UIMain>();
+        Harness.Scene<GUIController>();
+        TutorialController tutorial = Harness.Scene<TutorialController>(t =>
+        {
+            t.RequestNameDialog.SetActive(false);
+            t.ConfirmNameDialog.SetActive(false);
+        });
+        StandIn.RunFrame();
+        return tutorial;
+    }
 
-        // SetName.OnSendName, then ConfirmSendName: TutorialController.AdvanceTutorial(name).
-        Me.SetName(name);
-        int next = (int)eTutorialStep.SetName + 1;
-        Me.AdvanceTutorial(next);
-        world.FlushCommands(new TutorialAdvanceCommandDto { Step = next, Name = name }, world.Clock.Ticks);
-        Harness.RunUntil(() => world.IsCommandSynced());
-        GetPlayerResponseDto stored = ArmyJobs.Reload();
-        Assert.Equal(name, stored.Summary.Name);
-        Assert.Equal(next, stored.ProgressionDto.TutorialStep);
+    [Fact]
+    public void J60_TutorialFromItsFirstStepNamesThePlayerAndLoadsBothRaids()
+    {
+        // A new account starts at the tutorial's first step, its campaign maps holding their tables' loot.
+        GetPlayerResponseDto first = Harness.Home();
+        Assert.Equal((int)eTutorialStep.BuildRockHurler, first.ProgressionDto.TutorialStep);
+        Assert.Equal(GameData.Instance.data.ProgressionData.GetFunc(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL).GoldDust, first.ProgressionDto.Loot[0].GoldDust[0]);
+
+        // SetName: a tap past the greeting opens the name dialog; its Done button checks the name.
+        Harness.HomeWorld(eTutorialStep.SetName);
+        TutorialController tutorial = TutorialScene();
+        tutorial.Initialize();
+        Harness.Click(tutorial.Darkfield);
+        Assert.True(tutorial.RequestNameDialog.activeSelf);
+        foreach (string refused in new[] { string.Empty, new string('a', (int)GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH + 1), "BigShitHead" })
+        {
+            tutorial.RequestGroup.label.SetText(refused);
+            Harness.Click(tutorial.RequestNameDoneBtn);
+            Assert.False(tutorial.ConfirmNameDialog.activeSelf);
+        }
+        string refusals = UIStatic.Instance.logger.ToString();
+        Assert.Contains(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_NAME_TOO_SHORT), refusals);
+        Assert.Contains(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_INVALID_NAME), refusals);
+        tutorial.RequestGroup.label.SetText("player_407");
+        Harness.Click(tutorial.RequestNameDoneBtn);
+        Assert.True(tutorial.ConfirmNameDialog.activeSelf);
+        Harness.Click(tutorial.ConfirmNameSendBtn);
+        Harness.RunUntil(() => World.Instance.IsCommandSynced());
+        GetPlayerResponseDto stored = Harness.Reload();
+        Assert.Equal("player_407", stored.Summary.Name);
+        Assert.Equal((int)eTutorialStep.UpgradeTOL, stored.ProgressionDto.TutorialStep);
     }
 
     [Fact]
