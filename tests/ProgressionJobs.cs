@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using TelreVo;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
@@ -174,7 +176,9 @@ public class ProgressionJobs
     /// <summary>The home scene's parts the tutorial's steps reach (engine content), wired as the scene has them.</summary>
     static TutorialController TutorialScene()
     {
-        SessionJobs.AddInputManager();
+        NewCamera();
+        Harness.Scene<InputManager>();
+        Harness.TakeLog();
         Harness.Scene<UIStatic>(ui =>
         {
             Harness.Scene<UIShadowGroup>(ui.textShadowTemplate);
@@ -183,7 +187,28 @@ public class ProgressionJobs
             Harness.Scene<exSpriteBorder>(new GameObject("Background")).transform.parent = ui.logger.logMessagePrefab.transform;
         });
         Harness.Scene<UIMain>();
-        Harness.Scene<GUIController>();
+        Harness.Scene<GUIController>(gui =>
+        {
+            // The attack selection's campaign map with the tutorial's two nodes, named by their templates.
+            UIAttackSelection selection = Harness.Scene<UIAttackSelection>(gui.AttackSelection.gameObject);
+            selection.btnHeroic.name = eMapModeId.LMT_HEROIC.ToString();
+            var campaign = new GameObject("Map");
+            campaign.transform.parent = selection.scrollMap.transform;
+            foreach (Transform part in selection.scrollMap.GetComponentsInChildren<Transform>(true))
+            {
+                part.gameObject.AddComponent<BoxCollider>();
+            }
+            foreach (string map in new[] { "NPC_PVE_001", "NPC_PVE_002" })
+            {
+                var go = new GameObject(map);
+                go.transform.parent = campaign.transform;
+                UIButtonPVEMapNode node = Harness.Scene<UIButtonPVEMapNode>(go);
+                node.Cave.AddComponent<exSprite>();
+                node.Pit.AddComponent<exSprite>();
+                node.AttackButton.gameObject.AddComponent<exSpriteBorder>();
+                node.Trophies.Trophies = new[] { go.AddComponent<exSprite>(), go.AddComponent<exSprite>(), go.AddComponent<exSprite>() };
+            }
+        });
         TutorialController tutorial = Harness.Scene<TutorialController>(t =>
         {
             t.RequestNameDialog.SetActive(false);
@@ -194,16 +219,28 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J60_TutorialFromItsFirstStepNamesThePlayerAndLoadsBothRaids()
+    public void J60_TutorialFromItsFirstStepSkipsABuiltHurlerAndNamesThePlayer()
     {
         // A new account starts at the tutorial's first step, its campaign maps holding their tables' loot.
         GetPlayerResponseDto first = Harness.Home();
         Assert.Equal((int)eTutorialStep.BuildRockHurler, first.ProgressionDto.TutorialStep);
         Assert.Equal(GameData.Instance.data.ProgressionData.GetFunc(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL).GoldDust, first.ProgressionDto.Loot[0].GoldDust[0]);
 
+        // SpeedupRockHurler: the hurler the first step built already stands (idle), so the step ends at once.
+        World world = Harness.HomeWorld(eTutorialStep.SpeedupRockHurler);
+        var dto = new WorldEntityDto { Id = "5", AssetId = "BBS_ROCK_HURLER", AssetType = "BTY_DEF_GENERAL", Level = 1, GridX = 21, GridZ = 15, State = WorldEntityState.Idle, Param = new Dictionary<string, string>() };
+        world.Dto.Entities.Add(dto);
+        BuildingEntity hurler = new GameObject("BBS_ROCK_HURLER").AddComponent<BuildingEntity>();
+        hurler.assetId = eEntityAssetId.BBS_ROCK_HURLER; // as its prefab has it
+        hurler.OnReplicate(dto);
+        world.Buildings.Add(hurler);
+        TutorialController tutorial = TutorialScene();
+        tutorial.Initialize();
+        Harness.RunUntil(() => Harness.Reload().ProgressionDto.TutorialStep == (int)eTutorialStep.EnemyThreatIncoming);
+
         // SetName: a tap past the greeting opens the name dialog; its Done button checks the name.
         Harness.HomeWorld(eTutorialStep.SetName);
-        TutorialController tutorial = TutorialScene();
+        tutorial = TutorialScene();
         tutorial.Initialize();
         Harness.Click(tutorial.Darkfield);
         Assert.True(tutorial.RequestNameDialog.activeSelf);
@@ -224,6 +261,80 @@ public class ProgressionJobs
         GetPlayerResponseDto stored = Harness.Reload();
         Assert.Equal("player_407", stored.Summary.Name);
         Assert.Equal((int)eTutorialStep.UpgradeTOL, stored.ProgressionDto.TutorialStep);
+    }
+
+    /// <summary>Runs a load state until it has set up the map it asked the scene for, as BattleJobs does.</summary>
+    static void LoadScene(Action push, string scene)
+    {
+        PlayerState map = Player.Instance.MapState, user = Player.Instance.UserState;
+        Harness.TakeLog();
+        push();
+        Harness.RunUntil(() => GameStateManager.Instance.async != null);
+        Assert.Contains("[Application] LoadLevelAdditiveAsync " + scene, Harness.TakeLog());
+        new GameObject("World").AddComponent<World>();
+        Harness.RunUntil(() => Player.Instance.MapState != map || Player.Instance.UserState != user);
+        GameStateManager.Instance.async = null;
+    }
+
+    [Fact]
+    public void TutorialRaids_LoadTheirMapsAndTheAttackSelectionOpensAfterTheTutorial()
+    {
+        // AttackPVE01: Fefalas speaks, then her sorcerers need the scene's entity factory and prefabs (scene
+        // content); the raid button they lead to starts the raid with BeginRaid.
+        Harness.HomeWorld(eTutorialStep.AttackPVE01);
+        TutorialController tutorial = TutorialScene();
+        tutorial.Initialize();
+        Assert.True(tutorial.BubbleLeft.gameObject.activeSelf);
+        object step = typeof(TutorialController).GetField("currentStep", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tutorial);
+        LoadScene(() => step.GetType().GetMethod("BeginRaid", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(step, new object[] { null }), "Battle");
+        Assert.Equal("LBS_NPC_PVE_001", Player.Instance.MapState.Dto.Id);
+        Assert.Equal(5, Player.Instance.UserState.GetTroopCount(eEntityAssetId.CBS_CHAR_T1_GLADIATOR));
+
+        // The fight is scene content: its result, won, goes to the server, and the player comes home.
+        var result = new BattleResult(World.Instance.Clock.Ticks, 0, 0, 0, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL) { Stars = 3 };
+        result.OnBattleEnd(true);
+        EndBattle battle = PvEResultGameState.CreateEndBattle(new byte[0], result);
+        Assert.Equal(OperationStatus.Success, Account.Call<EndBattleResponseDto>(done => Connection.Instance.Server.EndBattle(battle, done, null)).Status);
+        LoadScene(() => GameStateManager.Instance.LoadPvETransition("Main", true, eMapId.LBS_NULL, eMapModeId.NULL), "Main");
+        Harness.Tutorial(eTutorialStep.AttackPVE02);
+        foreach (WorldEntityDto entity in World.Instance.Dto.Entities)
+        {
+            Harness.Keep(entity);
+        }
+
+        // AttackPVE02: the attack button opens the attack selection on the second map, whose attack
+        // button starts the raid with the Ranger Queen at level 20.
+        tutorial = TutorialScene();
+        tutorial.Initialize();
+        Harness.Click(tutorial.Darkfield);
+        Harness.Click(UIMain.Instance.btnAttack);
+        UIAttackSelection selection = GUIController.Instance.AttackSelection.GetComponent<UIAttackSelection>();
+        UIButtonPVEMapNode node = selection.GetMapNode(eMapId.LBS_NPC_PVE_002);
+        Harness.RunUntil(() => TutorialController.Instance.Arrow.transform.parent == node.Cave.transform || TutorialController.Instance.Arrow.transform.parent == node.Pit.transform);
+        Harness.Click(node);
+        Assert.Equal(20, Player.Instance.UserState.Dto.Inventory.Heroes.Single(h => h.Id == "CBS_CHAR_HERO_RANGER_QUEEN").Level);
+        LoadScene(() => Harness.Click(node.AttackButton), "Battle");
+        Assert.Equal("LBS_NPC_PVE_002", Player.Instance.MapState.Dto.Id);
+        Assert.Equal((int)eTutorialStep.TeachDeploymentFinal, Player.Instance.UserState.GetTutorialProgression());
+
+        // Home again with the tutorial finished, the attack selection opens on the stars the first raid left.
+        LoadScene(() => GameStateManager.Instance.LoadPvETransition("Main", true, eMapId.LBS_NULL, eMapModeId.NULL), "Main");
+        Harness.Tutorial(eTutorialStep.Complete);
+        Player.Instance.InitializeFromServerLocal(Account.Call<GetPlayerResponseDto>(done => Connection.Instance.Server.GetPlayer(null, done)));
+        foreach (WorldEntityDto entity in World.Instance.Dto.Entities)
+        {
+            Harness.Keep(entity);
+        }
+        TutorialScene();
+        Harness.Click(UIMain.Instance.btnAttack);
+        selection = GUIController.Instance.AttackSelection.GetComponent<UIAttackSelection>();
+        Harness.RunUntil(() => selection.progress.GetText() == "3 / 150");
+        Assert.Equal(eMapModeId.LMT_NORMAL, UIAttackSelection.MapMode);
+
+        // Heroic: its warning names the last campaign map, not cleared yet.
+        Harness.Click(selection.btnHeroic);
+        Assert.Equal(eMapModeId.LMT_HEROIC, UIAttackSelection.MapMode);
+        Assert.Contains(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_CAMPAIGN_CLEAR_LAST_NODE_SWITCH_MODE), UIStatic.Instance.logger.ToString());
     }
 
     [Fact]
