@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
 using UnityEngine;
@@ -420,31 +421,49 @@ public class BaseBuildingJobs
         Assert.True(pit.IsCanCollect(t, out _));
     }
 
-    [Fact]
-    public void J14_ClearObstaclePaysItsFeeAndGrantsItsRewardWhenDone()
+    int Held(eItemTypeId type)
     {
-        // An obstacle as the server places it, carrying its reward.
-        WorldEntityDto toadstool = Place(eEntityAssetId.BBS_OBS_REPOP_TOADSTOOL_1_RED, 20, 20).entity;
-        toadstool.Level = 1;
-        toadstool.State = WorldEntityState.Idle;
-        toadstool.Param[Obstacle.RewardTypeKey] = "ITY_CRYSTAL";
-        toadstool.Param[Obstacle.RewardAmountKey] = "2";
-        BuildingEntity.Data data = Rules(toadstool);
+        return type == eItemTypeId.ITY_CRYSTAL ? inv.Crystal : InventoryHelper.GetInventoryByProduceType(inv, type);
+    }
 
-        // Obstacle.Collect and OnResourceCheck_Finish: the fee of its level, then a timed clearing.
-        BuildingLevelProperties fee = data.GetBuildingLevelProp(toadstool.Level);
-        Assert.False(Caps.IsOverMax(fee.PayType, fee.PayAmt));
-        Assert.True(InventoryHelper.Add(player.Id, inv, Caps, fee.PayType, -fee.PayAmt, "Obstacle_OnResourceCheck_Finish"));
-        Assert.True(data.AddEvent(now, fee.TotalBuildTimeSecs));
-        toadstool.State = WorldEntityState.Building;
-        Send(new BuildingCollectCommandDto(toadstool.Id), now);
-        Assert.Equal(gold - 50, inv.GoldDust);
-        Assert.Equal(Seconds(10), data.FindEvent().TicksTrigger);
+    [Fact]
+    public void J14_ClearTheObstacleTheServerPlacedPaysItsFeeAndGrantsItsReward()
+    {
+        // The obstacle of the default repop pack that the server placed for the new player, as World.Load
+        // sets it up from its prefab, selected as a tap selects it.
+        WorldEntityDto dto = world.Dto.Entities.Single(e => e.AssetType == eEntityTypeId.BTY_OBS_OBS.ToString());
+        Harness.HomeScene();
+        world.SendMessage("Start"); // World finds the scene's camera on Start; here the camera came later
+        world.mCollisionMap = Harness.Scene<CollisionMap>(world.gameObject);
+        var assetId = (eEntityAssetId)Enum.Parse(typeof(eEntityAssetId), dto.AssetId);
+        Obstacle obstacle = Harness.Scene<Obstacle>(o =>
+        {
+            Harness.Scene<UIWorldAttachment>(o.UIAttachment);
+            o.assetId = assetId;
+            o.mGroundSizeX = o.mGroundSizeZ = GameData.Instance.data.BuildingData.GetProperties(assetId).Size.x;
+        });
+        obstacle.OwnerId = Player.Instance.GetPlayerBattleId(player.Id);
+        obstacle.Initialize(dto);
+        obstacle.SetDto(dto, player);
+        world.Buildings.Add(obstacle);
+        obstacle.OnSelected(false);
+        new InputGame_MoveEntity(obstacle).init();
+        Assert.NotEqual(eItemTypeId.ITY_NULL, obstacle.RewardType);
 
-        // Obstacle.OnEvent: the reward named by its Param.
-        var reward = (eItemTypeId)Enum.Parse(typeof(eItemTypeId), toadstool.Param[Obstacle.RewardTypeKey]);
-        Assert.True(InventoryHelper.Add(player.Id, inv, data.GetInventoryMax(), reward, int.Parse(toadstool.Param[Obstacle.RewardAmountKey]), "Obstacle_OnEvent"));
-        Assert.Equal(crystal + 2, inv.Crystal);
+        // UIMain's clear button: the fee of its level, a timed clearing and the command, which the server takes.
+        BuildingLevelProperties fee = Rules(dto).GetBuildingLevelProp(dto.Level);
+        int held = Held(fee.PayType), reward = Held(obstacle.RewardType);
+        Harness.Click(UIMain.Instance.btnClear);
+        Assert.Equal(held - fee.PayAmt, Held(fee.PayType));
+        Assert.Equal(WorldEntityState.Building, dto.State);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
+
+        // World.UpdateEvents hands it the clearing's end: the reward named by the server, and it goes.
+        GameData.Instance.vfxResource.DefaultClearObstacle = new GameObject("ClearObstacle"); // the bundle's effect
+        obstacle.OnEvent(obstacle.data.FindEvent());
+        Assert.Equal(reward + obstacle.Amount - (obstacle.RewardType == fee.PayType ? fee.PayAmt : 0), Held(obstacle.RewardType));
+        Assert.True(obstacle.IsRemove());
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -216,7 +217,8 @@ public static class Harness
     static readonly Dictionary<Type, Type> Beside = new Dictionary<Type, Type>
     {
         { typeof(UITextMeshShadow), typeof(TextMesh) },
-        { typeof(UIButton), typeof(exSprite) }
+        { typeof(UIButton), typeof(exSprite) },
+        { typeof(Entity), typeof(Animation) }
     };
 
     static Component Wire(GameObject go, Type type, int depth)
@@ -225,7 +227,7 @@ public static class Harness
         {
             if (beside.Key.IsAssignableFrom(type) && go.GetComponent(beside.Value) == null)
             {
-                go.AddComponent(beside.Value);
+                Wire(go, beside.Value, 0);
             }
         }
         Component component = go.GetComponent(type) ?? go.AddComponent(type);
@@ -245,6 +247,11 @@ public static class Harness
             {
                 field.SetValue(component, ScriptableObject.CreateInstance(fieldType));
             }
+            else if (typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !typeof(Component).IsAssignableFrom(fieldType) &&
+                     fieldType != typeof(GameObject) && !fieldType.IsAbstract)
+            {
+                field.SetValue(component, Activator.CreateInstance(fieldType, true));
+            }
             else if (depth > 0 && (fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)))
             {
                 var child = new GameObject(field.Name);
@@ -254,6 +261,62 @@ public static class Harness
             }
         }
         return component;
+    }
+
+    /// <summary>
+    /// The home scene's parts that the tutorial and the building commands reach (engine content), wired
+    /// as the scene has them: camera, input, UI, the attack selection's first two campaign nodes and the
+    /// tutorial's controller.
+    /// </summary>
+    public static TutorialController HomeScene()
+    {
+        ProgressionJobs.NewCamera();
+        Scene<InputManager>();
+        TakeLog();
+        Scene<UIStatic>(ui =>
+        {
+            Scene<UIShadowGroup>(ui.textShadowTemplate);
+            Scene<UIShadowGroup>(ui.textDropShadowTemplate);
+            ui.logger.logMessagePrefab.AddComponent<TextMesh>();
+            Scene<exSpriteBorder>(new GameObject("Background")).transform.parent = ui.logger.logMessagePrefab.transform;
+            // The move widget's base for each ground size, 1 to 4 cells.
+            ui.moveArrows.baseSize = new[] { "1", "2", "3", "4" }.Select(size => ui.moveArrows.gameObject.AddComponent<exSprite>()).ToArray();
+            Scene<UITimer>(ui.timerPrefab);
+            foreach (exSprite arrow in new[] { ui.moveArrows.left, ui.moveArrows.right, ui.moveArrows.up, ui.moveArrows.down })
+            {
+                Scene<UIInGameButton>(arrow.gameObject);
+            }
+        });
+        Scene<UIMain>(main => main.missionPopup.hintImage.renderer.sharedMaterial = new Material((Shader)null));
+        Scene<GUIController>(gui =>
+        {
+            // The attack selection's campaign map with the tutorial's two nodes, named by their templates.
+            UIAttackSelection selection = Scene<UIAttackSelection>(gui.AttackSelection.gameObject);
+            selection.btnHeroic.name = eMapModeId.LMT_HEROIC.ToString();
+            var campaign = new GameObject("Map");
+            campaign.transform.parent = selection.scrollMap.transform;
+            foreach (Transform part in selection.scrollMap.GetComponentsInChildren<Transform>(true))
+            {
+                part.gameObject.AddComponent<BoxCollider>();
+            }
+            foreach (string map in new[] { "NPC_PVE_001", "NPC_PVE_002" })
+            {
+                var go = new GameObject(map);
+                go.transform.parent = campaign.transform;
+                UIButtonPVEMapNode node = Scene<UIButtonPVEMapNode>(go);
+                node.Cave.AddComponent<exSprite>();
+                node.Pit.AddComponent<exSprite>();
+                node.AttackButton.gameObject.AddComponent<exSpriteBorder>();
+                node.Trophies.Trophies = new[] { go.AddComponent<exSprite>(), go.AddComponent<exSprite>(), go.AddComponent<exSprite>() };
+            }
+        });
+        TutorialController tutorial = Scene<TutorialController>(t =>
+        {
+            t.RequestNameDialog.SetActive(false);
+            t.ConfirmNameDialog.SetActive(false);
+        });
+        StandIn.RunFrame();
+        return tutorial;
     }
 
     /// <summary>A tap on the button, as InputModeGUI hands it down and up.</summary>

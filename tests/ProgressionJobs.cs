@@ -173,51 +173,6 @@ public class ProgressionJobs
         Assert.False(PlayerDtoHelper.UnlockTitle(ePlayerTitleId.TBS_GLOBALRNK_ALL_1.ToString(), Me.Dto, data));
     }
 
-    /// <summary>The home scene's parts the tutorial's steps reach (engine content), wired as the scene has them.</summary>
-    static TutorialController TutorialScene()
-    {
-        NewCamera();
-        Harness.Scene<InputManager>();
-        Harness.TakeLog();
-        Harness.Scene<UIStatic>(ui =>
-        {
-            Harness.Scene<UIShadowGroup>(ui.textShadowTemplate);
-            Harness.Scene<UIShadowGroup>(ui.textDropShadowTemplate);
-            ui.logger.logMessagePrefab.AddComponent<TextMesh>();
-            Harness.Scene<exSpriteBorder>(new GameObject("Background")).transform.parent = ui.logger.logMessagePrefab.transform;
-        });
-        Harness.Scene<UIMain>();
-        Harness.Scene<GUIController>(gui =>
-        {
-            // The attack selection's campaign map with the tutorial's two nodes, named by their templates.
-            UIAttackSelection selection = Harness.Scene<UIAttackSelection>(gui.AttackSelection.gameObject);
-            selection.btnHeroic.name = eMapModeId.LMT_HEROIC.ToString();
-            var campaign = new GameObject("Map");
-            campaign.transform.parent = selection.scrollMap.transform;
-            foreach (Transform part in selection.scrollMap.GetComponentsInChildren<Transform>(true))
-            {
-                part.gameObject.AddComponent<BoxCollider>();
-            }
-            foreach (string map in new[] { "NPC_PVE_001", "NPC_PVE_002" })
-            {
-                var go = new GameObject(map);
-                go.transform.parent = campaign.transform;
-                UIButtonPVEMapNode node = Harness.Scene<UIButtonPVEMapNode>(go);
-                node.Cave.AddComponent<exSprite>();
-                node.Pit.AddComponent<exSprite>();
-                node.AttackButton.gameObject.AddComponent<exSpriteBorder>();
-                node.Trophies.Trophies = new[] { go.AddComponent<exSprite>(), go.AddComponent<exSprite>(), go.AddComponent<exSprite>() };
-            }
-        });
-        TutorialController tutorial = Harness.Scene<TutorialController>(t =>
-        {
-            t.RequestNameDialog.SetActive(false);
-            t.ConfirmNameDialog.SetActive(false);
-        });
-        StandIn.RunFrame();
-        return tutorial;
-    }
-
     [Fact]
     public void J60_TutorialFromItsFirstStepSkipsABuiltHurlerAndNamesThePlayer()
     {
@@ -234,13 +189,13 @@ public class ProgressionJobs
         hurler.assetId = eEntityAssetId.BBS_ROCK_HURLER; // as its prefab has it
         hurler.OnReplicate(dto);
         world.Buildings.Add(hurler);
-        TutorialController tutorial = TutorialScene();
+        TutorialController tutorial = Harness.HomeScene();
         tutorial.Initialize();
         Harness.RunUntil(() => Harness.Reload().ProgressionDto.TutorialStep == (int)eTutorialStep.EnemyThreatIncoming);
 
         // SetName: a tap past the greeting opens the name dialog; its Done button checks the name.
         Harness.HomeWorld(eTutorialStep.SetName);
-        tutorial = TutorialScene();
+        tutorial = Harness.HomeScene();
         tutorial.Initialize();
         Harness.Click(tutorial.Darkfield);
         Assert.True(tutorial.RequestNameDialog.activeSelf);
@@ -282,7 +237,7 @@ public class ProgressionJobs
         // AttackPVE01: Fefalas speaks, then her sorcerers need the scene's entity factory and prefabs (scene
         // content); the raid button they lead to starts the raid with BeginRaid.
         Harness.HomeWorld(eTutorialStep.AttackPVE01);
-        TutorialController tutorial = TutorialScene();
+        TutorialController tutorial = Harness.HomeScene();
         tutorial.Initialize();
         Assert.True(tutorial.BubbleLeft.gameObject.activeSelf);
         object step = typeof(TutorialController).GetField("currentStep", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tutorial);
@@ -304,7 +259,7 @@ public class ProgressionJobs
 
         // AttackPVE02: the attack button opens the attack selection on the second map, whose attack
         // button starts the raid with the Ranger Queen at level 20.
-        tutorial = TutorialScene();
+        tutorial = Harness.HomeScene();
         tutorial.Initialize();
         Harness.Click(tutorial.Darkfield);
         Harness.Click(UIMain.Instance.btnAttack);
@@ -325,7 +280,7 @@ public class ProgressionJobs
         {
             Harness.Keep(entity);
         }
-        TutorialScene();
+        Harness.HomeScene();
         Harness.Click(UIMain.Instance.btnAttack);
         selection = GUIController.Instance.AttackSelection.GetComponent<UIAttackSelection>();
         Harness.RunUntil(() => selection.progress.GetText() == "3 / 150");
@@ -370,7 +325,7 @@ public class ProgressionJobs
         Assert.InRange(camera.cacheCamera.orthographicSize, zoom - 1f, zoom + 1f);
     }
 
-    static DRCamera NewCamera()
+    internal static DRCamera NewCamera()
     {
         var go = new GameObject("Main Camera");
         go.tag = "MainCamera";
