@@ -243,10 +243,6 @@ public static class Harness
             {
                 field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
             }
-            else if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)
-            {
-                field.SetValue(component, ScriptableObject.CreateInstance(fieldType));
-            }
             else if (typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !typeof(Component).IsAssignableFrom(fieldType) &&
                      fieldType != typeof(GameObject) && !fieldType.IsAbstract)
             {
