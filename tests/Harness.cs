@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
@@ -105,14 +107,20 @@ public static class Harness
     /// <summary>
     /// Home, plus the home base's World without its scene content (buildings need prefabs): the Main
     /// scene never arrives here, so the login state's wait for it is dropped, and the World gets the
-    /// player's world and the server's clock as World.InitializeFromServer gives them.
+    /// player's world and the server's clock as World.InitializeFromServer gives them. The new player
+    /// first goes through the tutorial by its own commands (Tutorial) until <paramref name="until"/>, and
+    /// the server's answer after it sets up the player.
     /// </summary>
-    public static World HomeWorld()
+    public static World HomeWorld(eTutorialStep until = eTutorialStep.Complete)
     {
         GetPlayerResponseDto dto = Home();
-        GameStateManager.Instance.async = null;
         World world = new GameObject("World").AddComponent<World>();
         world.mode = World.eMode.normalonline;
+        world.Clock.SetServerTime(dto.ServerTicks);
+        Tutorial(until);
+        dto = Reload();
+        GameStateManager.Instance.async = null;
+        Player.Instance.InitializeFromServerLocal(dto);
         world.Dto = dto.World;
         world.Clock.SetServerTime(dto.ServerTicks);
         foreach (WorldEntityDto entity in dto.World.Entities)
@@ -120,6 +128,36 @@ public static class Harness
             Keep(entity);
         }
         return world;
+    }
+
+    /// <summary>
+    /// The tutorial's commands from the player's step on until <paramref name="until"/> is reached, as
+    /// TutorialController.AdvanceTutorial flushes them on leaving each step (with the name chosen in
+    /// SetName); leaving AttackPVE01 and AttackPVE02 (AdvanceTutorialLocal) sends none.
+    /// </summary>
+    public static void Tutorial(eTutorialStep until)
+    {
+        World world = World.Instance;
+        for (int step = Player.Instance.UserState.GetTutorialProgression() + 1; step <= (int)until; step++)
+        {
+            Player.Instance.UserState.AdvanceTutorial(step);
+            if (step - 1 == (int)eTutorialStep.AttackPVE01 || step - 1 == (int)eTutorialStep.AttackPVE02)
+            {
+                continue;
+            }
+            string name = step - 1 == (int)eTutorialStep.SetName ? "player_" + Player.Instance.UserState.Dto.Id : null;
+            world.FlushCommands(new TutorialAdvanceCommandDto { Step = step, Name = name }, world.Clock.Ticks);
+            RunUntil(world.IsCommandSynced);
+        }
+    }
+
+    /// <summary>The player as the server now holds it (a fresh GetPlayer).</summary>
+    public static GetPlayerResponseDto Reload()
+    {
+        GetPlayerResponseDto last = LastPlayer;
+        Connection.Instance.GetPlayerMap();
+        RunUntil(() => LastPlayer != last);
+        return LastPlayer;
     }
 
     /// <summary>
@@ -149,6 +187,141 @@ public static class Harness
         { eEntityAssetId.BBS_SPELL_FORGE.ToString(), "CachedSpellForge" },
         { eEntityAssetId.BBS_HERO_PORTAL.ToString(), "CachedHeroPortal" }
     };
+
+    /// <summary>
+    /// A scene object with its component (engine content): every public field of a GameObject,
+    /// component or asset type that is still unset gets an object of its own (under it), down to
+    /// <paramref name="depth"/> levels, before Awake runs, as the scene has them wired; what the
+    /// scene's prefabs hold is added by <paramref name="prefabs"/>.
+    /// </summary>
+    public static T Scene<T>(Action<T> prefabs = null, int depth = 3) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        var component = (T)Wire(go, typeof(T), depth);
+        if (prefabs != null)
+        {
+            prefabs(component);
+        }
+        go.SetActive(true);
+        return component;
+    }
+
+    /// <summary>Adds the component to an object of the scene, wired as Scene wires it.</summary>
+    public static T Scene<T>(GameObject go, int depth = 3) where T : Component
+    {
+        return (T)Wire(go, typeof(T), depth);
+    }
+
+    // What the scene's objects carry beside a component that the component looks up on its own object.
+    static readonly Dictionary<Type, Type> Beside = new Dictionary<Type, Type>
+    {
+        { typeof(UITextMeshShadow), typeof(TextMesh) },
+        { typeof(UIButton), typeof(exSprite) },
+        { typeof(Entity), typeof(Animation) }
+    };
+
+    static Component Wire(GameObject go, Type type, int depth)
+    {
+        foreach (KeyValuePair<Type, Type> beside in Beside)
+        {
+            if (beside.Key.IsAssignableFrom(type) && go.GetComponent(beside.Value) == null)
+            {
+                Wire(go, beside.Value, 0);
+            }
+        }
+        Component component = go.GetComponent(type) ?? go.AddComponent(type);
+        foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            object value = field.GetValue(component);
+            if (value != null && !(value is UnityEngine.Object o && o == null))
+            {
+                continue;
+            }
+            Type fieldType = field.FieldType;
+            if (fieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(fieldType.GetElementType()))
+            {
+                field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
+            }
+            else if (typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !typeof(Component).IsAssignableFrom(fieldType) &&
+                     fieldType != typeof(GameObject) && !fieldType.IsAbstract)
+            {
+                field.SetValue(component, Activator.CreateInstance(fieldType, true));
+            }
+            else if (depth > 0 && (fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)))
+            {
+                var child = new GameObject(field.Name);
+                child.transform.parent = go.transform;
+                field.SetValue(component, fieldType == typeof(GameObject) ? (object)child
+                    : fieldType == typeof(Transform) ? child.transform : Wire(child, fieldType, depth - 1));
+            }
+        }
+        return component;
+    }
+
+    /// <summary>
+    /// The home scene's parts that the tutorial and the building commands reach (engine content), wired
+    /// as the scene has them: camera, input, UI, the attack selection's first two campaign nodes and the
+    /// tutorial's controller.
+    /// </summary>
+    public static TutorialController HomeScene()
+    {
+        ProgressionJobs.NewCamera();
+        Scene<InputManager>();
+        TakeLog();
+        Scene<UIStatic>(ui =>
+        {
+            Scene<UIShadowGroup>(ui.textShadowTemplate);
+            Scene<UIShadowGroup>(ui.textDropShadowTemplate);
+            ui.logger.logMessagePrefab.AddComponent<TextMesh>();
+            Scene<exSpriteBorder>(new GameObject("Background")).transform.parent = ui.logger.logMessagePrefab.transform;
+            // The move widget's base for each ground size, 1 to 4 cells.
+            ui.moveArrows.baseSize = new[] { "1", "2", "3", "4" }.Select(size => ui.moveArrows.gameObject.AddComponent<exSprite>()).ToArray();
+            Scene<UITimer>(ui.timerPrefab);
+            foreach (exSprite arrow in new[] { ui.moveArrows.left, ui.moveArrows.right, ui.moveArrows.up, ui.moveArrows.down })
+            {
+                Scene<UIInGameButton>(arrow.gameObject);
+            }
+        });
+        Scene<UIMain>(main => main.missionPopup.hintImage.renderer.sharedMaterial = new Material((Shader)null));
+        Scene<GUIController>(gui =>
+        {
+            // The attack selection's campaign map with the tutorial's two nodes, named by their templates.
+            UIAttackSelection selection = Scene<UIAttackSelection>(gui.AttackSelection.gameObject);
+            selection.btnHeroic.name = eMapModeId.LMT_HEROIC.ToString();
+            var campaign = new GameObject("Map");
+            campaign.transform.parent = selection.scrollMap.transform;
+            foreach (Transform part in selection.scrollMap.GetComponentsInChildren<Transform>(true))
+            {
+                part.gameObject.AddComponent<BoxCollider>();
+            }
+            foreach (string map in new[] { "NPC_PVE_001", "NPC_PVE_002" })
+            {
+                var go = new GameObject(map);
+                go.transform.parent = campaign.transform;
+                UIButtonPVEMapNode node = Scene<UIButtonPVEMapNode>(go);
+                node.Cave.AddComponent<exSprite>();
+                node.Pit.AddComponent<exSprite>();
+                node.AttackButton.gameObject.AddComponent<exSpriteBorder>();
+                node.Trophies.Trophies = new[] { go.AddComponent<exSprite>(), go.AddComponent<exSprite>(), go.AddComponent<exSprite>() };
+            }
+        });
+        TutorialController tutorial = Scene<TutorialController>(t =>
+        {
+            t.RequestNameDialog.SetActive(false);
+            t.ConfirmNameDialog.SetActive(false);
+        });
+        StandIn.RunFrame();
+        return tutorial;
+    }
+
+    /// <summary>A tap on the button, as InputModeGUI hands it down and up.</summary>
+    public static void Click(UIButton button)
+    {
+        button.isAnimate = false;
+        button.OnDown(Vector2.zero);
+        button.OnUp(Vector2.zero, true);
+    }
 
     /// <summary>Sends commands through the game's ServiceClient as World does and waits for the answer.</summary>
     public static CommandResponseDto Send(params CommandDto[] commands)

@@ -109,17 +109,18 @@ public class ShopJobs
         UIShop_ShopItem shield = ShieldTile();
         PlayerState me = Player.Instance.UserState;
         int crystals = me.Dto.Inventory.Crystal;
+        long left = me.GetImmunityTicksLeft(); // the freshman shield the tutorial gave
 
         // The tile asks first; OK pays through the purchaser and asks the server.
         Scene.Click(shield);
         Scene.Click(GUIController.Instance.ModalPopup.btnOkay);
-        Harness.RunUntil(() => me.GetImmunityTicksLeft() > 0);
+        Harness.RunUntil(() => me.GetImmunityTicksLeft() > left);
 
         eSpellId spell;
         Assert.True(shield.IsImmunitySpell(out spell));
         long duration = SpellHelper.GetImmunityDurationTicks(spell, 1, GameData.Instance.data);
         Assert.Equal(24, TimeSpan.FromTicks(duration).TotalHours);
-        Assert.InRange(me.GetImmunityTicksLeft(), duration - TimeSpan.TicksPerMinute, duration + TimeSpan.TicksPerMinute);
+        Assert.InRange(me.GetImmunityTicksLeft(), left + duration - TimeSpan.TicksPerMinute, left + duration + TimeSpan.TicksPerMinute);
         Assert.Contains(string.Format(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_IMMUNITY_1), 24), UIStatic.Instance.logger.ToString());
         Assert.False(shield.canBuy);
         Assert.Equal(crystals - (int)shield.data.payAmount, me.Dto.Inventory.Crystal);
