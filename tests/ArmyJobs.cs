@@ -94,31 +94,41 @@ public class ArmyJobs
     public void J18_TrainTroopsQueueRemoveAndFinishAllNow()
     {
         Home();
-        BuildingEntity.Data shed = Building(eEntityAssetId.BBS_TRAINING_SHED);
-        Building(eEntityAssetId.BBS_ARMY_FORT);
-        var pd = TrainingShedParamData.Create(shed.entity);
-        pd.SetData(shed);
+        UIMain main = Scene.MainUI();
+        TrainingShed shed = Scene.Building<TrainingShed>(Building(eEntityAssetId.BBS_TRAINING_SHED).entity);
+        UIBuildTroops troops = main.troops;
         int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
 
-        Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
-        Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
-        Assert.True(pd.OnBuildTroops(Now, Gladiator, -1));
-        Assert.Equal(essence - 25, Player_.Inventory.Essence);
-        Assert.Equal(1, TrainingShedParamData.Create(shed.entity).GetInProgressTroopCount(Gladiator));
-        Assert.Equal(WorldEntityState.InProgress, shed.entity.State);
-        Assert.NotNull(shed.FindEvent());
+        // With no army fort yet, the troops queued wait for room; the shed still opens its queue.
+        Scene.Select(shed);
+        main.OnBuildTroops(main.btnBuildTroops);
+        UIBuildTroops_Item gladiator = troops.troopsPanel.GetItemByAssetId(Gladiator);
+        troops.troopsPanel.OnTroopsClick(gladiator);
+        troops.troopsPanel.OnTroopsClick(gladiator);
+        Assert.Equal(WorldEntityState.ErrorIdleFull, shed.Dto.State);
+        Assert.Equal(essence - 50, Player_.Inventory.Essence);
+        troops.OnBackClick(null);
+        Scene.Select(shed);
+        Assert.True(main.btnBuildTroops.gameObject.activeSelf);
+        main.OnBuildTroops(main.btnBuildTroops);
+        UIRepeatButton remove = troops.inProgressTroops[0].transform.FindChild("item_remove_btn").GetComponent<UIRepeatButton>();
+        troops.OnTroopRemoveClick(remove);
+        troops.OnTroopRemoveClick(remove);
+        Assert.Equal(essence, Player_.Inventory.Essence);
 
-        int cost = pd.GetTotalCrystalCost(Now);
+        // With a fort the troop trains; finishing all now pays the queue's crystal price.
+        Building(eEntityAssetId.BBS_ARMY_FORT);
+        troops.troopsPanel.OnTroopsClick(gladiator);
+        Assert.Equal(WorldEntityState.InProgress, shed.Dto.State);
+        int cost = shed.GetParamData().GetTotalCrystalCost(Now);
         Assert.True(cost > 0);
-        Assert.True(InventoryHelper.Add(Player_.Id, Player_.Inventory, Player.Instance.UserState.InventoryMax, eItemTypeId.ITY_CRYSTAL, -cost, "test"));
-        Assert.True(pd.OnBuildAll());
+        troops.OnUIUpdate();
+        troops.OnBuildAll(troops.buildAll);
         Assert.Equal(1, TroopCount(Gladiator));
-        Assert.Equal(WorldEntityState.Idle, shed.entity.State);
         Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
-
-        Send(new TrainingShedBuildTroopCommandDto(shed.entity.Id, Gladiator.ToString(), true),
-            new TrainingShedBuildTroopCommandDto(shed.entity.Id, Gladiator.ToString(), false),
-            new TrainingShedBuildTroopCommandDto(shed.entity.Id, eEntityAssetId.NULL.ToString(), true));
+        Assert.Equal(WorldEntityState.Idle, shed.Dto.State);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
     }
 
     [Fact]

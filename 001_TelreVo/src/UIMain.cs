@@ -1630,6 +1630,7 @@ public class UIMain : UIEntity
 	
 			case WorldEntityState.IDLE:
 			case WorldEntityState.GENERATING:
+			case WorldEntityState.ErrorIdleFull:
 			case WorldEntityState.DESTROYED:
 				{
 					// if destroyed, only display info
