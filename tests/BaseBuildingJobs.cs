@@ -93,6 +93,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J05_ConstructBuildingPaysStartsItsTimerAndIsAcknowledged()
     {
+        Scene.MainUI();
         BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
         // UIFairyChecker passes at once while a fairy's nest is free.
         UIFairyChecker checker = new GameObject("fairyChecker").AddComponent<UIFairyChecker>();
@@ -110,7 +111,12 @@ public class BaseBuildingJobs
         Assert.Equal(850, inv.Essence);
         Assert.Equal(WorldEntityState.Busy, pit.entity.State);
         Assert.Equal(Seconds(10), pit.FindEvent().TicksTrigger);
-        Finish(pit);
+
+        // The end handled 4 minutes late (a resume): World hands the event to the building, whose
+        // production counts from the end.
+        Scene.Building<BuildingEntity>(pit.entity);
+        world.Clock.SetServerTime(Seconds(10 + 240));
+        world.TickUpdate(0f);
         Assert.Equal(1, pit.entity.Level);
         Assert.Equal(WorldEntityState.Active, pit.entity.State);
         Assert.Equal(Seconds(10 + 5 * 3600), pit.FindEvent().TicksTrigger);

@@ -47,7 +47,14 @@ public static class Scene
         {
             renderer.sharedMaterial = renderer.sharedMaterial ?? new Material((Shader)null);
         }
-        foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+        Wire(made, go, depth);
+        return made;
+    }
+
+    /// <summary>Sets the unset public references of a component or asset, its new objects under go.</summary>
+    static void Wire(object made, GameObject go, int depth)
+    {
+        foreach (FieldInfo field in made.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type t = field.FieldType;
             if (field.GetValue(made) != null)
@@ -57,6 +64,10 @@ public static class Scene
             if (t == typeof(GameObject) && depth > 0)
             {
                 field.SetValue(made, Child(go, field.Name));
+            }
+            else if (t == typeof(Transform) && depth > 0)
+            {
+                field.SetValue(made, Child(go, field.Name).transform);
             }
             else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && depth > 0)
             {
@@ -75,7 +86,6 @@ public static class Scene
                 field.SetValue(made, Array.CreateInstance(t.GetElementType(), 0));
             }
         }
-        return made;
     }
 
     static GameObject Child(GameObject parent, string name)
@@ -145,6 +155,8 @@ public static class Scene
             }
             Add(Child(ui.logger.logMessagePrefab, "bg"), typeof(exSpriteBorder), 0);
         });
+        // The effect prefabs the buildings spawn.
+        Wire(GameData.Instance.vfxResource, new GameObject("Vfx"), 1);
         Make<InputManager>();
         if (World.Instance.mCollisionMap == null)
         {

@@ -1040,7 +1040,7 @@ public class BuildingEntity : Entity
         int oldLevel = Dto.Level;
         long now = world.Clock.Ticks;
 
-        bool applied = data.OnEvent(now, now);
+        bool applied = data.OnEvent(now, eventDto.TicksTrigger);
 
         if (applied)
         {
