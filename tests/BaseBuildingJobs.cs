@@ -198,10 +198,18 @@ public class BaseBuildingJobs
     [Fact]
     public void J06_UpgradeBuildingPaysAndRaisesTheLevelWhenItsTimerEnds()
     {
+        UIMain main = Scene.MainUI();
         BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
         Assert.True(tree.CanUpgrade());
-        Assert.True(tree.OnStartUpgrade(now));
-        Send(new BuildingUpgradeCommandDto(tree.entity.Id), now);
+
+        // UIMain.OnUpgradeCommand: the panel shows the tree's bars as storage (it harvests nothing);
+        // UIUpgrade.OnUpgrade pays and starts the upgrade.
+        Scene.Select(Scene.Building<BuildingEntity>(tree.entity));
+        main.OnUpgradeCommand(main.btnUpgradeCommand);
+        Assert.NotNull(main.upgrade.barGroup.transform.Find("UIUpgradeBar_" + eLocalizationId.MSG_GEN_RESOURCE_STORAGE_CAPACITY));
+        main.upgrade.OnUpgrade(null);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
 
         Assert.Equal(0, inv.GoldDust);
         Assert.Equal(WorldEntityState.Busy, tree.entity.State);
@@ -389,14 +397,23 @@ public class BaseBuildingJobs
     [Fact]
     public void J13_CollectResourcesAddsWhatWasProducedAndRestartsTheTimer()
     {
+        UIMain main = Scene.MainUI();
         BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
         long t = Seconds(10 + 1800);
         float amount;
         Assert.True(pit.IsCanCollect(t, out amount));
         Assert.Equal(100f, amount);
 
-        Assert.True(pit.CollectProduct(t));
-        Send(new BuildingCollectCommandDto(pit.entity.Id), t);
+        // Selected, the Tree of Life (it produces nothing) offers no Collect; the pit does, and
+        // UIMain.OnCollectCommand collects it.
+        Scene.Select(Scene.Building<BuildingEntity>(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE)));
+        Assert.False(main.btnCollectCommand.gameObject.activeSelf);
+        world.Clock.SetServerTime(t);
+        Scene.Select(Scene.Building<BuildingEntity>(pit.entity));
+        Assert.True(main.btnCollectCommand.gameObject.activeSelf);
+        main.OnCollectCommand(main.btnCollectCommand);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
 
         Assert.Equal(1100, inv.GoldDust);
         Assert.Equal(0, pit.ProduceAmount(t));

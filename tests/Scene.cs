@@ -29,7 +29,8 @@ public static class Scene
     {
         { typeof(UITextMeshShadow), new[] { typeof(TextMesh), typeof(MeshRenderer) } },
         { typeof(TextMesh), new[] { typeof(MeshRenderer) } },
-        { typeof(UIInfo_PropImg), new[] { typeof(exSprite) } }
+        { typeof(UIInfo_PropImg), new[] { typeof(exSprite) } },
+        { typeof(UIFloatyText), new[] { typeof(MeshRenderer) } }
     };
 
     static Component Add(GameObject go, Type type, int depth)
@@ -80,6 +81,10 @@ public static class Scene
             else if (t == typeof(AnimationClip))
             {
                 field.SetValue(made, new AnimationClip { name = field.Name });
+            }
+            else if (t == typeof(AnimationCurve))
+            {
+                field.SetValue(made, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
             }
             else if (t.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(t.GetElementType()))
             {
@@ -141,6 +146,7 @@ public static class Scene
             Add(ui.textShadowTemplate, typeof(UIShadowGroup), 1);
             Add(ui.textDropShadowTemplate, typeof(UIShadowGroup), 1);
             Add(ui.timerPrefab, typeof(UITimer), 2);
+            Add(ui.floatyTextPrefab, typeof(UIFloatyText), 2);
             Add(ui.logger.logMessagePrefab, typeof(TextMesh), 0);
             // The move widget's arrow buttons, and its base for each building size.
             UIMoveArrows arrows = ui.moveArrows;
@@ -155,14 +161,15 @@ public static class Scene
             }
             Add(Child(ui.logger.logMessagePrefab, "bg"), typeof(exSpriteBorder), 0);
         });
-        // The effect prefabs the buildings spawn.
+        // The effect prefabs the buildings spawn, and the Boot scene's animation curves.
         Wire(GameData.Instance.vfxResource, new GameObject("Vfx"), 1);
+        Wire(CurveHelper.Instance, CurveHelper.Instance.gameObject, 0);
         Make<InputManager>();
         if (World.Instance.mCollisionMap == null)
         {
             World.Instance.mCollisionMap = World.Instance.gameObject.AddComponent<CollisionMap>();
         }
-        UIMain main = Make<UIMain>(3, m =>
+        UIMain main = Make<UIMain>(4, m =>
         {
             // The troop panel's item template, and the queue's slots with their remove buttons.
             m.troops.troopsPanel.itemObject = (UIEntity)Add(Child(m.troops.troopsPanel.gameObject, "item"), typeof(UIBuildTroops_Item), 2);

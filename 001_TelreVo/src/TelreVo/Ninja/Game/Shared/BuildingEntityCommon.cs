@@ -224,7 +224,7 @@ namespace TelreVo.Ninja.Game.Shared
 
             BuildingFunctionData.Data buildFunData = GetBuildFunData();
                         
-            if (buildFunData.produceType != eItemTypeId.ITY_NULL)
+            if (buildFunData.produceType != eItemTypeId.NULL)
             {
                 if (entity.State == WorldEntityState.Active)
                 { 
@@ -274,7 +274,7 @@ namespace TelreVo.Ninja.Game.Shared
                 return -1;
             }
 
-            if (buildFunData.produceType == eItemTypeId.ITY_NULL)
+            if (buildFunData.produceType == eItemTypeId.NULL)
             {
                 return -1;
             }
@@ -332,7 +332,7 @@ namespace TelreVo.Ninja.Game.Shared
 
         public bool IsProduceBuilding()
         {
-            if (ProduceType() == eItemTypeId.ITY_NULL)
+            if (ProduceType() == eItemTypeId.NULL)
             {
                 return false;
             }
@@ -345,7 +345,7 @@ namespace TelreVo.Ninja.Game.Shared
             BuildingFunctionData.Data buildFunData = GetBuildFunData();
             if (buildFunData == null)
             {
-                return eItemTypeId.ITY_NULL;
+                return eItemTypeId.NULL;
             }
             return buildFunData.produceType;
         }
