@@ -527,6 +527,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J17_InspectBuildingShowsTheValuesItsTablesGive()
     {
+        UIMain main = Scene.MainUI();
         // UIInfo_PropProgressBarGroup.SetBuildingEntity: storage of a storage building, and rate and
         // stock of a producer (the rate against the highest level's).
         int gold, essence, rainbow;
@@ -540,6 +541,12 @@ public class BaseBuildingJobs
         Assert.Equal(100, pit.ProduceAmount(Seconds(10 + 1800)));
         Assert.Equal(1000, func.produceAmtMax);
         Assert.Equal(400, func.buildBaseHP);
+
+        // UIMain.OnInfoClick opens the panel of the selected pit, which has no spell.
+        Scene.Select(Scene.Building<BuildingEntity>(pit.entity));
+        main.OnInfoClick(main.btnInfo);
+        Assert.True(main.info.gameObject.activeSelf);
+        Assert.StartsWith(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_NAME_BBS_GOLD_DUST_PIT), main.info.titleText.text);
 
         // A defence shows its spell.
         BuildingEntity.Data shooter = Build(eEntityAssetId.BBS_BAMBOO_SHOOTER, 10, 5);

@@ -40,7 +40,10 @@ public static class Scene
         {
             foreach (Type companion in companions)
             {
-                go.AddComponent(companion);
+                if (go.GetComponent(companion) == null)
+                {
+                    go.AddComponent(companion);
+                }
             }
         }
         Component made = go.AddComponent(type);
@@ -178,6 +181,8 @@ public static class Scene
                 m.troops.inProgressTroops[i] = (UIUnitDeployedIcon)Add(Child(m.troops.gameObject, "slot"), typeof(UIUnitDeployedIcon), 1);
                 Add(Child(m.troops.inProgressTroops[i].gameObject, "item_remove_btn"), typeof(UIRepeatButton), 1);
             }
+            // The info panel's title is a shadowed text.
+            Add(m.info.titleText.gameObject, typeof(UITextMeshShadow), 0);
             // The panels the buttons open start hidden.
             foreach (UIEntity panel in new UIEntity[] { m.troops, m.buildSpells, m.researchLab, m.heroPortal, m.shop, m.upgrade, m.guild, m.info })
             {

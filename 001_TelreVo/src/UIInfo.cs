@@ -438,9 +438,9 @@ public class UIInfo : UIEntity {
 			return;
 
 		SpellProperties props = GameData.Instance.data.SpellData.GetProperties(spellId);
-		// Only spells whose effect type is MSG_NAME_SET_SPECIAL get a text. For other spells the
-		// panel stays hidden.
-		if (props.effectTypeName == eLocalizationId.MSG_NAME_SET_SPECIAL)
+		// Only spells whose effect type is MSG_NAME_SET_SPECIAL get a text. For other spells, and
+		// for buildings without one (NULL has no properties), the panel stays hidden.
+		if (props != null && props.effectTypeName == eLocalizationId.MSG_NAME_SET_SPECIAL)
 		{
 			spellDescText.transform.parent.gameObject.SetActive(true);
 			Vector3 loc = spellDescText.transform.parent.localPosition;
