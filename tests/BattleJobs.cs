@@ -248,10 +248,11 @@ public class BattleJobs
         Harness.HomeWorld();
         string me = MyId;
         var attacker = Account.Create();
-        // What InputGame_Battle records while the attacker plays.
+        // What InputGame_Battle records while the attacker plays: a select and the first deploy in
+        // one frame.
         var recorded = new BattleActionBuffer(null);
-        recorded.WriteSelect(eItemTypeId.ITY_CHAR, (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR, 0);
-        recorded.WriteDeploy(new Vector3(-3.6f, 0f, 12.2f), 240);
+        recorded.WriteSelect(eItemTypeId.ITY_CHAR, (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR, 40);
+        recorded.WriteDeploy(new Vector3(-3.6f, 0f, 12.2f), 40);
         attacker.Raid(me, new EndBattle { Actions = Convert.ToBase64String(recorded.GetBuffer()), Seed = 77, BattleEndFrame = 900 });
         Player.Instance.InitializeFromServerLocal(GetPlayer());
         Assert.True(Player.Instance.UserState.BattleLog[0].ReplayAvailable);
@@ -266,10 +267,10 @@ public class BattleJobs
         byte[] actions = Convert.FromBase64String(replay.Actions);
         var battle = new BattleGameState(actions, false, eMapId.LBS_NULL, eMapModeId.LMT_NULL, replay.StartTicks, replay.EndFrame, 0);
         Assert.True(battle.IsReplay);
-        Assert.Equal(240, battle.GetFirstDeployFrame());
+        Assert.Equal(40, battle.GetFirstDeployFrame());
 
         var played = new BattleActionBuffer(actions);
-        Assert.Equal(BattleActionType.SelectUnit, played.GetNextAction(0));
+        Assert.Equal(BattleActionType.SelectUnit, played.GetNextAction(40));
         eItemTypeId type;
         int index;
         played.ReadSelect(out type, out index);

@@ -88,6 +88,9 @@ public class BattleGameState : GameState
                     eItemTypeId typeId;
                     int enumIndex;
                     ActionBuffer.ReadSelect(out typeId, out enumIndex);
+                    // The same frame is read again: a deploy may follow it there, as
+                    // ProcessActionBuffer reads every action of a frame.
+                    i--;
                     break;
                 case BattleActionType.Deploy:
                     ActionBuffer.ResetStream();
