@@ -107,9 +107,9 @@ public static class Harness
     /// scene never arrives here, so the login state's wait for it is dropped, and the World gets the
     /// player's world and the server's clock as World.InitializeFromServer gives them.
     /// </summary>
-    public static World HomeWorld()
+    public static World HomeWorld(bool keepDevice = false)
     {
-        GetPlayerResponseDto dto = Home();
+        GetPlayerResponseDto dto = Home(keepDevice);
         GameStateManager.Instance.async = null;
         World world = new GameObject("World").AddComponent<World>();
         world.mode = World.eMode.normalonline;

@@ -283,10 +283,15 @@ public class ProgressionJobs
         // The defender comes back: the login hands both to the player's state, which World.Load
         // reads (ApplyDamagedBuildingState, CreateSpectreBuildings).
         StandIn.PersistentDataPath = device;
-        Harness.Home(keepDevice: true);
+        World world = Harness.HomeWorld(keepDevice: true);
+        Scene.MainUI();
         PlayerDto mine = Player.Instance.MapState.Dto;
         Assert.Equal(new List<string> { "2" }, mine.DestroyedBuildingIds);
         Assert.Equal(6, Assert.Single(mine.SpectreBuildingsInfo).characterGridZ);
+        BuildingEntity nest = Scene.Building<BuildingEntity>(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_FAIRYS_NEST));
+        typeof(World).GetMethod("ApplyDamagedBuildingState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(world, null);
+        Assert.True(nest.IsRegenerating());
+        Assert.NotNull(UIStatic.Instance.GetTimer(nest));
 
         GetPlayerResponseDto again = Account.Call<GetPlayerResponseDto>(cb => Connection.Instance.Server.GetPlayer(null, cb));
         Assert.Empty(again.DestroyedBuildingIds);
