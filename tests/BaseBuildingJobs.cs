@@ -304,11 +304,22 @@ public class BaseBuildingJobs
         BuildingEntity.Data beacon = Build(eEntityAssetId.BBS_LIGHT_BEACON, 5, 5);
         Assert.Equal(900, inv.GoldDust);
         Assert.True(beacon.CanSell());
+        // The server stand-in only acknowledges a build: the beacon goes into the world it stores too.
+        int storedGold;
+        lock (Harness.Server.Store)
+        {
+            PlayerDto stored = Harness.Server.Store.FindPlayer(player.Id).Dto;
+            stored.World.Entities.Add(new WorldEntityDto { Id = beacon.entity.Id, AssetId = beacon.entity.AssetId, AssetType = beacon.entity.AssetType,
+                Level = 1, GridX = 5, GridZ = 5, State = WorldEntityState.Idle, Param = new Dictionary<string, string>() });
+            storedGold = stored.Inventory.GoldDust;
+        }
 
         Assert.True(beacon.OnSell());
         Send(new BuildingSellCommandDto(beacon.entity.Id), now);
 
         Assert.Equal(950, inv.GoldDust);
+        // The server pays the refund the client showed.
+        Assert.Equal(storedGold + 50, ArmyJobs.Reload().Inventory.GoldDust);
         // Buildings with no sell percent, and buildings under construction, cannot be sold.
         Assert.False(Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE)).CanSell());
         beacon.entity.State = WorldEntityState.Busy;
@@ -469,22 +480,55 @@ public class BaseBuildingJobs
     [Fact]
     public void J15_CollectSpectresGrantsTheirRewardAndClearsThem()
     {
-        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { characterGridX = 3, characterGridZ = 4 });
-        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { characterGridX = 5, characterGridZ = 4 });
+        Scene.MainUI();
+        PlayerDto me = Raided(new SpectreInfoDto { characterGridX = 3, characterGridZ = 4 }, new SpectreInfoDto { characterGridX = 5, characterGridZ = 4 });
+        int essence = me.Inventory.Essence;
 
-        // World.RemoveAllSpectreBuildings: the reward, then the spectres go and the command is sent.
-        Assert.True(PlayerDtoHelper.AddSpectreReward(player, inv, GameData.Instance.data));
-        player.SpectreBuildingsInfo.Clear();
-        Send(new SpectreCollectCommandDto(now), now);
+        // A tap on a spectre (BuildingEntity.Collect): World.RemoveAllSpectreBuildings adds the reward,
+        // removes them all and sends the command; the server adds the same reward.
+        world.SpectreBuildings[0].Collect();
+        int reward = me.Inventory.Essence - essence;
+        Assert.True(reward > 0);
+        Assert.Empty(world.SpectreBuildings);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
+        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        Assert.Equal(essence + reward, stored.Inventory.Essence);
+        Assert.Empty(stored.SpectreBuildingsInfo);
 
-        Assert.Equal(1100, inv.Essence);
-        Assert.Empty(ArmyJobs.Reload().SpectreBuildingsInfo);
+        // A hero spectre's rainbow essence needs storage for it: without, nothing is added, the
+        // spectres stay and nothing is sent.
+        me = Raided(new SpectreInfoDto(), new SpectreInfoDto { IsHero = true });
+        essence = me.Inventory.Essence;
+        world.SpectreBuildings[0].Collect();
+        Assert.Equal(essence, me.Inventory.Essence);
+        Assert.Equal(2, world.SpectreBuildings.Count);
+        Assert.Equal(2, me.SpectreBuildingsInfo.Count);
+        Assert.True(world.IsCommandSynced());
+    }
 
-        // A hero spectre's rainbow essence needs storage for it: without, the reward fails and World keeps
-        // the spectres and sends nothing.
-        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { IsHero = true });
-        Assert.False(PlayerDtoHelper.AddSpectreReward(player, inv, GameData.Instance.data));
-        Assert.Equal(0, inv.RainbowEssence);
+    /// <summary>
+    /// Another player's raid leaves these spectres; the next login loads them and World.Load makes
+    /// their buildings (CreateSpectreBuildings).
+    /// </summary>
+    PlayerDto Raided(params SpectreInfoDto[] spectres)
+    {
+        Account.Create().Raid(player.Id, new EndBattle { DestroyedCharacters = new List<SpectreInfoDto>(spectres) });
+        Player.Instance.InitializeFromServerLocal(ArmyJobs.Reload());
+        PlayerDto me = Player.Instance.MapState.Dto;
+        foreach (SpectreInfoDto spectre in me.SpectreBuildingsInfo)
+        {
+            world.SpectreBuildings.Add(Scene.Entity<BuildingEntity>(new WorldEntityDto
+            {
+                Id = "-1",
+                AssetId = (spectre.IsHero ? eEntityAssetId.BBS_HERO_SPECTRE : eEntityAssetId.BBS_SPECTRE).ToString(),
+                AssetType = eEntityTypeId.BTY_OBS_TOMB.ToString(),
+                Level = 1,
+                State = WorldEntityState.Ready,
+                Param = new Dictionary<string, string>()
+            }));
+        }
+        return me;
     }
 
     [Fact]

@@ -103,11 +103,19 @@ public static class Scene
         return go;
     }
 
-    /// <summary>
-    /// An own building of the home World as EntityFactory.CreateBuildingEntity makes it from its prefab
-    /// (here made on bare GameObjects) and World.Load keeps it.
-    /// </summary>
+    /// <summary>An own building of the home World as World.Load keeps it.</summary>
     public static T Building<T>(WorldEntityDto dto) where T : BuildingEntity
+    {
+        T entity = Entity<T>(dto);
+        World.Instance.Buildings.Add(entity);
+        return entity;
+    }
+
+    /// <summary>
+    /// A building as EntityFactory.CreateBuildingEntity makes it from its prefab (here made on bare
+    /// GameObjects) and World.Load sets its Dto.
+    /// </summary>
+    public static T Entity<T>(WorldEntityDto dto) where T : BuildingEntity
     {
         T entity = Make<T>(2);
         entity.assetId = (eEntityAssetId)Enum.Parse(typeof(eEntityAssetId), dto.AssetId);
@@ -120,7 +128,6 @@ public static class Scene
         entity.OwnerId = Player.Instance.GetPlayerBattleId(Player.Instance.UserState.Dto.Id);
         entity.Initialize(dto);
         entity.SetDto(dto, Player.Instance.MapState.Dto);
-        World.Instance.Buildings.Add(entity);
         return entity;
     }
 

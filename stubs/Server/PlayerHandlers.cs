@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Ninja.Game.Shared;
 
 namespace TelreVo.Server
 {
@@ -85,9 +86,9 @@ namespace TelreVo.Server
 
         /// <summary>
         /// Records the batch and acknowledges its Id. The client has already applied each command with the
-        /// game's rules and tables, which this stand-in does not hold; it applies to the stored player only
-        /// what needs no table: tutorial step and name, title, moves, sales, mission and achievement claims,
-        /// spectre collection and crystals spent. A command it cannot decode makes the batch fail.
+        /// game's rules and tables; this stand-in applies to the stored player only tutorial step and name,
+        /// title, moves, sales (with their refund), mission and achievement claims, spectre collection (with
+        /// its reward) and crystals spent. A command it cannot decode makes the batch fail.
         /// </summary>
         private static object ProcessCommands(GameServer.Call call, ProcessCommands req)
         {
@@ -151,7 +152,11 @@ namespace TelreVo.Server
                     }
                     break;
                 case BuildingSellCommandDto _:
-                    dto.World.Entities.Remove(entity);
+                    // The refund of BuildingEntityCommon.OnSell, then the building goes, as on the client.
+                    if (entity != null && new Building { world = dto.World, entity = entity, player = dto }.OnSell())
+                    {
+                        dto.World.Entities.Remove(entity);
+                    }
                     break;
                 case MissionCompleteCommandDto c:
                     dto.Mission.Claim(c.MissionBaseId);
@@ -160,7 +165,10 @@ namespace TelreVo.Server
                     dto.Achievement.Claim(c.AchievementFuncId);
                     break;
                 case SpectreCollectCommandDto _:
-                    dto.SpectreBuildingsInfo.Clear();
+                    if (PlayerDtoHelper.AddSpectreReward(dto, inventory, Rules.Data))
+                    {
+                        dto.SpectreBuildingsInfo.Clear();
+                    }
                     break;
                 case ConvertCrystalToResourceCommandDto c:
                     inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
@@ -181,6 +189,15 @@ namespace TelreVo.Server
                 case HeroUpgradeFinishNowCommandDto c:
                     inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
                     break;
+            }
+        }
+
+        /// <summary>A building's shared rules over the shipped tables.</summary>
+        private sealed class Building : BuildingEntityCommon
+        {
+            public override GameDataCommon GetGameData()
+            {
+                return Rules.Data;
             }
         }
 

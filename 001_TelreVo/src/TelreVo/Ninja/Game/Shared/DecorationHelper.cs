@@ -169,8 +169,9 @@ namespace TelreVo.Ninja.Game.Shared
             }
 
             // Raised once, after every entity is processed, whether or not any value actually
-            // changed.
-            World.Instance.InfluenceChanged = true;
+            // changed. The server, which runs these rules too, has no World.
+            if (World.Instance != null)
+                World.Instance.InfluenceChanged = true;
         }
         
         /// <summary>

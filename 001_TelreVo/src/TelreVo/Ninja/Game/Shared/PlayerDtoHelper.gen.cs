@@ -475,6 +475,7 @@ namespace TelreVo.Ninja.Game.Shared
 			int randomSeed = player.RandomSeed;
 			System.Random random = new System.Random(randomSeed);
 			bool addSucessful = true;
+			List<RewardPackItem> added = new List<RewardPackItem>();
 			
 			foreach (SpectreInfoDto spectreInfo in player.SpectreBuildingsInfo)
 			{
@@ -485,7 +486,14 @@ namespace TelreVo.Ninja.Game.Shared
 				if (!addSucessful)
 				{
 					UniversalLogger.LogError("AddSpectreReward: Cannot add into inv player.Id " + player.Id + " Type: "+item.itemType + " + Num "+ item.itemNum);
+					// All or nothing: the rewards added before are taken back and the seed is kept.
+					foreach (RewardPackItem done in added)
+					{
+						InventoryHelper.Add(player.Id, inventory, inventoryMax, done.itemType, -done.itemNum, "AddSpectreReward");
+					}
+					return false;
 				}
+				added.Add(item);
 			}
 			
 			player.RandomSeed = random.Next();
