@@ -310,7 +310,7 @@ public class BaseBuildingJobs
         {
             PlayerDto stored = Harness.Server.Store.FindPlayer(player.Id).Dto;
             stored.World.Entities.Add(new WorldEntityDto { Id = beacon.entity.Id, AssetId = beacon.entity.AssetId, AssetType = beacon.entity.AssetType,
-                Level = 1, GridX = 5, GridZ = 5, State = WorldEntityState.Idle, Param = new Dictionary<string, string>() });
+                Level = beacon.entity.Level, GridX = beacon.entity.GridX, GridZ = beacon.entity.GridZ, State = beacon.entity.State, Param = new Dictionary<string, string>() });
             storedGold = stored.Inventory.GoldDust;
         }
 

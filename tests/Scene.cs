@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
@@ -11,6 +12,7 @@ using UnityEngine;
 /// </summary>
 public static class Scene
 {
+    /// <summary>A new scene object of type T, its references set <paramref name="depth"/> levels down and by wire.</summary>
     public static T Make<T>(int depth = 2, Action<T> wire = null) where T : Component
     {
         var root = new GameObject(typeof(T).Name);
@@ -25,7 +27,7 @@ public static class Scene
     }
 
     /// <summary>The engine components a widget reads off its own object.</summary>
-    static readonly System.Collections.Generic.Dictionary<Type, Type[]> Companions = new System.Collections.Generic.Dictionary<Type, Type[]>
+    static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>
     {
         { typeof(UITextMeshShadow), new[] { typeof(TextMesh), typeof(MeshRenderer) } },
         { typeof(TextMesh), new[] { typeof(MeshRenderer) } },
@@ -143,7 +145,10 @@ public static class Scene
         new InputGame_MoveEntity(building).init();
     }
 
-    /// <summary>The Main scene's UI, input and world parts the command buttons and panels read.</summary>
+    /// <summary>
+    /// The Main scene's UI, input and camera parts that the command buttons and panels read. Made before the
+    /// home World's first frame, whose Start looks for the camera.
+    /// </summary>
     public static UIMain MainUI()
     {
         var camera = new GameObject("Main Camera");
@@ -158,18 +163,18 @@ public static class Scene
             Add(ui.timerPrefab, typeof(UITimer), 2);
             Add(ui.floatyTextPrefab, typeof(UIFloatyText), 2);
             Add(ui.logger.logMessagePrefab, typeof(TextMesh), 0);
+            Add(Child(ui.logger.logMessagePrefab, "bg"), typeof(exSpriteBorder), 0);
             // The move widget's arrow buttons, and its base for each building size.
             UIMoveArrows arrows = ui.moveArrows;
             foreach (exSprite arrow in new[] { arrows.left, arrows.right, arrows.up, arrows.down })
             {
                 Add(arrow.gameObject, typeof(UIInGameButton), 0);
             }
-            ui.moveArrows.baseSize = new exSprite[4];
-            for (int i = 0; i < ui.moveArrows.baseSize.Length; i++)
+            arrows.baseSize = new exSprite[4];
+            for (int i = 0; i < arrows.baseSize.Length; i++)
             {
-                ui.moveArrows.baseSize[i] = (exSprite)Add(Child(ui.moveArrows.gameObject, "base"), typeof(exSprite), 0);
+                arrows.baseSize[i] = (exSprite)Add(Child(arrows.gameObject, "base"), typeof(exSprite), 0);
             }
-            Add(Child(ui.logger.logMessagePrefab, "bg"), typeof(exSpriteBorder), 0);
         });
         // The effect prefabs the buildings spawn, and the Boot scene's animation curves.
         Wire(GameData.Instance.vfxResource, new GameObject("Vfx"), 1);
