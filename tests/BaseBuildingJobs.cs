@@ -98,6 +98,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J05_ConstructBuildingPaysStartsItsTimerAndIsAcknowledged()
     {
+        Scene.MainUI();
         BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
         // UIFairyChecker passes at once while a fairy's nest is free.
         UIFairyChecker checker = new GameObject("fairyChecker").AddComponent<UIFairyChecker>();
@@ -115,7 +116,12 @@ public class BaseBuildingJobs
         Assert.Equal(essence - 150, inv.Essence);
         Assert.Equal(WorldEntityState.Busy, pit.entity.State);
         Assert.Equal(Seconds(10), pit.FindEvent().TicksTrigger);
-        Finish(pit);
+
+        // The end handled 4 minutes late (a resume): World hands the event to the building, whose
+        // production counts from the end.
+        Scene.Building<BuildingEntity>(pit.entity);
+        world.Clock.SetServerTime(Seconds(10 + 240));
+        world.TickUpdate(0f);
         Assert.Equal(1, pit.entity.Level);
         Assert.Equal(WorldEntityState.Active, pit.entity.State);
         Assert.Equal(Seconds(10 + 5 * 3600), pit.FindEvent().TicksTrigger);
@@ -197,10 +203,18 @@ public class BaseBuildingJobs
     [Fact]
     public void J06_UpgradeBuildingPaysAndRaisesTheLevelWhenItsTimerEnds()
     {
+        UIMain main = Scene.MainUI();
         BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
         Assert.True(tree.CanUpgrade());
-        Assert.True(tree.OnStartUpgrade(now));
-        Send(new BuildingUpgradeCommandDto(tree.entity.Id), now);
+
+        // UIMain.OnUpgradeCommand: the panel shows the tree's bars as storage (it harvests nothing);
+        // UIUpgrade.OnUpgrade pays and starts the upgrade.
+        Scene.Select(Scene.Building<BuildingEntity>(tree.entity));
+        main.OnUpgradeCommand(main.btnUpgradeCommand);
+        Assert.NotNull(main.upgrade.barGroup.transform.Find("UIUpgradeBar_" + eLocalizationId.MSG_GEN_RESOURCE_STORAGE_CAPACITY));
+        main.upgrade.OnUpgrade(null);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
 
         Assert.Equal(gold - 1000, inv.GoldDust);
         Assert.Equal(WorldEntityState.Busy, tree.entity.State);
@@ -295,11 +309,22 @@ public class BaseBuildingJobs
         BuildingEntity.Data beacon = Build(eEntityAssetId.BBS_LIGHT_BEACON, 5, 5);
         Assert.Equal(gold - 100, inv.GoldDust);
         Assert.True(beacon.CanSell());
+        // The server stand-in only acknowledges a build: the beacon goes into the world it stores too.
+        int storedGold;
+        lock (Harness.Server.Store)
+        {
+            PlayerDto stored = Harness.Server.Store.FindPlayer(player.Id).Dto;
+            stored.World.Entities.Add(new WorldEntityDto { Id = beacon.entity.Id, AssetId = beacon.entity.AssetId, AssetType = beacon.entity.AssetType,
+                Level = beacon.entity.Level, GridX = beacon.entity.GridX, GridZ = beacon.entity.GridZ, State = beacon.entity.State, Param = new Dictionary<string, string>() });
+            storedGold = stored.Inventory.GoldDust;
+        }
 
         Assert.True(beacon.OnSell());
         Send(new BuildingSellCommandDto(beacon.entity.Id), now);
 
         Assert.Equal(gold - 50, inv.GoldDust);
+        // The server pays the refund the client showed.
+        Assert.Equal(storedGold + 50, ArmyJobs.Reload().Inventory.GoldDust);
         // Buildings with no sell percent, and buildings under construction, cannot be sold.
         Assert.False(Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE)).CanSell());
         beacon.entity.State = WorldEntityState.Busy;
@@ -388,14 +413,23 @@ public class BaseBuildingJobs
     [Fact]
     public void J13_CollectResourcesAddsWhatWasProducedAndRestartsTheTimer()
     {
+        UIMain main = Scene.MainUI();
         BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
         long t = Seconds(10 + 1800);
         float amount;
         Assert.True(pit.IsCanCollect(t, out amount));
         Assert.Equal(100f, amount);
 
-        Assert.True(pit.CollectProduct(t));
-        Send(new BuildingCollectCommandDto(pit.entity.Id), t);
+        // Selected, the Tree of Life (it produces nothing) offers no Collect; the pit does, and
+        // UIMain.OnCollectCommand collects it.
+        Scene.Select(Scene.Building<BuildingEntity>(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE)));
+        Assert.False(main.btnCollectCommand.gameObject.activeSelf);
+        world.Clock.SetServerTime(t);
+        Scene.Select(Scene.Building<BuildingEntity>(pit.entity));
+        Assert.True(main.btnCollectCommand.gameObject.activeSelf);
+        main.OnCollectCommand(main.btnCollectCommand);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
 
         Assert.Equal(gold + 100, inv.GoldDust);
         Assert.Equal(0, pit.ProduceAmount(t));
@@ -469,22 +503,56 @@ public class BaseBuildingJobs
     [Fact]
     public void J15_CollectSpectresGrantsTheirRewardAndClearsThem()
     {
-        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { characterGridX = 3, characterGridZ = 4 });
-        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { characterGridX = 5, characterGridZ = 4 });
+        Scene.MainUI();
+        PlayerDto me = Raided(new SpectreInfoDto { characterGridX = 3, characterGridZ = 4 }, new SpectreInfoDto { characterGridX = 5, characterGridZ = 4 });
+        int essence = me.Inventory.Essence;
 
-        // World.RemoveAllSpectreBuildings: the reward, then the spectres go and the command is sent.
-        Assert.True(PlayerDtoHelper.AddSpectreReward(player, inv, GameData.Instance.data));
-        player.SpectreBuildingsInfo.Clear();
-        Send(new SpectreCollectCommandDto(now), now);
+        // A tap on a spectre (BuildingEntity.Collect): World.RemoveAllSpectreBuildings adds the reward,
+        // removes them all and sends the command; the server adds the same reward.
+        world.SpectreBuildings[0].Collect();
+        int reward = me.Inventory.Essence - essence;
+        Assert.True(reward > 0);
+        Assert.Empty(world.SpectreBuildings);
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
+        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        Assert.Equal(essence + reward, stored.Inventory.Essence);
+        Assert.Empty(stored.SpectreBuildingsInfo);
 
-        Assert.Equal(essence + 100, inv.Essence);
-        Assert.Empty(ArmyJobs.Reload().SpectreBuildingsInfo);
+        // A hero spectre's rainbow essence needs storage for it: without, nothing is added, the
+        // spectres stay and nothing is sent.
+        me = Raided(new SpectreInfoDto(), new SpectreInfoDto { IsHero = true });
+        essence = me.Inventory.Essence;
+        world.SpectreBuildings[0].Collect();
+        Assert.Equal(essence, me.Inventory.Essence);
+        Assert.Equal(2, world.SpectreBuildings.Count);
+        Assert.Equal(2, me.SpectreBuildingsInfo.Count);
+        Assert.True(world.IsCommandSynced());
+    }
 
-        // A hero spectre's rainbow essence needs storage for it: without, the reward fails and World keeps
-        // the spectres and sends nothing.
-        player.SpectreBuildingsInfo.Add(new SpectreInfoDto { IsHero = true });
-        Assert.False(PlayerDtoHelper.AddSpectreReward(player, inv, GameData.Instance.data));
-        Assert.Equal(0, inv.RainbowEssence);
+    /// <summary>
+    /// Another player's raid leaves these spectres; the next login loads them and World.Load makes
+    /// their buildings (CreateSpectreBuildings).
+    /// </summary>
+    PlayerDto Raided(params SpectreInfoDto[] spectres)
+    {
+        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
+        Account.Create().Raid(player.Id, new EndBattle { DestroyedCharacters = new List<SpectreInfoDto>(spectres) });
+        Player.Instance.InitializeFromServerLocal(ArmyJobs.Reload());
+        PlayerDto me = Player.Instance.MapState.Dto;
+        foreach (SpectreInfoDto spectre in me.SpectreBuildingsInfo)
+        {
+            world.SpectreBuildings.Add(Scene.Entity<BuildingEntity>(new WorldEntityDto
+            {
+                Id = "-1",
+                AssetId = (spectre.IsHero ? eEntityAssetId.BBS_HERO_SPECTRE : eEntityAssetId.BBS_SPECTRE).ToString(),
+                AssetType = eEntityTypeId.BTY_OBS_TOMB.ToString(),
+                Level = 1,
+                State = WorldEntityState.Ready,
+                Param = new Dictionary<string, string>()
+            }));
+        }
+        return me;
     }
 
     [Fact]
@@ -527,6 +595,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J17_InspectBuildingShowsTheValuesItsTablesGive()
     {
+        UIMain main = Scene.MainUI();
         // UIInfo_PropProgressBarGroup.SetBuildingEntity: storage of a storage building, and rate and
         // stock of a producer (the rate against the highest level's).
         int gold, essence, rainbow;
@@ -540,6 +609,12 @@ public class BaseBuildingJobs
         Assert.Equal(100, pit.ProduceAmount(Seconds(10 + 1800)));
         Assert.Equal(1000, func.produceAmtMax);
         Assert.Equal(400, func.buildBaseHP);
+
+        // UIMain.OnInfoClick opens the panel of the selected pit, which has no spell.
+        Scene.Select(Scene.Building<BuildingEntity>(pit.entity));
+        main.OnInfoClick(main.btnInfo);
+        Assert.True(main.info.gameObject.activeSelf);
+        Assert.StartsWith(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_NAME_BBS_GOLD_DUST_PIT), main.info.titleText.text);
 
         // A defence shows its spell.
         BuildingEntity.Data shooter = Build(eEntityAssetId.BBS_BAMBOO_SHOOTER, 10, 5);

@@ -111,9 +111,9 @@ public static class Harness
     /// first goes through the tutorial by its own commands (Tutorial) until <paramref name="until"/>, and
     /// the server's answer after it sets up the player.
     /// </summary>
-    public static World HomeWorld(eTutorialStep until = eTutorialStep.Complete)
+    public static World HomeWorld(eTutorialStep until = eTutorialStep.Complete, bool keepDevice = false)
     {
-        GetPlayerResponseDto dto = Home();
+        GetPlayerResponseDto dto = Home(keepDevice);
         World world = new GameObject("World").AddComponent<World>();
         world.mode = World.eMode.normalonline;
         world.Clock.SetServerTime(dto.ServerTicks);

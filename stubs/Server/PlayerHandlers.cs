@@ -88,8 +88,9 @@ namespace TelreVo.Server
         /// <summary>
         /// Records the batch and acknowledges its Id. The client has already applied each command with the
         /// game's rules and tables; this stand-in applies to the stored player only tutorial step and name,
-        /// title, moves, sales, mission and achievement claims with their rewards (Rules.Data), spectre
-        /// collection and crystals spent. A command it cannot decode makes the batch fail.
+        /// title, moves, sales (with their refund), mission and achievement claims with their rewards, spectre
+        /// collection (with its reward) and crystals spent, by the shared rules over the tables (Rules.Data). A
+        /// command it cannot decode makes the batch fail.
         /// </summary>
         private static object ProcessCommands(GameServer.Call call, ProcessCommands req)
         {
@@ -153,7 +154,11 @@ namespace TelreVo.Server
                     }
                     break;
                 case BuildingSellCommandDto _:
-                    dto.World.Entities.Remove(entity);
+                    // The refund of BuildingEntityCommon.OnSell, then the building goes, as on the client.
+                    if (entity != null && new Building { world = dto.World, entity = entity, player = dto }.OnSell())
+                    {
+                        dto.World.Entities.Remove(entity);
+                    }
                     break;
                 case MissionCompleteCommandDto c:
                     ClaimMission(me, c.MissionBaseId);
@@ -162,7 +167,10 @@ namespace TelreVo.Server
                     ClaimAchievement(me, c.AchievementFuncId);
                     break;
                 case SpectreCollectCommandDto _:
-                    dto.SpectreBuildingsInfo.Clear();
+                    if (PlayerDtoHelper.AddSpectreReward(dto, inventory, Rules.Data))
+                    {
+                        dto.SpectreBuildingsInfo.Clear();
+                    }
                     break;
                 case ConvertCrystalToResourceCommandDto c:
                     inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
@@ -183,6 +191,15 @@ namespace TelreVo.Server
                 case HeroUpgradeFinishNowCommandDto c:
                     inventory.Crystal = Math.Max(0, inventory.Crystal - c.Crystal);
                     break;
+            }
+        }
+
+        /// <summary>A building's shared rules over the shipped tables.</summary>
+        private sealed class Building : BuildingEntityCommon
+        {
+            public override GameDataCommon GetGameData()
+            {
+                return Rules.Data;
             }
         }
 
