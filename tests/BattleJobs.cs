@@ -330,22 +330,37 @@ public class BattleJobs
     }
 
     [Fact]
-    public void J31_RaidsReachTheBattleLogNewestFirstForTheRaidAlert()
+    public void J31_RaidsReachTheBattleLogAndTheRaidAlertOpensItOnce()
     {
         Harness.HomeWorld();
+        Harness.HomeScene();
         var first = Account.Create();
         first.Raid(MyId, new EndBattle());
         var second = Account.Create();
         second.Raid(MyId, new EndBattle { GoldDustTaken = 50 });
+        int gold = Player.Instance.UserState.Dto.Inventory.GoldDust;
 
         GetPlayerResponseDto home = GetPlayer();
         Player.Instance.InitializeFromServerLocal(home);
         List<AttackInfoDto> log = Player.Instance.UserState.BattleLog;
         Assert.Equal(new[] { second.Id, first.Id }, log.Select(a => a.AttackerId));
-        Assert.Equal(950, home.Inventory.GoldDust);
-        // GamePlayGameState.CheckNewRaids keeps the first entry newer than the last check.
-        long lastCheck = long.Parse(Preferences.Instance.GetSet(Preferences.ePreferences.lastBattleLogCheckTime, "0"));
-        Assert.True(log[0].TimeOfAttackTicks > log[1].TimeOfAttackTicks && log[1].TimeOfAttackTicks > lastCheck);
+        Assert.Equal(gold - 50, home.Inventory.GoldDust);
+
+        // On entering home the alert tells of the newest raid once, and its OK opens the battle log.
+        UIMessageBox alert = GUIController.Instance.ModalPopup;
+        CheckNewRaids();
+        Assert.Equal(log[0].TimeOfAttackTicks.ToString(), Preferences.Instance.Get(Preferences.ePreferences.lastBattleLogCheckTime));
+        Assert.True(alert.gameObject.activeSelf);
+        alert.OnOK(alert.btnOkay);
+        Assert.True(GUIController.Instance.BattleLog.gameObject.activeSelf);
+        CheckNewRaids();
+        Assert.False(alert.gameObject.activeSelf);
+    }
+
+    static void CheckNewRaids()
+    {
+        typeof(GamePlayGameState).GetMethod("CheckNewRaids", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(new GamePlayGameState(), null);
     }
 }
 

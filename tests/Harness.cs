@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
@@ -174,6 +175,98 @@ public static class Harness
             }
             StandIn.RunFrame();
             Thread.Sleep(2);
+        }
+    }
+
+    /// <summary>
+    /// The home scene's camera, input and interface (engine content) over HomeWorld, each wired by Part:
+    /// the main camera with its DRCamera, set up as World.Load does, and the AudioListener; the InputManager
+    /// on that camera with the HUD, enabled as GamePlayGameState.OnBegin does; UIStatic, GUIController and
+    /// the HUD, UIMain.
+    /// </summary>
+    public static UIMain HomeScene()
+    {
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.AddComponent<Camera>();
+        TelreVo.DRCamera drCamera = camera.AddComponent<TelreVo.DRCamera>();
+        new GameObject("AudioListener").AddComponent<AudioListener>();
+        drCamera.Init();
+        Part<UIStatic>(2);
+        Part<GUIController>(3);
+        UIMain ui = Part<UIMain>(3);
+        Part<InputManager>(1, input => { input.sceneCamera = camera.camera; input.drCamera = drCamera; input.hudObject = ui.gameObject; }).SetEnable(true);
+        return ui;
+    }
+
+    /// <summary>
+    /// A part of a scene (engine content) on bare GameObjects, wired as the scene wires it: the component on
+    /// an object of its own (set first by <paramref name="set"/>), then each public field that holds a scene
+    /// object and is still empty, down to <paramref name="depth"/> levels: the component of that type on an
+    /// ancestor, else a child of its own wired the same way (an array empty, a ScriptableObject blank, a text
+    /// with its TextMesh, renderer and a plain skin). The windows right under the top (a UIEntity other than a
+    /// button, a UIPanelVisibilityControl) stay hidden until shown, as the scene keeps them; the rest wakes once
+    /// the whole part is wired.
+    /// </summary>
+    public static T Part<T>(int depth, Action<T> set = null, Transform parent = null) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        go.transform.parent = parent;
+        T part = go.AddComponent<T>();
+        if (set != null)
+        {
+            set(part);
+        }
+        Wire(part, depth, true);
+        go.SetActive(true);
+        return part;
+    }
+
+    static void Wire(Component part, int depth, bool top = false)
+    {
+        foreach (FieldInfo field in depth > 0 ? part.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance) : new FieldInfo[0])
+        {
+            Type type = field.FieldType;
+            object value = field.GetValue(part);
+            if (value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null)
+            {
+                continue;
+            }
+            if (type.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType()))
+            {
+                field.SetValue(part, Array.CreateInstance(type.GetElementType(), 0));
+            }
+            else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                field.SetValue(part, ScriptableObject.CreateInstance(type));
+            }
+            else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
+            {
+                Component found = null;
+                for (Transform t = part.transform.parent; t != null && found == null && type != typeof(GameObject); t = t.parent)
+                {
+                    found = t.GetComponent(type);
+                }
+                if (found == null)
+                {
+                    var go = new GameObject(field.Name);
+                    go.transform.parent = part.transform;
+                    go.SetActive(!top || !(typeof(UIEntity).IsAssignableFrom(type) || type == typeof(UIPanelVisibilityControl)) || typeof(UIButton).IsAssignableFrom(type));
+                    if (type == typeof(UITextMeshShadow))
+                    {
+                        go.AddComponent<TextMesh>();
+                        go.AddComponent<MeshRenderer>();
+                    }
+                    found = type == typeof(GameObject) ? go.transform : go.AddComponent(type);
+                    var text = found as UITextMeshShadow;
+                    if (text != null)
+                    {
+                        text.skinColor = UITextMeshShadow.SkinColor.Deault;
+                    }
+                    Wire(found, depth - 1);
+                }
+                field.SetValue(part, type == typeof(GameObject) ? (object)found.gameObject : found);
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TelreVo;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
@@ -193,50 +194,74 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J61_HelpListsTheShippedQuestions()
+    public void J61_HelpListsTheQuestionsAndARowOpensItsAnswer()
     {
-        Harness.Home();
-        HelpData help = GameData.Instance.data.HelpData;
-        Assert.Equal(2, help.Count);
-        Assert.Equal(eLocalizationId.MSG_NAME_BBS_TREE_OF_LIFE, help.Get(0).question);
-        Assert.Equal(eLocalizationId.MSG_DESC_BBS_FAIRYS_NEST, help.Get(1).desc);
+        Harness.HomeWorld();
+        UIMain ui = Harness.HomeScene();
+        // The prefabs: the help window with its list and row template, and the answer's popup.
+        ui.helpPrefab = Harness.Part<UIHelp>(3).gameObject;
+        UIHelp_Panel list = ui.helpPrefab.GetComponent<UIHelp>().panel;
+        list.gameObject.SetActive(true);
+        list.itemObject = Harness.Part<UIHelp_Item>(1, null, list.transform);
+        list.itemObject.gameObject.SetActive(false);
+        ui.helpPrefab.SetActive(false);
+        ui.helpPopupPrefab = Harness.Part<UIHelp_Popup>(1).gameObject;
+        ui.helpPopupPrefab.SetActive(false);
+
+        ui.OnSettingClick(null);
+        ui.setting.OnHelpClicked(ui.setting.helpBtn);
+        Assert.False(ui.setting.gameObject.activeSelf);
+        UIHelp_Item row = null;
+        Harness.RunUntil(() =>
+        {
+            InputManager.Instance.GameStateUpdate(0.1f);
+            return (row = ui.help.panel.GetComponentsInChildren<UIHelp_Item>().FirstOrDefault()) != null;
+        });
+        TelreVo.Ninja.GameData.Localization texts = GameData.Instance.data.Localization;
+        HelpFAQ faq = GameData.Instance.data.HelpData.Get(0);
+        Assert.Equal("1. " + texts.Get(faq.question), row.questionText.GetText());
+
+        row.OnClicked(row);
+        Assert.False(ui.help.gameObject.activeSelf);
+        Assert.Equal(texts.Get(faq.desc), ui.helpPopup.descText.GetText());
+        Assert.Equal(texts.Get(faq.pictureDesc), ui.helpPopup.picDescText.GetText());
     }
 
     [Fact]
-    public void J62_CameraZoomIsClampedKeptInPreferencesAndRestoredOnTheNextStart()
+    public void J62_PinchZoomStaysWithinTheCamerasLimitsAndIsKeptForTheNextStart()
     {
         Harness.HomeWorld();
-        DRCamera camera = NewCamera();
-        bool constrained;
-        camera.SetZoom(-10000f, out constrained);
-        Assert.Equal(camera.MinOrthoSize - 200f, camera.cacheCamera.orthographicSize);
-        camera.SetZoom(10000f, out constrained);
-        Assert.Equal(camera.MaxOrthoSize, camera.cacheCamera.orthographicSize);
-        camera.SetZoom(-300f, out constrained);
-        float zoom = camera.cacheCamera.orthographicSize;
-        camera.SaveUserZoom();
+        Harness.HomeScene();
+        InputManager input = InputManager.Instance;
+        DRCamera camera = input.drCamera;
+        float unset = camera.TargetOrthoSize;
+        Harness.RunUntil(() => camera.TargetOrthoSize != unset);
+
+        Assert.InRange(Pinch(input, -10000f), camera.MinOrthoSize - 1f, camera.MinOrthoSize + 1f);
+        Assert.Equal(camera.MaxOrthoSize, Pinch(input, 10000f));
+        float zoom = Pinch(input, -300f);
+        Assert.InRange(zoom, camera.MaxOrthoSize - 301f, camera.MaxOrthoSize - 299f);
+        GameStateManager.OnApplicationWillResignActive(string.Empty);
         Assert.Equal(zoom.ToString(), Preferences.Instance.Get(Preferences.ePreferences.cameraZoom));
 
         // The next start's intro zooms in from the widest view to the kept zoom.
         UnityEngine.Object.Destroy(camera.gameObject);
-        camera = NewCamera();
-        float unset = camera.TargetOrthoSize;
+        camera = new GameObject("Main Camera", typeof(Camera), typeof(DRCamera)).GetComponent<DRCamera>();
+        camera.Init();
+        unset = camera.TargetOrthoSize;
         Harness.RunUntil(() => camera.TargetOrthoSize != unset);
         Assert.InRange(camera.cacheCamera.orthographicSize, zoom - 1f, zoom + 1f);
     }
 
-    static DRCamera NewCamera()
+    /// <summary>A two-finger pinch as InputManager hands it to the camera mode, then its frames.</summary>
+    static float Pinch(InputManager input, float delta)
     {
-        var go = new GameObject("Main Camera");
-        go.tag = "MainCamera";
-        go.AddComponent<Camera>();
-        DRCamera camera = go.AddComponent<DRCamera>();
-        if (GameObject.Find("AudioListener") == null)
+        input.modeCamera.OnZoom(delta, new InputManager.MyTouch[2]);
+        for (int i = 0; i < 100; i++)
         {
-            new GameObject("AudioListener");
+            input.GameStateUpdate(0.1f);
         }
-        camera.Init();
-        return camera;
+        return input.drCamera.cacheCamera.orthographicSize;
     }
 
     [Fact]

@@ -177,20 +177,27 @@ public class SessionJobs
     }
 
     [Fact]
-    public void J04_SettingsPlayerIdLanguageAndSupportPage()
+    public void J04_SettingsShowThePlayerIdSwitchMusicAndLanguageAndOpenTheSupportPage()
     {
-        Harness.Home();
-        var userId = Account.Call<GetUserIdResponseDto>(cb => Connection.Instance.Server.GetUserId(cb));
-        Assert.False(string.IsNullOrEmpty(userId.UserId));
-        UISetting settings = new GameObject("Setting").AddComponent<UISetting>();
+        Harness.HomeWorld();
+        UISetting settings = Harness.HomeScene().setting;
+        string userId = Account.Call<GetUserIdResponseDto>(cb => Connection.Instance.Server.GetUserId(cb)).UserId;
+        UIMain.Instance.OnSettingClick(null);
+        Assert.True(settings.musicOffBtn.Enabled && !settings.musicOnBtn.Enabled);
+        // The HUD's update, run by GamePlayGameState.Update each frame, polls for the id the server gives.
+        Harness.RunUntil(() => { InputManager.Instance.GameStateUpdate(0.1f); return settings.playerId.GetText() == userId; });
+
+        settings.OnMusicClicked(settings.musicOffBtn);
+        Assert.True(settings.musicOnBtn.Enabled && !settings.musicOffBtn.Enabled);
         settings.OnSupportClicked(null);
         Assert.Contains("[Application] OpenURL " + Connection.Instance.HomePageEn, Harness.TakeLog());
 
-        // Music off as OnMusicClicked stores it; Japanese as OnSettingLanguages_OK applies it, then the restart.
-        Preferences.Instance.Set(Preferences.ePreferences.music, false.ToString());
-        Localization localization = GameData.Instance.data.Localization;
-        localization.SetLanguage(Localization.eLanguages.JPN);
-        Assert.Equal("MSG_GEN_LOADING", localization.Get(eLocalizationId.MSG_GEN_LOADING));
+        // Japanese picked, the panel closed and the change confirmed: stored, then the game restarts.
+        settings.langSelection.Select((int)Localization.eLanguages.JPN);
+        settings.OnClose(settings.closeBtn);
+        UIMain.Instance.messageBox.OnOK(UIMain.Instance.messageBox.btnOkay);
+        string log = string.Empty;
+        Harness.RunUntil(() => (log += Harness.TakeLog()).Contains("[Application] LoadLevel Boot"));
         Harness.Home(keepDevice: true);
 
         Assert.Equal(Localization.eLanguages.JPN, GameData.Instance.data.Localization.Language);
