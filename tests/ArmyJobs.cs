@@ -50,6 +50,21 @@ public class ArmyJobs
         return HeroHelper.CreateHero(Player_.Inventory, heroId, GameData.Instance.data.CharacterData);
     }
 
+    /// <summary>The home base with its scene's camera, input and interface.</summary>
+    static UIMain HomeScene()
+    {
+        Home();
+        return Harness.HomeScene();
+    }
+
+    /// <summary>A throne standing in the home scene, its hero as HeroThrone.SetDto creates it, selected.</summary>
+    static HeroThrone Throne()
+    {
+        HeroThrone throne = Harness.Building<HeroThrone>(eEntityAssetId.BBS_SINGA_KING_THRONE, 10, 10);
+        Harness.Select(throne);
+        return throne;
+    }
+
     static void Send(params CommandDto[] commands)
     {
         foreach (CommandDto command in commands)
@@ -58,6 +73,13 @@ public class ArmyJobs
         }
         world.FlushCommands();
         Harness.RunUntil(() => world.IsCommandSynced());
+    }
+
+    /// <summary>Sends what the handler queued, as World does every few seconds; the server acknowledges it.</summary>
+    static void Sync()
+    {
+        Assert.False(world.IsCommandSynced());
+        Send();
     }
 
     /// <summary>The player as the server now holds it (a fresh GetPlayer).</summary>
@@ -260,45 +282,41 @@ public class ArmyJobs
     [Fact]
     public void J24_PutHeroToSleepAndWakeIt()
     {
-        Home();
-        BuildingEntity.Data throne;
-        HeroDto hero = Throne(out throne);
+        UIMain ui = HomeScene();
+        HeroThrone throne = Throne();
+        HeroDto hero = throne.hero;
 
-        Assert.True(HeroHelper.GotoSleep(throne.world, hero, GameData.Instance.data, Now));
+        ui.OnChangeHeroStateClick(ui.btnHeroSleep);
         Assert.Equal(HeroState.Sleep.ToString(), hero.State);
         Assert.False(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
-        Assert.Null(throne.FindEvent());
-        Assert.Equal(WorldEntityState.Idle, throne.entity.State);
+        Assert.Equal(WorldEntityState.Idle, throne.Dto.State);
+        Sync();
 
-        Assert.True(HeroHelper.WakeUp(throne.world, hero, GameData.Instance.data, Now));
+        ui.OnChangeHeroStateClick(ui.btnHeroWakeUp);
         Assert.True(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
-        Send(new HeroStateCommandDto(throne.entity.Id), new HeroStateCommandDto(throne.entity.Id));
+        Sync();
     }
 
     [Fact]
     public void J25_HealHeroInstantly()
     {
-        Home();
-        BuildingEntity.Data throne;
-        HeroDto hero = Throne(out throne);
+        UIMain ui = HomeScene();
+        HeroThrone throne = Throne();
+        HeroDto hero = throne.hero;
         int crystal = Player_.Inventory.Crystal;
         // A raid on the base hurts the hero: it rests on its throne to regenerate.
         HeroHelper.ReviveAllHeroes(new List<HeroDamageInfoDto> { new HeroDamageInfoDto { Id = hero.Id, Damage = 400 } },
-            throne.world, Player_.Inventory, GameData.Instance.data, Now);
-        Assert.Equal(100f, hero.Health);
-        Assert.Equal(WorldEntityState.Repairing_HeroRegen, throne.entity.State);
+            throne.data.world, Player_.Inventory, GameData.Instance.data, Now);
+        Assert.Equal(WorldEntityState.Repairing_HeroRegen, throne.Dto.State);
 
-        // As UIMain.OnHealHeroClick_OK prices it and HeroThrone.OnInstantHealHero applies it.
-        int cost = throne.ApplySpeedupCostMultiplier(CrystalHelper.CalculateSpeedupCost(Now, throne.FindEvent().TicksTrigger));
+        int cost = throne.data.ApplySpeedupCostMultiplier(CrystalHelper.CalculateSpeedupCost(Now, throne.data.FindEvent().TicksTrigger));
         Assert.True(cost > 0);
-        Assert.True(throne.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -cost, "test"));
-        throne.InvalidateEvent();
-        Assert.True(HeroHelper.WakeUp(throne.world, hero, GameData.Instance.data, Now, false, new EventDto(Now, throne.entity.Id, Now)));
+        ui.OnHealHeroClick(ui.btnHeroHeal);
         Assert.Equal(500f, hero.Health);
         Assert.Equal(HeroState.Ready.ToString(), hero.State);
-        Assert.Equal(WorldEntityState.Idle, throne.entity.State);
-
-        Send(new HeroInstantHealCommandDto(throne.entity.Id, Now) { Crystal = cost });
+        Assert.Equal(WorldEntityState.Idle, throne.Dto.State);
+        Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
+        Sync();
         Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
     }
 

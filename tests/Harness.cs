@@ -180,9 +180,10 @@ public static class Harness
 
     /// <summary>
     /// The home scene's camera, input and interface (engine content) over HomeWorld, each wired by Part:
-    /// the main camera with its DRCamera, set up as World.Load does, and the AudioListener; the InputManager
+    /// the main camera with its DRCamera, set up as World.Load does, and the AudioListener; the World's
+    /// collision map and the effect prefabs of the VFXResource asset; the InputManager
     /// on that camera with the HUD, enabled as GamePlayGameState.OnBegin does; UIStatic, GUIController and
-    /// the HUD, UIMain.
+    /// the HUD, UIMain; then their first frame, which starts them.
     /// </summary>
     public static UIMain HomeScene()
     {
@@ -191,19 +192,97 @@ public static class Harness
         TelreVo.DRCamera drCamera = camera.AddComponent<TelreVo.DRCamera>();
         new GameObject("AudioListener").AddComponent<AudioListener>();
         drCamera.Init();
-        Part<UIStatic>(2);
+        World.Instance.mCollisionMap = World.Instance.gameObject.AddComponent<CollisionMap>();
+        foreach (FieldInfo effect in typeof(VFXResource).GetFields())
+        {
+            if (effect.FieldType == typeof(GameObject))
+            {
+                effect.SetValue(GameData.Instance.vfxResource, Prefab<Transform>(0));
+            }
+        }
+        Part<UIStatic>(2, s =>
+        {
+            s.timerPrefab = Prefab<UITimer>(2);
+            s.healthBarPrefab = Prefab<UIHealthbar>(2);
+            s.textShadowTemplate = s.textDropShadowTemplate = Prefab<UIShadowGroup>(1);
+            var message = new GameObject("LogMessage", typeof(TextMesh), typeof(MeshRenderer));
+            new GameObject("Background", typeof(exSpriteBorder)).transform.parent = message.transform;
+            s.logger = Part<UILogger>(0, logger => logger.logMessagePrefab = message, s.transform);
+        });
         Part<GUIController>(3);
         UIMain ui = Part<UIMain>(3);
         Part<InputManager>(1, input => { input.sceneCamera = camera.camera; input.drCamera = drCamera; input.hudObject = ui.gameObject; }).SetEnable(true);
+        StandIn.RunFrame();
         return ui;
+    }
+
+    /// <summary>
+    /// A building of the player's world as World.Load leaves it in the home scene (after HomeScene), on bare
+    /// GameObjects as its prefab holds it: the asset's class with its sizes from the building table and its
+    /// Representation, initialized from a new Dto added to the world, set up against the player, in the
+    /// collision map, among the World's buildings and kept as Keep keeps it.
+    /// </summary>
+    public static T Building<T>(eEntityAssetId assetId, int x, int z, int level = 1) where T : BuildingEntity
+    {
+        World world = World.Instance;
+        BuildingProperties props = GameData.Instance.data.BuildingData.GetProperties(assetId);
+        var dto = new WorldEntityDto
+        {
+            Id = new IdGenerator().Generate(world.Dto.Entities),
+            Level = level,
+            AssetId = assetId.ToString(),
+            AssetType = props.Type.ToString(),
+            GridX = x,
+            GridZ = z,
+            State = WorldEntityState.Idle,
+            Param = new Dictionary<string, string>()
+        };
+        world.Dto.Entities.Add(dto);
+        Type type = typeof(World).Assembly.GetType(AssetIdToClassName.Find(assetId) ?? "BuildingEntity") ?? typeof(BuildingEntity);
+        var go = new GameObject(dto.AssetId);
+        go.SetActive(false);
+        go.transform.parent = world.transform;
+        var entity = (T)go.AddComponent(type);
+        entity.assetId = assetId;
+        entity.type = props.Type;
+        entity.mGroundSizeX = props.Size.x;
+        entity.mGroundSizeZ = props.Size.y;
+        entity.mCollisionSizeX = props.CollisionSize.x;
+        entity.mCollisionSizeZ = props.CollisionSize.y;
+        entity.Representation = Part<EntityRepresentation>(1, r => r.BaseEntity = entity, go.transform);
+        entity.UIAttachment = Prefab<UIWorldAttachment>(0);
+        entity.selectedAnimation = entity.selectedAnimationLoop = entity.badAnimationLoop = new AnimationClip();
+        go.SetActive(true);
+        entity.OwnerId = Player.Instance.GetPlayerBattleId(Player.Instance.MapState.Dto.Id);
+        entity.Initialize(dto);
+        entity.SetDto(dto, Player.Instance.MapState.Dto);
+        world.mCollisionMap.Set(entity, WorldCollisionMap.Mask.structure, true);
+        world.Buildings.Add(entity);
+        Keep(dto);
+        return entity;
+    }
+
+    /// <summary>A prefab (engine content): a Part kept inactive, as Instantiate copies it.</summary>
+    public static GameObject Prefab<T>(int depth) where T : Component
+    {
+        GameObject prefab = Part<T>(depth).gameObject;
+        prefab.SetActive(false);
+        return prefab;
+    }
+
+    /// <summary>Selects a building as a tap on it does (InputModeGame): the move mode takes it and the HUD offers its commands.</summary>
+    public static void Select(BuildingEntity building)
+    {
+        building.OnSelected(false);
+        new InputGame_MoveEntity(building).init();
     }
 
     /// <summary>
     /// A part of a scene (engine content) on bare GameObjects, wired as the scene wires it: the component on
     /// an object of its own (set first by <paramref name="set"/>), then each public field that holds a scene
     /// object and is still empty, down to <paramref name="depth"/> levels: the component of that type on an
-    /// ancestor, else a child of its own wired the same way (an array empty, a ScriptableObject blank, a text
-    /// with its TextMesh, renderer and a plain skin). The windows right under the top (a UIEntity other than a
+    /// ancestor, else a child of its own wired the same way (an array six of them, an asset a blank one, a text
+    /// with its TextMesh and renderer). The windows right under the top (a UIEntity other than a
     /// button, a UIPanelVisibilityControl) stay hidden until shown, as the scene keeps them; the rest wakes once
     /// the whole part is wired.
     /// </summary>
@@ -212,7 +291,7 @@ public static class Harness
         var go = new GameObject(typeof(T).Name);
         go.SetActive(false);
         go.transform.parent = parent;
-        T part = go.AddComponent<T>();
+        T part = go.GetComponent<T>() ?? go.AddComponent<T>();
         if (set != null)
         {
             set(part);
@@ -226,47 +305,56 @@ public static class Harness
     {
         foreach (FieldInfo field in depth > 0 ? part.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance) : new FieldInfo[0])
         {
-            Type type = field.FieldType;
+            Type type = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
             object value = field.GetValue(part);
-            if (value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null)
+            if ((value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null) || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract)
             {
                 continue;
             }
-            if (type.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType()))
+            if (field.FieldType.IsArray)
             {
-                field.SetValue(part, Array.CreateInstance(type.GetElementType(), 0));
-            }
-            else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
-            {
-                field.SetValue(part, ScriptableObject.CreateInstance(type));
-            }
-            else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
-            {
-                Component found = null;
-                for (Transform t = part.transform.parent; t != null && found == null && type != typeof(GameObject); t = t.parent)
+                Array items = Array.CreateInstance(type, 6);
+                for (int i = 0; i < items.Length; i++)
                 {
-                    found = t.GetComponent(type);
+                    items.SetValue(SceneObject(part, field.Name, type, depth, false), i);
                 }
-                if (found == null)
-                {
-                    var go = new GameObject(field.Name);
-                    go.transform.parent = part.transform;
-                    go.SetActive(!top || !(typeof(UIEntity).IsAssignableFrom(type) || type == typeof(UIPanelVisibilityControl)) || typeof(UIButton).IsAssignableFrom(type));
-                    if (type == typeof(UITextMeshShadow))
-                    {
-                        go.AddComponent<TextMesh>();
-                        go.AddComponent<MeshRenderer>();
-                    }
-                    found = type == typeof(GameObject) ? go.transform : go.AddComponent(type);
-                    var text = found as UITextMeshShadow;
-                    if (text != null)
-                    {
-                        text.skinColor = UITextMeshShadow.SkinColor.Deault;
-                    }
-                    Wire(found, depth - 1);
-                }
-                field.SetValue(part, type == typeof(GameObject) ? (object)found.gameObject : found);
+                field.SetValue(part, items);
+            }
+            else
+            {
+                field.SetValue(part, SceneObject(part, field.Name, type, depth, top));
             }
         }
+    }
+
+    static object SceneObject(Component part, string name, Type type, int depth, bool top)
+    {
+        if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+        {
+            var asset = (UnityEngine.Object)type.GetConstructor(Type.EmptyTypes)?.Invoke(null);
+            if (asset != null)
+            {
+                asset.name = name;
+            }
+            return asset;
+        }
+        for (Transform t = part.transform.parent; t != null && type != typeof(Transform) && type != typeof(GameObject); t = t.parent)
+        {
+            if (t.GetComponent(type) != null)
+            {
+                return t.GetComponent(type);
+            }
+        }
+        var go = new GameObject(name);
+        go.transform.parent = part.transform;
+        go.SetActive(!top || !(typeof(UIEntity).IsAssignableFrom(type) || type == typeof(UIPanelVisibilityControl)) || typeof(UIButton).IsAssignableFrom(type));
+        if (type == typeof(UITextMeshShadow) || type == typeof(TextMesh))
+        {
+            go.AddComponent<TextMesh>();
+            go.AddComponent<MeshRenderer>();
+        }
+        Component found = type == typeof(GameObject) || type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type);
+        Wire(found, depth - 1);
+        return type == typeof(GameObject) ? (object)go : found;
     }
 }
