@@ -233,50 +233,68 @@ public class ArmyJobs
     [Fact]
     public void J22_UpgradeHeroAndFinishNow()
     {
-        Home();
-        BuildingEntity.Data portal = Building(eEntityAssetId.BBS_HERO_PORTAL);
-        BuildingEntity.Data throne;
-        HeroDto hero = Throne(out throne);
+        UIMain ui = HomeScene();
+        UIResearchLab_HeroPanel heroes = ui.researchLab.main.heroPanel;
+        var template = Harness.Part<UIResearchLab_HeroPanel_Item>(2, null, heroes.transform);
+        template.icon.gameObject.AddComponent<exSprite>();
+        template.gameObject.SetActive(false);
+        heroes.itemObject = template;
+        HeroPortal portal = Harness.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
+        HeroThrone throne = Throne();
+        HeroDto hero = throne.hero;
         Player_.Inventory.Relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 2;
         Player_.Inventory.Relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5] = 1;
         int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
-        var pd = new HeroPortalParamData();
-        pd.SetData(portal);
 
-        Assert.True(pd.OnUpgradeHero(SingaKing, Now));
+        // The throne's upgrade button opens the portal's lab on its hero; the tile's confirmation upgrades it.
+        ui.OnResearchClick(ui.btnUpgradeHero);
+        heroes.OnCharClick_OK(System.Array.Find(heroes.GetComponentsInChildren<UIResearchLab_HeroPanel_Item>(), i => i.characterId == SingaKing));
         Assert.Equal(essence - 500, Player_.Inventory.Essence);
-        Assert.Equal(WorldEntityState.BUSY, portal.entity.State);
-        Assert.Equal(SingaKing, pd.GetUpgradingHeroId());
+        Assert.Equal(WorldEntityState.BUSY, portal.Dto.State);
+        Assert.Equal(SingaKing, portal.GetUpgradingHeroId());
 
-        // Finish now as HeroPortal.OnFinishUpgradeHeroNow does: pay for the time left, then the
-        // upgrade event at once.
-        int cost = portal.ApplySpeedupCostMultiplier(CrystalHelper.CalculateSpeedupCost(Now, portal.FindEvent().TicksTrigger));
-        Assert.True(portal.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -cost, "test"));
-        portal.InvalidateEvent();
-        pd.OnEvent(Now);
+        // The lab's UI update, once a second, prices the time left; its button pays it.
+        int cost = CrystalHelper.CalculateSpeedupCost(Now, portal.data.FindEvent().TicksTrigger);
+        StandIn.RunFrame();
+        InputManager.Instance.GameStateUpdate(1f);
+        ui.researchLab.main.OnFinishNow(ui.researchLab.main.finishNowButton);
         Assert.Equal(2, hero.Level);
         Assert.Equal(600f, hero.Health);
-        Assert.Equal(WorldEntityState.READY, portal.entity.State);
-        Assert.Equal(eEntityAssetId.CBS_NULL, pd.GetUpgradingHeroId());
-
-        Send(new HeroUpgradeCommandDto(portal.entity.Id, SingaKing.ToString()),
-            new HeroUpgradeFinishNowCommandDto(portal.entity.Id, Now) { Crystal = cost });
+        Assert.Equal(WorldEntityState.READY, portal.Dto.State);
+        Assert.Equal(eEntityAssetId.CBS_NULL, portal.GetUpgradingHeroId());
+        Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
+        Sync();
         Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
     }
 
     [Fact]
     public void J23_ChooseAHeroSkillItsLevelHasUnlocked()
     {
-        Home();
-        BuildingEntity.Data throne;
-        HeroDto hero = Throne(out throne);
+        UIMain ui = HomeScene();
+        UIHeroThrone_SkillPanel skills = ui.heroThrone.skillPanel;
+        var template = Harness.Part<UIHeroThrone_SkillItem>(2, null, skills.transform);
+        template.icon.gameObject.AddComponent<exSprite>();
+        template.gameObject.SetActive(false);
+        skills.itemObject = template;
+        HeroThrone throne = Throne();
+        HeroDto hero = throne.hero;
         Assert.Equal(eSpellId.SPB_SKILL01_SINGA_KING.ToString(), hero.SpellId);
-        Assert.False(HeroHelper.EquipSkill(Player_.Inventory, hero, eSpellId.SPB_SKILL02_SINGA_KING, GameData.Instance.data));
+
+        ui.OnHeroEquipSkillClick(ui.btnHeroEquipSkill);
+        skills.OnSkillClick(SkillItem(skills, eSpellId.SPB_SKILL02_SINGA_KING));
+        Assert.Equal(eSpellId.SPB_SKILL01_SINGA_KING.ToString(), hero.SpellId);
 
         hero.Level = 2;
-        Assert.True(HeroHelper.EquipSkill(Player_.Inventory, hero, eSpellId.SPB_SKILL02_SINGA_KING, GameData.Instance.data));
+        ui.OnHeroEquipSkillClick(ui.btnHeroEquipSkill);
+        skills.OnSkillClick(SkillItem(skills, eSpellId.SPB_SKILL02_SINGA_KING));
         Assert.Equal(eSpellId.SPB_SKILL02_SINGA_KING.ToString(), hero.SpellId);
-        Send(new HeroSkillCommandDto(throne.entity.Id, hero.SpellId));
+        Sync();
+    }
+
+    /// <summary>The skill's button as the panel last listed it.</summary>
+    static UIHeroThrone_SkillItem SkillItem(UIHeroThrone_SkillPanel skills, eSpellId skill)
+    {
+        return System.Array.FindLast(skills.GetComponentsInChildren<UIHeroThrone_SkillItem>(), i => i.spellId == skill);
     }
 
     [Fact]

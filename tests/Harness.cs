@@ -128,13 +128,13 @@ public static class Harness
     /// entities whose levels answer unlock checks (a bare BuildingEntity on the building's Dto stands in for
     /// the prefab), the army forts' room and the storage caps.
     /// </summary>
-    public static void Keep(WorldEntityDto dto)
+    public static void Keep(WorldEntityDto dto, BuildingEntity building = null)
     {
         World world = World.Instance;
         string cached;
         if (CachedBy.TryGetValue(dto.AssetId, out cached))
         {
-            BuildingEntity entity = new GameObject(dto.AssetId).AddComponent<BuildingEntity>();
+            BuildingEntity entity = building ?? new GameObject(dto.AssetId).AddComponent<BuildingEntity>();
             entity.OnReplicate(dto);
             typeof(World).GetProperty(cached).SetValue(world, entity);
         }
@@ -210,7 +210,7 @@ public static class Harness
             s.logger = Part<UILogger>(0, logger => logger.logMessagePrefab = message, s.transform);
         });
         Part<GUIController>(3);
-        UIMain ui = Part<UIMain>(3);
+        UIMain ui = Part<UIMain>(4);
         Part<InputManager>(1, input => { input.sceneCamera = camera.camera; input.drCamera = drCamera; input.hudObject = ui.gameObject; }).SetEnable(true);
         StandIn.RunFrame();
         return ui;
@@ -252,13 +252,14 @@ public static class Harness
         entity.Representation = Part<EntityRepresentation>(1, r => r.BaseEntity = entity, go.transform);
         entity.UIAttachment = Prefab<UIWorldAttachment>(0);
         entity.selectedAnimation = entity.selectedAnimationLoop = entity.badAnimationLoop = new AnimationClip();
+        Wire(entity, 2, true);
         go.SetActive(true);
         entity.OwnerId = Player.Instance.GetPlayerBattleId(Player.Instance.MapState.Dto.Id);
         entity.Initialize(dto);
         entity.SetDto(dto, Player.Instance.MapState.Dto);
         world.mCollisionMap.Set(entity, WorldCollisionMap.Mask.structure, true);
         world.Buildings.Add(entity);
-        Keep(dto);
+        Keep(dto, entity);
         return entity;
     }
 
@@ -281,10 +282,10 @@ public static class Harness
     /// A part of a scene (engine content) on bare GameObjects, wired as the scene wires it: the component on
     /// an object of its own (set first by <paramref name="set"/>), then each public field that holds a scene
     /// object and is still empty, down to <paramref name="depth"/> levels: the component of that type on an
-    /// ancestor, else a child of its own wired the same way (an array six of them, an asset a blank one, a text
-    /// with its TextMesh and renderer). The windows right under the top (a UIEntity other than a
-    /// button, a UIPanelVisibilityControl) stay hidden until shown, as the scene keeps them; the rest wakes once
-    /// the whole part is wired.
+    /// ancestor, else a child of its own wired the same way (a string empty, an array six of them, an asset a
+    /// blank one, a text with its TextMesh, renderer and UITextMeshShadow; entities are linked at run time).
+    /// The windows right under the top (a UIEntity other than a button, a UIPanelVisibilityControl) stay
+    /// hidden until shown, as the scene keeps them; the rest wakes once the whole part is wired.
     /// </summary>
     public static T Part<T>(int depth, Action<T> set = null, Transform parent = null) where T : Component
     {
@@ -307,7 +308,11 @@ public static class Harness
         {
             Type type = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
             object value = field.GetValue(part);
-            if ((value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null) || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract)
+            if (type == typeof(string) && value == null)
+            {
+                field.SetValue(part, string.Empty);
+            }
+            if ((value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null) || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || typeof(Entity).IsAssignableFrom(type))
             {
                 continue;
             }
@@ -352,6 +357,7 @@ public static class Harness
         {
             go.AddComponent<TextMesh>();
             go.AddComponent<MeshRenderer>();
+            go.AddComponent<UITextMeshShadow>();
         }
         Component found = type == typeof(GameObject) || type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type);
         Wire(found, depth - 1);
