@@ -146,31 +146,42 @@ public class ArmyJobs
     [Fact]
     public void J19_BuildSpellsQueueCancelAndFinishAllNow()
     {
-        Home();
-        BuildingEntity.Data forge = Building(eEntityAssetId.BBS_SPELL_FORGE);
-        var pd = new SpellForgeParamData();
-        pd.SetData(forge);
+        UIMain ui = HomeScene();
+        UIBuildSpells panel = ui.buildSpells;
+        var template = Harness.Part<UIBuildSpells_Item>(2, null, panel.spellsPanel.transform);
+        template.img.gameObject.AddComponent<exSprite>();
+        template.gameObject.SetActive(false);
+        panel.spellsPanel.itemObject = template;
+        foreach (UIUnitDeployedIcon slot in panel.inProgressSpells)
+        {
+            Harness.Part<UIRepeatButton>(1, null, slot.transform).name = "item_remove_btn";
+        }
+        SpellForge forge = Harness.Building<SpellForge>(eEntityAssetId.BBS_SPELL_FORGE, 20, 10);
+        Harness.Select(forge);
         int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
 
-        Assert.True(pd.OnBuildSpell(Fury, Now));
-        Assert.True(pd.OnBuildSpell(Fury, Now));
-        Assert.True(pd.OnRemoveSpell(Fury, Now));
-        pd.Save();
+        ui.OnBuildSpells(ui.btnBuildSpells);
+        UIBuildSpells_Item fury = panel.spellsPanel.allItems.Find(i => i.spellId == Fury);
+        panel.spellsPanel.OnSpellClick(fury);
+        panel.spellsPanel.OnSpellClick(fury);
+        // The HUD redraws the queue at the frame's end; the first slot's cancel asks, then removes one.
+        StandIn.RunFrame();
+        panel.OnSpellRemoveClick(panel.inProgressSpells[0].transform.FindChild("item_remove_btn").GetComponent<UIButton>());
+        ui.messageBox.OnOK(ui.messageBox.btnOkay);
+        var pd = forge.GetParamData();
         Assert.Equal(essence - 200 + 50, Player_.Inventory.Essence);
         Assert.Equal(1, pd.GetInProgressSpellCount(Fury));
-        Assert.Equal(WorldEntityState.InProgress, forge.entity.State);
+        Assert.Equal(WorldEntityState.InProgress, forge.Dto.State);
 
-        int cost = pd.GetTotalCrystalCost(Now);
-        Assert.True(cost > 0);
-        Assert.True(pd.OnFinishBuildingAll(Now, Player.Instance.UserState.Transaction));
+        // The panel's update prices the queue; its button finishes it.
+        panel.OnUIUpdate();
+        int cost = CrystalHelper.CalculateSpeedupCost(0, System.TimeSpan.FromSeconds(pd.GetQueueSpellsTrainingLeftTime(Now, true)).Ticks);
+        panel.OnBuildAll(panel.buildAll);
         Assert.Equal(1, Player_.Inventory.Spells[Fury.ToString()]);
         Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
-        Assert.Equal(WorldEntityState.Idle, forge.entity.State);
-        Assert.Null(forge.FindEvent());
-
-        Send(new SpellBuildCommandDto(forge.entity.Id, Fury.ToString(), false),
-            new SpellBuildCommandDto(forge.entity.Id, Fury.ToString(), true),
-            new SpellBuildCommandDto(forge.entity.Id, eSpellId.COUNT.ToString(), false));
+        Assert.Equal(WorldEntityState.Idle, forge.Dto.State);
+        Assert.Null(forge.data.FindEvent());
+        Sync();
     }
 
     [Fact]

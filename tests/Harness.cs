@@ -282,10 +282,11 @@ public static class Harness
     /// A part of a scene (engine content) on bare GameObjects, wired as the scene wires it: the component on
     /// an object of its own (set first by <paramref name="set"/>), then each public field that holds a scene
     /// object and is still empty, down to <paramref name="depth"/> levels: the component of that type on an
-    /// ancestor, else a child of its own wired the same way (a string empty, an array six of them, an asset a
-    /// blank one, a text with its TextMesh, renderer and UITextMeshShadow; entities are linked at run time).
-    /// The windows right under the top (a UIEntity other than a button, a UIPanelVisibilityControl) stay
-    /// hidden until shown, as the scene keeps them; the rest wakes once the whole part is wired.
+    /// ancestor, else a child of its own wired the same way (a string empty, an array's empty places or six
+    /// of them, an asset a blank one, a text with its TextMesh, renderer and UITextMeshShadow; entities are
+    /// linked at run time). The windows right under the top (a UIEntity other than a button, a
+    /// UIPanelVisibilityControl) stay hidden until shown, as the scene keeps them; the rest wakes once the
+    /// whole part is wired.
     /// </summary>
     public static T Part<T>(int depth, Action<T> set = null, Transform parent = null) where T : Component
     {
@@ -312,16 +313,17 @@ public static class Harness
             {
                 field.SetValue(part, string.Empty);
             }
-            if ((value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null) || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || typeof(Entity).IsAssignableFrom(type))
+            if ((value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null && !field.FieldType.IsArray)
+                || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || typeof(Entity).IsAssignableFrom(type))
             {
                 continue;
             }
             if (field.FieldType.IsArray)
             {
-                Array items = Array.CreateInstance(type, 6);
+                Array items = (Array)value ?? Array.CreateInstance(type, 6);
                 for (int i = 0; i < items.Length; i++)
                 {
-                    items.SetValue(SceneObject(part, field.Name, type, depth, false), i);
+                    items.SetValue(items.GetValue(i) ?? SceneObject(part, field.Name, type, depth, false), i);
                 }
                 field.SetValue(part, items);
             }
@@ -351,7 +353,8 @@ public static class Harness
             }
         }
         var go = new GameObject(name);
-        go.transform.parent = part.transform;
+        go.transform.parent = new GameObject(name + "Group").transform;
+        go.transform.parent.parent = part.transform;
         go.SetActive(!top || !(typeof(UIEntity).IsAssignableFrom(type) || type == typeof(UIPanelVisibilityControl)) || typeof(UIButton).IsAssignableFrom(type));
         if (type == typeof(UITextMeshShadow) || type == typeof(TextMesh))
         {
