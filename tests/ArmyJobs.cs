@@ -75,6 +75,15 @@ public class ArmyJobs
         Harness.RunUntil(() => world.IsCommandSynced());
     }
 
+    /// <summary>A list's row template (engine content), wired by Part, kept hidden as the scene keeps it.</summary>
+    static T Template<T>(UIBoxCommon list, int depth) where T : UIEntity
+    {
+        T template = Harness.Part<T>(depth, null, list.transform);
+        template.gameObject.SetActive(false);
+        list.itemObject = template;
+        return template;
+    }
+
     /// <summary>Sends what the handler queued, as World does every few seconds; the server acknowledges it.</summary>
     static void Sync()
     {
@@ -148,10 +157,7 @@ public class ArmyJobs
     {
         UIMain ui = HomeScene();
         UIBuildSpells panel = ui.buildSpells;
-        var template = Harness.Part<UIBuildSpells_Item>(2, null, panel.spellsPanel.transform);
-        template.img.gameObject.AddComponent<exSprite>();
-        template.gameObject.SetActive(false);
-        panel.spellsPanel.itemObject = template;
+        Template<UIBuildSpells_Item>(panel.spellsPanel, 2).img.gameObject.AddComponent<exSprite>();
         foreach (UIUnitDeployedIcon slot in panel.inProgressSpells)
         {
             Harness.Part<UIRepeatButton>(1, null, slot.transform).name = "item_remove_btn";
@@ -221,24 +227,31 @@ public class ArmyJobs
     [Fact]
     public void J21_SummonHeroFromACompleteRelicCollection()
     {
-        Home();
-        Building(eEntityAssetId.BBS_HERO_PORTAL);
+        UIMain ui = HomeScene();
+        UIHeroPortal_HeroPanel heroes = ui.heroPortal.heroPanel;
+        var template = Template<UIHeroPortal_HeroItem>(heroes, 2);
+        template.heroImg.gameObject.AddComponent<exSprite>();
+        template.heroBtn.transform.parent = template.transform;
+        Template<UIHeroPortal_RelicItem>(template.relicPanel, 1);
+        Harness.BuildingPrefab(eEntityAssetId.BBS_SINGA_KING_THRONE);
+        HeroPortal portal = Harness.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
         int[] relics = Player_.Inventory.Relics;
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 3;
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R2] = 1;
-        CharacterRequireProperties req = GameData.Instance.data.CharacterData.GetRequireProperties(SingaKing, 1);
-        RelicCollectionProperties collection = GameData.Instance.data.HeroData.GetRelicCollectionPropertiesByReward(req.reqBuildId, req.reqBuildLv);
-        Assert.True(HeroHelper.IsRelicCollectionComplete(Player_.Inventory, collection));
+        Harness.Select(portal);
 
-        BuildingEntity.Data throne = Building(collection.rewardEntityAssetId, 0);
-        Assert.True(throne.DeductRelicCost() && throne.OnBuild(Now));
-        HeroDto hero = HeroHelper.CreateHero(Player_.Inventory, HeroHelper.GetHeroIdByThrone(throne.entity.AssetId, GameData.Instance.data), GameData.Instance.data.CharacterData);
+        // The hero's tile closes the portal and places its throne; the placement's OK builds it.
+        ui.OnSummonHeroClick(ui.btnSummonHero);
+        heroes.OnHeroItemClick(System.Array.Find(heroes.GetComponentsInChildren<UIHeroPortal_HeroItem>(), i => i.heroId == SingaKing).heroBtn);
+        Assert.False(ui.heroPortal.gameObject.activeSelf);
+        var throne = (HeroThrone)((InputGame_ConstructEntity)InputManager.Instance.modeGame.currMode).selectedEntity;
+        UIStatic.Instance.okCancelOption.okButton.OnClick();
         Assert.Equal(0, relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] + relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R2]);
-        Assert.Equal(WorldEntityState.Building, throne.entity.State);
-        Assert.Equal(1, hero.Level);
+        Assert.Equal(WorldEntityState.Building, throne.Dto.State);
+        Assert.Equal(1, throne.hero.Level);
         Assert.Equal(1, TroopCount(SingaKing));
         Assert.True(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
-        Send(new BuildingBuildCommandDto(throne.entity.AssetId, 10, 10));
+        Sync();
     }
 
     [Fact]
@@ -246,10 +259,9 @@ public class ArmyJobs
     {
         UIMain ui = HomeScene();
         UIResearchLab_HeroPanel heroes = ui.researchLab.main.heroPanel;
-        var template = Harness.Part<UIResearchLab_HeroPanel_Item>(2, null, heroes.transform);
-        template.icon.gameObject.AddComponent<exSprite>();
-        template.gameObject.SetActive(false);
-        heroes.itemObject = template;
+        Template<UIResearchLab_HeroPanel_Item>(heroes, 2).icon.gameObject.AddComponent<exSprite>();
+        UIInfo_Upgrade upgrade = ui.info.upgradeGroup;
+        Template<UIHeroPortal_RelicItem>(upgrade.relicPanel, 1);
         HeroPortal portal = Harness.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
         HeroThrone throne = Throne();
         HeroDto hero = throne.hero;
@@ -257,9 +269,9 @@ public class ArmyJobs
         Player_.Inventory.Relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5] = 1;
         int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
 
-        // The throne's upgrade button opens the portal's lab on its hero; the tile's confirmation upgrades it.
+        // The throne's upgrade button opens the portal's lab on its hero's upgrade; its OK upgrades it.
         ui.OnResearchClick(ui.btnUpgradeHero);
-        heroes.OnCharClick_OK(System.Array.Find(heroes.GetComponentsInChildren<UIResearchLab_HeroPanel_Item>(), i => i.characterId == SingaKing));
+        upgrade.OnOKClick(upgrade.btnOK);
         Assert.Equal(essence - 500, Player_.Inventory.Essence);
         Assert.Equal(WorldEntityState.BUSY, portal.Dto.State);
         Assert.Equal(SingaKing, portal.GetUpgradingHeroId());
@@ -283,10 +295,7 @@ public class ArmyJobs
     {
         UIMain ui = HomeScene();
         UIHeroThrone_SkillPanel skills = ui.heroThrone.skillPanel;
-        var template = Harness.Part<UIHeroThrone_SkillItem>(2, null, skills.transform);
-        template.icon.gameObject.AddComponent<exSprite>();
-        template.gameObject.SetActive(false);
-        skills.itemObject = template;
+        Template<UIHeroThrone_SkillItem>(skills, 2).icon.gameObject.AddComponent<exSprite>();
         HeroThrone throne = Throne();
         HeroDto hero = throne.hero;
         Assert.Equal(eSpellId.SPB_SKILL01_SINGA_KING.ToString(), hero.SpellId);

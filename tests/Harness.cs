@@ -180,10 +180,12 @@ public static class Harness
 
     /// <summary>
     /// The home scene's camera, input and interface (engine content) over HomeWorld, each wired by Part:
-    /// the main camera with its DRCamera, set up as World.Load does, and the AudioListener; the World's
-    /// collision map and the effect prefabs of the VFXResource asset; the InputManager
-    /// on that camera with the HUD, enabled as GamePlayGameState.OnBegin does; UIStatic, GUIController and
-    /// the HUD, UIMain; then their first frame, which starts them.
+    /// the main camera with its DRCamera, set up as World.Load does, and the AudioListener; the curves of the
+    /// Boot scene's CurveHelper; the World's
+    /// collision map, building boundary and attack range prefabs, the EntityFactory and the effect prefabs of the VFXResource asset; the InputManager
+    /// on that camera with the interface, enabled as GamePlayGameState.OnBegin does; UIStatic with its prefabs
+    /// (timer, health bar, text shadow, log message) and move arrows (sprites that are buttons); under the GUI
+    /// root GUIController and the HUD, UIMain, with their windows; then their first frame, which starts them.
     /// </summary>
     public static UIMain HomeScene()
     {
@@ -192,7 +194,16 @@ public static class Harness
         TelreVo.DRCamera drCamera = camera.AddComponent<TelreVo.DRCamera>();
         new GameObject("AudioListener").AddComponent<AudioListener>();
         drCamera.Init();
+        Wire(CurveHelper.Instance, 1);
         World.Instance.mCollisionMap = World.Instance.gameObject.AddComponent<CollisionMap>();
+        typeof(World).GetProperty("mBuildingBoundary").SetValue(World.Instance, Part<BuildingBoundary>(1, null, World.Instance.transform));
+        foreach (string range in new[] { "AttackRange", "MinAttackRange" })
+        {
+            GameObject prefab = Prefab<UIScaleCurve>(0);
+            new GameObject("Indicator").transform.parent = prefab.transform;
+            typeof(World).GetField(range).SetValue(World.Instance, prefab);
+        }
+        Part<EntityFactory>(0);
         foreach (FieldInfo effect in typeof(VFXResource).GetFields())
         {
             if (effect.FieldType == typeof(GameObject))
@@ -206,43 +217,64 @@ public static class Harness
             s.healthBarPrefab = Prefab<UIHealthbar>(2);
             s.textShadowTemplate = s.textDropShadowTemplate = Prefab<UIShadowGroup>(1);
             var message = new GameObject("LogMessage", typeof(TextMesh), typeof(MeshRenderer));
+            message.transform.parent = Shelf();
             new GameObject("Background", typeof(exSpriteBorder)).transform.parent = message.transform;
             s.logger = Part<UILogger>(0, logger => logger.logMessagePrefab = message, s.transform);
+            s.moveArrows = Part<UIMoveArrows>(1, null, s.transform);
+            foreach (exSprite arrow in new[] { s.moveArrows.left, s.moveArrows.right, s.moveArrows.up, s.moveArrows.down })
+            {
+                arrow.gameObject.AddComponent<UIInGameButton>();
+            }
         });
-        Part<GUIController>(3);
-        UIMain ui = Part<UIMain>(4);
-        Part<InputManager>(1, input => { input.sceneCamera = camera.camera; input.drCamera = drCamera; input.hudObject = ui.gameObject; }).SetEnable(true);
+        Transform gui = new GameObject("GUI").transform;
+        Part<GUIController>(3, null, gui, true);
+        UIMain ui = Part<UIMain>(4, null, gui, true);
+        Part<InputManager>(1, input => { input.sceneCamera = camera.camera; input.drCamera = drCamera; input.hudObject = gui.gameObject; }).SetEnable(true);
         StandIn.RunFrame();
         return ui;
     }
 
     /// <summary>
-    /// A building of the player's world as World.Load leaves it in the home scene (after HomeScene), on bare
-    /// GameObjects as its prefab holds it: the asset's class with its sizes from the building table and its
-    /// Representation, initialized from a new Dto added to the world, set up against the player, in the
-    /// collision map, among the World's buildings and kept as Keep keeps it.
+    /// A building of the player's world as World.Load leaves it in the home scene (after HomeScene): a new Dto
+    /// added to the world, the entity EntityFactory makes of it from its prefab (BuildingPrefab), set up
+    /// against the player, in the collision map, among the World's buildings and kept as Keep keeps it.
     /// </summary>
     public static T Building<T>(eEntityAssetId assetId, int x, int z, int level = 1) where T : BuildingEntity
     {
         World world = World.Instance;
-        BuildingProperties props = GameData.Instance.data.BuildingData.GetProperties(assetId);
         var dto = new WorldEntityDto
         {
             Id = new IdGenerator().Generate(world.Dto.Entities),
             Level = level,
             AssetId = assetId.ToString(),
-            AssetType = props.Type.ToString(),
+            AssetType = GameData.Instance.data.BuildingData.GetProperties(assetId).Type.ToString(),
             GridX = x,
             GridZ = z,
             State = WorldEntityState.Idle,
             Param = new Dictionary<string, string>()
         };
         world.Dto.Entities.Add(dto);
-        Type type = typeof(World).Assembly.GetType(AssetIdToClassName.Find(assetId) ?? "BuildingEntity") ?? typeof(BuildingEntity);
-        var go = new GameObject(dto.AssetId);
+        BuildingPrefab(assetId);
+        var entity = (T)EntityFactory.Instance.CreateBuildingEntity(dto, Player.Instance.MapState.Dto.Id);
+        entity.transform.parent = world.transform;
+        entity.SetDto(dto, Player.Instance.MapState.Dto);
+        world.mCollisionMap.Set(entity, WorldCollisionMap.Mask.structure, true);
+        world.Buildings.Add(entity);
+        Keep(dto, entity);
+        return entity;
+    }
+
+    /// <summary>
+    /// The building's prefab (engine content) where EntityFactory loads it: the asset's class with its sizes
+    /// from the building table, its Representation, UI attachment and animations, wired by Part.
+    /// </summary>
+    public static void BuildingPrefab(eEntityAssetId assetId)
+    {
+        BuildingProperties props = GameData.Instance.data.BuildingData.GetProperties(assetId);
+        var go = new GameObject(assetId.ToString());
         go.SetActive(false);
-        go.transform.parent = world.transform;
-        var entity = (T)go.AddComponent(type);
+        go.transform.parent = Shelf();
+        var entity = (BuildingEntity)go.AddComponent(typeof(World).Assembly.GetType(AssetIdToClassName.Find(assetId) ?? "BuildingEntity"));
         entity.assetId = assetId;
         entity.type = props.Type;
         entity.mGroundSizeX = props.Size.x;
@@ -252,24 +284,28 @@ public static class Harness
         entity.Representation = Part<EntityRepresentation>(1, r => r.BaseEntity = entity, go.transform);
         entity.UIAttachment = Prefab<UIWorldAttachment>(0);
         entity.selectedAnimation = entity.selectedAnimationLoop = entity.badAnimationLoop = new AnimationClip();
-        Wire(entity, 2, true);
+        Wire(entity, 2);
         go.SetActive(true);
-        entity.OwnerId = Player.Instance.GetPlayerBattleId(Player.Instance.MapState.Dto.Id);
-        entity.Initialize(dto);
-        entity.SetDto(dto, Player.Instance.MapState.Dto);
-        world.mCollisionMap.Set(entity, WorldCollisionMap.Mask.structure, true);
-        world.Buildings.Add(entity);
-        Keep(dto, entity);
-        return entity;
+        StandIn.Assets["Prefabs/Build/" + assetId] = go;
     }
 
-    /// <summary>A prefab (engine content): a Part kept inactive, as Instantiate copies it.</summary>
+    /// <summary>A prefab (engine content): a Part on the shelf, which keeps it out of the running scene.</summary>
     public static GameObject Prefab<T>(int depth) where T : Component
     {
-        GameObject prefab = Part<T>(depth).gameObject;
-        prefab.SetActive(false);
-        return prefab;
+        return Part<T>(depth, null, Shelf()).gameObject;
     }
+
+    static Transform Shelf()
+    {
+        if (sShelf == null)
+        {
+            sShelf = new GameObject("Prefabs");
+            sShelf.SetActive(false);
+        }
+        return sShelf.transform;
+    }
+
+    static GameObject sShelf;
 
     /// <summary>Selects a building as a tap on it does (InputModeGame): the move mode takes it and the HUD offers its commands.</summary>
     public static void Select(BuildingEntity building)
@@ -281,14 +317,14 @@ public static class Harness
     /// <summary>
     /// A part of a scene (engine content) on bare GameObjects, wired as the scene wires it: the component on
     /// an object of its own (set first by <paramref name="set"/>), then each public field that holds a scene
-    /// object and is still empty, down to <paramref name="depth"/> levels: the component of that type on an
-    /// ancestor, else a child of its own wired the same way (a string empty, an array's empty places or six
-    /// of them, an asset a blank one, a text with its TextMesh, renderer and UITextMeshShadow; entities are
-    /// linked at run time). The windows right under the top (a UIEntity other than a button, a
-    /// UIPanelVisibilityControl) stay hidden until shown, as the scene keeps them; the rest wakes once the
-    /// whole part is wired.
+    /// object and is still empty, down to <paramref name="depth"/> levels: the component of just that type on
+    /// an ancestor, else a child of its own, in a group of its own, wired the same way (a string empty, a curve
+    /// one over a second, an array's empty places or six of them, an asset a blank one, a text with its
+    /// TextMesh, renderer and, in the interface, UITextMeshShadow; entities are linked at run time). A
+    /// <paramref name="screen"/>'s windows (a UIEntity other than a button, a UIPanelVisibilityControl) sit
+    /// beside it and stay hidden until shown, as the scene keeps them. The part wakes once it is wired.
     /// </summary>
-    public static T Part<T>(int depth, Action<T> set = null, Transform parent = null) where T : Component
+    public static T Part<T>(int depth, Action<T> set = null, Transform parent = null, bool screen = false) where T : Component
     {
         var go = new GameObject(typeof(T).Name);
         go.SetActive(false);
@@ -298,12 +334,12 @@ public static class Harness
         {
             set(part);
         }
-        Wire(part, depth, true);
+        Wire(part, depth, screen);
         go.SetActive(true);
         return part;
     }
 
-    static void Wire(Component part, int depth, bool top = false)
+    static void Wire(Component part, int depth, bool screen = false)
     {
         foreach (FieldInfo field in depth > 0 ? part.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance) : new FieldInfo[0])
         {
@@ -312,6 +348,10 @@ public static class Harness
             if (type == typeof(string) && value == null)
             {
                 field.SetValue(part, string.Empty);
+            }
+            if (type == typeof(AnimationCurve) && value == null)
+            {
+                field.SetValue(part, new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
             }
             if ((value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null && !field.FieldType.IsArray)
                 || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || typeof(Entity).IsAssignableFrom(type))
@@ -329,16 +369,16 @@ public static class Harness
             }
             else
             {
-                field.SetValue(part, SceneObject(part, field.Name, type, depth, top));
+                field.SetValue(part, SceneObject(part, field.Name, type, depth, screen));
             }
         }
     }
 
-    static object SceneObject(Component part, string name, Type type, int depth, bool top)
+    static object SceneObject(Component part, string name, Type type, int depth, bool screen)
     {
         if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
         {
-            var asset = (UnityEngine.Object)type.GetConstructor(Type.EmptyTypes)?.Invoke(null);
+            var asset = type == typeof(Material) ? new Material(new Shader()) : (UnityEngine.Object)type.GetConstructor(Type.EmptyTypes)?.Invoke(null);
             if (asset != null)
             {
                 asset.name = name;
@@ -347,19 +387,23 @@ public static class Harness
         }
         for (Transform t = part.transform.parent; t != null && type != typeof(Transform) && type != typeof(GameObject); t = t.parent)
         {
-            if (t.GetComponent(type) != null)
+            if (t.GetComponent(type) != null && t.GetComponent(type).GetType() == type)
             {
                 return t.GetComponent(type);
             }
         }
+        bool window = screen && (typeof(UIEntity).IsAssignableFrom(type) || type == typeof(UIPanelVisibilityControl)) && !typeof(UIButton).IsAssignableFrom(type);
         var go = new GameObject(name);
         go.transform.parent = new GameObject(name + "Group").transform;
-        go.transform.parent.parent = part.transform;
-        go.SetActive(!top || !(typeof(UIEntity).IsAssignableFrom(type) || type == typeof(UIPanelVisibilityControl)) || typeof(UIButton).IsAssignableFrom(type));
+        go.transform.parent.parent = window && part.transform.parent != null ? part.transform.parent : part.transform;
+        go.SetActive(!window);
         if (type == typeof(UITextMeshShadow) || type == typeof(TextMesh))
         {
             go.AddComponent<TextMesh>();
             go.AddComponent<MeshRenderer>();
+        }
+        if (type == typeof(UITextMeshShadow) || type == typeof(TextMesh) && part is UIEntity)
+        {
             go.AddComponent<UITextMeshShadow>();
         }
         Component found = type == typeof(GameObject) || type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type);

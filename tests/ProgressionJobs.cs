@@ -199,14 +199,11 @@ public class ProgressionJobs
         Harness.HomeWorld();
         UIMain ui = Harness.HomeScene();
         // The prefabs: the help window with its list and row template, and the answer's popup.
-        ui.helpPrefab = Harness.Part<UIHelp>(3).gameObject;
+        ui.helpPrefab = Harness.Prefab<UIHelp>(3);
         UIHelp_Panel list = ui.helpPrefab.GetComponent<UIHelp>().panel;
-        list.gameObject.SetActive(true);
         list.itemObject = Harness.Part<UIHelp_Item>(1, null, list.transform);
         list.itemObject.gameObject.SetActive(false);
-        ui.helpPrefab.SetActive(false);
-        ui.helpPopupPrefab = Harness.Part<UIHelp_Popup>(1).gameObject;
-        ui.helpPopupPrefab.SetActive(false);
+        ui.helpPopupPrefab = Harness.Prefab<UIHelp_Popup>(1);
 
         ui.OnSettingClick(null);
         ui.setting.OnHelpClicked(ui.setting.helpBtn);

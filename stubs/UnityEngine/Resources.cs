@@ -11,12 +11,14 @@ namespace UnityEngine
         public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         /// <summary>
-        /// A text or binary file becomes a TextAsset; a .json file asked for as a ScriptableObject type
-        /// fills a new instance of that type. Anything else (prefabs, textures, absent files) is null.
+        /// StandIn.Assets first; then a text or binary file becomes a TextAsset, a .json file asked for as a
+        /// ScriptableObject type fills a new instance of that type. Anything else (prefabs, textures, absent
+        /// files) is null.
         /// </summary>
         public static Object Load(string path, Type systemTypeInstance)
         {
             var type = systemTypeInstance ?? typeof(Object);
+            if (path != null && StandIn.Assets.TryGetValue(path, out Object content) && type.IsInstanceOfType(content)) return content;
             var candidates = FindFiles(path);
             if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
             {
