@@ -361,23 +361,21 @@ public class BaseBuildingJobs
     [Fact]
     public void J12_RotateBarrierRowTurnsItAboutItsAnchor()
     {
-        BuildingEntity.Data left = Build(eEntityAssetId.BBS_BARRIERS, 5, 5);
-        BuildingEntity.Data anchor = Build(eEntityAssetId.BBS_BARRIERS, 6, 5);
-        BuildingEntity.Data right = Build(eEntityAssetId.BBS_BARRIERS, 7, 5);
-        Assert.Equal(850, inv.GoldDust);
+        UIMain ui = Harness.HomeScene();
+        Barrier left = Harness.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 5, 5);
+        Barrier anchor = Harness.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 6, 5);
+        Barrier right = Harness.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 7, 5);
 
-        // InputGame_MoveBarrier: the row spans X offsets -1..1; one quarter turn places each member at
-        // its rotated offset, and the command carries the extents before the move and the turn.
-        foreach (var member in new[] { left, right })
-        {
-            int rx, rz;
-            TelreVo.DrUtils.RotateGridXZ(member.entity.GridX - 6, member.entity.GridZ - 5, 1, out rx, out rz);
-            member.entity.GridX = 6 + rx;
-            member.entity.GridZ = 5 + rz;
-        }
-        Send(new BarrierRowMoveCommandDto(anchor.entity.Id, 6, 5, -1, 1, 0, 0, 1), now);
-
-        Assert.Equal(new[] { 6, 6, 6, 4 }, new[] { left.entity.GridX, left.entity.GridZ, right.entity.GridX, right.entity.GridZ });
+        // The selected barrier's row button takes its connected neighbours; a quarter turn places each
+        // at its rotated offset about the anchor.
+        Harness.Select(anchor);
+        ui.OnSelectBarrierRowClick(ui.btnSelectBarrierRow);
+        ui.OnRotateBarrierClick(ui.btnRotateBarrier);
+        Assert.Equal(new[] { 6, 6, 6, 4 }, new[] { left.Dto.GridX, left.Dto.GridZ, right.Dto.GridX, right.Dto.GridZ });
+        Assert.Equal(new[] { 6, 5 }, new[] { anchor.Dto.GridX, anchor.Dto.GridZ });
+        Assert.False(world.IsCommandSynced());
+        world.FlushCommands();
+        Harness.RunUntil(world.IsCommandSynced);
     }
 
     [Fact]

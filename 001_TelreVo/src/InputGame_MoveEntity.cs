@@ -226,7 +226,8 @@ public class InputGame_MoveEntity : InputModeGameBase
             var vfxPlace = GameData.Instance.vfxResource.GetStateVfx(selectedEntity.assetId, 
                 Mathf.Clamp(selectedEntity.Level,1,selectedEntity.Level), VFXResource.eAnimationVfx.Place);
 
-            selectedEntity.Representation.SpawnVfx(vfxPlace, false);
+            if (vfxPlace != null)
+                selectedEntity.Representation.SpawnVfx(vfxPlace, false);
 
             World.Instance.mBuildingBoundary.UpdateBoundaryDisplay();
             World.Instance.mBuildingBoundary.Enable(true, true);
