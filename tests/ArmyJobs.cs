@@ -5,9 +5,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 10, J18-J25: troops, spells, research and heroes. The buildings' MonoBehaviours need scene
-/// content, so each job runs its rules on the building's own BuildingEntity.Data, queues the command
-/// the UI builds, sends it as World does and reads the result off the player's DTOs.
+/// Issue 10, J18-J25: troops, spells, research and heroes. The spell and hero jobs run their panels'
+/// handlers in the home scene (Harness.HomeScene) on buildings made from their prefabs; the other
+/// tests run the rules on the building's own BuildingEntity.Data. Commands go as World sends them and
+/// the result is read off the player's DTOs and, where the server keeps it, a fresh GetPlayer.
 /// </summary>
 public class ArmyJobs
 {

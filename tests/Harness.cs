@@ -125,8 +125,8 @@ public static class Harness
 
     /// <summary>
     /// What World.Load keeps of an own building for the rules (it needs the buildings' prefabs): the
-    /// entities whose levels answer unlock checks (a bare BuildingEntity on the building's Dto stands in for
-    /// the prefab), the army forts' room and the storage caps.
+    /// entities whose levels answer unlock checks (the building, or a bare BuildingEntity on its Dto standing
+    /// in for the prefab), the army forts' room and the storage caps.
     /// </summary>
     public static void Keep(WorldEntityDto dto, BuildingEntity building = null)
     {
@@ -179,13 +179,13 @@ public static class Harness
     }
 
     /// <summary>
-    /// The home scene's camera, input and interface (engine content) over HomeWorld, each wired by Part:
-    /// the main camera with its DRCamera, set up as World.Load does, and the AudioListener; the curves of the
-    /// Boot scene's CurveHelper; the World's
-    /// collision map, building boundary and attack range prefabs, the EntityFactory and the effect prefabs of the VFXResource asset; the InputManager
-    /// on that camera with the interface, enabled as GamePlayGameState.OnBegin does; UIStatic with its prefabs
-    /// (timer, health bar, text shadow, log message) and move arrows (sprites that are buttons); under the GUI
-    /// root GUIController and the HUD, UIMain, with their windows; then their first frame, which starts them.
+    /// The home scene's camera, input and interface (engine content) over HomeWorld, wired by Part: the main
+    /// camera with its DRCamera, set up as World.Load does, and the AudioListener; the curves of the Boot
+    /// scene's CurveHelper; the World's collision map, building boundary and attack range prefabs; the
+    /// EntityFactory; the effect prefabs of the VFXResource asset; UIStatic with its prefabs (timer, health
+    /// bar, text shadow, log message) and move arrows (sprites that are buttons); under the GUI root
+    /// GUIController and the HUD, UIMain, with their windows; the InputManager on that camera and interface,
+    /// enabled as GamePlayGameState.OnBegin does; then their first frame, which starts them.
     /// </summary>
     public static UIMain HomeScene()
     {
@@ -235,17 +235,17 @@ public static class Harness
     }
 
     /// <summary>
-    /// A building of the player's world as World.Load leaves it in the home scene (after HomeScene): a new Dto
-    /// added to the world, the entity EntityFactory makes of it from its prefab (BuildingPrefab), set up
-    /// against the player, in the collision map, among the World's buildings and kept as Keep keeps it.
+    /// A finished building of the player's world as World.Load leaves it in the home scene (after HomeScene):
+    /// a new Dto added to the world, the entity EntityFactory makes of it from its prefab (BuildingPrefab),
+    /// set up against the player, in the collision map, among the World's buildings and kept as Keep keeps it.
     /// </summary>
-    public static T Building<T>(eEntityAssetId assetId, int x, int z, int level = 1) where T : BuildingEntity
+    public static T Building<T>(eEntityAssetId assetId, int x, int z) where T : BuildingEntity
     {
         World world = World.Instance;
         var dto = new WorldEntityDto
         {
             Id = new IdGenerator().Generate(world.Dto.Entities),
-            Level = level,
+            Level = 1,
             AssetId = assetId.ToString(),
             AssetType = GameData.Instance.data.BuildingData.GetProperties(assetId).Type.ToString(),
             GridX = x,
@@ -319,7 +319,7 @@ public static class Harness
     /// an object of its own (set first by <paramref name="set"/>), then each public field that holds a scene
     /// object and is still empty, down to <paramref name="depth"/> levels: the component of just that type on
     /// an ancestor, else a child of its own, in a group of its own, wired the same way (a string empty, a curve
-    /// one over a second, an array's empty places or six of them, an asset a blank one, a text with its
+    /// holding one for a second, an array's empty places or six of them, an asset a blank one, a text with its
     /// TextMesh, renderer and, in the interface, UITextMeshShadow; entities are linked at run time). A
     /// <paramref name="screen"/>'s windows (a UIEntity other than a button, a UIPanelVisibilityControl) sit
     /// beside it and stay hidden until shown, as the scene keeps them. The part wakes once it is wired.
