@@ -5,9 +5,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 10, J18-J25: troops, spells, research and heroes. The buildings' MonoBehaviours need scene
-/// content, so each job runs its rules on the building's own BuildingEntity.Data, queues the command
-/// the UI builds, sends it as World does and reads the result off the player's DTOs.
+/// Issue 10, J18-J25: troops, spells, research and heroes. The spell and hero jobs run their panels'
+/// handlers in the home scene (Harness.HomeScene) on buildings made from their prefabs; the other
+/// tests run the rules on the building's own BuildingEntity.Data. Commands go as World sends them and
+/// the result is read off the player's DTOs and, where the server keeps it, a fresh GetPlayer.
 /// </summary>
 public class ArmyJobs
 {
@@ -50,6 +51,21 @@ public class ArmyJobs
         return HeroHelper.CreateHero(Player_.Inventory, heroId, GameData.Instance.data.CharacterData);
     }
 
+    /// <summary>The home base with its scene's camera, input and interface.</summary>
+    static UIMain HomeScene()
+    {
+        Home();
+        return Harness.HomeScene();
+    }
+
+    /// <summary>A throne standing in the home scene, its hero as HeroThrone.SetDto creates it, selected.</summary>
+    static HeroThrone Throne()
+    {
+        HeroThrone throne = Harness.Building<HeroThrone>(eEntityAssetId.BBS_SINGA_KING_THRONE, 10, 10);
+        Harness.Select(throne);
+        return throne;
+    }
+
     static void Send(params CommandDto[] commands)
     {
         foreach (CommandDto command in commands)
@@ -58,6 +74,22 @@ public class ArmyJobs
         }
         world.FlushCommands();
         Harness.RunUntil(() => world.IsCommandSynced());
+    }
+
+    /// <summary>A list's row template (engine content), wired by Part, kept hidden as the scene keeps it.</summary>
+    static T Template<T>(UIBoxCommon list, int depth) where T : UIEntity
+    {
+        T template = Harness.Part<T>(depth, null, list.transform);
+        template.gameObject.SetActive(false);
+        list.itemObject = template;
+        return template;
+    }
+
+    /// <summary>Sends what the handler queued, as World does every few seconds; the server acknowledges it.</summary>
+    static void Sync()
+    {
+        Assert.False(world.IsCommandSynced());
+        Send();
     }
 
     /// <summary>The player as the server now holds it (a fresh GetPlayer).</summary>
@@ -134,31 +166,39 @@ public class ArmyJobs
     [Fact]
     public void J19_BuildSpellsQueueCancelAndFinishAllNow()
     {
-        Home();
-        BuildingEntity.Data forge = Building(eEntityAssetId.BBS_SPELL_FORGE);
-        var pd = new SpellForgeParamData();
-        pd.SetData(forge);
+        UIMain ui = HomeScene();
+        UIBuildSpells panel = ui.buildSpells;
+        Template<UIBuildSpells_Item>(panel.spellsPanel, 2).img.gameObject.AddComponent<exSprite>();
+        foreach (UIUnitDeployedIcon slot in panel.inProgressSpells)
+        {
+            Harness.Part<UIRepeatButton>(1, null, slot.transform).name = "item_remove_btn";
+        }
+        SpellForge forge = Harness.Building<SpellForge>(eEntityAssetId.BBS_SPELL_FORGE, 20, 10);
+        Harness.Select(forge);
         int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
 
-        Assert.True(pd.OnBuildSpell(Fury, Now));
-        Assert.True(pd.OnBuildSpell(Fury, Now));
-        Assert.True(pd.OnRemoveSpell(Fury, Now));
-        pd.Save();
+        ui.OnBuildSpells(ui.btnBuildSpells);
+        UIBuildSpells_Item fury = panel.spellsPanel.allItems.Find(i => i.spellId == Fury);
+        panel.spellsPanel.OnSpellClick(fury);
+        panel.spellsPanel.OnSpellClick(fury);
+        // The HUD redraws the queue at the frame's end; the first slot's cancel asks, then removes one.
+        StandIn.RunFrame();
+        panel.OnSpellRemoveClick(panel.inProgressSpells[0].transform.FindChild("item_remove_btn").GetComponent<UIButton>());
+        ui.messageBox.OnOK(ui.messageBox.btnOkay);
+        var pd = forge.GetParamData();
         Assert.Equal(essence - 200 + 50, Player_.Inventory.Essence);
         Assert.Equal(1, pd.GetInProgressSpellCount(Fury));
-        Assert.Equal(WorldEntityState.InProgress, forge.entity.State);
+        Assert.Equal(WorldEntityState.InProgress, forge.Dto.State);
 
-        int cost = pd.GetTotalCrystalCost(Now);
-        Assert.True(cost > 0);
-        Assert.True(pd.OnFinishBuildingAll(Now, Player.Instance.UserState.Transaction));
+        // The panel's update prices the queue; its button finishes it.
+        panel.OnUIUpdate();
+        int cost = CrystalHelper.CalculateSpeedupCost(0, System.TimeSpan.FromSeconds(pd.GetQueueSpellsTrainingLeftTime(Now, true)).Ticks);
+        panel.OnBuildAll(panel.buildAll);
         Assert.Equal(1, Player_.Inventory.Spells[Fury.ToString()]);
         Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
-        Assert.Equal(WorldEntityState.Idle, forge.entity.State);
-        Assert.Null(forge.FindEvent());
-
-        Send(new SpellBuildCommandDto(forge.entity.Id, Fury.ToString(), false),
-            new SpellBuildCommandDto(forge.entity.Id, Fury.ToString(), true),
-            new SpellBuildCommandDto(forge.entity.Id, eSpellId.COUNT.ToString(), false));
+        Assert.Equal(WorldEntityState.Idle, forge.Dto.State);
+        Assert.Null(forge.data.FindEvent());
+        Sync();
     }
 
     [Fact]
@@ -198,117 +238,134 @@ public class ArmyJobs
     [Fact]
     public void J21_SummonHeroFromACompleteRelicCollection()
     {
-        Home();
-        Building(eEntityAssetId.BBS_HERO_PORTAL);
+        UIMain ui = HomeScene();
+        UIHeroPortal_HeroPanel heroes = ui.heroPortal.heroPanel;
+        var template = Template<UIHeroPortal_HeroItem>(heroes, 2);
+        template.heroImg.gameObject.AddComponent<exSprite>();
+        template.heroBtn.transform.parent = template.transform;
+        Template<UIHeroPortal_RelicItem>(template.relicPanel, 1);
+        Harness.BuildingPrefab(eEntityAssetId.BBS_SINGA_KING_THRONE);
+        HeroPortal portal = Harness.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
         int[] relics = Player_.Inventory.Relics;
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 3;
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R2] = 1;
-        CharacterRequireProperties req = GameData.Instance.data.CharacterData.GetRequireProperties(SingaKing, 1);
-        RelicCollectionProperties collection = GameData.Instance.data.HeroData.GetRelicCollectionPropertiesByReward(req.reqBuildId, req.reqBuildLv);
-        Assert.True(HeroHelper.IsRelicCollectionComplete(Player_.Inventory, collection));
+        Harness.Select(portal);
 
-        BuildingEntity.Data throne = Building(collection.rewardEntityAssetId, 0);
-        Assert.True(throne.DeductRelicCost() && throne.OnBuild(Now));
-        HeroDto hero = HeroHelper.CreateHero(Player_.Inventory, HeroHelper.GetHeroIdByThrone(throne.entity.AssetId, GameData.Instance.data), GameData.Instance.data.CharacterData);
+        // The hero's tile closes the portal and places its throne; the placement's OK builds it.
+        ui.OnSummonHeroClick(ui.btnSummonHero);
+        heroes.OnHeroItemClick(System.Array.Find(heroes.GetComponentsInChildren<UIHeroPortal_HeroItem>(), i => i.heroId == SingaKing).heroBtn);
+        Assert.False(ui.heroPortal.gameObject.activeSelf);
+        var throne = (HeroThrone)((InputGame_ConstructEntity)InputManager.Instance.modeGame.currMode).selectedEntity;
+        UIStatic.Instance.okCancelOption.okButton.OnClick();
         Assert.Equal(0, relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] + relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R2]);
-        Assert.Equal(WorldEntityState.Building, throne.entity.State);
-        Assert.Equal(1, hero.Level);
+        Assert.Equal(WorldEntityState.Building, throne.Dto.State);
+        Assert.Equal(1, throne.hero.Level);
         Assert.Equal(1, TroopCount(SingaKing));
         Assert.True(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
-        Send(new BuildingBuildCommandDto(throne.entity.AssetId, 10, 10));
+        Sync();
     }
 
     [Fact]
     public void J22_UpgradeHeroAndFinishNow()
     {
-        Home();
-        BuildingEntity.Data portal = Building(eEntityAssetId.BBS_HERO_PORTAL);
-        BuildingEntity.Data throne;
-        HeroDto hero = Throne(out throne);
+        UIMain ui = HomeScene();
+        UIResearchLab_HeroPanel heroes = ui.researchLab.main.heroPanel;
+        Template<UIResearchLab_HeroPanel_Item>(heroes, 2).icon.gameObject.AddComponent<exSprite>();
+        UIInfo_Upgrade upgrade = ui.info.upgradeGroup;
+        Template<UIHeroPortal_RelicItem>(upgrade.relicPanel, 1);
+        HeroPortal portal = Harness.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
+        HeroThrone throne = Throne();
+        HeroDto hero = throne.hero;
         Player_.Inventory.Relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 2;
         Player_.Inventory.Relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5] = 1;
         int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
-        var pd = new HeroPortalParamData();
-        pd.SetData(portal);
 
-        Assert.True(pd.OnUpgradeHero(SingaKing, Now));
+        // The throne's upgrade button opens the portal's lab on its hero's upgrade; its OK upgrades it.
+        ui.OnResearchClick(ui.btnUpgradeHero);
+        upgrade.OnOKClick(upgrade.btnOK);
         Assert.Equal(essence - 500, Player_.Inventory.Essence);
-        Assert.Equal(WorldEntityState.BUSY, portal.entity.State);
-        Assert.Equal(SingaKing, pd.GetUpgradingHeroId());
+        Assert.Equal(WorldEntityState.BUSY, portal.Dto.State);
+        Assert.Equal(SingaKing, portal.GetUpgradingHeroId());
 
-        // Finish now as HeroPortal.OnFinishUpgradeHeroNow does: pay for the time left, then the
-        // upgrade event at once.
-        int cost = portal.ApplySpeedupCostMultiplier(CrystalHelper.CalculateSpeedupCost(Now, portal.FindEvent().TicksTrigger));
-        Assert.True(portal.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -cost, "test"));
-        portal.InvalidateEvent();
-        pd.OnEvent(Now);
+        // The lab's UI update, once a second, prices the time left; its button pays it.
+        int cost = CrystalHelper.CalculateSpeedupCost(Now, portal.data.FindEvent().TicksTrigger);
+        StandIn.RunFrame();
+        InputManager.Instance.GameStateUpdate(1f);
+        ui.researchLab.main.OnFinishNow(ui.researchLab.main.finishNowButton);
         Assert.Equal(2, hero.Level);
         Assert.Equal(600f, hero.Health);
-        Assert.Equal(WorldEntityState.READY, portal.entity.State);
-        Assert.Equal(eEntityAssetId.CBS_NULL, pd.GetUpgradingHeroId());
-
-        Send(new HeroUpgradeCommandDto(portal.entity.Id, SingaKing.ToString()),
-            new HeroUpgradeFinishNowCommandDto(portal.entity.Id, Now) { Crystal = cost });
+        Assert.Equal(WorldEntityState.READY, portal.Dto.State);
+        Assert.Equal(eEntityAssetId.CBS_NULL, portal.GetUpgradingHeroId());
+        Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
+        Sync();
         Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
     }
 
     [Fact]
     public void J23_ChooseAHeroSkillItsLevelHasUnlocked()
     {
-        Home();
-        BuildingEntity.Data throne;
-        HeroDto hero = Throne(out throne);
+        UIMain ui = HomeScene();
+        UIHeroThrone_SkillPanel skills = ui.heroThrone.skillPanel;
+        Template<UIHeroThrone_SkillItem>(skills, 2).icon.gameObject.AddComponent<exSprite>();
+        HeroThrone throne = Throne();
+        HeroDto hero = throne.hero;
         Assert.Equal(eSpellId.SPB_SKILL01_SINGA_KING.ToString(), hero.SpellId);
-        Assert.False(HeroHelper.EquipSkill(Player_.Inventory, hero, eSpellId.SPB_SKILL02_SINGA_KING, GameData.Instance.data));
+
+        ui.OnHeroEquipSkillClick(ui.btnHeroEquipSkill);
+        skills.OnSkillClick(SkillItem(skills, eSpellId.SPB_SKILL02_SINGA_KING));
+        Assert.Equal(eSpellId.SPB_SKILL01_SINGA_KING.ToString(), hero.SpellId);
 
         hero.Level = 2;
-        Assert.True(HeroHelper.EquipSkill(Player_.Inventory, hero, eSpellId.SPB_SKILL02_SINGA_KING, GameData.Instance.data));
+        ui.OnHeroEquipSkillClick(ui.btnHeroEquipSkill);
+        skills.OnSkillClick(SkillItem(skills, eSpellId.SPB_SKILL02_SINGA_KING));
         Assert.Equal(eSpellId.SPB_SKILL02_SINGA_KING.ToString(), hero.SpellId);
-        Send(new HeroSkillCommandDto(throne.entity.Id, hero.SpellId));
+        Sync();
+    }
+
+    /// <summary>The skill's button as the panel last listed it.</summary>
+    static UIHeroThrone_SkillItem SkillItem(UIHeroThrone_SkillPanel skills, eSpellId skill)
+    {
+        return System.Array.FindLast(skills.GetComponentsInChildren<UIHeroThrone_SkillItem>(), i => i.spellId == skill);
     }
 
     [Fact]
     public void J24_PutHeroToSleepAndWakeIt()
     {
-        Home();
-        BuildingEntity.Data throne;
-        HeroDto hero = Throne(out throne);
+        UIMain ui = HomeScene();
+        HeroThrone throne = Throne();
+        HeroDto hero = throne.hero;
 
-        Assert.True(HeroHelper.GotoSleep(throne.world, hero, GameData.Instance.data, Now));
+        ui.OnChangeHeroStateClick(ui.btnHeroSleep);
         Assert.Equal(HeroState.Sleep.ToString(), hero.State);
         Assert.False(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
-        Assert.Null(throne.FindEvent());
-        Assert.Equal(WorldEntityState.Idle, throne.entity.State);
+        Assert.Equal(WorldEntityState.Idle, throne.Dto.State);
+        Sync();
 
-        Assert.True(HeroHelper.WakeUp(throne.world, hero, GameData.Instance.data, Now));
+        ui.OnChangeHeroStateClick(ui.btnHeroWakeUp);
         Assert.True(HeroHelper.CanDeploy(Player_.Inventory, SingaKing));
-        Send(new HeroStateCommandDto(throne.entity.Id), new HeroStateCommandDto(throne.entity.Id));
+        Sync();
     }
 
     [Fact]
     public void J25_HealHeroInstantly()
     {
-        Home();
-        BuildingEntity.Data throne;
-        HeroDto hero = Throne(out throne);
+        UIMain ui = HomeScene();
+        HeroThrone throne = Throne();
+        HeroDto hero = throne.hero;
         int crystal = Player_.Inventory.Crystal;
         // A raid on the base hurts the hero: it rests on its throne to regenerate.
         HeroHelper.ReviveAllHeroes(new List<HeroDamageInfoDto> { new HeroDamageInfoDto { Id = hero.Id, Damage = 400 } },
-            throne.world, Player_.Inventory, GameData.Instance.data, Now);
-        Assert.Equal(100f, hero.Health);
-        Assert.Equal(WorldEntityState.Repairing_HeroRegen, throne.entity.State);
+            throne.data.world, Player_.Inventory, GameData.Instance.data, Now);
+        Assert.Equal(WorldEntityState.Repairing_HeroRegen, throne.Dto.State);
 
-        // As UIMain.OnHealHeroClick_OK prices it and HeroThrone.OnInstantHealHero applies it.
-        int cost = throne.ApplySpeedupCostMultiplier(CrystalHelper.CalculateSpeedupCost(Now, throne.FindEvent().TicksTrigger));
+        int cost = throne.data.ApplySpeedupCostMultiplier(CrystalHelper.CalculateSpeedupCost(Now, throne.data.FindEvent().TicksTrigger));
         Assert.True(cost > 0);
-        Assert.True(throne.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -cost, "test"));
-        throne.InvalidateEvent();
-        Assert.True(HeroHelper.WakeUp(throne.world, hero, GameData.Instance.data, Now, false, new EventDto(Now, throne.entity.Id, Now)));
+        ui.OnHealHeroClick(ui.btnHeroHeal);
         Assert.Equal(500f, hero.Health);
         Assert.Equal(HeroState.Ready.ToString(), hero.State);
-        Assert.Equal(WorldEntityState.Idle, throne.entity.State);
-
-        Send(new HeroInstantHealCommandDto(throne.entity.Id, Now) { Crystal = cost });
+        Assert.Equal(WorldEntityState.Idle, throne.Dto.State);
+        Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
+        Sync();
         Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
     }
 

@@ -220,13 +220,13 @@ public class ProgressionJobs
         hurler.assetId = eEntityAssetId.BBS_ROCK_HURLER; // as its prefab has it
         hurler.OnReplicate(dto);
         world.Buildings.Add(hurler);
-        TutorialController tutorial = Harness.HomeScene();
+        TutorialController tutorial = Harness.TutorialScene();
         tutorial.Initialize();
         Harness.RunUntil(() => Harness.Reload().ProgressionDto.TutorialStep == (int)eTutorialStep.EnemyThreatIncoming);
 
         // SetName: a tap past the greeting opens the name dialog; its Done button checks the name.
         Harness.HomeWorld(eTutorialStep.SetName);
-        tutorial = Harness.HomeScene();
+        tutorial = Harness.TutorialScene();
         tutorial.Initialize();
         Harness.Click(tutorial.Darkfield);
         Assert.True(tutorial.RequestNameDialog.activeSelf);
@@ -268,7 +268,7 @@ public class ProgressionJobs
         // AttackPVE01: Fefalas speaks, then her sorcerers need the scene's entity factory and prefabs (scene
         // content); the raid button they lead to starts the raid with BeginRaid.
         Harness.HomeWorld(eTutorialStep.AttackPVE01);
-        TutorialController tutorial = Harness.HomeScene();
+        TutorialController tutorial = Harness.TutorialScene();
         tutorial.Initialize();
         Assert.True(tutorial.BubbleLeft.gameObject.activeSelf);
         object step = typeof(TutorialController).GetField("currentStep", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tutorial);
@@ -290,7 +290,7 @@ public class ProgressionJobs
 
         // AttackPVE02: the attack button opens the attack selection on the second map, whose attack
         // button starts the raid with the Ranger Queen at level 20.
-        tutorial = Harness.HomeScene();
+        tutorial = Harness.TutorialScene();
         tutorial.Initialize();
         Harness.Click(tutorial.Darkfield);
         Harness.Click(UIMain.Instance.btnAttack);
@@ -311,7 +311,7 @@ public class ProgressionJobs
         {
             Harness.Keep(entity);
         }
-        Harness.HomeScene();
+        Harness.TutorialScene();
         Harness.Click(UIMain.Instance.btnAttack);
         selection = GUIController.Instance.AttackSelection.GetComponent<UIAttackSelection>();
         Harness.RunUntil(() => selection.progress.GetText() == "3 / 150");
@@ -324,34 +324,58 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J61_HelpListsTheShippedQuestions()
+    public void J61_HelpListsTheQuestionsAndARowOpensItsAnswer()
     {
-        Harness.Home();
-        HelpData help = GameData.Instance.data.HelpData;
-        Assert.Equal(2, help.Count);
-        Assert.Equal(eLocalizationId.MSG_NAME_BBS_TREE_OF_LIFE, help.Get(0).question);
-        Assert.Equal(eLocalizationId.MSG_DESC_BBS_FAIRYS_NEST, help.Get(1).desc);
+        Harness.HomeWorld();
+        UIMain ui = Harness.HomeScene();
+        // The prefabs: the help window with its list and row template, and the answer's popup.
+        ui.helpPrefab = Harness.Prefab<UIHelp>(3);
+        UIHelp_Panel list = ui.helpPrefab.GetComponent<UIHelp>().panel;
+        list.itemObject = Harness.Part<UIHelp_Item>(1, null, list.transform);
+        list.itemObject.gameObject.SetActive(false);
+        ui.helpPopupPrefab = Harness.Prefab<UIHelp_Popup>(1);
+
+        ui.OnSettingClick(null);
+        ui.setting.OnHelpClicked(ui.setting.helpBtn);
+        Assert.False(ui.setting.gameObject.activeSelf);
+        UIHelp_Item row = null;
+        Harness.RunUntil(() =>
+        {
+            InputManager.Instance.GameStateUpdate(0.1f);
+            return (row = ui.help.panel.GetComponentsInChildren<UIHelp_Item>().FirstOrDefault()) != null;
+        });
+        TelreVo.Ninja.GameData.Localization texts = GameData.Instance.data.Localization;
+        HelpFAQ faq = GameData.Instance.data.HelpData.Get(0);
+        Assert.Equal("1. " + texts.Get(faq.question), row.questionText.GetText());
+
+        row.OnClicked(row);
+        Assert.False(ui.help.gameObject.activeSelf);
+        Assert.Equal(texts.Get(faq.desc), ui.helpPopup.descText.GetText());
+        Assert.Equal(texts.Get(faq.pictureDesc), ui.helpPopup.picDescText.GetText());
     }
 
     [Fact]
-    public void J62_CameraZoomIsClampedKeptInPreferencesAndRestoredOnTheNextStart()
+    public void J62_PinchZoomStaysWithinTheCamerasLimitsAndIsKeptForTheNextStart()
     {
         Harness.HomeWorld();
-        DRCamera camera = NewCamera();
-        bool constrained;
-        camera.SetZoom(-10000f, out constrained);
-        Assert.Equal(camera.MinOrthoSize - 200f, camera.cacheCamera.orthographicSize);
-        camera.SetZoom(10000f, out constrained);
-        Assert.Equal(camera.MaxOrthoSize, camera.cacheCamera.orthographicSize);
-        camera.SetZoom(-300f, out constrained);
-        float zoom = camera.cacheCamera.orthographicSize;
-        camera.SaveUserZoom();
+        Harness.HomeScene();
+        InputManager input = InputManager.Instance;
+        DRCamera camera = input.drCamera;
+        float unset = camera.TargetOrthoSize;
+        Harness.RunUntil(() => camera.TargetOrthoSize != unset);
+
+        Assert.InRange(Pinch(input, -10000f), camera.MinOrthoSize - 1f, camera.MinOrthoSize + 1f);
+        Assert.Equal(camera.MaxOrthoSize, Pinch(input, 10000f));
+        float zoom = Pinch(input, -300f);
+        Assert.InRange(zoom, camera.MaxOrthoSize - 301f, camera.MaxOrthoSize - 299f);
+        GameStateManager.OnApplicationWillResignActive(string.Empty);
         Assert.Equal(zoom.ToString(), Preferences.Instance.Get(Preferences.ePreferences.cameraZoom));
 
         // The next start's intro zooms in from the widest view to the kept zoom.
         UnityEngine.Object.Destroy(camera.gameObject);
-        camera = NewCamera();
-        float unset = camera.TargetOrthoSize;
+        camera = new GameObject("Main Camera", typeof(Camera), typeof(DRCamera)).GetComponent<DRCamera>();
+        camera.Init();
+        unset = camera.TargetOrthoSize;
         Harness.RunUntil(() => camera.TargetOrthoSize != unset);
         Assert.InRange(camera.cacheCamera.orthographicSize, zoom - 1f, zoom + 1f);
     }
@@ -368,6 +392,17 @@ public class ProgressionJobs
         }
         camera.Init();
         return camera;
+    }
+
+    /// <summary>A two-finger pinch as InputManager hands it to the camera mode, then its frames.</summary>
+    static float Pinch(InputManager input, float delta)
+    {
+        input.modeCamera.OnZoom(delta, new InputManager.MyTouch[2]);
+        for (int i = 0; i < 100; i++)
+        {
+            input.GameStateUpdate(0.1f);
+        }
+        return input.drCamera.cacheCamera.orthographicSize;
     }
 
     [Fact]
