@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>
 /// Issue 10, J18-J25: troops, spells, research and heroes. The spell and hero jobs run their panels'
-/// handlers in the home scene (Harness.HomeScene) on buildings made from their prefabs; the other
+/// handlers in the home scene (Scene.Home) on buildings made from their prefabs; the other
 /// tests run the rules on the building's own BuildingEntity.Data. Commands go as World sends them and
 /// the result is read off the player's DTOs and, where the server keeps it, a fresh GetPlayer.
 /// </summary>
@@ -55,14 +55,14 @@ public class ArmyJobs
     static UIMain HomeScene()
     {
         Home();
-        return Harness.HomeScene();
+        return Scene.Home();
     }
 
     /// <summary>A throne standing in the home scene, its hero as HeroThrone.SetDto creates it, selected.</summary>
     static HeroThrone Throne()
     {
-        HeroThrone throne = Harness.Building<HeroThrone>(eEntityAssetId.BBS_SINGA_KING_THRONE, 10, 10);
-        Harness.Select(throne);
+        HeroThrone throne = Scene.Building<HeroThrone>(eEntityAssetId.BBS_SINGA_KING_THRONE, 10, 10);
+        Scene.Select(throne);
         return throne;
     }
 
@@ -76,29 +76,11 @@ public class ArmyJobs
         Harness.RunUntil(() => world.IsCommandSynced());
     }
 
-    /// <summary>A list's row template (engine content), wired by Part, kept hidden as the scene keeps it.</summary>
-    static T Template<T>(UIBoxCommon list, int depth) where T : UIEntity
-    {
-        T template = Harness.Part<T>(depth, null, list.transform);
-        template.gameObject.SetActive(false);
-        list.itemObject = template;
-        return template;
-    }
-
     /// <summary>Sends what the handler queued, as World does every few seconds; the server acknowledges it.</summary>
     static void Sync()
     {
         Assert.False(world.IsCommandSynced());
         Send();
-    }
-
-    /// <summary>The player as the server now holds it (a fresh GetPlayer).</summary>
-    internal static GetPlayerResponseDto Reload()
-    {
-        GetPlayerResponseDto last = Harness.LastPlayer;
-        Connection.Instance.GetPlayerMap();
-        Harness.RunUntil(() => Harness.LastPlayer != last);
-        return Harness.LastPlayer;
     }
 
     static int TroopCount(eEntityAssetId id)
@@ -126,7 +108,7 @@ public class ArmyJobs
     public void J18_TrainTroopsQueueRemoveAndFinishAllNow()
     {
         Home();
-        UIMain main = Scene.MainUI();
+        UIMain main = Scene.Home();
         TrainingShed shed = Scene.Building<TrainingShed>(Building(eEntityAssetId.BBS_TRAINING_SHED).entity);
         UIBuildTroops troops = main.troops;
         int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal, trained = TroopCount(Gladiator);
@@ -168,13 +150,8 @@ public class ArmyJobs
     {
         UIMain ui = HomeScene();
         UIBuildSpells panel = ui.buildSpells;
-        Template<UIBuildSpells_Item>(panel.spellsPanel, 2).img.gameObject.AddComponent<exSprite>();
-        foreach (UIUnitDeployedIcon slot in panel.inProgressSpells)
-        {
-            Harness.Part<UIRepeatButton>(1, null, slot.transform).name = "item_remove_btn";
-        }
-        SpellForge forge = Harness.Building<SpellForge>(eEntityAssetId.BBS_SPELL_FORGE, 20, 10);
-        Harness.Select(forge);
+        SpellForge forge = Scene.Building<SpellForge>(eEntityAssetId.BBS_SPELL_FORGE, 20, 10);
+        Scene.Select(forge);
         int essence = Player_.Inventory.Essence, crystal = Player_.Inventory.Crystal;
 
         ui.OnBuildSpells(ui.btnBuildSpells);
@@ -232,7 +209,7 @@ public class ArmyJobs
         Assert.True(pd.OnEvent());
         Assert.Equal(2, Player_.Inventory.ResearchState.SpellLevel[Fury.ToString()]);
         Send(spell);
-        Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
+        Assert.Equal(crystal - cost, Harness.Reload().Inventory.Crystal);
     }
 
     [Fact]
@@ -240,16 +217,12 @@ public class ArmyJobs
     {
         UIMain ui = HomeScene();
         UIHeroPortal_HeroPanel heroes = ui.heroPortal.heroPanel;
-        var template = Template<UIHeroPortal_HeroItem>(heroes, 2);
-        template.heroImg.gameObject.AddComponent<exSprite>();
-        template.heroBtn.transform.parent = template.transform;
-        Template<UIHeroPortal_RelicItem>(template.relicPanel, 1);
-        Harness.BuildingPrefab(eEntityAssetId.BBS_SINGA_KING_THRONE);
-        HeroPortal portal = Harness.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
+        Scene.BuildingPrefab(eEntityAssetId.BBS_SINGA_KING_THRONE);
+        HeroPortal portal = Scene.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
         int[] relics = Player_.Inventory.Relics;
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 3;
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R2] = 1;
-        Harness.Select(portal);
+        Scene.Select(portal);
 
         // The hero's tile closes the portal and places its throne; the placement's OK builds it.
         ui.OnSummonHeroClick(ui.btnSummonHero);
@@ -269,11 +242,8 @@ public class ArmyJobs
     public void J22_UpgradeHeroAndFinishNow()
     {
         UIMain ui = HomeScene();
-        UIResearchLab_HeroPanel heroes = ui.researchLab.main.heroPanel;
-        Template<UIResearchLab_HeroPanel_Item>(heroes, 2).icon.gameObject.AddComponent<exSprite>();
         UIInfo_Upgrade upgrade = ui.info.upgradeGroup;
-        Template<UIHeroPortal_RelicItem>(upgrade.relicPanel, 1);
-        HeroPortal portal = Harness.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
+        HeroPortal portal = Scene.Building<HeroPortal>(eEntityAssetId.BBS_HERO_PORTAL, 20, 10);
         HeroThrone throne = Throne();
         HeroDto hero = throne.hero;
         Player_.Inventory.Relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 2;
@@ -298,7 +268,7 @@ public class ArmyJobs
         Assert.Equal(eEntityAssetId.CBS_NULL, portal.GetUpgradingHeroId());
         Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
         Sync();
-        Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
+        Assert.Equal(crystal - cost, Harness.Reload().Inventory.Crystal);
     }
 
     [Fact]
@@ -306,7 +276,6 @@ public class ArmyJobs
     {
         UIMain ui = HomeScene();
         UIHeroThrone_SkillPanel skills = ui.heroThrone.skillPanel;
-        Template<UIHeroThrone_SkillItem>(skills, 2).icon.gameObject.AddComponent<exSprite>();
         HeroThrone throne = Throne();
         HeroDto hero = throne.hero;
         Assert.Equal(eSpellId.SPB_SKILL01_SINGA_KING.ToString(), hero.SpellId);
@@ -366,7 +335,7 @@ public class ArmyJobs
         Assert.Equal(WorldEntityState.Idle, throne.Dto.State);
         Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
         Sync();
-        Assert.Equal(crystal - cost, Reload().Inventory.Crystal);
+        Assert.Equal(crystal - cost, Harness.Reload().Inventory.Crystal);
     }
 
     static long Secs(double seconds)

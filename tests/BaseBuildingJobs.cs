@@ -98,7 +98,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J05_ConstructBuildingPaysStartsItsTimerAndIsAcknowledged()
     {
-        Scene.MainUI();
+        Scene.Home();
         BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
         // UIFairyChecker passes at once while a fairy's nest is free.
         UIFairyChecker checker = new GameObject("fairyChecker").AddComponent<UIFairyChecker>();
@@ -203,7 +203,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J06_UpgradeBuildingPaysAndRaisesTheLevelWhenItsTimerEnds()
     {
-        UIMain main = Scene.MainUI();
+        UIMain main = Scene.Home();
         BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
         Assert.True(tree.CanUpgrade());
 
@@ -260,7 +260,7 @@ public class BaseBuildingJobs
 
         Assert.Equal(2, tree.entity.Level);
         Assert.Equal(this.crystal - crystal, inv.Crystal);
-        Assert.Equal(this.crystal - crystal, ArmyJobs.Reload().Inventory.Crystal);
+        Assert.Equal(this.crystal - crystal, Harness.Reload().Inventory.Crystal);
 
         // Without the crystals nothing is paid.
         inv.Crystal = 3;
@@ -324,7 +324,7 @@ public class BaseBuildingJobs
 
         Assert.Equal(gold - 50, inv.GoldDust);
         // The server pays the refund the client showed.
-        Assert.Equal(storedGold + 50, ArmyJobs.Reload().Inventory.GoldDust);
+        Assert.Equal(storedGold + 50, Harness.Reload().Inventory.GoldDust);
         // Buildings with no sell percent, and buildings under construction, cannot be sold.
         Assert.False(Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE)).CanSell());
         beacon.entity.State = WorldEntityState.Busy;
@@ -348,7 +348,7 @@ public class BaseBuildingJobs
         Assert.Equal(2.5 * 3600, SecondsFrom(t0, pit.FindEvent().TicksTrigger));
         Assert.Equal(2f, pit.GetBoostMultiplier(t0));
         Assert.Equal(TimeSpan.FromHours(1).Ticks, pit.GetBoostRemainTicks(t0));
-        Assert.Equal(crystal - 10, ArmyJobs.Reload().Inventory.Crystal);
+        Assert.Equal(crystal - 10, Harness.Reload().Inventory.Crystal);
     }
 
     [Fact]
@@ -384,21 +384,21 @@ public class BaseBuildingJobs
         DecorationHelper.UpdateInfluence(world.Dto, GameData.Instance.data);
 
         Assert.Equal(new[] { 10, 12 }, new[] { tree.GridX, tree.GridZ });
-        WorldEntityDto stored = WorldDtoHelper.Find(ArmyJobs.Reload().World, eEntityAssetId.BBS_TREE_OF_LIFE);
+        WorldEntityDto stored = WorldDtoHelper.Find(Harness.Reload().World, eEntityAssetId.BBS_TREE_OF_LIFE);
         Assert.Equal(new[] { 10, 12 }, new[] { stored.GridX, stored.GridZ });
     }
 
     [Fact]
     public void J12_RotateBarrierRowTurnsItAboutItsAnchor()
     {
-        UIMain ui = Harness.HomeScene();
-        Barrier left = Harness.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 5, 5);
-        Barrier anchor = Harness.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 6, 5);
-        Barrier right = Harness.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 7, 5);
+        UIMain ui = Scene.Home();
+        Barrier left = Scene.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 5, 5);
+        Barrier anchor = Scene.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 6, 5);
+        Barrier right = Scene.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 7, 5);
 
         // The selected barrier's row button takes its connected neighbours; a quarter turn places each
         // at its rotated offset about the anchor.
-        Harness.Select(anchor);
+        Scene.Select(anchor);
         ui.OnSelectBarrierRowClick(ui.btnSelectBarrierRow);
         ui.OnRotateBarrierClick(ui.btnRotateBarrier);
         Assert.Equal(new[] { 6, 6, 6, 4 }, new[] { left.Dto.GridX, left.Dto.GridZ, right.Dto.GridX, right.Dto.GridZ });
@@ -411,7 +411,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J13_CollectResourcesAddsWhatWasProducedAndRestartsTheTimer()
     {
-        UIMain main = Scene.MainUI();
+        UIMain main = Scene.Home();
         BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
         long t = Seconds(10 + 1800);
         float amount;
@@ -464,35 +464,21 @@ public class BaseBuildingJobs
         // The obstacle of the default repop pack that the server placed for the new player, as World.Load
         // sets it up from its prefab, selected as a tap selects it.
         WorldEntityDto dto = world.Dto.Entities.Single(e => e.AssetType == eEntityTypeId.BTY_OBS_OBS.ToString());
-        Harness.TutorialScene();
-        world.SendMessage("Start"); // World finds the scene's camera on Start; here the camera came later
-        world.mCollisionMap = Harness.Scene<CollisionMap>(world.gameObject);
-        var assetId = (eEntityAssetId)Enum.Parse(typeof(eEntityAssetId), dto.AssetId);
-        Obstacle obstacle = Harness.Scene<Obstacle>(o =>
-        {
-            Harness.Scene<UIWorldAttachment>(o.UIAttachment);
-            o.assetId = assetId;
-            o.mGroundSizeX = o.mGroundSizeZ = GameData.Instance.data.BuildingData.GetProperties(assetId).Size.x;
-        });
-        obstacle.OwnerId = Player.Instance.GetPlayerBattleId(player.Id);
-        obstacle.Initialize(dto);
-        obstacle.SetDto(dto, player);
-        world.Buildings.Add(obstacle);
-        obstacle.OnSelected(false);
-        new InputGame_MoveEntity(obstacle).init();
+        Scene.Home();
+        Obstacle obstacle = Scene.Building<Obstacle>(dto);
+        Scene.Select(obstacle);
         Assert.NotEqual(eItemTypeId.ITY_NULL, obstacle.RewardType);
 
         // UIMain's clear button: the fee of its level, a timed clearing and the command, which the server takes.
         BuildingLevelProperties fee = Rules(dto).GetBuildingLevelProp(dto.Level);
         int held = Held(fee.PayType), reward = Held(obstacle.RewardType);
-        Harness.Click(UIMain.Instance.btnClear);
+        Scene.Click(UIMain.Instance.btnClear);
         Assert.Equal(held - fee.PayAmt, Held(fee.PayType));
         Assert.Equal(WorldEntityState.Building, dto.State);
         world.FlushCommands();
         Harness.RunUntil(world.IsCommandSynced);
 
         // World.UpdateEvents hands it the clearing's end: the reward named by the server, and it goes.
-        GameData.Instance.vfxResource.DefaultClearObstacle = new GameObject("ClearObstacle"); // the bundle's effect
         obstacle.OnEvent(obstacle.data.FindEvent());
         Assert.Equal(reward + obstacle.Amount - (obstacle.RewardType == fee.PayType ? fee.PayAmt : 0), Held(obstacle.RewardType));
         Assert.True(obstacle.IsRemove());
@@ -501,7 +487,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J15_CollectSpectresGrantsTheirRewardAndClearsThem()
     {
-        Scene.MainUI();
+        Scene.Home();
         PlayerDto me = Raided(new SpectreInfoDto { characterGridX = 3, characterGridZ = 4 }, new SpectreInfoDto { characterGridX = 5, characterGridZ = 4 });
         int essence = me.Inventory.Essence;
 
@@ -513,7 +499,7 @@ public class BaseBuildingJobs
         Assert.Empty(world.SpectreBuildings);
         world.FlushCommands();
         Harness.RunUntil(world.IsCommandSynced);
-        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        GetPlayerResponseDto stored = Harness.Reload();
         Assert.Equal(essence + reward, stored.Inventory.Essence);
         Assert.Empty(stored.SpectreBuildingsInfo);
 
@@ -536,20 +522,11 @@ public class BaseBuildingJobs
     {
         Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
         Account.Create().Raid(player.Id, new EndBattle { DestroyedCharacters = new List<SpectreInfoDto>(spectres) });
-        Player.Instance.InitializeFromServerLocal(ArmyJobs.Reload());
+        Player.Instance.InitializeFromServerLocal(Harness.Reload());
         PlayerDto me = Player.Instance.MapState.Dto;
-        foreach (SpectreInfoDto spectre in me.SpectreBuildingsInfo)
-        {
-            world.SpectreBuildings.Add(Scene.Entity<BuildingEntity>(new WorldEntityDto
-            {
-                Id = "-1",
-                AssetId = (spectre.IsHero ? eEntityAssetId.BBS_HERO_SPECTRE : eEntityAssetId.BBS_SPECTRE).ToString(),
-                AssetType = eEntityTypeId.BTY_OBS_TOMB.ToString(),
-                Level = 1,
-                State = WorldEntityState.Ready,
-                Param = new Dictionary<string, string>()
-            }));
-        }
+        Scene.BuildingPrefab(eEntityAssetId.BBS_SPECTRE);
+        Scene.BuildingPrefab(eEntityAssetId.BBS_HERO_SPECTRE);
+        typeof(World).GetMethod("CreateSpectreBuildings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(world, new object[] { me });
         return me;
     }
 
@@ -593,7 +570,7 @@ public class BaseBuildingJobs
     [Fact]
     public void J17_InspectBuildingShowsTheValuesItsTablesGive()
     {
-        UIMain main = Scene.MainUI();
+        UIMain main = Scene.Home();
         // UIInfo_PropProgressBarGroup.SetBuildingEntity: storage of a storage building, and rate and
         // stock of a producer (the rate against the highest level's).
         int gold, essence, rainbow;

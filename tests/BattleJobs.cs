@@ -33,8 +33,8 @@ public class BattleJobs
 
     /// <summary>
     /// Pushes a load state and runs it until it asks for <paramref name="scene"/>. With
-    /// <paramref name="players"/>, the scene's World (engine content, without buildings) appears and the
-    /// state runs until it has set up the player it loaded; building that world needs the scene's camera
+    /// <paramref name="players"/>, the scene's World and camera (engine content, without buildings) appear and the
+    /// state runs until it has set up the player it loaded; building that world needs the scene's
     /// and prefabs, so the load is ended there, as the state ends it.
     /// </summary>
     static void Load(Action push, string scene, bool players = true)
@@ -46,7 +46,7 @@ public class BattleJobs
         Assert.Contains("[Application] LoadLevelAdditiveAsync " + scene, Harness.TakeLog());
         if (players)
         {
-            new GameObject("World").AddComponent<World>();
+            Scene.Load();
             Harness.RunUntil(() => Player.Instance.MapState != map || Player.Instance.UserState != user);
         }
         GameStateManager.Instance.async = null;
@@ -357,7 +357,7 @@ public class BattleJobs
     public void J31_RaidsReachTheBattleLogAndTheRaidAlertOpensItOnce()
     {
         Harness.HomeWorld();
-        Harness.HomeScene();
+        Scene.Home();
         var first = Account.Create();
         Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
         first.Raid(MyId, new EndBattle());

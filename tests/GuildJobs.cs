@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// Issue 12: guilds, chat and inbox (J32-J47). Every request is sent by the UI handler (on the scene parts
-/// UiScene makes) or built as it builds it, and goes through the game's ServiceClient
+/// Scene.Home makes) or built as it builds it, and goes through the game's ServiceClient
 /// (Connection.Instance.Server for the player the engine runs, an Account of its own for the others) to the
 /// server stand-in.
 /// </summary>
@@ -144,10 +144,16 @@ public class GuildJobs
     /// <summary>The menu ActionList.Show opens on that guild-chat line.</summary>
     static ActionList Tap(ActionList menu, ChannelMessage line)
     {
-        var row = UiScene.Make<UIChannelChat_Item>();
-        row.data = line;
-        menu.Show(row, UiScene.Make<exClipping>());
+        menu.Show(Scene.Make<UIChannelChat_Item>(3, row => row.data = line), Scene.Make<exClipping>(0));
         return menu;
+    }
+
+    /// <summary>The home scene's HUD over a base with its guild fort, whose label the guild handlers refresh.</summary>
+    static UIMain Hud()
+    {
+        UIMain hud = Scene.Home();
+        Scene.Building<GuildFort>(eEntityAssetId.BBS_GUILD_FORT, 10, 10);
+        return hud;
     }
 
     /// <summary>The inbox as UIRightPanel's poll fetches it (UIRightPanel._GetMsg, on the world's clock).</summary>
@@ -211,11 +217,13 @@ public class GuildJobs
     public void J35_CreateAGuildPaysItsCostAndMakesTheFounderLeader()
     {
         Harness.HomeWorld();
-        UIMain hud = UiScene.Hud();
+        UIMain hud = Hud();
         PlayerState me = Player.Instance.UserState;
         int cost = (int)GameDefinitions.DEF_GUILD_CREATE_COST, gold = me.Dto.Inventory.GoldDust, crystals = me.Dto.Inventory.Crystal;
         UIGuild_Create page = hud.guild.pageCreate;
         page.selectionType.sprite = page.selectionMinPointToJoin.sprite = null; // only the language selection shows flags
+        hud.OnGuildCommand(null); // the guild window, whose third tab (without a guild) is the create page
+        hud.guild.ShowPage(2);
         StandIn.RunFrame(); // Start fills the selections
         string name = "Founders " + Guid.NewGuid().ToString("N").Substring(0, 6);
         page.textCreateName.SetText(name);
@@ -349,8 +357,7 @@ public class GuildJobs
         ChannelMessage line = Say(member, guild.Id), left = Say(gone, guild.Id);
         Call<GuildLeaveResponseDto>(done => gone.Client.GuildLeave(new GuildLeave { GuildId = guild.Id }, done));
         PlayerSummaryDto me = Sync().Summary;
-        UiScene.Hud();
-        var menu = UiScene.Make<ActionList>();
+        ActionList menu = Hud().leftPanel.guildChat.actionList;
         Account engine = Account.Engine;
 
         // A guild-chat line's menu (ActionList.Show), then each confirmed action (*_SendCmd); the server answers in turn.
@@ -445,13 +452,13 @@ public class GuildJobs
         Invite(first, MyId);
         Invite(second, MyId);
         Invite(first, other.Id);
-        UIMain hud = UiScene.Hud();
+        UIMain hud = Hud();
         UIInboxMessage_Panel inbox = Poll(hud);
         PlayerSummaryDto me = Player.Instance.UserState.Summary;
 
         // UIInboxMessage_Item.OnReject / OnAccept on the invitations' rows; the accepted one joins as a member.
-        UiScene.Row<UIInboxMessage_Item>(inbox, r => r.data.PlayerId == second.Id).OnReject(null);
-        UiScene.Row<UIInboxMessage_Item>(inbox, r => r.data.PlayerId == first.Id).OnAccept(null);
+        Scene.Row<UIInboxMessage_Item>(inbox, r => r.data.PlayerId == second.Id).OnReject(null);
+        Scene.Row<UIInboxMessage_Item>(inbox, r => r.data.PlayerId == first.Id).OnAccept(null);
         Harness.RunUntil(() => me.GuildId == wanted.Id);
         Assert.Equal((int)GuildRoleType.GRT_MEMBER, me.GuildRole);
         Assert.Equal((int)GuildRoleType.GRT_MEMBER, GuildOf(Account.Engine, MyId).GuildRole);
@@ -461,7 +468,7 @@ public class GuildJobs
         UIChannelChat chat = hud.leftPanel.guildChat;
         Harness.RunUntil(() => !chat.isFirstRequestUpdate);
         var texts = GameData.Instance.data.Localization;
-        Func<string, string> answer = id => UiScene.Row<UIChannelChat_Item>(chat.panel, r => r.data.Type == ChannelMessage.GUILD_INVITE &&
+        Func<string, string> answer = id => Scene.Row<UIChannelChat_Item>(chat.panel, r => r.data.Type == ChannelMessage.GUILD_INVITE &&
             JsonReader.Deserialize<ChannelMessage.GuildInviteData>(r.data.Data).InvitedPlayerId == id).textGuildInviteResult.GetText();
         Assert.Equal(string.Format(texts.Get(eLocalizationId.MSG_GEN_GUILD_ACCEPTED_BY), texts.Get(eLocalizationId.MSG_GEN_NOTIFY_SENDER_YOU)), answer(MyId));
         Assert.Empty(answer(other.Id));
@@ -503,10 +510,11 @@ public class GuildJobs
         Harness.HomeWorld();
         Join(Account.Engine, Found(Account.Create(), GuildType.GLT_ANYONE).Id);
         InventoryDto inventory = Sync().Dto.Inventory;
-        UIMain hud = UiScene.Hud();
-        StandIn.RunFrame(); // UIRequestTroops.Start puts the saved message in the box
+        UIMain hud = Hud();
+        Scene.Select(World.Instance.GuildFort);
 
-        // UIRequestTroops.OnSend; OnCmdRequestTroops starts the cooldown.
+        // The fort's request button opens UIRequestTroops with the saved message; OnSend; OnCmdRequestTroops starts the cooldown.
+        hud.OnRequestTroops(hud.btnRequestTroops);
         hud.requestTroops.OnSend(null);
         Harness.RunUntil(() => inventory.GuildLastRequestToopsTicks != 0);
         Assert.False(hud.requestTroops.CanSendRequest());
@@ -604,7 +612,7 @@ public class GuildJobs
     public void J45_ChatInTheCountryAndGuildChannelsWithProfanityMasked()
     {
         Harness.HomeWorld();
-        UILeftPanel chats = UiScene.Hud().leftPanel;
+        UILeftPanel chats = Hud().leftPanel;
         var friend = Account.Create();
         StandIn.RunFrame(); // UILeftPanel.Start names the channels
 
@@ -691,7 +699,7 @@ public class GuildJobs
         Assert.True(Harness.Server.SendResource(MyId, new InboxMessage.ResourceData { GoldDust = 300, Crystal = 5 }));
 
         // UIRightPanel._GetMsg, then the mail's row: UIInboxMessage_Item.OnClaim (Claim: into the local inventory, then ClaimResource).
-        UIInboxMessage_Item mail = UiScene.Row<UIInboxMessage_Item>(Poll(UiScene.Hud()), r => UIInboxMessage_Item.CanClaim(r.data));
+        UIInboxMessage_Item mail = Scene.Row<UIInboxMessage_Item>(Poll(Hud()), r => UIInboxMessage_Item.CanClaim(r.data));
         mail.OnClaim(null);
         Assert.False(mail.btnClaim.Enabled);
         Assert.Equal(gold + 300, inventory.GoldDust);
@@ -715,10 +723,10 @@ public class GuildJobs
         Promote(leader, MyId, GuildRoleType.GRT_NULL);
         Join(Account.Engine, guild.Id);
         PlayerSummaryDto me = Sync().Summary;
-        UIMain hud = UiScene.Hud();
+        UIMain hud = Hud();
 
         // The first fetch brings the old notice; drawing its row leaves the player in the guild he is in again.
-        UiScene.Row<UIInboxMessage_Item>(Poll(hud), r => r.data.Type == (int)MessageType.GuildLeave);
+        Scene.Row<UIInboxMessage_Item>(Poll(hud), r => r.data.Type == (int)MessageType.GuildLeave);
         Assert.Equal(guild.Id, me.GuildId);
         Assert.Equal(guild.Id, GuildOf(Account.Engine, MyId).GuildId);
 

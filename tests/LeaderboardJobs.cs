@@ -25,77 +25,12 @@ public class LeaderboardJobs
         return string.Join(" ", board.Entries.Select(e => e.PlayerId + ":" + e.Rating + "@" + e.BaseRank));
     }
 
-    /// <summary>
-    /// The scene parts the ranking panels reach: the cameras and the input manager, whose GUI input the HUD
-    /// (UIMain) refreshes once a list is drawn, and GUIController's one UILeaderboard, wired as the scene wires it.
-    /// </summary>
+    /// <summary>GUIController's one UILeaderboard, once the HUD's rankings button has opened the rankings page.</summary>
     static UILeaderboard Rankings()
     {
-        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-        Camera view = camera.AddComponent<Camera>();
-        camera.AddComponent<DRCamera>();
-        var input = new GameObject("InputManager");
-        input.SetActive(false);
-        InputManager manager = input.AddComponent<InputManager>();
-        manager.GUICamera = view;
-        manager.enabled = false; // touches are engine input
-        input.SetActive(true);
-        UIMain hud = new GameObject("UIMain").AddComponent<UIMain>();
-        hud.enabled = false; // its buttons and panels are scene content
-        hud.CancelInvoke();
-        manager.hudObject = hud.gameObject;
-        GUIController gui = new GameObject("GUIController").AddComponent<GUIController>();
-        gui.leaderboard = Wire(new GameObject("Leaderboard").AddComponent<UILeaderboard>(), 3);
-        gui.leaderboard.rankingList.actionList.Hide(); // shown by a tap on a row
-        UILeaderboard.enableRefresh = true; // as the rankings page's OnShow leaves it (an earlier page's Awake clears it)
-        return gui.leaderboard;
-    }
-
-    /// <summary>
-    /// Gives each public field of the component that the scene would set an object of its own: a child named
-    /// after the field (labels with their TextMesh and a plain skin, buttons without animation), wired in turn
-    /// down to <paramref name="depth"/>; an asset (ScriptableObject) for asset fields.
-    /// </summary>
-    static T Wire<T>(T component, int depth) where T : Component
-    {
-        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            Type type = field.FieldType;
-            if (field.GetValue(component) as UnityEngine.Object != null || type == typeof(Transform))
-                continue;
-            if (typeof(ScriptableObject).IsAssignableFrom(type))
-                field.SetValue(component, ScriptableObject.CreateInstance(type));
-            else if (type == typeof(GameObject))
-                field.SetValue(component, Child(component, field.Name));
-            else if (type == typeof(GameObject[]))
-                field.SetValue(component, Enumerable.Range(0, 4).Select(i => Child(component, field.Name + i)).ToArray());
-            else if (typeof(Component).IsAssignableFrom(type) && depth > 0)
-            {
-                GameObject child = Child(component, field.Name);
-                if (type == typeof(UITextMeshShadow))
-                    child.AddComponent<TextMesh>();
-                Component part = child.AddComponent(type);
-                if (part is UITextMeshShadow label)
-                    label.skinColor = UITextMeshShadow.SkinColor.Deault;
-                if (part is UIButton button)
-                    button.isAnimate = false;
-                field.SetValue(component, Wire(part, depth - 1));
-            }
-        }
-        return component;
-    }
-
-    static GameObject Child(Component parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child;
-    }
-
-    static void Click(UIButton button)
-    {
-        Assert.True(button.OnDown(Vector2.zero));
-        button.OnUp(Vector2.zero, true);
+        Scene.Home().OnRankingClick(null);
+        Harness.RunUntil(() => UILeaderboard.enableRefresh); // UIRankings.OnShow, at the end of the page's opening
+        return GUIController.Instance.leaderboard;
     }
 
     /// <summary>The player as the server keeps it.</summary>
@@ -139,10 +74,10 @@ public class LeaderboardJobs
         tab.OnShow();
         Assert.Equal(new[] { rival.Id + ":17", me + ":" + rating }, Rows(board).Take(2));
         Assert.Equal("2. " + rating, Pinned(board));
-        Click(board.btnSelectAllTime);
+        Scene.Click(board.btnSelectAllTime);
         Assert.Equal(new[] { me + ":32", rival.Id + ":17" }, Rows(board).Take(2));
         Assert.Equal("1. 32", Pinned(board));
-        Click(board.btnSelectLocal);
+        Scene.Click(board.btnSelectLocal);
         Assert.Equal("SG", board.leaderboardId);
         Assert.Equal(me + ":32", Rows(board)[0]);
         Assert.Equal(rating, Stored().Rating);
@@ -193,17 +128,17 @@ public class LeaderboardJobs
             // UIRankings' league page (UILeaguePanel.OnShow), then its day arrow back (OnSelectDay) and the
             // weekly toggle (UILeaderboard.OnSelectId).
             UILeaderboard board = Rankings();
-            UILeaguePanel panel = Wire(new GameObject("LeaguePanel").AddComponent<UILeaguePanel>(), 1);
+            UILeaguePanel panel = GUIController.Instance.RankingsWindow.leaguePanel;
             panel.OnShow();
             Assert.Equal(new[] { me + ":11", rival.Id + ":0" }, Rows(board).Take(2));
             Assert.Equal("1. +11", Pinned(board));
             Assert.True(panel.daySelection.activeSelf && panel.btnDayLeft.activeSelf() && !panel.btnDayRight.activeSelf());
-            Click(panel.btnDayLeft);
+            Scene.Click(panel.btnDayLeft);
             Assert.Equal("0_daily", board.leaderboardId);
             Assert.Equal(new[] { rival.Id + ":16", me + ":6" }, Rows(board).Take(2));
             Assert.Equal("2. +6", Pinned(board));
             Assert.True(!panel.btnDayLeft.activeSelf() && panel.btnDayRight.activeSelf());
-            Click(board.btnSelectLocal);
+            Scene.Click(board.btnSelectLocal);
             Assert.Equal(new[] { me + ":17", rival.Id + ":16" }, Rows(board).Take(2));
         }
         finally
@@ -239,12 +174,10 @@ public class LeaderboardJobs
         // all-time board an earlier visit stored keeps his best rating.
         var best = new PlayerSummaryDto { PlayerId = me.PlayerId, Name = me.Name, Rating = me.Rating + 100, Level = 1 };
         LeaderboardHelper.UpdateLeaderboard(AllTime, 1, new List<PlayerSummaryDto> { best }, string.Empty);
-        UiScene.Hud();
+        Scene.Home().OnFriendsClick(null); // the friends page's OnShow reloads its boards
         UIFriendsLeaderboard page = GUIController.Instance.FriendsWindow.leaderboard;
         var pinned = GUIController.Instance.leaderboard.rankingList.playerRankAnchor;
         Func<LeaderboardDto.Entry> shown = () => pinned.GetComponentsInChildren<UILeaderboard_RankingListItem>(true).Select(r => r.Entry).SingleOrDefault();
-        UnityEngine.StandIn.RunFrame();
-        page.Reload();
         Harness.RunUntil(() => shown() != null);
         Assert.Equal(me.Rating, shown().Rating);
         // OnSelectCategory draws the chosen board.

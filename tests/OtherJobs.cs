@@ -8,9 +8,7 @@ public class OtherJobs
     public void J67_PromotionButtonOpensThePreRegistrationPageForThePlayer()
     {
         Harness.HomeWorld();
-        Scene.Hud();
-        UIRightPanel panel = Scene.Make<UIRightPanel>("RightPanel", null, 2);
-        StandIn.RunFrame();
+        UIRightPanel panel = Scene.Home().rightPanel;
         Harness.TakeLog();
         Scene.Click(panel.promotion);
         Assert.Contains("[Application] OpenURL http://ninja.preregister.example/PreRegister.html?PlayerId=" + Player.Instance.UserState.Dto.Id,

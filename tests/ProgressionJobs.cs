@@ -38,7 +38,7 @@ public class ProgressionJobs
     public void J56_MissionCompletesIsRewardedAndClaimedOnTheServer()
     {
         World world = ArmyJobs.Home();
-        UIMain main = Scene.Hud();
+        UIMain main = Scene.Home();
         StandIn.RunFrame();
         PlayerMissionItem item = Mission(PlayerMissionBaseId.PMB_TRAIN_START_CHAR_ANY);
         Assert.False(IsComplete(item, world));
@@ -66,7 +66,7 @@ public class ProgressionJobs
         Assert.Equal((int)PlayerMissionBaseId.COUNT - 1, MissionHelper.AvailableMissionCount(Me.Dto.Mission));
         world.FlushCommands();
         Harness.RunUntil(() => world.IsCommandSynced());
-        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        GetPlayerResponseDto stored = Harness.Reload();
         Assert.True(stored.Mission.IsClaim(item.baseId.ToString()));
         Assert.Equal(crystal + 5, stored.Inventory.Crystal);
     }
@@ -88,7 +88,7 @@ public class ProgressionJobs
         int crystal = Me.Dto.Inventory.Crystal;
         Me.Dto.Mission.Claim(collect.baseId.ToString());
         Send(world, new BuildingCollectCommandDto(pit.entity.Id) { MissionId = collect.baseId.ToString() }, world.Clock.Ticks);
-        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        GetPlayerResponseDto stored = Harness.Reload();
         Assert.True(stored.Mission.IsClaim(collect.baseId.ToString()));
         Assert.Equal(crystal + (int)collect.reward1Amount, stored.Inventory.Crystal);
     }
@@ -97,7 +97,7 @@ public class ProgressionJobs
     public void J57_AchievementReachedIsClaimedWithItsCrystalsAndXP()
     {
         World world = ArmyJobs.Home();
-        UIMain main = Scene.Hud();
+        UIMain main = Scene.Home();
         PlayerAchievementItem item = GameData.Instance.data.PlayerAchievementData.Get(PlayerAchievementFuncId.PFN_OBSTACLE_REMOVE_LV1);
         float current, required;
         Assert.True(AchievementHelper.GetProgress(Me.Dto, world.Dto, item, out current, out required));
@@ -119,7 +119,7 @@ public class ProgressionJobs
         Assert.Equal(xp + 10, Me.Summary.XP);
         world.FlushCommands();
         Harness.RunUntil(() => world.IsCommandSynced());
-        GetPlayerResponseDto stored = ArmyJobs.Reload();
+        GetPlayerResponseDto stored = Harness.Reload();
         Assert.True(stored.Achievement.IsClaim(item.id.ToString()));
         Assert.Equal(crystal + 5, stored.Inventory.Crystal);
         Assert.Equal(xp + 10, stored.Summary.XP);
@@ -138,7 +138,7 @@ public class ProgressionJobs
     public void J58_DailyLoginRewardClaimedOnceADay()
     {
         World world = ArmyJobs.Home();
-        UIMain main = Scene.Hud();
+        UIMain main = Scene.Home();
         UILoginReward calendar = main.loginReward;
         InventoryDto inventory = Me.Dto.Inventory;
         int crystal = inventory.Crystal;
@@ -158,7 +158,7 @@ public class ProgressionJobs
         main.CheckLoginBonus();
         Assert.False(calendar.gameObject.activeSelf);
         Assert.False(Account.Call<ClaimLoginRewardResponseDto>(cb => Connection.Instance.Server.ClaimLoginReward(new ClaimLoginReward(), cb)).IsOk);
-        InventoryDto stored = ArmyJobs.Reload().Inventory;
+        InventoryDto stored = Harness.Reload().Inventory;
         Assert.Equal(inventory.Crystal, stored.Crystal);
         Assert.Equal(inventory.LoginRewardCounter, stored.LoginRewardCounter);
         Assert.False(InventoryHelper.CanIncreaseLoginCounter(world.Clock.Ticks, stored.LoginRewardLastRequestTicks));
@@ -188,7 +188,7 @@ public class ProgressionJobs
         // UIPlayerTitle_Item.OnClicked.
         Send(world, new SetPlayerTitleCommandDto { TitleName = title }, world.Clock.Ticks);
         Me.Summary.Title = title;
-        Assert.Equal(title, ArmyJobs.Reload().Summary.Title);
+        Assert.Equal(title, Harness.Reload().Summary.Title);
     }
 
     [Fact]
@@ -220,29 +220,29 @@ public class ProgressionJobs
         hurler.assetId = eEntityAssetId.BBS_ROCK_HURLER; // as its prefab has it
         hurler.OnReplicate(dto);
         world.Buildings.Add(hurler);
-        TutorialController tutorial = Harness.TutorialScene();
+        TutorialController tutorial = Scene.Tutorial();
         tutorial.Initialize();
         Harness.RunUntil(() => Harness.Reload().ProgressionDto.TutorialStep == (int)eTutorialStep.EnemyThreatIncoming);
 
         // SetName: a tap past the greeting opens the name dialog; its Done button checks the name.
         Harness.HomeWorld(eTutorialStep.SetName);
-        tutorial = Harness.TutorialScene();
+        tutorial = Scene.Tutorial();
         tutorial.Initialize();
-        Harness.Click(tutorial.Darkfield);
+        Scene.Click(tutorial.Darkfield);
         Assert.True(tutorial.RequestNameDialog.activeSelf);
         foreach (string refused in new[] { string.Empty, new string('a', (int)GameDefinitions.DEF_GENERAL_MAX_PLAYER_NAME_MESSAGE_LENGTH + 1), "BigShitHead" })
         {
             tutorial.RequestGroup.label.SetText(refused);
-            Harness.Click(tutorial.RequestNameDoneBtn);
+            Scene.Click(tutorial.RequestNameDoneBtn);
             Assert.False(tutorial.ConfirmNameDialog.activeSelf);
         }
         string refusals = UIStatic.Instance.logger.ToString();
         Assert.Contains(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_NAME_TOO_SHORT), refusals);
         Assert.Contains(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_INVALID_NAME), refusals);
         tutorial.RequestGroup.label.SetText("player_407");
-        Harness.Click(tutorial.RequestNameDoneBtn);
+        Scene.Click(tutorial.RequestNameDoneBtn);
         Assert.True(tutorial.ConfirmNameDialog.activeSelf);
-        Harness.Click(tutorial.ConfirmNameSendBtn);
+        Scene.Click(tutorial.ConfirmNameSendBtn);
         Harness.RunUntil(() => World.Instance.IsCommandSynced());
         GetPlayerResponseDto stored = Harness.Reload();
         Assert.Equal("player_407", stored.Summary.Name);
@@ -257,7 +257,7 @@ public class ProgressionJobs
         push();
         Harness.RunUntil(() => GameStateManager.Instance.async != null);
         Assert.Contains("[Application] LoadLevelAdditiveAsync " + scene, Harness.TakeLog());
-        new GameObject("World").AddComponent<World>();
+        Scene.Load();
         Harness.RunUntil(() => Player.Instance.MapState != map || Player.Instance.UserState != user);
         GameStateManager.Instance.async = null;
     }
@@ -268,7 +268,7 @@ public class ProgressionJobs
         // AttackPVE01: Fefalas speaks, then her sorcerers need the scene's entity factory and prefabs (scene
         // content); the raid button they lead to starts the raid with BeginRaid.
         Harness.HomeWorld(eTutorialStep.AttackPVE01);
-        TutorialController tutorial = Harness.TutorialScene();
+        TutorialController tutorial = Scene.Tutorial();
         tutorial.Initialize();
         Assert.True(tutorial.BubbleLeft.gameObject.activeSelf);
         object step = typeof(TutorialController).GetField("currentStep", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tutorial);
@@ -290,16 +290,17 @@ public class ProgressionJobs
 
         // AttackPVE02: the attack button opens the attack selection on the second map, whose attack
         // button starts the raid with the Ranger Queen at level 20.
-        tutorial = Harness.TutorialScene();
+        tutorial = Scene.Tutorial();
         tutorial.Initialize();
-        Harness.Click(tutorial.Darkfield);
-        Harness.Click(UIMain.Instance.btnAttack);
+        Scene.Click(tutorial.Darkfield);
+        Scene.Click(UIMain.Instance.btnAttack);
         UIAttackSelection selection = GUIController.Instance.AttackSelection.GetComponent<UIAttackSelection>();
+        StandIn.RunFrame(); // the selection starts once shown
         UIButtonPVEMapNode node = selection.GetMapNode(eMapId.LBS_NPC_PVE_002);
         Harness.RunUntil(() => TutorialController.Instance.Arrow.transform.parent == node.Cave.transform || TutorialController.Instance.Arrow.transform.parent == node.Pit.transform);
-        Harness.Click(node);
+        Scene.Click(node);
         Assert.Equal(20, Player.Instance.UserState.Dto.Inventory.Heroes.Single(h => h.Id == "CBS_CHAR_HERO_RANGER_QUEEN").Level);
-        LoadScene(() => Harness.Click(node.AttackButton), "Battle");
+        LoadScene(() => Scene.Click(node.AttackButton), "Battle");
         Assert.Equal("LBS_NPC_PVE_002", Player.Instance.MapState.Dto.Id);
         Assert.Equal((int)eTutorialStep.TeachDeploymentFinal, Player.Instance.UserState.GetTutorialProgression());
 
@@ -311,14 +312,14 @@ public class ProgressionJobs
         {
             Harness.Keep(entity);
         }
-        Harness.TutorialScene();
-        Harness.Click(UIMain.Instance.btnAttack);
+        Scene.Tutorial();
+        Scene.Click(UIMain.Instance.btnAttack);
         selection = GUIController.Instance.AttackSelection.GetComponent<UIAttackSelection>();
         Harness.RunUntil(() => selection.progress.GetText() == "3 / 150");
         Assert.Equal(eMapModeId.LMT_NORMAL, UIAttackSelection.MapMode);
 
         // Heroic: its warning names the last campaign map, not cleared yet.
-        Harness.Click(selection.btnHeroic);
+        Scene.Click(selection.btnHeroic);
         Assert.Equal(eMapModeId.LMT_HEROIC, UIAttackSelection.MapMode);
         Assert.Contains(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_CAMPAIGN_CLEAR_LAST_NODE_SWITCH_MODE), UIStatic.Instance.logger.ToString());
     }
@@ -327,14 +328,7 @@ public class ProgressionJobs
     public void J61_HelpListsTheQuestionsAndARowOpensItsAnswer()
     {
         Harness.HomeWorld();
-        UIMain ui = Harness.HomeScene();
-        // The prefabs: the help window with its list and row template, and the answer's popup.
-        ui.helpPrefab = Harness.Prefab<UIHelp>(3);
-        UIHelp_Panel list = ui.helpPrefab.GetComponent<UIHelp>().panel;
-        list.itemObject = Harness.Part<UIHelp_Item>(1, null, list.transform);
-        list.itemObject.gameObject.SetActive(false);
-        ui.helpPopupPrefab = Harness.Prefab<UIHelp_Popup>(1);
-
+        UIMain ui = Scene.Home();
         ui.OnSettingClick(null);
         ui.setting.OnHelpClicked(ui.setting.helpBtn);
         Assert.False(ui.setting.gameObject.activeSelf);
@@ -358,7 +352,7 @@ public class ProgressionJobs
     public void J62_PinchZoomStaysWithinTheCamerasLimitsAndIsKeptForTheNextStart()
     {
         Harness.HomeWorld();
-        Harness.HomeScene();
+        Scene.Home();
         InputManager input = InputManager.Instance;
         DRCamera camera = input.drCamera;
         float unset = camera.TargetOrthoSize;
@@ -378,20 +372,6 @@ public class ProgressionJobs
         unset = camera.TargetOrthoSize;
         Harness.RunUntil(() => camera.TargetOrthoSize != unset);
         Assert.InRange(camera.cacheCamera.orthographicSize, zoom - 1f, zoom + 1f);
-    }
-
-    internal static DRCamera NewCamera()
-    {
-        var go = new GameObject("Main Camera");
-        go.tag = "MainCamera";
-        go.AddComponent<Camera>();
-        DRCamera camera = go.AddComponent<DRCamera>();
-        if (GameObject.Find("AudioListener") == null)
-        {
-            new GameObject("AudioListener");
-        }
-        camera.Init();
-        return camera;
     }
 
     /// <summary>A two-finger pinch as InputManager hands it to the camera mode, then its frames.</summary>
@@ -430,8 +410,10 @@ public class ProgressionJobs
     [Fact]
     public void J66_RaidLeavesDestroyedBuildingsOnceAndSpectresUntilCollected()
     {
-        GetPlayerResponseDto defender = Harness.Home();
+        Harness.HomeWorld();
+        GetPlayerResponseDto defender = Harness.LastPlayer;
         string device = StandIn.PersistentDataPath;
+        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
 
         Harness.Home();
         Assert.Equal(OperationStatus.Ok, Account.Call<FindOpponentResponseDto>(cb => Connection.Instance.Server.FindOpponent(cb, null, defender.PlayerId)).Status);
@@ -449,7 +431,7 @@ public class ProgressionJobs
         // reads (ApplyDamagedBuildingState, CreateSpectreBuildings).
         StandIn.PersistentDataPath = device;
         World world = Harness.HomeWorld(keepDevice: true);
-        Scene.MainUI();
+        Scene.Home();
         PlayerDto mine = Player.Instance.MapState.Dto;
         Assert.Equal(new List<string> { "2" }, mine.DestroyedBuildingIds);
         Assert.Equal(6, Assert.Single(mine.SpectreBuildingsInfo).characterGridZ);

@@ -1,357 +1,261 @@
-using System.Collections.Generic;
-using System.Reflection;
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TelreVo;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo;
 using UnityEngine;
 
 /// <summary>
-/// The home scene's UI as the scene wires it (the scene itself is engine content): each part a component
-/// on a bare GameObject whose empty public fields hold bare children of the types they name.
+/// The scenes' parts (engine content, not written) on bare GameObjects, wired as a loaded scene has them, and the
+/// home (Main) scene made of them over Harness.HomeWorld.
 /// </summary>
 public static class Scene
 {
     /// <summary>
-    /// A component on a new object under parent, set as given; its other empty fields wired: arrays and assets
-    /// (ScriptableObjects) always, parts and objects depth levels deep.
+    /// A part of a scene: the component on an object of its own (set first by <paramref name="set"/>), then each
+    /// public field that is still empty: a scene object down to <paramref name="depth"/> levels: the game's
+    /// component of just that type on an ancestor, else a child of its own, in a group of its own, wired the same
+    /// way (a string empty, a curve holding one for a second, an array's empty places or six of them, an asset a
+    /// blank one, a renderer its material, a text with its TextMesh, renderer and, in the interface,
+    /// UITextMeshShadow; entities are linked at run time). A <paramref name="screen"/>'s windows (a UIEntity other
+    /// than a button, a UIPanelVisibilityControl) sit beside it and stay hidden until shown, as the scene keeps
+    /// them. The part wakes once it is wired.
     /// </summary>
-    public static T Make<T>(string name, Transform parent = null, int depth = 1, Action<T> set = null) where T : Component
+    public static T Make<T>(int depth, Action<T> set = null, Transform parent = null, bool screen = false) where T : Component
     {
-        var go = new GameObject(name);
+        var go = new GameObject(typeof(T).Name);
         go.SetActive(false);
         go.transform.parent = parent;
-        T component = go.AddComponent<T>();
+        T part = (T)Add(go, typeof(T));
         if (set != null)
         {
-            set(component);
+            set(part);
         }
-        Dress(component);
-        Wire(component, depth);
+        Wire(part, depth, screen);
         go.SetActive(true);
-        return component;
+        return part;
     }
 
-    /// <summary>What a part's object carries in the scene: a renderer with its material; a text both its TextMesh and UITextMeshShadow.</summary>
-    static void Dress(Component component)
+    /// <summary>A prefab: a part on the shelf, which keeps it out of the running scene.</summary>
+    public static GameObject Prefab<T>(int depth, Action<T> set = null) where T : Component
     {
-        GameObject go = component.gameObject;
-        if (component is UITextMeshShadow && go.GetComponent<TextMesh>() == null)
+        return Make<T>(depth, set, Shelf()).gameObject;
+    }
+
+    /// <summary>
+    /// A list's row template, which the generic itemObject field cannot tell: a hidden part in a holder of its own
+    /// under the list, out of the list's rows.
+    /// </summary>
+    public static T Template<T>(Component list, int depth, Action<T> set = null) where T : UIEntity
+    {
+        var holder = new GameObject("Template");
+        holder.transform.parent = list.transform;
+        T row = Make<T>(depth, set, holder.transform);
+        row.gameObject.SetActive(false);
+        list.GetType().GetField("itemObject").SetValue(list, row);
+        return row;
+    }
+
+    static Transform Shelf()
+    {
+        if (sShelf == null)
         {
-            go.AddComponent<TextMesh>();
+            sShelf = new GameObject("Prefabs");
+            sShelf.SetActive(false);
         }
-        if (component is TextMesh && go.GetComponent<UITextMeshShadow>() == null)
+        return sShelf.transform;
+    }
+
+    static GameObject sShelf;
+
+    // What the scene's objects carry beside a component that the component looks up on its own object.
+    static readonly Dictionary<Type, Type> Beside = new Dictionary<Type, Type>
+    {
+        { typeof(UITextMeshShadow), typeof(TextMesh) },
+        { typeof(UIButton), typeof(exSprite) },
+        { typeof(UIInfo_PropImg), typeof(exSprite) },
+        { typeof(UIUnitDeployedIcon), typeof(exSprite) },
+        { typeof(UISplashNotify), typeof(exSprite) },
+        { typeof(UIFloatyText), typeof(MeshRenderer) },
+        { typeof(Entity), typeof(Animation) }
+    };
+
+    static Component Add(GameObject go, Type type)
+    {
+        foreach (KeyValuePair<Type, Type> beside in Beside)
         {
-            go.AddComponent<UITextMeshShadow>();
+            if (beside.Key.IsAssignableFrom(type) && go.GetComponent(beside.Value) == null)
+            {
+                Wire(go.AddComponent(beside.Value), 0);
+            }
         }
-        if (go.GetComponent<Renderer>() == null)
+        Component part = go.GetComponent(type) ?? go.AddComponent(type);
+        if (part is TextMesh && go.GetComponent<MeshRenderer>() == null)
         {
             go.AddComponent<MeshRenderer>();
         }
         foreach (Renderer renderer in go.GetComponents<Renderer>())
         {
-            renderer.sharedMaterial = renderer.sharedMaterial ?? new Material(null);
+            renderer.sharedMaterial = renderer.sharedMaterial ?? new Material(new Shader());
         }
+        return part;
     }
 
-    /// <summary>Fills the empty public fields the component's own classes declare; a curve is a short one at scale 1.</summary>
-    static void Wire(Component component, int depth)
+    static void Wire(Component part, int depth, bool screen = false)
     {
-        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
-            Type type = field.FieldType;
-            if (field.GetValue(component) != null || field.DeclaringType.Namespace == "UnityEngine")
+            Type type = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+            object value = field.GetValue(part);
+            if (field.IsDefined(typeof(HideInInspectorAttribute), false))
+            {
+                // Not set in the scene: a list empty, the rest as the code leaves it.
+                field.SetValue(part, value ?? (field.FieldType.IsArray ? Array.CreateInstance(type, 0) : null));
+                continue;
+            }
+            if (type == typeof(string) && value == null)
+            {
+                field.SetValue(part, string.Empty);
+            }
+            if (type == typeof(AnimationCurve) && value == null)
+            {
+                field.SetValue(part, new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+            }
+            if ((value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null && !field.FieldType.IsArray)
+                || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || typeof(Entity).IsAssignableFrom(type))
             {
                 continue;
             }
-            if (type.IsArray)
+            if (field.FieldType.IsArray)
             {
-                field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
-            }
-            else if (type == typeof(AnimationCurve))
-            {
-                field.SetValue(component, new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.1f, 1f)));
-            }
-            else if (typeof(ScriptableObject).IsAssignableFrom(type))
-            {
-                field.SetValue(component, ScriptableObject.CreateInstance(type));
-            }
-            else if (depth > 0 && (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
-            {
-                var child = new GameObject(field.Name);
-                child.transform.parent = component.transform;
-                if (type == typeof(GameObject) || type == typeof(Transform))
+                Array items = (Array)value ?? Array.CreateInstance(type, depth > 0 ? 6 : 0);
+                for (int i = 0; i < items.Length; i++)
                 {
-                    child.AddComponent<MeshRenderer>().sharedMaterial = new Material(null);
-                    field.SetValue(component, type == typeof(GameObject) ? (object)child : child.transform);
-                    continue;
+                    items.SetValue(items.GetValue(i) ?? SceneObject(part, field.Name, type, depth, false), i);
                 }
-                // A part sits in a group of its own, as a label in its frame.
-                var inner = new GameObject(field.Name);
-                inner.transform.parent = child.transform;
-                Component part = inner.AddComponent(type);
-                Dress(part);
-                Wire(part, depth - 1);
-                field.SetValue(component, part);
+                field.SetValue(part, items);
+            }
+            else if (depth > 0 || !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+            {
+                field.SetValue(part, SceneObject(part, field.Name, type, depth, screen));
             }
         }
     }
 
-    static Transform Holder(Component list)
+    static object SceneObject(Component part, string name, Type type, int depth, bool screen)
     {
-        var holder = new GameObject("Template");
-        holder.transform.parent = list.transform;
-        return holder.transform;
-    }
-
-    /// <summary>Taps a button as InputModeGUI delivers a touch: down, up over it, then the tap.</summary>
-    public static void Click(UIEntity button)
-    {
-        button.OnDown_(Vector2.zero);
-        button.OnUp_(Vector2.zero, true);
-        button.OnTap_(Vector2.zero);
-    }
-
-    /// <summary>
-    /// The home scene's HUD over Harness.HomeWorld: the Boot scene's tuning curves (Boot makes CurveHelper bare),
-    /// the main camera World.Start looks for, InputManager (the HUD its object), UIStatic with its logger, splash and
-    /// text templates, GUIController with its message box, and UIMain with the panels and popups the handlers reach
-    /// (UIMain itself not started: its Start binds the whole HUD).
-    /// </summary>
-    public static UIMain Hud()
-    {
-        Wire(CurveHelper.Instance, 0);
-        new GameObject("AudioListener");
-        DRCamera camera = Make<DRCamera>("Main Camera", null, 0, c => { c.gameObject.tag = "MainCamera"; c.gameObject.AddComponent<Camera>(); });
-        camera.Init();
-        InputManager input = SessionJobs.AddInputManager();
-        Make<Camera>("2DCamera", null, 0);
-        Make<UIStatic>("UIStatic", null, 1, s =>
+        if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
         {
-            s.textShadowTemplate = Make<UIShadowGroup>("TextShadow", s.transform).gameObject;
-            s.textDropShadowTemplate = Make<UIShadowGroup>("TextDropShadow", s.transform).gameObject;
-            GameObject message = Make<TextMesh>("LogMessage", s.transform, 0, t => Make<exSpriteBorder>("Background", t.transform)).gameObject;
-            s.logger = Make<UILogger>("Logger", s.transform, 1, l => l.logMessagePrefab = message);
-            s.splashNotify = Make<UISplashNotify>("SplashNotify", s.transform, 1, n => n.gameObject.AddComponent<exSprite>());
-        });
-        Make<GUIController>("GUI", null, 1, g => g.ModalPopup = Make<UIMessageBox>("MessageBox", g.transform, 2));
-        UIMain main = Make<UIMain>("UIMain", null, 0, m =>
-        {
-            m.enabled = false;
-            // A list's item template sits in a holder of its own, out of the list's items.
-            m.shop = Make<UIShop>("Shop", m.transform, 3, s => s.shopPanelTemplate = Make<UIShop_ShopPanel>("ShopPanel", s.transform, 2,
-                p => p.itemObject = Make<UIShop_ShopItem>("ShopItem", Holder(p), 3)));
-            m.purchaser = Make<UIPurchaser>("Purchaser", m.transform, 3);
-            // The mission list's view holds four rows.
-            m.mission = Make<UIMission>("Mission", m.transform, 1, x => x.panel = Make<UIMission_Panel>("MissionPanel", x.transform, 2, p =>
+            var asset = type == typeof(Material) ? new Material(new Shader()) : (UnityEngine.Object)type.GetConstructor(Type.EmptyTypes)?.Invoke(null);
+            if (asset != null)
             {
-                p.gameObject.AddComponent<BoxCollider>().size = new Vector3(1000f, 600f, 1f);
-                p.itemObject = Make<UIMission_Item>("MissionItem", Holder(p), 3, i => i.gameObject.AddComponent<BoxCollider>().size = new Vector3(1000f, 150f, 1f));
-            }));
-            m.missionPopup = Make<UIMissionPopup>("MissionPopup", m.transform, 3);
-            m.missionArrow = Make<UIHintArrow>("MissionArrow", m.transform, 1);
-            m.achievement = Make<UIAchievement>("Achievement", m.transform, 1, a => a.panel = Make<UIAchievement_Panel>("AchievementPanel", a.transform, 2,
-                p => p.itemObject = Make<UIAchievement_Item>("AchievementItem", Holder(p), 3)));
-            m.achievementNewBg = Make<exSpriteBorder>("AchievementNew", m.transform, 0);
-            m.achievementNewText = Make<UITextMeshShadow>("AchievementNewText", m.achievementNewBg.transform, 0);
-            m.loginReward = Make<UILoginReward>("LoginReward", m.transform, 2, l => l.itemTemplate = Make<UILoginReward_Item>("Day", Holder(l), 2));
-        });
-        input.hudObject = main.gameObject;
-        return main;
-    }
-
-    /// <summary>A new scene object of type T, its references set <paramref name="depth"/> levels down and by wire.</summary>
-    public static T Make<T>(int depth = 2, Action<T> wire = null) where T : Component
-    {
-        var root = new GameObject(typeof(T).Name);
-        root.SetActive(false);
-        T made = (T)Add(root, typeof(T), depth);
-        if (wire != null)
-        {
-            wire(made);
+                asset.name = name;
+            }
+            return asset;
         }
-        root.SetActive(true);
-        return made;
-    }
-
-    /// <summary>The engine components a widget reads off its own object.</summary>
-    static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>
-    {
-        { typeof(UITextMeshShadow), new[] { typeof(TextMesh), typeof(MeshRenderer) } },
-        { typeof(TextMesh), new[] { typeof(MeshRenderer) } },
-        { typeof(UIInfo_PropImg), new[] { typeof(exSprite) } },
-        { typeof(UIFloatyText), new[] { typeof(MeshRenderer) } }
-    };
-
-    static Component Add(GameObject go, Type type, int depth)
-    {
-        Type[] companions;
-        if (Companions.TryGetValue(type, out companions))
+        for (Transform t = part.transform.parent; t != null && type.Assembly == typeof(World).Assembly; t = t.parent)
         {
-            foreach (Type companion in companions)
+            if (t.GetComponent(type) != null && t.GetComponent(type).GetType() == type)
             {
-                if (go.GetComponent(companion) == null)
-                {
-                    go.AddComponent(companion);
-                }
+                return t.GetComponent(type);
             }
         }
-        Component made = go.AddComponent(type);
-        foreach (Renderer renderer in go.GetComponents<Renderer>())
-        {
-            renderer.sharedMaterial = renderer.sharedMaterial ?? new Material((Shader)null);
-        }
-        Wire(made, go, depth);
-        return made;
-    }
-
-    /// <summary>Sets the unset public references of a component or asset, its new objects under go.</summary>
-    static void Wire(object made, GameObject go, int depth)
-    {
-        foreach (FieldInfo field in made.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            Type t = field.FieldType;
-            if (field.GetValue(made) != null)
-            {
-                continue;
-            }
-            if (t == typeof(GameObject) && depth > 0)
-            {
-                field.SetValue(made, Child(go, field.Name));
-            }
-            else if (t == typeof(Transform) && depth > 0)
-            {
-                field.SetValue(made, Child(go, field.Name).transform);
-            }
-            else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && depth > 0)
-            {
-                field.SetValue(made, Add(Child(go, field.Name), t, depth - 1));
-            }
-            else if (typeof(ScriptableObject).IsAssignableFrom(t) && !t.IsAbstract)
-            {
-                field.SetValue(made, ScriptableObject.CreateInstance(t));
-            }
-            else if (t == typeof(AnimationClip))
-            {
-                field.SetValue(made, new AnimationClip { name = field.Name });
-            }
-            else if (t == typeof(AnimationCurve))
-            {
-                field.SetValue(made, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
-            }
-            else if (t.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(t.GetElementType()))
-            {
-                field.SetValue(made, Array.CreateInstance(t.GetElementType(), 0));
-            }
-        }
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
+        bool window = screen && (typeof(UIEntity).IsAssignableFrom(type) || type == typeof(UIPanelVisibilityControl)) && !typeof(UIButton).IsAssignableFrom(type);
         var go = new GameObject(name);
-        go.transform.parent = parent.transform;
-        return go;
-    }
-
-    /// <summary>An own building of the home World as World.Load keeps it.</summary>
-    public static T Building<T>(WorldEntityDto dto) where T : BuildingEntity
-    {
-        T entity = Entity<T>(dto);
-        World.Instance.Buildings.Add(entity);
-        return entity;
-    }
-
-    /// <summary>
-    /// A building as EntityFactory.CreateBuildingEntity makes it from its prefab (here made on bare
-    /// GameObjects) and World.Load sets its Dto.
-    /// </summary>
-    public static T Entity<T>(WorldEntityDto dto) where T : BuildingEntity
-    {
-        T entity = Make<T>(2);
-        entity.assetId = (eEntityAssetId)Enum.Parse(typeof(eEntityAssetId), dto.AssetId);
-        entity.type = (eEntityTypeId)Enum.Parse(typeof(eEntityTypeId), dto.AssetType);
-        Point2 size = GameData.Instance.data.BuildingData.GetProperties(entity.assetId).Size;
-        entity.mGroundSizeX = size.x;
-        entity.mGroundSizeZ = size.y;
-        entity.Representation.BaseEntity = entity;
-        entity.UIAttachment.AddComponent<UIWorldAttachment>();
-        entity.OwnerId = Player.Instance.GetPlayerBattleId(Player.Instance.UserState.Dto.Id);
-        entity.Initialize(dto);
-        entity.SetDto(dto, Player.Instance.MapState.Dto);
-        return entity;
-    }
-
-    /// <summary>
-    /// A tap on the building, as InputModeGame selects it, once the buttons of what was selected before
-    /// (deselected by a tap elsewhere) have slid away.
-    /// </summary>
-    public static void Select(BuildingEntity building)
-    {
-        UIMain.Instance.OnSelectBuilding(null);
-        Harness.RunUntil(() => !UIMain.Instance.btnInfo.gameObject.activeSelf);
-        building.OnSelected(false);
-        new InputGame_MoveEntity(building).init();
-    }
-
-    /// <summary>
-    /// The Main scene's UI, input and camera parts that the command buttons and panels read. Made before the
-    /// home World's first frame, whose Start looks for the camera.
-    /// </summary>
-    public static UIMain MainUI()
-    {
-        var camera = new GameObject("Main Camera");
-        camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
-        camera.AddComponent<TelreVo.DRCamera>();
-        Make<UIStatic>(2, ui =>
+        go.transform.parent = new GameObject(name + "Group").transform;
+        go.transform.parent.parent = window && part.transform.parent != null ? part.transform.parent : part.transform;
+        go.SetActive(!window);
+        if (type == typeof(TextMesh) && part is UIEntity)
         {
-            // The prefabs it instantiates: text shadows, building timers and the log's message lines.
-            Add(ui.textShadowTemplate, typeof(UIShadowGroup), 1);
-            Add(ui.textDropShadowTemplate, typeof(UIShadowGroup), 1);
-            Add(ui.timerPrefab, typeof(UITimer), 2);
-            Add(ui.floatyTextPrefab, typeof(UIFloatyText), 2);
-            Add(ui.logger.logMessagePrefab, typeof(TextMesh), 0);
-            Add(Child(ui.logger.logMessagePrefab, "bg"), typeof(exSpriteBorder), 0);
-            // The move widget's arrow buttons, and its base for each building size.
-            UIMoveArrows arrows = ui.moveArrows;
-            foreach (exSprite arrow in new[] { arrows.left, arrows.right, arrows.up, arrows.down })
-            {
-                Add(arrow.gameObject, typeof(UIInGameButton), 0);
-            }
-            arrows.baseSize = new exSprite[4];
-            for (int i = 0; i < arrows.baseSize.Length; i++)
-            {
-                arrows.baseSize[i] = (exSprite)Add(Child(arrows.gameObject, "base"), typeof(exSprite), 0);
-            }
-        });
-        // The effect prefabs the buildings spawn, and the Boot scene's animation curves.
-        Wire(GameData.Instance.vfxResource, new GameObject("Vfx"), 1);
-        Wire(CurveHelper.Instance, CurveHelper.Instance.gameObject, 0);
-        Make<InputManager>();
-        if (World.Instance.mCollisionMap == null)
-        {
-            World.Instance.mCollisionMap = World.Instance.gameObject.AddComponent<CollisionMap>();
+            Add(go, typeof(UITextMeshShadow));
         }
-        UIMain main = Make<UIMain>(4, m =>
+        Component found = type == typeof(GameObject) || type == typeof(Transform) ? Add(go, typeof(MeshRenderer)).transform : Add(go, type);
+        Wire(found, depth - 1);
+        return type == typeof(GameObject) ? (object)go : found;
+    }
+
+    /// <summary>
+    /// A scene's World (Main, Battle, Visit) with the camera the scene holds beside it, tagged as World.Start looks
+    /// it up and set up as World.Load sets it up, and the AudioListener its DRCamera follows.
+    /// </summary>
+    public static World Load()
+    {
+        new GameObject("AudioListener", typeof(AudioListener));
+        var camera = new GameObject("Main Camera", typeof(Camera), typeof(DRCamera)) { tag = "MainCamera" };
+        World world = new GameObject("World").AddComponent<World>();
+        camera.GetComponent<DRCamera>().Init();
+        return world;
+    }
+
+    /// <summary>
+    /// The rest of the home scene over Harness.HomeWorld, made once (later calls answer the same UIMain): the
+    /// curves of the Boot scene's CurveHelper; the World's collision map, building boundary and attack range
+    /// prefabs; the EntityFactory; the effect prefabs of the VFXResource asset; UIStatic with its prefabs (timer,
+    /// health bar, floaty text, text shadow, log message) and move arrows (sprites that are buttons); under the GUI
+    /// root GUIController and the HUD, UIMain, with their windows and their lists' row templates; the InputManager
+    /// on the camera and the HUD, enabled as GamePlayGameState.OnBegin does; then their first frame, which starts
+    /// them; then the pages the HUD opens and UIMain's context buttons hide, the buttons to slide in and out.
+    /// </summary>
+    public static UIMain Home()
+    {
+        if (UIMain.Instance != null)
         {
-            // The troop panel's item template, and the queue's slots with their remove buttons.
-            m.troops.troopsPanel.itemObject = (UIEntity)Add(Child(m.troops.troopsPanel.gameObject, "item"), typeof(UIBuildTroops_Item), 2);
-            for (int i = 0; i < UIBuildTroops.inProgressCount; i++)
+            return UIMain.Instance;
+        }
+        World world = World.Instance;
+        DRCamera camera = GameObject.FindWithTag("MainCamera").GetComponent<DRCamera>();
+        Wire(CurveHelper.Instance, 1);
+        world.mCollisionMap = world.gameObject.GetComponent<CollisionMap>() ?? world.gameObject.AddComponent<CollisionMap>();
+        typeof(World).GetProperty("mBuildingBoundary").SetValue(world, Make<BuildingBoundary>(1, null, world.transform));
+        foreach (string range in new[] { "AttackRange", "MinAttackRange" })
+        {
+            GameObject prefab = Prefab<UIScaleCurve>(0);
+            new GameObject("Indicator").transform.parent = prefab.transform;
+            typeof(World).GetField(range).SetValue(world, prefab);
+        }
+        Make<EntityFactory>(0);
+        foreach (FieldInfo effect in typeof(VFXResource).GetFields().Where(f => f.FieldType == typeof(GameObject)))
+        {
+            effect.SetValue(GameData.Instance.vfxResource, Prefab<Transform>(0));
+        }
+        Make<UIStatic>(2, s =>
+        {
+            s.timerPrefab = Prefab<UITimer>(2);
+            s.healthBarPrefab = Prefab<UIHealthbar>(2);
+            s.floatyTextPrefab = Prefab<UIFloatyText>(2);
+            s.textShadowTemplate = s.textDropShadowTemplate = Prefab<UIShadowGroup>(1);
+            s.logger = Make<UILogger>(0, logger => logger.logMessagePrefab = Prefab<TextMesh>(0, t => Make<exSpriteBorder>(0, null, t.transform)), s.transform);
+            s.moveArrows = Make<UIMoveArrows>(1, null, s.transform);
+            foreach (exSprite arrow in new[] { s.moveArrows.left, s.moveArrows.right, s.moveArrows.up, s.moveArrows.down })
             {
-                m.troops.inProgressTroops[i] = (UIUnitDeployedIcon)Add(Child(m.troops.gameObject, "slot"), typeof(UIUnitDeployedIcon), 1);
-                Add(Child(m.troops.inProgressTroops[i].gameObject, "item_remove_btn"), typeof(UIRepeatButton), 1);
-            }
-            // The info panel's title is a shadowed text.
-            Add(m.info.titleText.gameObject, typeof(UITextMeshShadow), 0);
-            // The panels the buttons open start hidden.
-            foreach (UIEntity panel in new UIEntity[] { m.troops, m.buildSpells, m.researchLab, m.heroPortal, m.shop, m.upgrade, m.guild, m.info })
-            {
-                panel.gameObject.SetActive(false);
+                arrow.gameObject.AddComponent<UIInGameButton>();
             }
         });
+        Transform gui = new GameObject("GUI").transform;
+        Camera guiCamera = new GameObject("2DCamera", typeof(Camera)).camera;
+        // The pages the HUD opens carry the control that opens them (and tells them OnPreShow and OnShow).
+        var pages = new List<UIPanelVisibilityControl>();
+        Func<Component, UIPanelVisibilityControl> page = p =>
+        {
+            pages.Add(p.gameObject.AddComponent<UIPanelVisibilityControl>());
+            return pages.Last();
+        };
+        UILeaderboard_RankingList ranking = Make<GUIController>(4, g =>
+        {
+            g.Rankings = page(g.RankingsWindow = Make<UIRankings>(3, null, gui));
+            g.Friends = page(g.FriendsWindow = Make<UIFriends>(3, null, gui));
+            g.AttackSelection = page(Campaign(Make<UIAttackSelection>(3, null, gui)));
+        }, gui, true).leaderboard.rankingList;
+        UIMain main = Make<UIMain>(4, null, gui, true);
+        main.leftPanel.gameObject.SetActive(true); // the HUD's side panels show with it
+        main.rightPanel.gameObject.SetActive(true);
+        Make<InputManager>(1, input => { input.sceneCamera = camera.camera; input.drCamera = camera; input.GUICamera = guiCamera; input.hudObject = gui.gameObject; }).SetEnable(true);
+        Rows(main, ranking);
         StandIn.RunFrame();
-        // The context buttons Start lists for AlignActiveButtons start hidden and slide in and out.
-        foreach (UIButton button in (UIButton[])typeof(UIMain).GetField("buttonAlignList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main))
+        pages.ForEach(p => p.Hide());
+        foreach (UIButton button in ContextButtons())
         {
             button.gameObject.AddComponent<exViewportPosition>();
             button.gameObject.AddComponent<BoxCollider>();
@@ -359,5 +263,177 @@ public static class Scene
             button.gameObject.SetActive(false);
         }
         return main;
+    }
+
+    /// <summary>The row templates of the HUD's lists and the items of its panels (a tab's list sits in a template of its own).</summary>
+    static void Rows(UIMain main, UILeaderboard_RankingList ranking)
+    {
+        foreach (UILeaderboard_RankingListItem row in new[] { ranking.playerRankTemplate, Template<UILeaderboard_RankingListItem>(ranking, 2) })
+        {
+            row.rankDirections = new[] { "Down", "Same", "Up", "New" }.Select(name => new GameObject(name)).ToArray();
+        }
+        Template<UIInboxMessage_Item>(main.rightPanel.inbox, 3);
+        Template<UIChannelChat_Item>(main.leftPanel.guildChat.panel, 3);
+        Template<UIChannelChat_Item>(main.leftPanel.publicChat.panel, 3);
+        main.shop.shopPanelTemplate = Make<UIShop_ShopPanel>(2, p => Template<UIShop_ShopItem>(p, 3), main.shop.transform);
+        // The mission list's view holds four rows.
+        main.mission.panel.gameObject.AddComponent<BoxCollider>().size = new Vector3(1000f, 600f, 1f);
+        Template<UIMission_Item>(main.mission.panel, 3, i => i.gameObject.AddComponent<BoxCollider>().size = new Vector3(1000f, 150f, 1f));
+        Template<UIAchievement_Item>(main.achievement.panel, 3);
+        main.loginReward.itemTemplate = Make<UILoginReward_Item>(2, null, main.loginReward.transform);
+        Template<UIBuildTroops_Item>(main.troops.troopsPanel, 2);
+        Template<UIBuildSpells_Item>(main.buildSpells.spellsPanel, 2);
+        foreach (UIUnitDeployedIcon slot in main.troops.inProgressTroops.Concat(main.buildSpells.inProgressSpells))
+        {
+            Make<UIRepeatButton>(1, null, slot.transform).name = "item_remove_btn";
+        }
+        UIHeroPortal_HeroItem hero = Template<UIHeroPortal_HeroItem>(main.heroPortal.heroPanel, 2);
+        hero.heroBtn.transform.parent = hero.transform;
+        Template<UIHeroPortal_RelicItem>(hero.relicPanel, 1);
+        Template<UIResearchLab_HeroPanel_Item>(main.researchLab.main.heroPanel, 2);
+        Template<UIHeroPortal_RelicItem>(main.info.upgradeGroup.relicPanel, 1);
+        Template<UIHeroThrone_SkillItem>(main.heroThrone.skillPanel, 2);
+        main.helpPrefab = Prefab<UIHelp>(3, h => Template<UIHelp_Item>(h.panel = Make<UIHelp_Panel>(2, null, h.transform), 1));
+        main.helpPopupPrefab = Prefab<UIHelp_Popup>(1);
+    }
+
+    /// <summary>UIMain's context buttons (its Start lists them for AlignActiveButtons).</summary>
+    static UIButton[] ContextButtons()
+    {
+        return (UIButton[])typeof(UIMain).GetField("buttonAlignList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UIMain.Instance);
+    }
+
+    /// <summary>The attack selection's campaign map with the tutorial's two nodes, named by their templates.</summary>
+    static UIAttackSelection Campaign(UIAttackSelection selection)
+    {
+        selection.btnHeroic.name = eMapModeId.LMT_HEROIC.ToString();
+        var campaign = new GameObject("Map");
+        campaign.transform.parent = selection.scrollMap.transform;
+        foreach (Transform part in selection.scrollMap.GetComponentsInChildren<Transform>(true))
+        {
+            part.gameObject.AddComponent<BoxCollider>();
+        }
+        foreach (string map in new[] { "NPC_PVE_001", "NPC_PVE_002" })
+        {
+            UIButtonPVEMapNode node = Make<UIButtonPVEMapNode>(3, n => n.name = map, campaign.transform);
+            node.Cave.AddComponent<exSprite>();
+            node.Pit.AddComponent<exSprite>();
+            node.AttackButton.gameObject.AddComponent<exSpriteBorder>();
+        }
+        return selection;
+    }
+
+    /// <summary>The tutorial's controller over the home scene (made once, as Home).</summary>
+    public static TutorialController Tutorial()
+    {
+        Home();
+        if (TutorialController.Instance != null)
+        {
+            return TutorialController.Instance;
+        }
+        return Make<TutorialController>(3, t =>
+        {
+            t.RequestNameDialog = new GameObject("RequestNameDialog");
+            t.ConfirmNameDialog = new GameObject("ConfirmNameDialog");
+            t.RequestNameDialog.transform.parent = t.ConfirmNameDialog.transform.parent = t.transform;
+            t.RequestNameDialog.SetActive(false);
+            t.ConfirmNameDialog.SetActive(false);
+        });
+    }
+
+    /// <summary>
+    /// A building of the player's world as World.Load makes it in the home scene: the entity EntityFactory makes
+    /// of its Dto from its prefab (BuildingPrefab), set up against the player, in the collision map, among the
+    /// World's buildings and kept as Harness.Keep keeps it.
+    /// </summary>
+    public static T Building<T>(WorldEntityDto dto) where T : BuildingEntity
+    {
+        World world = World.Instance;
+        var assetId = (eEntityAssetId)Enum.Parse(typeof(eEntityAssetId), dto.AssetId);
+        BuildingPrefab(assetId);
+        var entity = (T)EntityFactory.Instance.CreateBuildingEntity(dto, Player.Instance.MapState.Dto.Id);
+        entity.transform.parent = world.transform;
+        entity.SetDto(dto, Player.Instance.MapState.Dto);
+        world.mCollisionMap.Set(entity, WorldCollisionMap.Mask.structure, true);
+        world.Buildings.Add(entity);
+        Harness.Keep(dto, entity);
+        return entity;
+    }
+
+    /// <summary>A new finished building at that cell of the player's world, made as Building makes it.</summary>
+    public static T Building<T>(eEntityAssetId assetId, int x, int z) where T : BuildingEntity
+    {
+        var dto = new WorldEntityDto
+        {
+            Id = new IdGenerator().Generate(World.Instance.Dto.Entities),
+            Level = 1,
+            AssetId = assetId.ToString(),
+            AssetType = GameData.Instance.data.BuildingData.GetProperties(assetId).Type.ToString(),
+            GridX = x,
+            GridZ = z,
+            State = WorldEntityState.Idle,
+            Param = new Dictionary<string, string>()
+        };
+        World.Instance.Dto.Entities.Add(dto);
+        return Building<T>(dto);
+    }
+
+    /// <summary>
+    /// The building's prefab where EntityFactory loads it: the asset's class with its sizes from the building
+    /// table, its Representation, UI attachment and animations.
+    /// </summary>
+    public static void BuildingPrefab(eEntityAssetId assetId)
+    {
+        BuildingProperties props = GameData.Instance.data.BuildingData.GetProperties(assetId);
+        var go = new GameObject(assetId.ToString());
+        go.SetActive(false);
+        go.transform.parent = Shelf();
+        var entity = (BuildingEntity)Add(go, typeof(World).Assembly.GetType(AssetIdToClassName.Find(assetId) ?? "BuildingEntity"));
+        entity.assetId = assetId;
+        entity.type = props.Type;
+        entity.mGroundSizeX = props.Size.x;
+        entity.mGroundSizeZ = props.Size.y;
+        entity.mCollisionSizeX = props.CollisionSize.x;
+        entity.mCollisionSizeZ = props.CollisionSize.y;
+        entity.Representation = Make<EntityRepresentation>(1, r => r.BaseEntity = entity, go.transform);
+        entity.UIAttachment = Prefab<UIWorldAttachment>(0);
+        entity.selectedAnimation = entity.selectedAnimationLoop = entity.badAnimationLoop = new AnimationClip();
+        Wire(entity, 2);
+        go.SetActive(true);
+        StandIn.Assets["Prefabs/Build/" + assetId] = go;
+    }
+
+    /// <summary>
+    /// A tap on the building, as InputModeGame selects it, once the buttons of what was selected before
+    /// (deselected by a tap elsewhere) have slid away: the move mode takes it and the HUD offers its commands.
+    /// </summary>
+    public static void Select(BuildingEntity building)
+    {
+        UIMain.Instance.OnSelectBuilding(null);
+        Harness.RunUntil(() => !ContextButtons().Any(b => b.gameObject.activeSelf));
+        building.OnSelected(false);
+        new InputGame_MoveEntity(building).init();
+    }
+
+    /// <summary>
+    /// Taps an element as InputModeGUI delivers a touch, in a frame after it was shown (once it has started):
+    /// down, up over it, then the tap.
+    /// </summary>
+    public static void Click(UIEntity button)
+    {
+        StandIn.RunFrame();
+        button.OnDown_(Vector2.zero);
+        button.OnUp_(Vector2.zero, true);
+        button.OnTap_(Vector2.zero);
+    }
+
+    /// <summary>The first row the list draws (CreateItem, as it does for what comes into view) that matches.</summary>
+    public static T Row<T>(UIVListDynamic list, Func<T, bool> match) where T : UIEntity
+    {
+        for (int i = 0; ; i++)
+        {
+            var row = (T)list.CreateItem(i);
+            if (match(row)) return row;
+        }
     }
 }

@@ -76,7 +76,7 @@ public class SessionJobs
         Assert.Equal(3, Array.FindAll(lines, l => l.Contains("msg=MSG_GEN_MAINTENANCE_SOON_TEXT")).Length);
 
         // Five minutes before, raids are refused with a countdown; once the server reports none, they open again.
-        Scene.Hud();
+        Scene.Home();
         Assert.False(CheckMaintenance(world, DateTime.UtcNow.AddMinutes(2)));
         Assert.True(CheckMaintenance(world, null));
     }
@@ -148,26 +148,11 @@ public class SessionJobs
             Connection.Instance.Password, GameDataCommon.Version, cb, null));
     }
 
-    /// <summary>
-    /// The home scene's InputManager, with the GUI camera its Awake reads; its Start (which needs the
-    /// scene camera) does not run.
-    /// </summary>
-    public static InputManager AddInputManager()
-    {
-        GameObject go = new GameObject("Input");
-        go.SetActive(false);
-        InputManager input = go.AddComponent<InputManager>();
-        input.GUICamera = new GameObject("GUICamera").AddComponent<Camera>();
-        input.enabled = false;
-        go.SetActive(true);
-        return input;
-    }
-
     [Fact]
     public void J03_InactivityEndsTheSessionUnlessKeptAlive()
     {
         Harness.Home();
-        InputManager input = AddInputManager();
+        InputManager input = Scene.Make<InputManager>(0, i => i.enabled = false); // its Start needs the scene's camera
         input.KeepAlive();
         StandIn.RunFrame(InputManager.InactivityLimitSec - 1f);
         input.GameStateUpdate(0f);
@@ -188,7 +173,7 @@ public class SessionJobs
     public void J04_SettingsShowThePlayerIdSwitchMusicAndLanguageAndOpenTheSupportPage()
     {
         Harness.HomeWorld();
-        UISetting settings = Harness.HomeScene().setting;
+        UISetting settings = Scene.Home().setting;
         string userId = Account.Call<GetUserIdResponseDto>(cb => Connection.Instance.Server.GetUserId(cb)).UserId;
         UIMain.Instance.OnSettingClick(null);
         Assert.True(settings.musicOffBtn.Enabled && !settings.musicOnBtn.Enabled);

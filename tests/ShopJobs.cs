@@ -24,7 +24,7 @@ public class ShopJobs
     /// <summary>The immunity tab open on the home scene's HUD, its tiles started; the shield's tile.</summary>
     static UIShop_ShopItem ShieldTile()
     {
-        UIShop shop = Scene.Hud().shop;
+        UIShop shop = Scene.Home().shop;
         shop.PreLoad();
         shop.OpenCategory(eShop_CategoryId.SCT_IMMUNITY);
         StandIn.RunFrame();
@@ -58,7 +58,7 @@ public class ShopJobs
     public void J53_CrystalsBuyTheMissingResourceAndTheServerAgrees()
     {
         World world = Harness.HomeWorld();
-        UIPurchaser purchaser = Scene.Hud().purchaser;
+        UIPurchaser purchaser = Scene.Home().purchaser;
         StandIn.RunFrame();
         InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
         int crystals = inventory.Crystal, gold = inventory.GoldDust;
@@ -102,6 +102,12 @@ public class ShopJobs
         Assert.Equal(gold, inventory.GoldDust);
     }
 
+    /// <summary>What the log tells of a day's shield bought: a new one, or one added to the immunity still left.</summary>
+    static string ShieldNotice(long left)
+    {
+        return string.Format(GameData.Instance.data.Localization.Get(left > 0 ? eLocalizationId.MSG_GEN_IMMUNITY_2 : eLocalizationId.MSG_GEN_IMMUNITY_1), 24);
+    }
+
     [Fact]
     public void J54_ImmunityShieldBoughtWithCrystalsProtectsForTheSpellsDuration()
     {
@@ -121,7 +127,7 @@ public class ShopJobs
         long duration = SpellHelper.GetImmunityDurationTicks(spell, 1, GameData.Instance.data);
         Assert.Equal(24, TimeSpan.FromTicks(duration).TotalHours);
         Assert.InRange(me.GetImmunityTicksLeft(), left + duration - TimeSpan.TicksPerMinute, left + duration + TimeSpan.TicksPerMinute);
-        Assert.Contains(string.Format(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_IMMUNITY_1), 24), UIStatic.Instance.logger.ToString());
+        Assert.Contains(ShieldNotice(left), UIStatic.Instance.logger.ToString());
         Assert.False(shield.canBuy);
         Assert.Equal(crystals - (int)shield.data.payAmount, me.Dto.Inventory.Crystal);
         Assert.Equal(me.Dto.Inventory.Crystal, ServerInventory().Crystal);
@@ -134,14 +140,15 @@ public class ShopJobs
         Harness.HomeWorld();
         UIShop_ShopItem shield = ShieldTile();
         PlayerState me = Player.Instance.UserState;
+        long left = me.GetImmunityTicksLeft();
         Harness.Send(new ConvertCrystalToResourceCommandDto { Crystal = me.Dto.Inventory.Crystal });
 
         Scene.Click(shield);
         Scene.Click(GUIController.Instance.ModalPopup.btnOkay);
         string log = string.Empty;
         Harness.RunUntil(() => (log += Harness.TakeLog()).Contains("[Application] LoadLevel Boot"));
-        Assert.Equal(0, me.GetImmunityTicksLeft());
-        Assert.DoesNotContain(string.Format(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_IMMUNITY_1), 24), UIStatic.Instance.logger.ToString());
+        Assert.InRange(me.GetImmunityTicksLeft(), 0, left);
+        Assert.DoesNotContain(ShieldNotice(left), UIStatic.Instance.logger.ToString());
     }
 
     [Fact]
@@ -168,7 +175,7 @@ public class ShopJobs
     public void J55_PaidPurchaseRefusedByTheServerCreditsNothingAndFreesTheInput()
     {
         Harness.HomeWorld();
-        SessionJobs.AddInputManager();
+        Scene.Home();
         GameStateManager.Instance.Flush(); // the shop is used over the home base, not over the login
         int crystals = Player.Instance.UserState.Dto.Inventory.Crystal;
         string product = ShopData.ProductIdPrefix + "." + CrystalPack().id;
