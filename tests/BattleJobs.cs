@@ -33,9 +33,9 @@ public class BattleJobs
 
     /// <summary>
     /// Pushes a load state and runs it until it asks for <paramref name="scene"/>. With
-    /// <paramref name="players"/>, the scene's World and camera (engine content, without buildings) appear and the
+    /// <paramref name="players"/>, the scene's World and camera (Scene.Load, without buildings) appear and the
     /// state runs until it has set up the player it loaded; building that world needs the scene's
-    /// and prefabs, so the load is ended there, as the state ends it.
+    /// prefabs, so the load is ended there, as the state ends it.
     /// </summary>
     static void Load(Action push, string scene, bool players = true)
     {

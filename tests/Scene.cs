@@ -6,6 +6,7 @@ using TelreVo;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// The scenes' parts (engine content, not written) on bare GameObjects, wired as a loaded scene has them, and the
@@ -14,14 +15,15 @@ using UnityEngine;
 public static class Scene
 {
     /// <summary>
-    /// A part of a scene: the component on an object of its own (set first by <paramref name="set"/>), then each
-    /// public field that is still empty: a scene object down to <paramref name="depth"/> levels: the game's
-    /// component of just that type on an ancestor, else a child of its own, in a group of its own, wired the same
-    /// way (a string empty, a curve holding one for a second, an array's empty places or six of them, an asset a
-    /// blank one, a renderer its material, a text with its TextMesh, renderer and, in the interface,
+    /// A part of a scene: the component on an object of its own (set first by <paramref name="set"/>), with what
+    /// the object carries beside it (Beside; a renderer its material), then each public field that is still empty:
+    /// a string empty, a curve one of a second, an asset a blank one, a field not set in the scene (HideInInspector)
+    /// as the code leaves it, and, down to <paramref name="depth"/> levels, a scene object: the game's component of
+    /// just that type on an ancestor, else a child of its own in a group of its own, wired the same way (an array's
+    /// empty places, or six of them; an object with its renderer; a text of the interface with its
     /// UITextMeshShadow; entities are linked at run time). A <paramref name="screen"/>'s windows (a UIEntity other
     /// than a button, a UIPanelVisibilityControl) sit beside it and stay hidden until shown, as the scene keeps
-    /// them. The part wakes once it is wired.
+    /// them. The part wakes once it is wired, before Awake as a loaded scene has it.
     /// </summary>
     public static T Make<T>(int depth, Action<T> set = null, Transform parent = null, bool screen = false) where T : Component
     {
@@ -92,10 +94,6 @@ public static class Scene
             }
         }
         Component part = go.GetComponent(type) ?? go.AddComponent(type);
-        if (part is TextMesh && go.GetComponent<MeshRenderer>() == null)
-        {
-            go.AddComponent<MeshRenderer>();
-        }
         foreach (Renderer renderer in go.GetComponents<Renderer>())
         {
             renderer.sharedMaterial = renderer.sharedMaterial ?? new Material(new Shader());
@@ -193,10 +191,11 @@ public static class Scene
     /// The rest of the home scene over Harness.HomeWorld, made once (later calls answer the same UIMain): the
     /// curves of the Boot scene's CurveHelper; the World's collision map, building boundary and attack range
     /// prefabs; the EntityFactory; the effect prefabs of the VFXResource asset; UIStatic with its prefabs (timer,
-    /// health bar, floaty text, text shadow, log message) and move arrows (sprites that are buttons); under the GUI
-    /// root GUIController and the HUD, UIMain, with their windows and their lists' row templates; the InputManager
-    /// on the camera and the HUD, enabled as GamePlayGameState.OnBegin does; then their first frame, which starts
-    /// them; then the pages the HUD opens and UIMain's context buttons hide, the buttons to slide in and out.
+    /// health bar, floaty text, text shadow, log message) and move arrows (sprites that are buttons); the 2DCamera;
+    /// under the GUI root GUIController, with its pages (rankings, friends, the attack selection and its campaign
+    /// map), and the HUD, UIMain, with their windows and their lists' row templates; the InputManager on the
+    /// cameras and the HUD, enabled as GamePlayGameState.OnBegin does; then their first frame, which starts them;
+    /// then the pages hide until the HUD opens them, and UIMain's context buttons until they slide in.
     /// </summary>
     public static UIMain Home()
     {
@@ -265,7 +264,7 @@ public static class Scene
         return main;
     }
 
-    /// <summary>The row templates of the HUD's lists and the items of its panels (a tab's list sits in a template of its own).</summary>
+    /// <summary>The row templates of the HUD's lists (the shop's a tab's panel), the queues' remove buttons and the help's prefabs.</summary>
     static void Rows(UIMain main, UILeaderboard_RankingList ranking)
     {
         foreach (UILeaderboard_RankingListItem row in new[] { ranking.playerRankTemplate, Template<UILeaderboard_RankingListItem>(ranking, 2) })
@@ -331,14 +330,10 @@ public static class Scene
         {
             return TutorialController.Instance;
         }
-        return Make<TutorialController>(3, t =>
-        {
-            t.RequestNameDialog = new GameObject("RequestNameDialog");
-            t.ConfirmNameDialog = new GameObject("ConfirmNameDialog");
-            t.RequestNameDialog.transform.parent = t.ConfirmNameDialog.transform.parent = t.transform;
-            t.RequestNameDialog.SetActive(false);
-            t.ConfirmNameDialog.SetActive(false);
-        });
+        TutorialController tutorial = Make<TutorialController>(3);
+        tutorial.RequestNameDialog.SetActive(false); // the name dialogs show when asked for
+        tutorial.ConfirmNameDialog.SetActive(false);
+        return tutorial;
     }
 
     /// <summary>
@@ -417,13 +412,13 @@ public static class Scene
 
     /// <summary>
     /// Taps an element as InputModeGUI delivers a touch, in a frame after it was shown (once it has started):
-    /// down, up over it, then the tap.
+    /// down, up over it (where a button, enabled and handled, fires), then the tap.
     /// </summary>
     public static void Click(UIEntity button)
     {
         StandIn.RunFrame();
         button.OnDown_(Vector2.zero);
-        button.OnUp_(Vector2.zero, true);
+        Assert.True(button.OnUp_(Vector2.zero, true) || !(button is UIButton), button.name + " did not fire");
         button.OnTap_(Vector2.zero);
     }
 

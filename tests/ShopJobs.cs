@@ -147,7 +147,7 @@ public class ShopJobs
         Scene.Click(GUIController.Instance.ModalPopup.btnOkay);
         string log = string.Empty;
         Harness.RunUntil(() => (log += Harness.TakeLog()).Contains("[Application] LoadLevel Boot"));
-        Assert.InRange(me.GetImmunityTicksLeft(), 0, left);
+        Assert.Equal(0, me.GetImmunityTicksLeft());
         Assert.DoesNotContain(ShieldNotice(left), UIStatic.Instance.logger.ToString());
     }
 
