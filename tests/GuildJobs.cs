@@ -93,17 +93,14 @@ public class GuildJobs
     }
 
     /// <summary>
-    /// A level-1 guild fort in the account's stored world, as building one leaves it (the server stand-in
+    /// The player's guild fort repaired (level 1) in the stored world, as repairing it leaves it (the server stand-in
     /// acknowledges the building commands without replaying them).
     /// </summary>
-    static void Fort(Account account)
+    static void Fort(string playerId)
     {
         lock (Harness.Server.Store)
         {
-            Harness.Server.Store.FindPlayer(account.Id).Dto.World.Entities.Add(new WorldEntityDto
-            {
-                Id = "fort", AssetId = eEntityAssetId.BBS_GUILD_FORT.ToString(), AssetType = "BTY_ARM_GUILDFORT", Level = 1, State = WorldEntityState.Idle
-            });
+            WorldDtoHelper.Find(Harness.Server.Store.FindPlayer(playerId).Dto.World, eEntityAssetId.BBS_GUILD_FORT).Level = 1;
         }
     }
 
@@ -148,11 +145,14 @@ public class GuildJobs
         return menu;
     }
 
-    /// <summary>The home scene's HUD over a base with its guild fort, whose label the guild handlers refresh.</summary>
+    /// <summary>The home scene's HUD over a base with its guild fort repaired, whose label the guild handlers refresh.</summary>
     static UIMain Hud()
     {
         UIMain hud = Scene.Home();
-        Scene.Building<GuildFort>(eEntityAssetId.BBS_GUILD_FORT, 10, 10);
+        Fort(MyId);
+        WorldEntityDto fort = WorldDtoHelper.Find(World.Instance.Dto, eEntityAssetId.BBS_GUILD_FORT);
+        fort.Level = 1;
+        Scene.Building<GuildFort>(fort);
         return hud;
     }
 
@@ -540,10 +540,10 @@ public class GuildJobs
         World world = Harness.HomeWorld();
         InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
         var data = GameData.Instance.data;
-        // UIMain.OnRequestTroops refuses with MSG_GEN_TROOP_REQUEST_FAIL_GUILDFORT_FULL at 0.
+        // UIMain.OnRequestTroops refuses with MSG_GEN_TROOP_REQUEST_FAIL_GUILDFORT_FULL at 0: the new base's fort is broken.
         Assert.Equal(0, InventoryHelper.GuildRemainTroopsCapacity(inventory, world.Dto, data));
 
-        world.Dto.Entities.Add(new WorldEntityDto { Id = "3", AssetId = "BBS_GUILD_FORT", AssetType = "BTY_ARM_GUILDFORT", Level = 1, State = WorldEntityState.Idle });
+        WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_GUILD_FORT).Level = 1; // repaired
         Assert.Equal(10, InventoryHelper.GuildRemainTroopsCapacity(inventory, world.Dto, data));
         for (int i = 0; i < 10; i++)
         {
@@ -559,7 +559,7 @@ public class GuildJobs
         var requester = Account.Create();
         GuildCreateResponseDto guild = Found(requester, GuildType.GLT_ANYONE);
         Join(Account.Engine, guild.Id);
-        Fort(requester);
+        Fort(requester.Id);
         RequestTroops(requester);
 
         // The request row offers the room of the requester's fort (UIChannelChat_Panel reads MaxCap and CurrCap).
@@ -595,7 +595,7 @@ public class GuildJobs
         var requester = Account.Create();
         GuildCreateResponseDto guild = Found(requester, GuildType.GLT_ANYONE);
         Join(Account.Engine, guild.Id);
-        Fort(requester);
+        Fort(requester.Id);
         RequestTroops(requester);
         ChannelMessage request = Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_REQUEST_TROOPS);
         var gift = new GuildSendTroops { ChannelMsgId = request.Id, CharId = (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR };

@@ -112,7 +112,8 @@ namespace TelreVo.Server
         /// A new account as the game's shared rules make one (Rules.Data over the shipped tables): tutorial step 0,
         /// campaign progression and research from PlayerDtoHelper's defaults, the daily maps resolved; the start base
         /// with what the tutorial's steps need (the Tree of Life, a Fairy's Nest for its builder, the Army Fort that
-        /// AttackPVE01 fills) and an obstacle of the default repop pack carrying its destroy reward. The starting
+        /// AttackPVE01 fills), the broken (level 0) guild fort that the repair mission asks for and the guild code
+        /// refreshes, and an obstacle of the default repop pack carrying its destroy reward. The starting
         /// resources are plain values of this stand-in.
         /// </summary>
         public Player CreatePlayer(CreateUser request)
@@ -145,7 +146,8 @@ namespace TelreVo.Server
                         {
                             Building("1", eEntityAssetId.BBS_TREE_OF_LIFE, 1, 18, 18),
                             Building("2", eEntityAssetId.BBS_FAIRYS_NEST, 1, 24, 18),
-                            Building("3", eEntityAssetId.BBS_ARMY_FORT, 1, 12, 20)
+                            Building("3", eEntityAssetId.BBS_ARMY_FORT, 1, 12, 20),
+                            Building("5", eEntityAssetId.BBS_GUILD_FORT, 0, 24, 12)
                         },
                         Events = new List<EventDto>()
                     },
