@@ -362,7 +362,7 @@ namespace TelreVo.Server
         /// <summary>
         /// XP as the client awards it (PlayerState.AwardXP): at most one level a time, the rest carried over.
         /// </summary>
-        private static void AwardXP(PlayerSummaryDto summary, int amount)
+        internal static void AwardXP(PlayerSummaryDto summary, int amount)
         {
             int required = Rules.Data.PlayerData.GetLevelRequiredXP(summary.Level);
             summary.XP += amount;

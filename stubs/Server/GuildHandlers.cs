@@ -13,11 +13,11 @@ namespace TelreVo.Server
 
     internal static class GuildHandlers
     {
-        // Rules of this stand-in (the numbers are the client's GameDefinitions where it has them).
-        private const int MaxMembers = 50;                   // DEF_GUILD_MAX_SIZE
-        private const int MaxDonationsPerRequest = 5;        // DEF_GUILD_MAX_TROOP_DONATION_COUNT, per donor
-        private const int CreateCost = 35000;                // DEF_GUILD_CREATE_COST, in gold dust
-        private static readonly long RequestCooldown = TimeSpan.FromSeconds(15 * 60).Ticks; // DEF_GUILD_GUILD_TROOP_REQUEST_COOLDOWN
+        // The guild rules of the game's GameDefinitions.
+        private static readonly int MaxMembers = (int)GameDefinitions.DEF_GUILD_MAX_SIZE;
+        private static readonly int MaxDonationsPerRequest = (int)GameDefinitions.DEF_GUILD_MAX_TROOP_DONATION_COUNT; // per donor
+        private static readonly int CreateCost = (int)GameDefinitions.DEF_GUILD_CREATE_COST; // in gold dust
+        private static readonly long RequestCooldown = TimeSpan.FromSeconds(GameDefinitions.DEF_GUILD_GUILD_TROOP_REQUEST_COOLDOWN).Ticks;
 
         // Character names by eEntityAssetId value 100..116 (the troop index), as the client names them.
         private static readonly string[] Characters =

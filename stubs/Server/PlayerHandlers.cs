@@ -22,10 +22,9 @@ namespace TelreVo.Server
             { "SHP_ONE_WEEK_IMMUNITY", Tuple.Create("SPB_BASE_ONE_WEEK_IMMUNITY", 700, 168) }
         };
 
-        // Daily login reward: this many crystals (eItemTypeId ITY_CRYSTAL = 4) a day, the counter running 1..15 (the
+        // Daily login reward: this many crystals a day, the counter running 1..15 (the
         // days of the login reward table).
-        private const int LoginRewardCrystals = 10, LoginRewardDays = 15, ItemGoldDust = 2, ItemEssence = 3,
-            ItemCrystal = 4, ItemRainbowEssence = 10;
+        private const int LoginRewardCrystals = 10, LoginRewardDays = 15;
 
         public static void Register(GameServer server)
         {
@@ -218,8 +217,7 @@ namespace TelreVo.Server
 
         /// <summary>
         /// An achievement's first claim adds its rewards from the achievement table, as UIAchievement.Claim
-        /// does: the resources, and the XP as PlayerState.AwardXP gives it (at most one level a claim, the
-        /// rest carried over).
+        /// does: the resources, and the XP as PlayerState.AwardXP gives it.
         /// </summary>
         private static void ClaimAchievement(Store.Player me, string funcId)
         {
@@ -235,14 +233,7 @@ namespace TelreVo.Server
                 + (item.reward2Type == eItemTypeId.ITY_XP ? (int)item.reward2Amount : 0);
             if (xp > 0)
             {
-                int required = Rules.Data.PlayerData.GetLevelRequiredXP(me.Summary.Level);
-                xp += me.Summary.XP;
-                if (xp >= required)
-                {
-                    me.Summary.Level += 1;
-                    xp -= required;
-                }
-                me.Summary.XP = xp;
+                BattleHandlers.AwardXP(me.Summary, xp);
             }
         }
 
@@ -292,10 +283,10 @@ namespace TelreVo.Server
         {
             switch (itemType)
             {
-                case ItemGoldDust: inventory.GoldDust = Math.Max(0, inventory.GoldDust + amount); break;
-                case ItemEssence: inventory.Essence = Math.Max(0, inventory.Essence + amount); break;
-                case ItemCrystal: inventory.Crystal = Math.Max(0, inventory.Crystal + amount); break;
-                case ItemRainbowEssence: inventory.RainbowEssence = Math.Max(0, inventory.RainbowEssence + amount); break;
+                case (int)eItemTypeId.ITY_GOLD_DUST: inventory.GoldDust = Math.Max(0, inventory.GoldDust + amount); break;
+                case (int)eItemTypeId.ITY_ESSENCE: inventory.Essence = Math.Max(0, inventory.Essence + amount); break;
+                case (int)eItemTypeId.ITY_CRYSTAL: inventory.Crystal = Math.Max(0, inventory.Crystal + amount); break;
+                case (int)eItemTypeId.ITY_RAINBOWESSENCE: inventory.RainbowEssence = Math.Max(0, inventory.RainbowEssence + amount); break;
             }
         }
 
@@ -344,7 +335,7 @@ namespace TelreVo.Server
             inventory.LoginRewardLastRequestTicks = now;
             inventory.LoginRewardCounter = inventory.LoginRewardCounter % LoginRewardDays + 1;
             inventory.Crystal += LoginRewardCrystals;
-            return new ClaimLoginRewardResponseDto { IsOk = true, ItemType = ItemCrystal, ItemNum = LoginRewardCrystals };
+            return new ClaimLoginRewardResponseDto { IsOk = true, ItemType = (int)eItemTypeId.ITY_CRYSTAL, ItemNum = LoginRewardCrystals };
         }
 
         /// <summary>
