@@ -72,8 +72,7 @@ public class ArmyJobs
         {
             world.QueueCommand(command, Now);
         }
-        world.FlushCommands();
-        Harness.RunUntil(() => world.IsCommandSynced());
+        Harness.Flush();
     }
 
     /// <summary>Sends what the handler queued, as World does every few seconds; the server acknowledges it.</summary>
@@ -141,8 +140,7 @@ public class ArmyJobs
         Assert.Equal(trained + 1, TroopCount(Gladiator));
         Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
         Assert.Equal(WorldEntityState.Idle, shed.Dto.State);
-        world.FlushCommands();
-        Harness.RunUntil(world.IsCommandSynced);
+        Harness.Flush();
     }
 
     [Fact]

@@ -80,8 +80,7 @@ public class BaseBuildingJobs
     void Send(CommandDto command, long ticks)
     {
         world.QueueCommand(command, ticks);
-        world.FlushCommands();
-        Harness.RunUntil(world.IsCommandSynced);
+        Harness.Flush();
     }
 
     /// <summary>Whole seconds between two tick counts (the boost rules compute in float).</summary>
@@ -213,8 +212,7 @@ public class BaseBuildingJobs
         main.OnUpgradeCommand(main.btnUpgradeCommand);
         Assert.NotNull(main.upgrade.barGroup.transform.Find("UIUpgradeBar_" + eLocalizationId.MSG_GEN_RESOURCE_STORAGE_CAPACITY));
         main.upgrade.OnUpgrade(null);
-        world.FlushCommands();
-        Harness.RunUntil(world.IsCommandSynced);
+        Harness.Flush();
 
         Assert.Equal(gold - 1000, inv.GoldDust);
         Assert.Equal(WorldEntityState.Busy, tree.entity.State);
@@ -404,8 +402,7 @@ public class BaseBuildingJobs
         Assert.Equal(new[] { 6, 6, 6, 4 }, new[] { left.Dto.GridX, left.Dto.GridZ, right.Dto.GridX, right.Dto.GridZ });
         Assert.Equal(new[] { 6, 5 }, new[] { anchor.Dto.GridX, anchor.Dto.GridZ });
         Assert.False(world.IsCommandSynced());
-        world.FlushCommands();
-        Harness.RunUntil(world.IsCommandSynced);
+        Harness.Flush();
     }
 
     [Fact]
@@ -426,8 +423,7 @@ public class BaseBuildingJobs
         Scene.Select(Scene.Building<BuildingEntity>(pit.entity));
         Assert.True(main.btnCollectCommand.gameObject.activeSelf);
         main.OnCollectCommand(main.btnCollectCommand);
-        world.FlushCommands();
-        Harness.RunUntil(world.IsCommandSynced);
+        Harness.Flush();
 
         Assert.Equal(gold + 100, inv.GoldDust);
         Assert.Equal(0, pit.ProduceAmount(t));
@@ -475,8 +471,7 @@ public class BaseBuildingJobs
         Scene.Click(UIMain.Instance.btnClear);
         Assert.Equal(held - fee.PayAmt, Held(fee.PayType));
         Assert.Equal(WorldEntityState.Building, dto.State);
-        world.FlushCommands();
-        Harness.RunUntil(world.IsCommandSynced);
+        Harness.Flush();
 
         // World.UpdateEvents hands it the clearing's end: the reward named by the server, and it goes.
         obstacle.OnEvent(obstacle.data.FindEvent());
@@ -497,8 +492,7 @@ public class BaseBuildingJobs
         int reward = me.Inventory.Essence - essence;
         Assert.True(reward > 0);
         Assert.Empty(world.SpectreBuildings);
-        world.FlushCommands();
-        Harness.RunUntil(world.IsCommandSynced);
+        Harness.Flush();
         GetPlayerResponseDto stored = Harness.Reload();
         Assert.Equal(essence + reward, stored.Inventory.Essence);
         Assert.Empty(stored.SpectreBuildingsInfo);
@@ -520,7 +514,7 @@ public class BaseBuildingJobs
     /// </summary>
     PlayerDto Raided(params SpectreInfoDto[] spectres)
     {
-        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
+        Account.Engine.DropShield();
         Account.Create().Raid(player.Id, new EndBattle { DestroyedCharacters = new List<SpectreInfoDto>(spectres) });
         Player.Instance.InitializeFromServerLocal(Harness.Reload());
         PlayerDto me = Player.Instance.MapState.Dto;

@@ -220,7 +220,7 @@ public class BattleJobs
     {
         Harness.HomeWorld();
         var attacker = Account.Create();
-        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
+        Account.Engine.DropShield();
         attacker.Raid(MyId, new EndBattle());
         Player.Instance.InitializeFromServerLocal(GetPlayer());
         AttackInfoDto row = Player.Instance.UserState.BattleLog[0];
@@ -241,7 +241,7 @@ public class BattleJobs
     {
         Harness.HomeWorld();
         var attacker = Account.Create();
-        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
+        Account.Engine.DropShield();
         attacker.Raid(MyId, new EndBattle());
         UILoadingScreenMinor screen = LoadingScreen();
         var texts = GameData.Instance.data.Localization;
@@ -275,7 +275,7 @@ public class BattleJobs
         var recorded = new BattleActionBuffer(null);
         recorded.WriteSelect(eItemTypeId.ITY_CHAR, (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR, 40);
         recorded.WriteDeploy(new Vector3(-3.6f, 0f, 12.2f), 40);
-        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
+        Account.Engine.DropShield();
         attacker.Raid(me, new EndBattle { Actions = Convert.ToBase64String(recorded.GetBuffer()), Seed = 77, BattleEndFrame = 900 });
         Player.Instance.InitializeFromServerLocal(GetPlayer());
         Assert.True(Player.Instance.UserState.BattleLog[0].ReplayAvailable);
@@ -359,7 +359,7 @@ public class BattleJobs
         Harness.HomeWorld();
         Scene.Home();
         var first = Account.Create();
-        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
+        Account.Engine.DropShield();
         first.Raid(MyId, new EndBattle());
         var second = Account.Create();
         second.Raid(MyId, new EndBattle { GoldDustTaken = 50 });
@@ -431,6 +431,12 @@ public class Account
     {
         var found = Call<FindOpponentResponseDto>(done => Client.FindOpponent(done, new List<string>(), playerId));
         Assert.Equal(OperationStatus.Success, found.Status);
+    }
+
+    /// <summary>Ends the freshman shield the tutorial gave, as a search ends it.</summary>
+    public void DropShield()
+    {
+        Find(Create().Id);
     }
 
     /// <summary>Attacks that player and sends the result.</summary>

@@ -104,6 +104,21 @@ public class GuildJobs
         }
     }
 
+    /// <summary>
+    /// A guild mate's troop request as the player's guild chat holds it: the requester founds an open guild, the player
+    /// joins it, the requester's fort is repaired and the request made.
+    /// </summary>
+    static ChannelMessage TroopRequest(out Account requester, out string guildId)
+    {
+        requester = Account.Create();
+        string id = Found(requester, GuildType.GLT_ANYONE).Id;
+        Join(Account.Engine, id);
+        Fort(requester.Id);
+        RequestTroops(requester);
+        guildId = id;
+        return Channel(Account.Engine, id).Single(m => m.Type == ChannelMessage.GUILD_REQUEST_TROOPS);
+    }
+
     static GuildRequestTroopsResponseDto RequestTroops(Account account)
     {
         return Call<GuildRequestTroopsResponseDto>(done => account.Client.GuildRequestTroops(new GuildRequestTroops { Message = "troops please" }, done));
@@ -556,14 +571,11 @@ public class GuildJobs
     public void J44_DonateATroopToAGuildMatesRequest()
     {
         Harness.HomeWorld();
-        var requester = Account.Create();
-        GuildCreateResponseDto guild = Found(requester, GuildType.GLT_ANYONE);
-        Join(Account.Engine, guild.Id);
-        Fort(requester.Id);
-        RequestTroops(requester);
+        Account requester;
+        string guildId;
+        ChannelMessage request = TroopRequest(out requester, out guildId);
 
         // The request row offers the room of the requester's fort (UIChannelChat_Panel reads MaxCap and CurrCap).
-        ChannelMessage request = Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_REQUEST_TROOPS);
         var room = JsonReader.Deserialize<ChannelMessage.RequestTroopsData>(request.Data);
         Assert.Equal(InventoryHelper.GuildTroopsCapacityMax(new InventoryDto(), GameData.Instance.data.BuildingFunctionData, 1), room.MaxCap);
         // UISendTroops_Panel.OnTroopsClick, OnCmdGuildSendTroops: a tanker takes the room of several troops.
@@ -574,7 +586,7 @@ public class GuildJobs
         Assert.True(tanker.storeCapacity > 1);
         Assert.Equal(tanker.storeCapacity, Call<GetPlayerResponseDto>(done => Server.GetPlayer(null, done)).Summary.TroopsDonated);
         Assert.Equal(tanker.storeCapacity, JsonReader.Deserialize<ChannelMessage.SendTroopsData>(
-            Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_SEND_TROOPS).Data).StorageCapacity);
+            Channel(Account.Engine, guildId).Single(m => m.Type == ChannelMessage.GUILD_SEND_TROOPS).Data).StorageCapacity);
 
         // The requester's inbox brings the troop (type 5); UIInboxMessage_Panel confirms it with GuildRefershTroops.
         InboxMessage arrival = Inbox(requester).Single(m => m.Type == (int)MessageType.SendTroops);
@@ -592,12 +604,8 @@ public class GuildJobs
     public void DonationsStopAtTheDonorsLimitAndNeverGoToOnesOwnRequest()
     {
         Harness.HomeWorld();
-        var requester = Account.Create();
-        GuildCreateResponseDto guild = Found(requester, GuildType.GLT_ANYONE);
-        Join(Account.Engine, guild.Id);
-        Fort(requester.Id);
-        RequestTroops(requester);
-        ChannelMessage request = Channel(Account.Engine, guild.Id).Single(m => m.Type == ChannelMessage.GUILD_REQUEST_TROOPS);
+        Account requester;
+        ChannelMessage request = TroopRequest(out requester, out _);
         var gift = new GuildSendTroops { ChannelMsgId = request.Id, CharId = (int)eEntityAssetId.CBS_CHAR_T1_GLADIATOR };
 
         for (int i = 0; i < (int)GameDefinitions.DEF_GUILD_MAX_TROOP_DONATION_COUNT; i++)

@@ -193,6 +193,13 @@ public static class Harness
         { eEntityAssetId.BBS_GUILD_FORT.ToString(), "GuildFort" }
     };
 
+    /// <summary>Sends what the game queued, as World does every few seconds, and waits for the server's acknowledgement.</summary>
+    public static void Flush()
+    {
+        World.Instance.FlushCommands();
+        RunUntil(World.Instance.IsCommandSynced);
+    }
+
     /// <summary>Sends commands through the game's ServiceClient as World does and waits for the answer.</summary>
     public static CommandResponseDto Send(params CommandDto[] commands)
     {

@@ -20,8 +20,7 @@ public class ProgressionJobs
     static void Send(World world, CommandDto command, long ticks)
     {
         world.QueueCommand(command, ticks);
-        world.FlushCommands();
-        Harness.RunUntil(() => world.IsCommandSynced());
+        Harness.Flush();
     }
 
     static PlayerMissionItem Mission(PlayerMissionBaseId id)
@@ -64,8 +63,7 @@ public class ProgressionJobs
         Assert.Equal(crystal + 5, Me.Dto.Inventory.Crystal);
         Assert.DoesNotContain(GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_GUILD_STREAM_REWARD), UIStatic.Instance.logger.ToString());
         Assert.Equal((int)PlayerMissionBaseId.COUNT - 1, MissionHelper.AvailableMissionCount(Me.Dto.Mission));
-        world.FlushCommands();
-        Harness.RunUntil(() => world.IsCommandSynced());
+        Harness.Flush();
         GetPlayerResponseDto stored = Harness.Reload();
         Assert.True(stored.Mission.IsClaim(item.baseId.ToString()));
         Assert.Equal(crystal + 5, stored.Inventory.Crystal);
@@ -117,8 +115,7 @@ public class ProgressionJobs
         Assert.Equal("+5", UIStatic.Instance.splashNotify.message.GetText());
         Assert.Equal(crystal + 5, Me.Dto.Inventory.Crystal);
         Assert.Equal(xp + 10, Me.Summary.XP);
-        world.FlushCommands();
-        Harness.RunUntil(() => world.IsCommandSynced());
+        Harness.Flush();
         GetPlayerResponseDto stored = Harness.Reload();
         Assert.True(stored.Achievement.IsClaim(item.id.ToString()));
         Assert.Equal(crystal + 5, stored.Inventory.Crystal);
@@ -413,7 +410,7 @@ public class ProgressionJobs
         Harness.HomeWorld();
         GetPlayerResponseDto defender = Harness.LastPlayer;
         string device = StandIn.PersistentDataPath;
-        Account.Engine.Find(Account.Create().Id); // a search ends the freshman shield the tutorial gave
+        Account.Engine.DropShield();
 
         Harness.Home();
         Assert.Equal(OperationStatus.Ok, Account.Call<FindOpponentResponseDto>(cb => Connection.Instance.Server.FindOpponent(cb, null, defender.PlayerId)).Status);
