@@ -68,15 +68,45 @@ public class BattleJobs
         return Account.Call<EndBattleResponseDto>(done => Connection.Instance.Server.EndBattle(battle, done, null));
     }
 
+    /// <summary>
+    /// A won PvE battle as the load and result states run it: the map loaded in its mode, a one-star result
+    /// that destroyed <paramref name="building"/> sent, the map's reward pack added on the client
+    /// (PvEResultGameState), then home through GetPlayer. Returns the player as the client had it before.
+    /// </summary>
+    static PlayerDto Win(eMapId mapId, string building)
+    {
+        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, mapId, eMapModeId.LMT_NORMAL), "Battle");
+        var result = new BattleResult(World.Instance.Clock.Ticks, Player.Instance.MapState.Dto.Inventory.GoldDust, 0, 0, mapId, eMapModeId.LMT_NORMAL) { Stars = 1 };
+        result.DamagedBuildings.Add(new DamagedBuildingInfoDto { Id = building, Health = 300, HealthRemain = 0 });
+        result.OnBattleEnd(true);
+        Assert.Equal(OperationStatus.Success, Send(PvEResultGameState.CreateEndBattle(new byte[0], result)).Status);
+        PlayerDto played = Player.Instance.UserState.Dto;
+        PlayerDtoHelper.AddRewardPack(played, played.Inventory, mapId, eMapModeId.LMT_NORMAL, result.Stars, GameData.Instance.data);
+        Load(() => GameStateManager.Instance.LoadPvETransition("Main", true, eMapId.LBS_NULL, eMapModeId.NULL), "Main");
+        return played;
+    }
+
     [Fact]
     public void J26_PvEAttackLoadsTheMapWithItsProgressionLootAndTheResultOpensTheNextModes()
     {
         Harness.HomeWorld();
+        ProgressionData data = GameData.Instance.data.ProgressionData;
+        // Every node's map as LoadOpponent reads it, each building with its table row.
+        foreach (var node in data.Nodes)
+        {
+            var template = Resources.Load("Maps/" + node.TemplateId, typeof(TextAsset)) as TextAsset;
+            Assert.True(template != null, node.TemplateId);
+            foreach (var entity in JsonFx.Json.JsonReader.Deserialize<PlayerDto>(template.text).World.Entities)
+            {
+                Assert.NotNull(GameData.Instance.data.BuildingFunctionData.Get((eEntityAssetId)Enum.Parse(typeof(eEntityAssetId), entity.AssetId), entity.Level));
+            }
+        }
         ProgressionDto progression = Player.Instance.UserState.Dto.Progression;
+        Assert.False(ProgressionDtoHelper.HasDailyMap(Player.Instance.UserState.Dto, data, eMapModeId.LMT_NORMAL));
         // What LBS_NPC_PVE_001 holds in NORMAL, as the server gave it (its table's loot).
         int gold = Player.Instance.UserState.Dto.Inventory.GoldDust, loot = progression.Loot[0].GoldDust[0];
-        Assert.Equal(GameData.Instance.data.ProgressionData.GetFunc(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL).GoldDust, loot);
-        Assert.False(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, progression, GameData.Instance.data.ProgressionData));
+        Assert.Equal(data.GetFunc(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL).GoldDust, loot);
+        Assert.False(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, progression, data));
 
         Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL), "Battle");
         PlayerDto map = Player.Instance.MapState.Dto;
@@ -104,8 +134,8 @@ public class BattleJobs
         Assert.Equal(World.eMode.normalonline, World.Instance.mode);
         Assert.Equal(gold + 300, home.Inventory.GoldDust);
         Assert.Equal(new[] { 1, -1, -1 }, home.Progression.Loot[0].StarCount);
-        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, home.Progression, GameData.Instance.data.ProgressionData));
-        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_002, eMapModeId.LMT_NORMAL, home.Progression, GameData.Instance.data.ProgressionData));
+        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_HEROIC, home.Progression, data));
+        Assert.True(ProgressionDtoHelper.IsAvailable(eMapId.LBS_NPC_PVE_002, eMapModeId.LMT_NORMAL, home.Progression, data));
 
         // The next attack on the map offers what is left, without the storage destroyed before.
         Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL), "Battle");
@@ -116,6 +146,27 @@ public class BattleJobs
         Assert.Equal(played.RandomSeed, home.RandomSeed);
         Assert.Equal(played.Inventory.Crystal, home.Inventory.Crystal);
         Assert.Equal(played.Inventory.Relics, home.Inventory.Relics);
+
+        // The campaign goes on: PVE_003 opens once PVE_002 has its star.
+        Win(eMapId.LBS_NPC_PVE_002, "3");
+        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_003, eMapModeId.LMT_NORMAL), "Battle");
+        Assert.Equal("LBS_NPC_PVE_003", Player.Instance.MapState.Dto.Id);
+
+        // The daily node, now that PVE_001 has its star: a won raid keeps nothing destroyed there, and the
+        // relic its pack gives counts for the daily mission on both sides.
+        eMapId daily = (eMapId)Enum.Parse(typeof(eMapId), home.Progression.NextDailyMap[0]);
+        Assert.True(ProgressionDtoHelper.IsDailyMap(daily));
+        Assert.True(ProgressionDtoHelper.HasDailyMap(home, data, eMapModeId.LMT_NORMAL));
+        played = Win(daily, "3");
+        home = Player.Instance.UserState.Dto;
+        foreach (var player in new[] { played, home })
+        {
+            Assert.True(MissionHelper.IsComplete(GameData.Instance.data.PlayerMissionData.data[(int)PlayerMissionBaseId.PMB_PVE_DAILY_ITEM_GET_RELIC],
+                player, Player.Instance.UserState.Summary, home.World, data));
+        }
+        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, daily, eMapModeId.LMT_NORMAL), "Battle");
+        Assert.Empty(Player.Instance.MapState.Dto.DestroyedBuildingIds);
+        Assert.Equal(data.GetFunc(daily, eMapModeId.LMT_NORMAL).GoldDust, Player.Instance.MapState.Dto.Inventory.GoldDust);
     }
 
     [Fact]

@@ -56,6 +56,7 @@ namespace TelreVo.Server
                 return new GetPlayerResponseDto { Status = OperationStatus.PlayerStateLocked, ServerTicks = Store.Now };
             }
             Store.Roll(me);
+            ProgressionDtoHelper.ResolveDailyMap(Store.Now, dto, Rules.Data.ProgressionData);
             var reply = new GetPlayerResponseDto
             {
                 Status = OperationStatus.Ok,
