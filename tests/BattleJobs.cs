@@ -155,7 +155,7 @@ public class BattleJobs
         // The daily node, now that PVE_001 has its star: a won raid keeps nothing destroyed there, and the
         // relic its pack gives counts for the daily mission on both sides.
         eMapId daily = (eMapId)Enum.Parse(typeof(eMapId), home.Progression.NextDailyMap[0]);
-        Assert.True(ProgressionDtoHelper.IsDailyMap(daily));
+        Assert.True(ProgressionDtoHelper.IsDailyMap(daily) && daily < eMapId.LBS_NPC_DAILY_PVE_MEDIUM_001); // MEDIUM waits for PVE_018
         Assert.True(ProgressionDtoHelper.HasDailyMap(home, data, eMapModeId.LMT_NORMAL));
         played = Win(daily, "3");
         home = Player.Instance.UserState.Dto;
