@@ -170,6 +170,24 @@ public class BattleJobs
     }
 
     [Fact]
+    public void DailyMapsOfAHigherTierAreOfferedOnceTheCampaignReachesThem()
+    {
+        ProgressionData data = TelreVo.Server.Rules.Data.ProgressionData; // the shipped tables, as the game parses them
+        ProgressionDto progression = PlayerDtoHelper.CreateDefaultProgressionDto(data);
+        Func<HashSet<eMapId>> picks = () => new HashSet<eMapId>(Enumerable.Range(eMapIdEnums.PVEStartIndex, 50).Select(after =>
+        {
+            progression.DailyMapAppearAfter[0] = ((eMapId)after).ToString();
+            eMapId daily, next;
+            ProgressionDtoHelper.PickDailyMap(progression, data, eMapModeId.LMT_NORMAL, out daily, out next);
+            return daily;
+        }));
+        Assert.All(picks(), daily => Assert.True(daily <= eMapId.LBS_NPC_DAILY_PVE_EASY_007));
+        progression.Loot[eMapId.LBS_NPC_PVE_018 - eMapId.LBS_NPC_PVE_001].StarCount[0] = 1;
+        progression.Loot[eMapId.LBS_NPC_PVE_036 - eMapId.LBS_NPC_PVE_001].StarCount[0] = 1;
+        Assert.Contains(eMapId.LBS_NPC_DAILY_PVE_HARD_007, picks());
+    }
+
+    [Fact]
     public void J27_PvPMatchmakingFindsAnOpponentAndTheResultMovesRatingAndLoot()
     {
         // The one opponent there is has won a raid (and the XP of what it destroyed), so its rating is above the player's.

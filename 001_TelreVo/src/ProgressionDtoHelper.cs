@@ -197,7 +197,7 @@ public class ProgressionDtoHelper
 	static eMapId GetDailyMap(ProgressionData data, eMapModeId mode, ProgressionDto dto)
 	{
 		List<eMapId> candidates = new List<eMapId>();
-		for (int i = eMapIdEnums.DailyStartIndex; i < eMapIdEnums.DailyEndIndex; i++)
+		for (int i = eMapIdEnums.DailyStartIndex; i <= eMapIdEnums.DailyEndIndex; i++)
 		{
 			var map = (eMapId)i;
 			if (!IsAvailable(map, mode, dto, data))
