@@ -210,10 +210,10 @@ public class UIShop_ShopItem : UIButton
                         icon.SetImage( atlasShop, "Menu_Shop_ONEDAYIMMUNITY");
                         break;
                     case eShop_Id.SHP_THREE_DAY_IMMUNITY:
-                        icon.SetImage( atlasShop, "Menu_Shop_ONEWEEKIMMUNITY");
+                        icon.SetImage( atlasShop, "Menu_Shop_THREEDAYIMMUNITY");
                         break;
                     case eShop_Id.SHP_ONE_WEEK_IMMUNITY:
-                        icon.SetImage( atlasShop, "Menu_Shop_THREEDAYIMMUNITY");
+                        icon.SetImage( atlasShop, "Menu_Shop_ONEWEEKIMMUNITY");
                         break;
                     }
                     icon.AdjustSize();

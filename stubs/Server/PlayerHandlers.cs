@@ -13,15 +13,6 @@ namespace TelreVo.Server
 
     internal static class PlayerHandlers
     {
-        // Crystal shop immunity shields: shop id -> (immunity spell, price in crystals, hours). Plain values of this
-        // stand-in; the shop table's rows for these items should carry the same prices.
-        private static readonly Dictionary<string, Tuple<string, int, int>> Shields = new Dictionary<string, Tuple<string, int, int>>
-        {
-            { "SHP_ONE_DAY_IMMUNITY", Tuple.Create("SPB_BASE_ONE_DAY_IMMUNITY", 100, 24) },
-            { "SHP_THREE_DAY_IMMUNITY", Tuple.Create("SPB_BASE_THREE_DAY_IMMUNITY", 250, 72) },
-            { "SHP_ONE_WEEK_IMMUNITY", Tuple.Create("SPB_BASE_ONE_WEEK_IMMUNITY", 700, 168) }
-        };
-
         // Daily login reward: this many crystals a day, the counter running 1..15 (the
         // days of the login reward table).
         private const int LoginRewardCrystals = 10, LoginRewardDays = 15;
@@ -291,31 +282,36 @@ namespace TelreVo.Server
         }
 
         /// <summary>
-        /// Buys an immunity shield with crystals: refused (Failure) for an unknown item, too few stored
-        /// crystals or a shield still cooling down; otherwise the crystals are taken and the shield is added
-        /// to the immunity, which the reply carries.
+        /// Buys an immunity shield with crystals: refused (Failure) for an item that is not an immunity spell of
+        /// the shop table, too few stored crystals or a shield still cooling down; otherwise the crystals (its
+        /// spell's level-1 price) are taken and the shield (its spell's length) is added to the immunity, which
+        /// the reply carries.
         /// </summary>
         private static object MakePurchase(GameServer.Call call, MakePurchase req)
         {
             var dto = call.Player.Dto;
             long now = Store.Now;
-            Tuple<string, int, int> shield;
-            if (req.ShopId == null || !Shields.TryGetValue(req.ShopId, out shield) || dto.Inventory.Crystal < shield.Item2)
+            eShop_Id shopId;
+            eSpellId spellId = eSpellId.NULL;
+            ShopData.ShopItem item = DrUtils.GetEnum(out shopId, req.ShopId) ? Rules.Data.ShopData.FindById(shopId) : null;
+            SpellRequireProperties price = item != null && DrUtils.GetEnum(out spellId, item.itemId) && SpellHelper.IsImmunitySpell(spellId, Rules.Data)
+                ? Rules.Data.SpellData.GetRequireProperties(spellId, 1) : null;
+            if (price == null || dto.Inventory.Crystal < price.payAmt)
             {
                 return new MakePurchaseResponseDto { Status = OperationStatus.Failure, Immunity = dto.Immunity };
             }
-            var spell = dto.Immunity.Spells.FirstOrDefault(s => s.Id == shield.Item1);
+            var spell = dto.Immunity.Spells.FirstOrDefault(s => s.Id == item.itemId);
             if (spell != null && spell.CooldownEndTicks > now)
             {
                 return new MakePurchaseResponseDto { Status = OperationStatus.Failure, Immunity = dto.Immunity };
             }
             if (spell == null)
             {
-                spell = new ImmunityDto.Spell { Id = shield.Item1, Level = 1 };
+                spell = new ImmunityDto.Spell { Id = item.itemId, Level = 1 };
                 dto.Immunity.Spells.Add(spell);
             }
-            long length = TimeSpan.FromHours(shield.Item3).Ticks;
-            dto.Inventory.Crystal -= shield.Item2;
+            long length = SpellHelper.GetImmunityDurationTicks(spellId, 1, Rules.Data);
+            dto.Inventory.Crystal -= price.payAmt;
             spell.CooldownEndTicks = now + length;
             dto.Immunity.EndTicks = Math.Max(dto.Immunity.EndTicks, now) + length;
             return new MakePurchaseResponseDto { Status = OperationStatus.Ok, Immunity = dto.Immunity };
