@@ -67,6 +67,12 @@ public class ProgressionJobs
         GetPlayerResponseDto stored = Harness.Reload();
         Assert.True(stored.Mission.IsClaim(item.baseId.ToString()));
         Assert.Equal(crystal + 5, stored.Inventory.Crystal);
+
+        // A venom spitter deck started completes its build mission.
+        PlayerMissionItem deck = Mission(PlayerMissionBaseId.PMB_BUILD_START_VENOM_SPITTER_DECK);
+        Assert.False(IsComplete(deck, world));
+        Assert.True(ArmyJobs.Building(eEntityAssetId.BBS_VENOM_SPITTER_DECK, 0).OnBuild(world.Clock.Ticks));
+        Assert.True(IsComplete(deck, world));
     }
 
     [Fact]

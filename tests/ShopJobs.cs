@@ -18,17 +18,17 @@ public class ShopJobs
     static ShopData.ShopItem CrystalPack()
     {
         return GameData.Instance.data.ShopData.data[(int)eShop_CategoryId.SCT_SPECIAL]
-            .Single(i => i.payType == eItemTypeId.ITY_US_CURRENCY);
+            .First(i => i.payType == eItemTypeId.ITY_US_CURRENCY);
     }
 
     /// <summary>The immunity tab open on the home scene's HUD, its tiles started; the shield's tile.</summary>
-    static UIShop_ShopItem ShieldTile()
+    static UIShop_ShopItem ShieldTile(eShop_Id shieldId = eShop_Id.SHP_ONE_DAY_IMMUNITY)
     {
         UIShop shop = Scene.Home().shop;
         shop.PreLoad();
         shop.OpenCategory(eShop_CategoryId.SCT_IMMUNITY);
         StandIn.RunFrame();
-        return shop.GetCurrentShopPanel().GetMenuItemByShopId(eShop_Id.SHP_ONE_DAY_IMMUNITY);
+        return shop.GetCurrentShopPanel().GetMenuItemByShopId(shieldId);
     }
 
     [Fact]
@@ -41,10 +41,18 @@ public class ShopJobs
         UIShop shop = UIMain.Instance.shop;
         Assert.Equal(shield.data.payAmount.ToString(), shield.resourceLabel.label.GetText());
         Assert.True(shield.canBuy);
+        // The 3-day and one-week shields beside it are priced the same way.
+        foreach (eShop_Id id in new[] { eShop_Id.SHP_THREE_DAY_IMMUNITY, eShop_Id.SHP_ONE_WEEK_IMMUNITY })
+        {
+            UIShop_ShopItem tile = shop.GetCurrentShopPanel().GetMenuItemByShopId(id);
+            Assert.Equal(tile.data.payAmount.ToString(), tile.resourceLabel.label.GetText());
+        }
 
         // A resource pack costs the crystals of what it adds; a building its first level, while the tree allows one more.
         InventoryMax max = Player.Instance.UserState.InventoryMax;
         shop.OpenCategory(eShop_CategoryId.SCT_SPECIAL);
+        Assert.All(new[] { eShop_Id.SHP_CRYSTAL_HANDFUL, eShop_Id.SHP_CRYSTAL_HEAP, eShop_Id.SHP_CRYSTAL_BAG, eShop_Id.SHP_CRYSTAL_SACK, eShop_Id.SHP_CRYSTAL_BOX, eShop_Id.SHP_CRYSTAL_CHEST },
+            id => Assert.NotNull(shop.GetCurrentShopPanel().GetMenuItemByShopId(id)));
         UIShop_ShopItem gold = shop.GetCurrentShopPanel().GetMenuItemByShopId(eShop_Id.SHP_GOLDDUST_10_PERCENT);
         Assert.Equal(CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, max.GoldDustMax / 10), gold.crystalAmount);
         shop.OpenCategory(eShop_CategoryId.SCT_TROOP);
@@ -102,17 +110,17 @@ public class ShopJobs
         Assert.Equal(gold, inventory.GoldDust);
     }
 
-    /// <summary>What the log tells of a day's shield bought: a new one, or one added to the immunity still left.</summary>
-    static string ShieldNotice(long left)
+    /// <summary>What the log tells of a shield of those hours bought: a new one, or one added to the immunity still left.</summary>
+    static string ShieldNotice(long left, int hours = 24)
     {
-        return string.Format(GameData.Instance.data.Localization.Get(left > 0 ? eLocalizationId.MSG_GEN_IMMUNITY_2 : eLocalizationId.MSG_GEN_IMMUNITY_1), 24);
+        return string.Format(GameData.Instance.data.Localization.Get(left > 0 ? eLocalizationId.MSG_GEN_IMMUNITY_2 : eLocalizationId.MSG_GEN_IMMUNITY_1), hours);
     }
 
     [Fact]
     public void J54_ImmunityShieldBoughtWithCrystalsProtectsForTheSpellsDuration()
     {
         Harness.HomeWorld();
-        UIShop_ShopItem shield = ShieldTile();
+        UIShop_ShopItem shield = ShieldTile(eShop_Id.SHP_THREE_DAY_IMMUNITY);
         PlayerState me = Player.Instance.UserState;
         int crystals = me.Dto.Inventory.Crystal;
         long left = me.GetImmunityTicksLeft(); // the freshman shield the tutorial gave
@@ -125,9 +133,9 @@ public class ShopJobs
         eSpellId spell;
         Assert.True(shield.IsImmunitySpell(out spell));
         long duration = SpellHelper.GetImmunityDurationTicks(spell, 1, GameData.Instance.data);
-        Assert.Equal(24, TimeSpan.FromTicks(duration).TotalHours);
+        Assert.Equal(72, TimeSpan.FromTicks(duration).TotalHours);
         Assert.InRange(me.GetImmunityTicksLeft(), left + duration - TimeSpan.TicksPerMinute, left + duration + TimeSpan.TicksPerMinute);
-        Assert.Contains(ShieldNotice(left), UIStatic.Instance.logger.ToString());
+        Assert.Contains(ShieldNotice(left, 72), UIStatic.Instance.logger.ToString());
         Assert.False(shield.canBuy);
         Assert.Equal(crystals - (int)shield.data.payAmount, me.Dto.Inventory.Crystal);
         Assert.Equal(me.Dto.Inventory.Crystal, ServerInventory().Crystal);
