@@ -285,8 +285,8 @@ namespace TelreVo.Server
         /// <summary>
         /// Buys an immunity shield with crystals: refused (Failure) for an item that is not an immunity spell of
         /// the shop table, too few stored crystals or a shield still cooling down; otherwise the crystals (its
-        /// spell's level-1 price) are taken and the shield (its spell's length) is added to the immunity, which
-        /// the reply carries.
+        /// spell's level-1 price) are taken and the shield is added to the immunity by the shared rule
+        /// (PlayerDtoHelper.SetImmunitySpell: its length, and its cooldown from the spell table), which the reply carries.
         /// </summary>
         private static object MakePurchase(GameServer.Call call, MakePurchase req)
         {
@@ -306,15 +306,8 @@ namespace TelreVo.Server
             {
                 return new MakePurchaseResponseDto { Status = OperationStatus.Failure, Immunity = dto.Immunity };
             }
-            if (spell == null)
-            {
-                spell = new ImmunityDto.Spell { Id = item.itemId, Level = 1 };
-                dto.Immunity.Spells.Add(spell);
-            }
-            long length = SpellHelper.GetImmunityDurationTicks(spellId, 1, Rules.Data);
             dto.Inventory.Crystal -= price.payAmt;
-            spell.CooldownEndTicks = now + length;
-            dto.Immunity.EndTicks = Math.Max(dto.Immunity.EndTicks, now) + length;
+            PlayerDtoHelper.SetImmunitySpell(dto, spellId, 1, now, Rules.Data);
             return new MakePurchaseResponseDto { Status = OperationStatus.Ok, Immunity = dto.Immunity };
         }
 
