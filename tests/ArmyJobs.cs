@@ -173,6 +173,16 @@ public class ArmyJobs
         Assert.Equal(crystal - cost, Player_.Inventory.Crystal);
         Assert.Equal(WorldEntityState.Idle, forge.Dto.State);
         Assert.Null(forge.data.FindEvent());
+
+        // At the forge's second level the Tranquility and Levitate orbs are offered too, each at its level-1 price.
+        forge.Dto.Level = 2;
+        panel.Refresh();
+        foreach (var orb in new[] { (eSpellId.SPB_ORB_TRANQUILITY00, "150"), (eSpellId.SPB_ORB_LEVITATE00, "200") })
+        {
+            UIBuildSpells_Item item = panel.spellsPanel.allItems.Find(i => i.spellId == orb.Item1);
+            Assert.True(item.isEnabled);
+            Assert.Equal(orb.Item2, item.trainCostDesc.GetText());
+        }
         Sync();
     }
 

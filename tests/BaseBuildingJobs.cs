@@ -124,6 +124,19 @@ public class BaseBuildingJobs
         Assert.Equal(1, pit.entity.Level);
         Assert.Equal(WorldEntityState.Active, pit.entity.State);
         Assert.Equal(Seconds(10 + 5 * 3600), pit.FindEvent().TicksTrigger);
+
+        // A rating decoration (the Legionnaire's, J52's) is refused below its rank and built at it: World.Load's influence
+        // map then holds its aura over the pit beside it, and the player's raids take its 10% loot boost.
+        BuildingEntity.Data deco = Place(eEntityAssetId.BBS_RATING_AOI_DECO00_LEGIONNAIRE, 8, 5);
+        player.RatingReadOnly = 1199;
+        Assert.False(deco.OnBuild(now));
+        player.RatingReadOnly = 1200;
+        Assert.True(deco.OnBuild(now));
+        Send(new BuildingBuildCommandDto(deco.entity.AssetId, deco.entity.GridX, deco.entity.GridZ), now);
+        Finish(deco);
+        world.InfluenceMap = DecorationHelper.CreateInfluenceMap(world.Dto, GameData.Instance.data);
+        Assert.Contains(world.InfluenceMap.GetInfluence(pit.entity, GameData.Instance.data.BuildingData), n => n.entityId == deco.entity.Id);
+        Assert.Equal(1.1f, PlayerDtoHelper.GetDecorationLootUp(player, GameData.Instance.data));
     }
 
     [Fact]

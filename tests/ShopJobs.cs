@@ -52,6 +52,16 @@ public class ShopJobs
         Assert.Equal("200", shed.resourceLabel.label.GetText());
         Assert.Equal(GameData.Instance.data.ShopData.data[(int)eShop_CategoryId.SCT_TROOP].Count,
             shop.GetCurrentShopPanel().transform.Cast<Transform>().Count(t => t.GetComponent<UIShop_ShopItem>() != null && t.gameObject.activeSelf));
+
+        // At the Legionnaire's rating the Decorations page sells its rating decoration, and counts it with the three
+        // ranks below it as new.
+        Player.Instance.UserState.Dto.RatingReadOnly = Player.Instance.UserState.Summary.Rating = 1200;
+        shop.PreLoad();
+        shop.OpenCategory(eShop_CategoryId.SCT_DECORATIONS);
+        UIShop_ShopItem deco = shop.GetCurrentShopPanel().GetMenuItemByAssetId(eEntityAssetId.BBS_RATING_AOI_DECO00_LEGIONNAIRE);
+        Assert.True(deco.canBuy);
+        Assert.Equal("2000", deco.resourceLabel.label.GetText());
+        Assert.Equal(4, shop.categoryPanel.NewItemCount(eShop_CategoryId.SCT_DECORATIONS));
     }
 
     [Fact]
