@@ -136,6 +136,20 @@ public class BaseBuildingJobs
         Assert.Equal(WorldEntityState.Busy, deck.Dto.State);
         Assert.Equal(gold - 1000, inv.GoldDust);
         Harness.Flush();
+
+        // A rating decoration (the Legionnaire's, J52's) is refused below its rank and built at it: World.Load's influence
+        // map then holds its aura over the pit beside it, and the player's raids take its 10% loot boost.
+        BuildingEntity.Data deco = Place(eEntityAssetId.BBS_RATING_AOI_DECO00_LEGIONNAIRE, 8, 5);
+        inv.GoldDust = gold; // its 2000 gold, after the deck's 1000
+        player.RatingReadOnly = 1199;
+        Assert.False(deco.OnBuild(now));
+        player.RatingReadOnly = 1200;
+        Assert.True(deco.OnBuild(now));
+        Send(new BuildingBuildCommandDto(deco.entity.AssetId, deco.entity.GridX, deco.entity.GridZ), now);
+        Finish(deco);
+        world.InfluenceMap = DecorationHelper.CreateInfluenceMap(world.Dto, GameData.Instance.data);
+        Assert.Contains(world.InfluenceMap.GetInfluence(pit.entity, GameData.Instance.data.BuildingData), n => n.entityId == deco.entity.Id);
+        Assert.Equal(1.1f, PlayerDtoHelper.GetDecorationLootUp(player, GameData.Instance.data));
     }
 
     [Fact]
