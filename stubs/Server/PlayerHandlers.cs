@@ -297,12 +297,7 @@ namespace TelreVo.Server
             ShopData.ShopItem item = DrUtils.GetEnum(out shopId, req.ShopId) ? Rules.Data.ShopData.FindById(shopId) : null;
             SpellRequireProperties price = item != null && DrUtils.GetEnum(out spellId, item.itemId) && SpellHelper.IsImmunitySpell(spellId, Rules.Data)
                 ? Rules.Data.SpellData.GetRequireProperties(spellId, 1) : null;
-            if (price == null || dto.Inventory.Crystal < price.payAmt)
-            {
-                return new MakePurchaseResponseDto { Status = OperationStatus.Failure, Immunity = dto.Immunity };
-            }
-            var spell = dto.Immunity.Spells.FirstOrDefault(s => s.Id == item.itemId);
-            if (spell != null && spell.CooldownEndTicks > now)
+            if (price == null || dto.Inventory.Crystal < price.payAmt || !PlayerDtoHelper.HasImmunitySpellCooldowned(dto, spellId, now, Rules.Data))
             {
                 return new MakePurchaseResponseDto { Status = OperationStatus.Failure, Immunity = dto.Immunity };
             }
