@@ -205,11 +205,11 @@ namespace TelreVo.Server
         /// <summary>
         /// Stores a battle's result. The attacker gains the XP of what was destroyed and the reward pack that the result
         /// state adds with the caller's seed (PvE with a star or more, PvP always), which moves the seed on as on the
-        /// client. PvE: the attacker gains the loot, the map's progression is kept. PvP (the caller's raid in progress
+        /// client. PvE: the attacker gains the loot, the map's progression is kept, a won daily map's slot is cleared. PvP (the caller's raid in progress
         /// on OpponentId, else FailedInvalidState): loot moves from defender to attacker, ratings change (the
         /// attacker's by the client's rule, PlayerData.CalculateAttackerRatingDelta; the defender's the opposite, never
         /// below a rating of 0), the
-        /// defender gets immunity, its destroyed buildings, the spectres, a battle log entry with the replay
+        /// defender gets immunity (PlayerDtoHelper.SetBattleImmunity), its destroyed buildings, the spectres, a battle log entry with the replay
         /// (both bases as they were when the opponent was found), and the attacker a raid history entry.
         /// </summary>
         internal static OperationStatus End(Store store, Store.Player me, EndBattle battle)
@@ -230,8 +230,13 @@ namespace TelreVo.Server
             {
                 if (battle.NumStars > 0)
                 {
-                    PlayerDtoHelper.AddRewardPack(me.Dto, inventory, (eMapId)Enum.Parse(typeof(eMapId), battle.OpponentId),
-                        (eMapModeId)Enum.Parse(typeof(eMapModeId), battle.PvEMapMode), battle.NumStars, Rules.Data);
+                    var mapId = (eMapId)Enum.Parse(typeof(eMapId), battle.OpponentId);
+                    var mode = (eMapModeId)Enum.Parse(typeof(eMapModeId), battle.PvEMapMode);
+                    PlayerDtoHelper.AddRewardPack(me.Dto, inventory, mapId, mode, battle.NumStars, Rules.Data);
+                    if (ProgressionDtoHelper.IsDailyMap(mapId))
+                    {
+                        ProgressionDtoHelper.ClearDaily(me.Dto, mode);
+                    }
                 }
                 Progress(me.Dto.Progression, battle);
                 return OperationStatus.Ok;
@@ -263,7 +268,7 @@ namespace TelreVo.Server
                 defender.Summary.DailyDefendsWon++;
             }
 
-            GiveImmunity(defender.Dto.Immunity, battle.NumStars, battle.PerDestroyed);
+            PlayerDtoHelper.SetBattleImmunity(defender.Dto, battle.NumStars, battle.PerDestroyed, Store.Now, Rules.Data);
             defender.Dto.DestroyedBuildingIds = (battle.DamagedBuildings ?? new List<DamagedBuildingInfoDto>())
                 .Where(b => b.HealthRemain <= 0).Select(b => b.Id).ToList();
             defender.Dto.SpectreBuildingsInfo.AddRange(battle.DestroyedCharacters ?? new List<SpectreInfoDto>());
@@ -370,19 +375,6 @@ namespace TelreVo.Server
             {
                 summary.Level++;
                 summary.XP -= required;
-            }
-        }
-
-        /// <summary>
-        /// The defender's shield after a raid, at the client's thresholds: 3 stars or 90% destroyed give 16
-        /// hours, 1 star or 40% destroyed 12 hours (lengths are plain values of this stand-in).
-        /// </summary>
-        private static void GiveImmunity(ImmunityDto immunity, int stars, float perDestroyed)
-        {
-            int hours = stars == 3 || perDestroyed >= 90 ? 16 : stars == 1 || perDestroyed >= 40 ? 12 : 0;
-            if (hours > 0)
-            {
-                immunity.EndTicks = Math.Max(immunity.EndTicks, Store.Now) + TimeSpan.FromHours(hours).Ticks;
             }
         }
 
