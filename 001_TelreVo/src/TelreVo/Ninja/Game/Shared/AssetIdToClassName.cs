@@ -22,6 +22,9 @@ namespace TelreVo.Ninja.Game.Shared
       { eEntityAssetId.BBS_RANGER_QUEEN_THRONE, "HeroThrone" },
       { eEntityAssetId.BBS_MAMAKI_KING_THRONE, "HeroThrone" },
       { eEntityAssetId.BBS_HERO_PORTAL, "HeroPortal" },
+      { eEntityAssetId.BBS_VENOM_SPITTER_DECK, "VenomSpitter" },
+      { eEntityAssetId.BBS_BOULDER_THROWER, "BoulderThrower" },
+      { eEntityAssetId.BBS_DRAKE_OUTPOST, "DrakeOutpost" },
 
       // barriers
       { eEntityAssetId.BBS_BARRIERS, "Barrier" },
