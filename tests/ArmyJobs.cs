@@ -174,8 +174,11 @@ public class ArmyJobs
         Assert.Equal(WorldEntityState.Idle, forge.Dto.State);
         Assert.Null(forge.data.FindEvent());
 
-        // At the forge's second level the Tranquility and Levitate orbs are offered too, each at its level-1 price.
+        // The Tranquility and Levitate orbs are not offered at the forge's second level; at its third each is, at its level-1 price.
         forge.Dto.Level = 2;
+        panel.Refresh();
+        Assert.False(panel.spellsPanel.allItems.Find(i => i.spellId == eSpellId.SPB_ORB_TRANQUILITY00).isEnabled);
+        forge.Dto.Level = 3;
         panel.Refresh();
         foreach (var orb in new[] { (eSpellId.SPB_ORB_TRANQUILITY00, "150"), (eSpellId.SPB_ORB_LEVITATE00, "200") })
         {

@@ -125,13 +125,15 @@ public class BaseBuildingJobs
         Assert.Equal(WorldEntityState.Active, pit.entity.State);
         Assert.Equal(Seconds(10 + 5 * 3600), pit.FindEvent().TicksTrigger);
 
-        // From the shop's Defenses page: the venom spitter deck's tile places one; the placement's OK pays and builds it.
-        Scene.BuildingPrefab(eEntityAssetId.BBS_VENOM_SPITTER_DECK);
+        // From the shop's Defenses page: the venom spitter deck's tile places one, of its prefab's own class; the
+        // placement's OK pays and builds it.
+        Scene.BuildingPrefab(eEntityAssetId.BBS_VENOM_SPITTER_DECK, typeof(VenomSpitter));
         UIShop shop = UIMain.Instance.shop;
         shop.PreLoad();
         shop.OpenCategory(eShop_CategoryId.SCT_DEFENSES);
         Scene.Click(shop.GetCurrentShopPanel().GetMenuItemByAssetId(eEntityAssetId.BBS_VENOM_SPITTER_DECK));
         BuildingEntity deck = ((InputGame_ConstructEntity)InputManager.Instance.modeGame.currMode).selectedEntity;
+        Assert.IsType<VenomSpitter>(deck);
         UIStatic.Instance.okCancelOption.okButton.OnClick();
         Assert.Equal(WorldEntityState.Busy, deck.Dto.State);
         Assert.Equal(gold - 1000, inv.GoldDust);

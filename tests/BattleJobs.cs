@@ -159,6 +159,9 @@ public class BattleJobs
         Assert.True(ProgressionDtoHelper.HasDailyMap(home, data, eMapModeId.LMT_NORMAL));
         played = Win(daily, "3");
         home = Player.Instance.UserState.Dto;
+        // Won, the day's slot is cleared: the map is offered no more until the next reset.
+        Assert.True(ProgressionDtoHelper.HasClearedDaily(home, eMapModeId.LMT_NORMAL));
+        Assert.False(ProgressionDtoHelper.HasDailyMap(home, data, eMapModeId.LMT_NORMAL));
         foreach (var player in new[] { played, home })
         {
             Assert.True(MissionHelper.IsComplete(GameData.Instance.data.PlayerMissionData.data[(int)PlayerMissionBaseId.PMB_PVE_DAILY_ITEM_GET_RELIC],
@@ -193,8 +196,17 @@ public class BattleJobs
         // The one opponent there is has won a raid (and the XP of what it destroyed), so its rating is above the player's.
         Harness.NewServer();
         World world = Harness.HomeWorld();
-        Account rival = Account.Create();
-        rival.Raid(Account.Create().Id, new EndBattle { NumStars = 3, XPOnDestroyed = 5 });
+        Account rival = Account.Create(), beaten = Account.Create(), hit = Account.Create();
+        rival.Raid(beaten.Id, new EndBattle { NumStars = 3, XPOnDestroyed = 5 });
+        rival.Raid(hit.Id, new EndBattle { NumStars = 1 });
+        // Each defender is shielded by the PvP immunity its stars give, for its spell row's length.
+        foreach (var shielded in new[] { (beaten, eSpellId.SPB_BASE_PVP_SECOND_IMMUNITY), (hit, eSpellId.SPB_BASE_PVP_FIRST_IMMUNITY) })
+        {
+            ImmunityDto immunity = Account.Call<GetPlayerResponseDto>(done => shielded.Item1.Client.GetPlayer(null, done)).Immunity;
+            Assert.Equal(shielded.Item2.ToString(), Assert.Single(immunity.Spells).Id);
+            long length = SpellHelper.GetImmunityDurationTicks(shielded.Item2, 1, GameData.Instance.data);
+            Assert.InRange(immunity.EndTicks - TelreVo.Server.Store.Now, length - TimeSpan.TicksPerMinute, length);
+        }
         // A shield bought before (UIShop_ShopPanel) is lost by attacking, as OnMatchCostCheck warns.
         var shield = Account.Call<MakePurchaseResponseDto>(done => Connection.Instance.Server.MakePurchase("SCT_IMMUNITY", "SHP_ONE_DAY_IMMUNITY", done));
         Assert.True(shield.Immunity.EndTicks > World.Instance.Clock.Ticks);

@@ -126,6 +126,16 @@ public class ProgressionJobs
         Assert.True(stored.Achievement.IsClaim(item.id.ToString()));
         Assert.Equal(crystal + 5, stored.Inventory.Crystal);
         Assert.Equal(xp + 10, stored.Summary.XP);
+
+        // A spell forge upgraded to its third level, the one that unlocks Tranquility, reaches PFN_SPELLFORGE_UNLOCK_ORB_LV3.
+        BuildingEntity.Data forge = ArmyJobs.Building(eEntityAssetId.BBS_SPELL_FORGE, 2);
+        Assert.True(forge.OnStartUpgrade(world.Clock.Ticks));
+        long done = forge.FindEvent().TicksTrigger;
+        Assert.True(forge.OnEvent(done, done));
+        item = GameData.Instance.data.PlayerAchievementData.Get(PlayerAchievementFuncId.PFN_SPELLFORGE_UNLOCK_ORB_LV3);
+        Assert.True(AchievementHelper.GetProgress(Me.Dto, world.Dto, item, out current, out required));
+        Assert.Equal(3f, current);
+        Assert.True(current >= required);
     }
 
     [Fact]

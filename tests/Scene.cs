@@ -374,16 +374,16 @@ public static class Scene
     }
 
     /// <summary>
-    /// The building's prefab where EntityFactory loads it: the asset's class with its sizes from the building
+    /// The building's prefab where EntityFactory loads it: the asset's class (or the given component) with its sizes from the building
     /// table, its Representation, UI attachment and animations.
     /// </summary>
-    public static void BuildingPrefab(eEntityAssetId assetId)
+    public static void BuildingPrefab(eEntityAssetId assetId, Type component = null)
     {
         BuildingProperties props = GameData.Instance.data.BuildingData.GetProperties(assetId);
         var go = new GameObject(assetId.ToString());
         go.SetActive(false);
         go.transform.parent = Shelf();
-        var entity = (BuildingEntity)Add(go, typeof(World).Assembly.GetType(AssetIdToClassName.Find(assetId) ?? "BuildingEntity"));
+        var entity = (BuildingEntity)Add(go, component ?? typeof(World).Assembly.GetType(AssetIdToClassName.Find(assetId) ?? "BuildingEntity"));
         entity.assetId = assetId;
         entity.type = props.Type;
         entity.mGroundSizeX = props.Size.x;
@@ -394,6 +394,10 @@ public static class Scene
         entity.UIAttachment = Prefab<UIWorldAttachment>(0);
         entity.selectedAnimation = entity.selectedAnimationLoop = entity.badAnimationLoop = new AnimationClip();
         Wire(entity, 2);
+        foreach (var part in go.GetComponentsInChildren<EntityRepresentation>(true))
+        {
+            part.BaseEntity = part.BaseEntity ?? entity; // a part's representation (the deck's heads) shows its building
+        }
         go.SetActive(true);
         StandIn.Assets["Prefabs/Build/" + assetId] = go;
     }
