@@ -45,11 +45,12 @@ public class ActionListPopup : UIEntity
 	/// </summary>
 	private void Close(bool isOk)
 	{
-		if (evHandle != null) 
-		{
-			evHandle.Invoke(isOk);
-			evHandle = null;
-		}
+		ActionListPopupEventHandler handler = evHandle;
+		evHandle = null;
 		SetActive (false);
+		if (handler != null) 
+		{
+			handler.Invoke(isOk);
+		}
 	}
 }
