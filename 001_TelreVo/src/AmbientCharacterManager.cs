@@ -184,11 +184,13 @@ public class AmbientCharacterManager : MonoBehaviour
         return assetId;
     }
     /// <summary>
-    /// Forts are used in round-robin order, so ArmyForts must not be empty when this runs.
+    /// Forts are used in round-robin order. When ArmyForts is empty, no troop is spawned.
     /// </summary>
     private void SpawnTroop(BuildingEntity source, eEntityAssetId unitId)
     {
         int count = ArmyForts.Count;
+        if (count == 0)
+            return;
         BuildingEntity armyFort = ArmyForts[ArmyFortIndex];
         ArmyFortIndex++;
         ArmyFortIndex = ArmyFortIndex % count;
