@@ -256,6 +256,7 @@ public class BattleGameState : GameState
         if (GUIController.Instance != null)
         {
             GUIController.Instance.BattleLoot.EndBattleBtn.evClick -= OnEndBattleClick;
+            GUIController.Instance.BattleLoot.NextMapBtn.evClick -= OnNextMapClick;
         }
         if (input != null)
             input.releaseCapture();
