@@ -22,7 +22,7 @@ public class BlockInputGameState : GameState
 
     public override void OnEnd()
     {
-        base.OnBegin();
+        base.OnEnd();
 
         GameStateManager.Instance.fader.FadeIn(null);
         // You do not want to place something to disable player input here because the next state is already chosen.
