@@ -361,12 +361,13 @@ public class BuildingBoundary : MonoBehaviour
 	
 	/// <summary>
 	/// Shows the outline at full alpha, then fades it out. It sets mEnabled directly instead of
-	/// going through Enable, so autoFade is left as it was.
+	/// going through Enable, and clears autoFade itself.
 	/// </summary>
 	public void Flash()
 	{
 		mIsFading = true;
 		mEnabled = false;
+		autoFade = false;
 		mFadeTimer = mFadeOutDuration;
         boundaryGridGroup.SetActive(true);
 		SetAlpha(1f);      
