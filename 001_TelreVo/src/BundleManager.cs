@@ -183,7 +183,7 @@ public class BundleManager : MonoBehaviour
 
   public void Unload()
   {
-    StaticBundle.Unload(false);
+    if (StaticBundle != null) StaticBundle.Unload(false);
   }
 
   public Object LoadResource(string path)
