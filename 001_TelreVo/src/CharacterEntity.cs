@@ -398,7 +398,7 @@ public class CharacterEntity : Entity
                     {
                         // Non-hero units whose active spell targets friendlies heal instead of
                         // attacking.
-                        if (this.ActiveSpell.Props.isTargetFriendlySOS)
+                        if (this.ActiveSpell != null && this.ActiveSpell.Props.isTargetFriendlySOS)
                         {
                             SetBehaviour(EntityBehaviours.CharacterHealBehaviour(this));
                         }
