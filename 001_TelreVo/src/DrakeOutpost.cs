@@ -51,7 +51,7 @@ public class DrakeOutpost : BuildingEntity
 
         // A repeat of the current animation only restarts the dragon's walk loop for Idle; other
         // repeats do nothing.
-        if (currentAnimId == dragonAnimationName)
+        if (currentAnimId == dragonAnimationName + animId)
         {
             //! if the animation is the same as the playing, just switch the animation to idle if nessesary
             if (animId == eAnimation.Idle)
@@ -72,7 +72,7 @@ public class DrakeOutpost : BuildingEntity
 
         // Plays Anim
         Representation.PlayAnimationWithSpecifiedName(animId, dragonAnimationName);
-        currentAnimId = dragonAnimationName;
+        currentAnimId = dragonAnimationName + animId;
 
         //! Offset
         Point2f offset = GameData.Instance.gameAnimationMeta.GetSpriteOffset(assetId, buildingAnimationName);
