@@ -110,8 +110,10 @@ public class EnemyThreat : TutorialStep
 				FefalasSpamBuildings(buildingDataCount);
 			}
 		} else if (this.internalStep == eStep.RemoveBaseDefense) {
-			if (this.spawnedBuildings.Count >= 0) {
+			if (this.spawnedBuildings.Count > 0) {
 				FefalasRemoveBuilding();
+			} else {
+				Next ();
 			}
 		}
 		
