@@ -379,7 +379,8 @@ public class EntityRepresentation : MonoBehaviour
                 }
             }
 
-            if (BaseEntity.Level != PrevLevel || prevAnimationId == eAnimation.Dmg)
+            if (BaseEntity.Level != PrevLevel || prevAnimationId == eAnimation.Dmg ||
+                (animId != eAnimation.Dmg && animId != prevAnimationId))
             {
                 RefreshSpriteOffset();
                 PrevLevel = BaseEntity.Level;
