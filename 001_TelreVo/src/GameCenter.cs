@@ -172,7 +172,6 @@ public class GameCenter : MonoBehaviour {
 
     public bool IsPlayerAuthenticated()
     {
-        GameCenterBinding.resetAchievements();
         return GameCenterBinding.isPlayerAuthenticated();
     }
 }
