@@ -1,6 +1,7 @@
 using TelreVo.Ninja.Game.Shared;
 using LumenWorks.Framework.IO.Csv;
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -37,7 +38,7 @@ public class GameDefinitionData : ScriptableObject
             try
             {
                 int valueIdx = (int)Enum.Parse(typeof(TelreVo.Ninja.Game.Shared.eGameDefId), csv[0]);
-                Values[valueIdx] = float.Parse(csv[1]);
+                Values[valueIdx] = float.Parse(csv[1], CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
