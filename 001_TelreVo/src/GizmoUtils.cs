@@ -52,7 +52,7 @@ public class GizmoUtils
 		Vector3 end = origin;
 
 		// Draw parallel to z-axis
-		end.z = sizeZ * Isometric.GridZ;
+		end.z += sizeZ * Isometric.GridZ;
 		Gizmos.DrawLine(start, end);
 
 		// Shift each time to x-axis
@@ -66,7 +66,7 @@ public class GizmoUtils
 
 		// Draw parallel to x-axis
 		start = end = origin;
-		end.x = sizeX * Isometric.GridX;
+		end.x += sizeX * Isometric.GridX;
 		Gizmos.DrawLine(start, end);
 
 		// Shift each time to z-axis
