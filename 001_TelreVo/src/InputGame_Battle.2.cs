@@ -253,6 +253,10 @@ public class InputGame_Battle : InputModeGameBase
 
 		for(int touchIndex = 0; touchIndex < Input.touchCount; ++touchIndex)
 		{
+			if(numTouches >= MaxTouches)
+			{
+				break;
+			}
 			BattleTouch b = touches[numTouches++];
 			
 			Touch t = Input.touches[touchIndex];
