@@ -205,6 +205,7 @@ public class InputManager : MonoBehaviour {
             if (isMultiTouch) {
                 OnSwitchFromMultiTouch(touch.pos);
                 isMultiTouch = false;
+                touch._holeTime = 0f;
             }
 
             switch (touch.phase) {
@@ -215,8 +216,9 @@ public class InputManager : MonoBehaviour {
                     break;
                 }
                 case TouchPhase.Stationary: {
-                    // Only Began resets the hold time, so Moved frames pause it rather than clear
-                    // it. Past 0.2 s, OnHold fires on every further stationary frame.
+                    // Only Began and the switch back from multi-touch reset the hold time, so Moved
+                    // frames pause it rather than clear it. Past 0.2 s, OnHold fires on every further
+                    // stationary frame.
                     touch._holeTime += touch.deltaTime;
                     if (touch._holeTime > miniumOnHoldTime) {
                         OnHold(touch.pos, touch._holeTime);
@@ -272,6 +274,7 @@ public class InputManager : MonoBehaviour {
             }
             // Set after handling, so the next one-finger frame calls OnSwitchFromMultiTouch.
             isMultiTouch = true;
+            isMoved = true;
         }
     }
 
