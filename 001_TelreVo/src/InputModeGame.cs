@@ -224,9 +224,9 @@ public class InputModeGame : InputModeBase {
     }
 
     public override bool OnDrag(Vector2 pos, Vector2 delta) {
-        // Drags are swallowed while not in drag mode, so the camera stays still during a button
-        // press.
-        if (!dragMode) {
+        // Drags are swallowed while not in drag mode during a button press or an active sub-mode,
+        // so the camera stays still during a button press.
+        if (!dragMode && (optionActive != null || currMode != null)) {
             return true;
         }
 
