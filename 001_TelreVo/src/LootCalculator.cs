@@ -85,9 +85,9 @@ public class LootCalculator
 
         // Loot per hitpoint across all loot buildings: 1000 gold over storages with 300 and 200
         // health gives 2 gold per hitpoint.
-        GoldDustLootRatio = AvailableGoldDust / totalGolddust;
-        EssenceLootRatio = AvailableEssence / totalEssence;
-        REssenceLootRatio = AvailableREssence / totalREssence;
+        GoldDustLootRatio = totalGolddust > 0 ? AvailableGoldDust / totalGolddust : 0;
+        EssenceLootRatio = totalEssence > 0 ? AvailableEssence / totalEssence : 0;
+        REssenceLootRatio = totalREssence > 0 ? AvailableREssence / totalREssence : 0;
     }
 
     class StructureLoot
