@@ -207,6 +207,7 @@ public class Obstacle : BuildingEntity
         if (!data.AddEvent(World.Instance.Clock.Ticks, timeInSeconds))
         {
             UniversalLogger.LogError("Unable to create collect event for obstacle");
+            InventoryHelper.Add(data.player.Id, data.player.Inventory, data.GetInventoryMax(), prop.PayType, prop.PayAmt, "Obstacle_OnResourceCheck_Finish");
             return;
         }
         OnEventChanged();
