@@ -261,16 +261,17 @@ public class PlaylistController : MonoBehaviour {
 			crossFadeStartTime = Time.time;
 		}
 
-		// The setter also snapshots the duck volumes from a's current volume. That is 0 when
-		// fading, so they are taken again when the fade ends.
-		OriginalClipVolume = setting.volume * statPlaylistMasterVolume;
 		a.Play();
 		
 		activeAudio = a;
 		transitioningAudio = b;
 		
+		// The setter also snapshots the duck volumes from a's current volume. That is 0 when
+		// fading, so they are taken again when the fade ends.
+		OriginalClipVolume = setting.volume * statPlaylistMasterVolume;
+		
 		activeAudioEndVolume = setting.volume * statPlaylistMasterVolume;
-		transitioningAudioStartVolume = transitioningAudio.volume * statPlaylistMasterVolume;
+		transitioningAudioStartVolume = transitioningAudio.volume;
 		currentSong = setting;
 	}
 	
