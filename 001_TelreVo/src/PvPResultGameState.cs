@@ -134,6 +134,7 @@ public class PvPResultGameState : GameState
         userOK = true;
         if (responseOK && userOK) 
         {
+            Preferences.Instance.Delete(Preferences.ePreferences.battleState);
             GameStateManager.Instance.LoadPvPTransition ("Main", new GamePlayGameState(), true);
         }
     }
