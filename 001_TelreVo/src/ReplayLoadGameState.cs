@@ -55,11 +55,18 @@ public class ReplayLoadGameState: GameState
                 GameStateManager.Instance.async = Application.LoadLevelAdditiveAsync("Main");
             }
         }
-        else if (dto.Status == OperationStatus.Locked)
+        else
         {
-            // A locked state is only logged. No scene load starts, so the state waits on the
-            // loader.
-            UniversalLogger.LogInfo("Player state is locked");
+            // A locked or failed player map fetch goes straight back to the main game.
+            if (dto.Status == OperationStatus.Locked)
+            {
+                UniversalLogger.LogInfo("Player state is locked");
+            }
+            else
+            {
+                UniversalLogger.LogInfo("Failed to load player map");
+            }
+            GameStateManager.Instance.LoadPvPTransition ("Main", new GamePlayGameState(), true);
         }
     }
 
