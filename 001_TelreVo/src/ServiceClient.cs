@@ -20,6 +20,7 @@ public class ServiceClient : MonoBehaviour
     private readonly Hashtable clientHeaders = new Hashtable();
 
     private Timer keepAliveTimer;
+    private volatile bool keepAlivePending;
     #endregion
 
     #region Public Functions
@@ -504,6 +505,13 @@ public class ServiceClient : MonoBehaviour
     {
         while (true)
         {
+            if (keepAlivePending)
+            {
+                keepAlivePending = false;
+                Log("[ServerClient] Sending Keep Alive");
+                KeepAlive(response => { }, errorResponse => true);
+            }
+
             var request = GetNextRequest();
 
             if (request == null)
@@ -622,7 +630,8 @@ public class ServiceClient : MonoBehaviour
 
     /// <summary>
     /// Folds Set-Cookie headers into the COOKIE request header sent with every later request.
-    /// Earlier values are kept and each new one is appended after "; ". For example, starting from
+    /// Earlier values are kept, a new one replaces any of the same name and others are appended
+    /// after "; ". For example, starting from
     /// "Version=0", a reply carrying "ss-id=abc; path=/" leaves "Version=0; ss-id=abc".
     /// </summary>
     private void SetCookies(Request request, Dictionary<string, string> headers)
@@ -674,19 +683,31 @@ public class ServiceClient : MonoBehaviour
                     continue;
                 }
                 // Just save the first one which should be the Version
-                var prefix = string.Empty;
-                if (clientHeaders.Contains("COOKIE"))
-                {
-                    prefix = clientHeaders["COOKIE"] + "; ";
-                }
-
-                clientHeaders["COOKIE"] = prefix + values[0];
+                clientHeaders["COOKIE"] = MergeCookie(clientHeaders["COOKIE"], values[0]);
             }
             catch (Exception)
             {
                 // Nothing needed to do if we fail to parse the cookie
             }
         }
+    }
+
+    private static string MergeCookie(object existing, string cookie)
+    {
+        var name = cookie.Split('=')[0].Trim();
+        var parts = new List<string>();
+        if (existing != null)
+        {
+            foreach (var part in existing.ToString().Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (part.Split('=')[0].Trim() != name)
+                {
+                    parts.Add(part);
+                }
+            }
+        }
+        parts.Add(cookie.Trim());
+        return string.Join("; ", parts.ToArray());
     }
 
     /// <summary>
@@ -793,13 +814,13 @@ public class ServiceClient : MonoBehaviour
     }
 
     /// <summary>
-    /// Queues a ping whose error callback returns true, so failed pings never reach the global
+    /// Flags a ping for the message loop to queue on the main thread. Its error callback returns
+    /// true, so failed pings never reach the global
     /// error callback. The ping is flagged, so a successful one restarts the countdown itself.
     /// </summary>
     private void KeepAliveTimerCallback(object stateInfo)
     {
-        Log("[ServerClient] Sending Keep Alive");
-        KeepAlive(response => { }, errorResponse => true);
+        keepAlivePending = true;
     }
 
     #endregion
