@@ -50,6 +50,7 @@ public class TeachDeploymentFinal : TutorialStep
         UIBattleMain.Instance.battleLootGroup.SetActive(false);
 
         InputGame_Battle battleInput = InputManager.Instance.modeGame.currMode as InputGame_Battle;
+        battleInput.OnDeployUnit -= OnDeployUnit;
         battleInput.OnDeployUnit += OnDeployUnit;
 
         string baseMsg = GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_TUTORIAL_STEP13_01);
