@@ -160,7 +160,7 @@ namespace TelreVo.AStar
 			foreach (Node successor in successors)
 			{
 				// The g value for this successor ...
-				float newg = successor.g + successor.m_UserState.GetCost(successor.m_UserState, IgnoreObstacles);
+				float newg = currentNode.g + currentNode.m_UserState.GetCost(successor.m_UserState, IgnoreObstacles);
 
 				// The parent link is what FinalizeSolution walks back from the goal.
 				successor.parent = currentNode;
