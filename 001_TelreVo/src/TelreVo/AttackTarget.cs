@@ -298,7 +298,7 @@ public class AttackTarget : Behaviour {
     
     private bool CheckAbortOnTargetOrEntityDestroyed() {
         Entity target = entity.Target;
-        bool isTargetFriendlySOS = entity.ActiveSpell.Props.isTargetFriendlySOS;
+        bool isTargetFriendlySOS = entity.ActiveSpell != null && entity.ActiveSpell.Props.isTargetFriendlySOS;
         // Spells flagged isTargetFriendlySOS stop once the target's health is full.
         if (null == target ||
             target.IsInStealth(entity) ||
