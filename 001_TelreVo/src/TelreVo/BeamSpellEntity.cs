@@ -95,7 +95,7 @@ namespace TelreVo
             
             time += dt;
             // Returning false ends the beam once beamTime has passed.
-            if (time > beamTime)
+            if (time > beamTime && beam.enabled)
             {
                 beam.enabled = false;
                 return false;
