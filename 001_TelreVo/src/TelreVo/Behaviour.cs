@@ -433,7 +433,7 @@ namespace TelreVo
 
 			if (++CurrentChildIndex == Children.Count)
 			{
-				return RunStatus.Success;
+				return RunStatus.Failure;
 			}
 
 			return Status;
