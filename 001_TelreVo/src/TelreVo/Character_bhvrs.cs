@@ -134,6 +134,11 @@ namespace TelreVo
             // The path start is unknown until the search supplies it. Without it the character
             // does not move.
             bool hasTarget = this.entity.Path.StartPosition != CharacterPath.InvalidStartPos;
+            if (hasTarget && this.targetPoint != this.entity.Path.StartPosition)
+            {
+                this.targetPoint = this.entity.Path.StartPosition;
+                SetupSegment();
+            }
 
             // If the search has completed and we're at the start of our path and
             // have a valid target, then we should be high priority still.
@@ -143,7 +148,7 @@ namespace TelreVo
                 // Progress along path.
                 this.currentDistance      += speed * dt;
                 // The character advances only while high priority, with a known start and before
-                // reaching totalDistance as measured at initialization.
+                // reaching totalDistance as measured when the segment was set up.
                 this.entity.GroundPosition = GetPosition();
             }
             else
