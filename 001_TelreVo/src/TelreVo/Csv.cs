@@ -1,5 +1,6 @@
 using LumenWorks.Framework.IO.Csv;
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace TelreVo
@@ -57,9 +58,8 @@ namespace TelreVo
         public float GetFloat(string header)
         {
             string v = Get(header);
-            // Parses with the current culture, so the decimal separator depends on the machine
-            // locale.
-            return float.Parse(v);
+            // Parses with the invariant culture, so the decimal separator is always a dot.
+            return float.Parse(v, CultureInfo.InvariantCulture);
         }
 
         public T GetEnum<T>(string header)
