@@ -59,7 +59,7 @@ namespace TelreVo {
 
         public override void OnTerminate(RunStatus status) {
             entity.PlayAnimation(eAnimation.Idle);
-            entity.Path.Reset(true);
+            if (entity.Path != null) { entity.Path.Reset(true); }
 
             World.Instance.OnCharacterDamage -= OnCharacterDamage;
         }
