@@ -40,7 +40,7 @@ namespace TelreVo.Extensions
         public static long ToUnixTimeMs(this DateTime date)
         {
             var unixEpoch = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-            long unixTime = System.Convert.ToInt64((date - unixEpoch).TotalMilliseconds);
+            long unixTime = System.Convert.ToInt64(((date.Kind == System.DateTimeKind.Local ? date.ToUniversalTime() : date) - unixEpoch).TotalMilliseconds);
             return unixTime;
         }
     }
