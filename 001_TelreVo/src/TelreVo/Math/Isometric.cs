@@ -36,7 +36,7 @@ namespace TelreVo.Math
         public static float MaxPositionZ = GridZ * MapSizeInGrid;
         public static float MaxPositionX = GridX * MapSizeInGrid;
 
-        public static Vector3 WorldCentre = new Vector3(GridX * MapSizeInGrid, 0, GridZ * MapSizeInGrid);
+        public static Vector3 WorldCentre = new Vector3(GridX * MapSizeInGrid * 0.5f, 0, GridZ * MapSizeInGrid * 0.5f);
 
         public static float HalfGridX = GridX / 2f;
         public static float HalfGridZ = GridZ / 2f;
