@@ -1006,9 +1006,9 @@ namespace TelreVo.Ninja.Game.Shared
 
                 int maxCap = MaxTroopsCapacity();
                 int currQCap = CurrentQueueTroopsCapacity(data.GetGameData().CharacterData);
-                // The check adds one unit's storeCapacity to what is already queued against the
-                // building's character storage.
-                if (currQCap + chProp.storeCapacity > maxCap)
+                // The check adds the storeCapacity of every requested unit to what is already
+                // queued against the building's character storage.
+                if (currQCap + chProp.storeCapacity * count > maxCap)
                 {
                     data.LogInfo("currQCap " + currQCap + " cd.storeCapacity " + chProp.storeCapacity + " maxCap" + maxCap);
                     return false;
@@ -1399,7 +1399,8 @@ namespace TelreVo.Ninja.Game.Shared
                 if (!ok)
                 {
                     data.LogError("Collect_Add: Collect_Troops return error ");
-                    break;
+                    Save();
+                    return false;
                 }
             } // end for each
 
