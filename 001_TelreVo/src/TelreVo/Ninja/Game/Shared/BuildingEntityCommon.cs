@@ -490,7 +490,7 @@ namespace TelreVo.Ninja.Game.Shared
                         // The excess stays in the building by shortening its next cycle. With max
                         // 1000, 600 collected, 9800 held and cap 10000, 400 is left over, so the
                         // timer runs only for the other 600 units.
-                        int remainAmt = buildFunData.produceAmtMax - (producedAmt + inv.GoldDust - invMax.GoldDustMax);                        
+                        int remainAmt = buildFunData.produceAmtMax - (int)((producedAmt + inv.GoldDust - invMax.GoldDustMax) / effect);                        
                         remainProdSec = (int)(remainAmt / (buildFunData.producePerSec() * GetBoostMultiplier(ticksNow)));
                         inv.GoldDust = invMax.GoldDustMax;
                     }
@@ -506,7 +506,7 @@ namespace TelreVo.Ninja.Game.Shared
                     }
                     else
                     {
-                        int remainAmt = buildFunData.produceAmtMax - (producedAmt + inv.Essence - invMax.EssenceMax);
+                        int remainAmt = buildFunData.produceAmtMax - (int)((producedAmt + inv.Essence - invMax.EssenceMax) / effect);
                         remainProdSec = (int)(remainAmt / (buildFunData.producePerSec() * GetBoostMultiplier(ticksNow)));
                         inv.Essence = invMax.EssenceMax;
                     }
@@ -522,7 +522,7 @@ namespace TelreVo.Ninja.Game.Shared
                     }
                     else
                     {
-                        int remainAmt = buildFunData.produceAmtMax - (producedAmt + inv.RainbowEssence - invMax.RainbowEssenceMax);
+                        int remainAmt = buildFunData.produceAmtMax - (int)((producedAmt + inv.RainbowEssence - invMax.RainbowEssenceMax) / effect);
                         remainProdSec = (int)(remainAmt / (buildFunData.producePerSec() * GetBoostMultiplier(ticksNow)));
                         inv.RainbowEssence = invMax.RainbowEssenceMax;
                     }
@@ -929,19 +929,6 @@ namespace TelreVo.Ninja.Game.Shared
 
         public bool OnStartUpgrade(long ticksNow)
         {
-            int producedAmt = ProduceAmount(ticksNow);
-            if (producedAmt > 0)
-            {
-                if (entity.Param.ContainsKey(resourceBeforeUpgradeKey))
-                {
-                    // The old value is removed first because Dictionary.Add throws on an existing
-                    // key.
-                    entity.Param.Remove(resourceBeforeUpgradeKey);
-                }
-                entity.Param.Add(resourceBeforeUpgradeKey, producedAmt.ToString());
-            }
-
-            InvalidateEvent();
             BuildingLevelProperties nextLvlProp = GetBuildingLevelProp(entity.Level + 1);
             if (nextLvlProp == null)
             {
@@ -971,6 +958,20 @@ namespace TelreVo.Ninja.Game.Shared
                     + " Amt" + nextLvlProp.PayAmt);
                 return false;
             }
+
+            int producedAmt = ProduceAmount(ticksNow);
+            if (producedAmt > 0)
+            {
+                if (entity.Param.ContainsKey(resourceBeforeUpgradeKey))
+                {
+                    // The old value is removed first because Dictionary.Add throws on an existing
+                    // key.
+                    entity.Param.Remove(resourceBeforeUpgradeKey);
+                }
+                entity.Param.Add(resourceBeforeUpgradeKey, producedAmt.ToString());
+            }
+
+            InvalidateEvent();
 
             // add event
             bool added = AddEvent(ticksNow, nextLvlProp.TotalBuildTimeSecs);
