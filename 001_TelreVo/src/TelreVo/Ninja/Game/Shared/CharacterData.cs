@@ -260,6 +260,11 @@ namespace TelreVo.Ninja.Game.Shared
 	            lv = Int32.Parse(csv[idxLevel]);
 
                 CharacterProperties prop = this.GetProperties(assetId);
+                if (prop == null)
+                {
+                    LogError("[CharRequire] Misssing base properties for AssetId=" + assetId);
+                    continue;
+                }
                 // ParseBaseCsv must already have created prop. Because of the placeholder,
                 // reqProps.Count equals the next expected level, so rows must run 1, 2, 3 for each
                 // asset. A gap makes every later level of that asset fail this check, while a
