@@ -41,7 +41,7 @@ namespace TelreVo.Ninja.Game.Shared
                 return false;
 
             // check spell props level is not null
-            if ( spellProperties.levelProps.Count < afData.spellBaseLv )
+            if ( spellProperties.levelProps.Count <= afData.spellBaseLv )
                 return false;
             
             // check spell type, there is no specific spell type for rating aura yet
