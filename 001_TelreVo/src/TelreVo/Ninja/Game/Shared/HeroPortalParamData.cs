@@ -85,8 +85,6 @@ public class HeroPortalParamData {
 			return false;
 		}
 
-		HeroHelper.RemoveRelicCollection(player.Inventory, relicCollection);
-
 		// template require data
 		bool result = InventoryHelper.Add(player.Id, player.Inventory, this.data.GetInventoryMax(), requireData.unlockPayType, -requireData.unlockPayAmt, "HeroPortalParamData_OnUpgradeHero", false, string.Empty, string.Empty);
 		if(!result) {
@@ -98,8 +96,11 @@ public class HeroPortalParamData {
 		result = WorldDtoHelper.AddEvent(this.data.world, ticksNow, requireData.unlockTimeSec, this.data.entity.Id, ticksNow);
 		if (!result) {
 			this.LogError(heroId.ToString() + " add event");
+			InventoryHelper.Add(player.Id, player.Inventory, this.data.GetInventoryMax(), requireData.unlockPayType, requireData.unlockPayAmt, "HeroPortalParamData_OnUpgradeHero", false, string.Empty, string.Empty);
 			return false;
 		}
+
+		HeroHelper.RemoveRelicCollection(player.Inventory, relicCollection);
 
 		// 업그레이드 된 아이디 저장
 		mUpgradingHeroId = heroId;
