@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using LumenWorks.Framework.IO.Csv;
 using TelreVo.Ninja.Game.Shared;
 
@@ -162,14 +163,14 @@ namespace TelreVo.Ninja.Game.Shared
                 {
                     LogError("Unsupported eItemTypeId ! Reward1Type" + csv[idxReward1Type]); continue;
                 }
-                item.reward1Amount = float.Parse(csv[idxReward1Amt]);
+                item.reward1Amount = float.Parse(csv[idxReward1Amt], CultureInfo.InvariantCulture);
 
                 bRet = DrUtils.GetEnum<eItemTypeId>(out item.reward2Type, csv[idxReward2Type]);
                 if (!bRet)
                 {
                     LogError("Unsupported eItemTypeId ! Reward2Type" + csv[idxReward2Type]); continue;
                 }
-                item.reward2Amount = float.Parse(csv[idxReward2Amt]);
+                item.reward2Amount = float.Parse(csv[idxReward2Amt], CultureInfo.InvariantCulture);
 
                 // A repeated func id overwrites the earlier row.
                 data[(uint)item.id] = item;
