@@ -481,6 +481,10 @@ namespace TelreVo.Ninja.Game.Shared
 			{
 				RewardPackProperties packProp = spectreInfo.IsHero ? rewardpArkHero : rewar;
 				RewardPackItem item = CalculateRewardItem(random, packProp, player);
+				if (item == null)
+				{
+					continue;
+				}
 				addSucessful = InventoryHelper.Add(player.Id, inventory, inventoryMax, item.itemType, item.itemNum, "AddSpectreReward");
 				
 				if (!addSucessful)
