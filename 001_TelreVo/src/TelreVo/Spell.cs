@@ -120,10 +120,6 @@ namespace TelreVo
 				return null;
 			}
 			
-			// The spell keeps the level as passed. Only the parts and the caster below use the
-			// clamped level.
-			spell = new Spell(props, level, entity);
-			
 			// An out-of-range level is logged and clamped to the highest defined level, so data
 			// gaps degrade instead of throwing.
 			if (level >= props.levelProps.Count)
@@ -131,6 +127,9 @@ namespace TelreVo
 				UniversalLogger.LogError("[SpellFactory] Missing spell level properties for " + id.ToString());
 				level = props.levelProps.Count-1;
 			}
+			
+			// The spell keeps the clamped level, as do the parts and the caster below.
+			spell = new Spell(props, level, entity);
 			
 			SpellLevelProperties levelProps = props.levelProps[level];
 			foreach( SpellPartProperties partProps in levelProps.partProps )
@@ -206,8 +205,26 @@ namespace TelreVo
 			// create the caster object
 			string path = "Prefabs/Spell/" + spellProps.levelProps[level].spellTemplate;
 
+			// Initialize based on id
+			SpellResource spell_res = GameData.Instance.data.ResourceData.GetSpellResource(spellProps.id);
+			if (null == spell_res)
+			{
+				// These two ids are expected to have no SpellResource, so no error is logged for
+				// them. They still get a null caster.
+				if (spellProps.id != eSpellId.SPB_ATT00_PIG && spellProps.id != eSpellId.SPB_ATT00_FAIRY)
+					UniversalLogger.LogError ("[CreateSpellCaster] Cannot find SpellResource for " + spellProps.id.ToString());
+				return null;
+			}
+
+			GameObject prefab = Resources.Load( path ) as GameObject;
+			if( null != prefab && null == prefab.GetComponent<SpellCaster>() )
+			{
+				UniversalLogger.LogError("[CreateSpellCaster] Failed to create Prefab=" + path);
+				return null;
+			}
+
 			// Spawn a clone from found template
-			GameObject res = ObjectPool.Instance.SpawnObject( Resources.Load( path ) as GameObject, Vector3.zero, null );
+			GameObject res = ObjectPool.Instance.SpawnObject( prefab, Vector3.zero, null );
 
 			if( null == res )
 			{
@@ -219,17 +236,6 @@ namespace TelreVo
 			if (null == caster)
 			{
 				UniversalLogger.LogError("[CreateSpellCaster] Failed to create Prefab=" + path);
-				return null;
-			}
-			
-			// Initialize based on id
-			SpellResource spell_res = GameData.Instance.data.ResourceData.GetSpellResource(spellProps.id);
-			if (null == spell_res)
-			{
-				// These two ids are expected to have no SpellResource, so no error is logged for
-				// them. They still get a null caster.
-				if (spellProps.id != eSpellId.SPB_ATT00_PIG && spellProps.id != eSpellId.SPB_ATT00_FAIRY)
-					UniversalLogger.LogError ("[CreateSpellCaster] Cannot find SpellResource for " + spellProps.id.ToString());
 				return null;
 			}
 			
