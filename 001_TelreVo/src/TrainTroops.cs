@@ -209,7 +209,7 @@ public class TrainTroops : TutorialStep
             //check if gladiator in progress
             if (Player.Instance.UserState.Dto.Inventory.Troops[0] == 25)
             {
-                // A null sender makes OnBuildAll skip the unsubscribe.
+                // A null sender makes OnBuildAll unsubscribe from the Build All button directly.
                 OnBuildAll(null);
             }
         }
@@ -237,6 +237,10 @@ public class TrainTroops : TutorialStep
         if (sender != null)
         {
             sender.evClick -= OnBuildAll;
+        }
+        else
+        {
+            TrainMenu.buildAll.evClick -= OnBuildAll;
         }
 
         trackTroops = false;
