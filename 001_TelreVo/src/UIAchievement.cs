@@ -71,12 +71,12 @@ public class UIAchievement : UIEntity
 		{
 			return;
 		}
-		bool retVal = achivementDto.Claim(funId.ToString());
+		bool retVal = InventoryHelper.Add(playerDto.Id, playerDto.Inventory, data, maxHb, Player.Instance.UserState.Transaction);
 		if(!retVal)
 		{
 			return;
 		}
-		retVal = InventoryHelper.Add(playerDto.Id, playerDto.Inventory, data, maxHb, Player.Instance.UserState.Transaction);
+		retVal = achivementDto.Claim(funId.ToString());
 		if(!retVal)
 		{
 			return;
