@@ -180,6 +180,7 @@ public override void Start ()
 			
 			dailyNodeHighlightName.SetText(s);
 			dailyNodeHighlightNameLeft.SetText(s);
+			dailyNodeHighlightButton.SetActive(true);
 			
 			
 			// The clamp keeps the lookup on a real PVE node. The daily node sits halfway between
@@ -529,6 +530,9 @@ public override void Start ()
 	
 	void OnDialogImmunityResponse()
 	{
+		int cost = int.Parse( matchCost.GetText() );
+		InventoryHelper.Add(Player.Instance.UserState.Dto.Id, Player.Instance.UserState.Dto.Inventory, Player.Instance.UserState.InventoryMax, eItemTypeId.ITY_GOLD_DUST, -cost, "OnMatchCostCheck", false, string.Empty, string.Empty);
+		
 		// The exclusion list is cleared so a new search starts without earlier exclusions.
 		PvPLoadGameState.excludedSummaryIds.Clear();
 		GameStateManager.Instance.LoadPvPTransition(
@@ -556,11 +560,7 @@ public override void Start ()
 		if (!isSuccess)
 			return;
 		
-		int cost = int.Parse( matchCost.GetText() );
-		InventoryMax inventoryMax = Player.Instance.UserState.InventoryMax;
-		
-		// The dust is deducted before the immunity prompt, regardless of the choice made there.
-		InventoryHelper.Add(Player.Instance.UserState.Dto.Id, Player.Instance.UserState.Dto.Inventory, inventoryMax, eItemTypeId.ITY_GOLD_DUST, -cost, "OnMatchCostCheck", false, string.Empty, string.Empty);
+		// The dust is deducted only when the battle starts, after the immunity prompt is accepted.
 		
 		// With no immunity left there is nothing to lose, so the battle starts without asking.
 		if (Player.Instance.UserState.GetImmunityTicksLeft() <= 0)
