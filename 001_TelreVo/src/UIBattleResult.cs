@@ -102,6 +102,7 @@ public class UIBattleResult : UIEntity
         trophiesObject.gameObject.SetActive(false);
         unitsObject.gameObject.SetActive(false);
         unitsLabel.gameObject.SetActive(false);
+        ratingGroup.SetActive(false);
 
         state = eShowState.Result;
         gameObject.SetActive(true);
