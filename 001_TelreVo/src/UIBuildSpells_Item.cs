@@ -104,7 +104,7 @@ public class UIBuildSpells_Item : UIButton
 			trainCostDesc.gameObject.SetActive(false);
 			requirementDesc.gameObject.SetActive(true);
 
-			requirementDescStr = loc.GetUnlockRequiredMessage(rp.unlockReqType, rp.unlockReqValue);
+			requirementDescStr = rp != null ? loc.GetUnlockRequiredMessage(rp.unlockReqType, rp.unlockReqValue) : string.Empty;
 
 			requirementDesc.SetText(requirementDescStr, 180);
 
