@@ -160,7 +160,7 @@ public class UIBuildTroops_Item : UIButton
             trainCostDesc.gameObject.SetActive(false);
             requirementDesc.gameObject.SetActive(true);
             var buildingName = loc.Get(mTrainingShed.data.GetBuildingProp().Name);
-            var desc = string.Format(loc.Get(eLocalizationId.MSG_GEN_REQUIRED_TRAININGSHED_LEVEL), require.reqBuildLv,
+            var desc = require == null ? String.Empty : string.Format(loc.Get(eLocalizationId.MSG_GEN_REQUIRED_TRAININGSHED_LEVEL), require.reqBuildLv,
                 buildingName);
             requirementDescStr = desc;
             requirementDesc.SetText(desc, 180);
