@@ -168,7 +168,7 @@ public class UIBuildTroops_Panel : UIHBox
         var ent = UIMain.Instance.troops.trainingShed;
         // Enabled state is checked again because it may have changed while the purchase check was
         // open.
-        if (currentClickedItem == null || false == currentClickedItem.isEnabled)
+        if (!is_OK || currentClickedItem == null || false == currentClickedItem.isEnabled)
             return;
 
         World world = World.Instance;
