@@ -162,7 +162,12 @@ public class UIChannelChat : UIPanel
 		var msg = new SendChannelMessage();
 		// Escape sequences such as \n in the typed text become real characters before length
 		// checks.
-		str = Regex.Unescape(str);
+		try
+		{
+			str = Regex.Unescape(str);
+		}
+		catch(System.ArgumentException)
+		{}
 		
 		try
 		{
@@ -361,6 +366,7 @@ public class UIChannelChat : UIPanel
 		if( channelUIId == ChannelUIID.Guild &&
 			dto.ChannelId != Player.Instance.UserState.Summary.GuildId)
 		{
+			isRequestingUpdate = false;
 			return;
 		}
 		
@@ -445,13 +451,19 @@ public class UIChannelChat : UIPanel
 		
 		if(dto == null)
 		{
-			OnGetMsgErrorResponse(null);
+			UnityThreadHelper.Dispatcher.Dispatch(()=>
+			{
+				OnGetMoreMsgErrorResponse(null);
+			});
 			return;
 		}
 		
 		if(!dto.IsOk)
 		{
-			OnGetMsgErrorResponse(null);
+			UnityThreadHelper.Dispatcher.Dispatch(()=>
+			{
+				OnGetMoreMsgErrorResponse(null);
+			});
 			return;
 		}
 		
