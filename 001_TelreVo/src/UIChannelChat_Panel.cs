@@ -239,7 +239,7 @@ public class UIChannelChat_Panel : UIVListDynamic
 		else if (msg.Type == ChannelMessage.GUILD_CREST_UPDATE)
 		{
 			if (_parent.isFirstRequestUpdate) return;
-			if (isInsert) return;
+			if (!isInsert) return;
 
 			ChannelMessage.GuildCrestUpdate recordData = JsonReader.Deserialize<ChannelMessage.GuildCrestUpdate> (msg.Data);
 			if (recordData == null) return;
@@ -402,7 +402,18 @@ public class UIChannelChat_Panel : UIVListDynamic
 			// dictTextMsg under the message text.
 			InitItemObjectComp();
 			itemObjectComp.SetActive(true);
-			itemObjectComp.textMessage.StringWidthToDict(UIChannelChat_Item.dictTextMsg, msg.Data);
+			string msgText = msg.Data;
+			if (msg.Type == ChannelMessage.PUBLIC_MESSAGE)
+			{
+				ChannelMessage.PublicMessageData pmd = JsonReader.Deserialize<ChannelMessage.PublicMessageData>(msg.Data);
+				if (pmd != null) msgText = pmd.Message;
+			}
+			else
+			{
+				ChannelMessage.GuildMessageData gmd = JsonReader.Deserialize<ChannelMessage.GuildMessageData>(msg.Data);
+				if (gmd != null) msgText = gmd.Message;
+			}
+			itemObjectComp.textMessage.StringWidthToDict(UIChannelChat_Item.dictTextMsg, msgText);
 			itemObjectComp.SetActive(false);
 		}
 
