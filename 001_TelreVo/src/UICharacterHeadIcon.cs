@@ -19,6 +19,7 @@ public class UICharacterHeadIcon : UIEntity
 		}
 		else
 		{
+			sprite.gameObject.SetActive( true );
 			int index = guildAtlas.GetIndexByName("Icon_" + crestId.ToString("D2"));
 			sprite.SetSprite(guildAtlas, index, false);		
 		}
@@ -26,6 +27,7 @@ public class UICharacterHeadIcon : UIEntity
 	
 	public void SetHeroIcon( int level )
 	{
+		sprite.gameObject.SetActive( true );
 		int index = guiAtlas.GetIndexByName("Command_SummonGuardians");
 		sprite.SetSprite(guiAtlas, index, false);
 		
