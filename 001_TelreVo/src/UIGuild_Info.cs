@@ -215,13 +215,15 @@ public class UIGuild_Info : UIEntity
 		}
 
 		// The summary is cleared only on success. The refresh runs in either case.
-		if (ret.IsOk) {
-			PlayerState p = Player.Instance.UserState;
-			p.Summary.GuildId = string.Empty;
-			p.Summary.GuildCrest = 0;
-		}
+		UnityThreadHelper.Dispatcher.Dispatch(() => {
+			if (ret.IsOk) {
+				PlayerState p = Player.Instance.UserState;
+				p.Summary.GuildId = string.Empty;
+				p.Summary.GuildCrest = 0;
+			}
 
-		UIMain.Instance.Refresh ();
+			UIMain.Instance.Refresh ();
+		});
 	}
 
 	/// <summary>
