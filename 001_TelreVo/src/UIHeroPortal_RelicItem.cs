@@ -93,12 +93,15 @@ public class UIHeroPortal_RelicItem : UIEntity
 
     public void OnInfoClicked(UIButton sender)
     {
+        // Relics without an entry in CharTable have no icon name, so no info is opened for them.
+        string iconName;
+        if(!CharTable.TryGetValue(relicId.ToString(), out iconName))
+            return;
+
         UIInfo info = UIMain.Instance.info;
         UIMain.Instance.OpenInfo();
         info.isUpgradeInfo = false;
-        // relicId must be a key in CharTable. The dictionary indexer throws KeyNotFoundException
-        // otherwise.
-        info.SetRelic(this.relicId, iconAtlas, CharTable[relicId.ToString()]);
+        info.SetRelic(this.relicId, iconAtlas, iconName);
 
         if(isEnhanceHero == true)
             info.backToInfoSelf = true;
