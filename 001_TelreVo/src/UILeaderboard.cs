@@ -390,6 +390,7 @@ public class UILeaderboard : UIEntity
 		if (lbResponse.Status != OperationStatus.Success)
 		{
 			UniversalLogger.LogInfo("[UILeaderboard] GetLeaderboard failed. Status=" + lbResponse.Status);
+			isInputEnabled = true;
 			return;
 		}
 		
