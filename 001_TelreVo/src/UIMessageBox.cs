@@ -4,8 +4,8 @@ using TelreVo.Ninja.Game.ServiceModel.Dtos;
 using TelreVo.Ninja.Game.Shared;
 
 /// <summary>
-/// There is one shared box. Open only stores its arguments and queues _Show, so the fields hold the
-/// latest Open's values, and _Show reads them when the queue runs it.
+/// There is one shared box. Open queues a popup that stores that call's arguments in the fields and
+/// then runs _Show, which reads them.
 /// </summary>
 public class UIMessageBox : UIEntity
 {
@@ -95,16 +95,19 @@ public class UIMessageBox : UIEntity
     /// </summary>
     public void Open(string strTitle, string strText, OnOKHandler okCallback, OnOKHandler cancelCallback = null, OnOKHandler closeCallback = null, string strOkay = "", string strCancel = "")
     {
-        _strTitle = strTitle;
-        _strText = strText;
-        _okCallback = okCallback;
-        _cancelCallback = cancelCallback;
-        _closeCallback = closeCallback;
+        UIMain.Instance.popupManager.QueuePopup(() =>
+        {
+            _strTitle = strTitle;
+            _strText = strText;
+            _okCallback = okCallback;
+            _cancelCallback = cancelCallback;
+            _closeCallback = closeCallback;
 
-        _strOkay = strOkay;
-        _strCancel = strCancel;
+            _strOkay = strOkay;
+            _strCancel = strCancel;
 
-        UIMain.Instance.popupManager.QueuePopup(_Show);
+            _Show();
+        });
     }
 
     #region private function
