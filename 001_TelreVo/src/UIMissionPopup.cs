@@ -53,6 +53,8 @@ public class UIMissionPopup : UIEntity {
 
     public void OnClose(UIButton sender)
     {
+        if (item == null)
+            return;
         // Reward reads item, so it must run before item is cleared below.
         Reward();
         MasterAudio.PlaySound(MasterAudio.SoundType.DEFAULT_AchieveClear);
