@@ -692,7 +692,7 @@ public class UIMission_Item : UIEntity
         }
         else
         {
-            btnDoItNow.SetActive(false);
+            btnDoItNow.SetActive(true);
             ExpandY(y);
 
         }
