@@ -45,7 +45,7 @@ public class UIOkCancel : MonoBehaviour {
 	}
 	
 	private void OnAnimationEnd() {
-		if (animation.clip.name == fadeOutClip.name) {
+		if (fadeOutClip != null && animation.clip.name == fadeOutClip.name) {
 			gameObject.SetActive(false);
 		}
 	}
