@@ -72,7 +72,8 @@ public class UIReplayResult : UIEntity
 		if(null != msgBox && msgBox.activeSelf())
 			msgBox.Close();
 		
-		// Each Show call adds this handler again.
+		// Keep a single subscription of this handler across Show calls.
+		playAgain.evClick -= PlayAgain;
 		playAgain.evClick += PlayAgain;
 		
 		lootObject.gameObject.SetActive( false );
