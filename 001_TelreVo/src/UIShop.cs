@@ -660,6 +660,7 @@ public class UIShop : UIEntity
         // Track Eventcenter Payment Event
         var product = GetProduct(shopItem.id);
         var tProduct = product;
+        if (tProduct != null)
         UnityThreadHelper.Dispatcher.Dispatch(() =>
         {
             Connection.TrackPayment(tProduct.productIdentifier, tProduct.price, tProduct.currencyCode);
