@@ -364,7 +364,7 @@ public class UITimer : MonoBehaviour
 	{
 		// Only the end of the fade-out destroys the object. The end of the fade-in keeps it, and
 		// Hide without a fade-out clip only deactivates it.
-		if(animation.clip.name == fadeOutClip.name)
+		if(fadeOutClip != null && animation.clip.name == fadeOutClip.name)
 		{
 			Destroy(gameObject);			
 		}
@@ -383,6 +383,6 @@ public class UITimer : MonoBehaviour
 		long currentTicks = targetTicks - World.Instance.Clock.Ticks;
 		if(currentTicks < 0)	currentTicks = 0;
 		TimeSpan delta = TimeSpan.FromTicks(currentTicks);
-		return delta.Seconds;
+		return (int)delta.TotalSeconds;
 	}
 }
