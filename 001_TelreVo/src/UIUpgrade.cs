@@ -67,10 +67,10 @@ public class UIUpgrade : UIEntity
 		var obj = Instantiate(bar.gameObject) as GameObject;
 		obj.SetActive(true);
 		obj.name = "UIUpgradeBar_" + name.ToString();
-		var pos = bar.gameObject.transform.position;
+		var pos = bar.gameObject.transform.localPosition;
 		obj.transform.parent = barGroup.transform;
 		pos.y = yOffset;
-		obj.transform.position = pos;
+		obj.transform.localPosition = pos;
 
 		yOffset -= 130;
 
@@ -183,7 +183,7 @@ public class UIUpgrade : UIEntity
 
 		//! change to selection mode
 		var mode = InputManager.Instance.modeGame.currMode;
-		var select = (InputGame_MoveEntity)mode;
+		var select = mode as InputGame_MoveEntity;
 		if (select != null)
 			UIMain.Instance.OnSelectBuilding(select.selectedEntity);
 
@@ -239,7 +239,7 @@ public class UIUpgrade : UIEntity
 		var prop = entity.data.GetBuildingLevelProp(nextLv);
 		if (prop == null)
 		{
-			SetActive(false);
+			Close();
 			return;
 		}
 
