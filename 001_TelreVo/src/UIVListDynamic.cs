@@ -372,6 +372,14 @@ public class UIVListDynamic : UIScrollView
 
     public virtual void Show()
     {
+        foreach (ListItem item in _itemList)
+        {
+            if (item.entity == null)
+                continue;
+
+            RemovePanel(item.entity.gameObject, false);
+            Destroy(item.entity.gameObject);
+        }
         _itemList.Clear();
 
         Init();
