@@ -674,7 +674,7 @@ public class World : MonoBehaviour
         entityDto.AssetId = assetId.ToString();
         entityDto.AssetType = GameData.Instance.data.BuildingData.GetProperties(assetId).Type.ToString();
         entityDto.GridX = Isometric.WorldToGridX(worldPos.x);
-        entityDto.GridZ = Isometric.WorldToGridX(worldPos.z);
+        entityDto.GridZ = Isometric.WorldToGridZ(worldPos.z);
         entityDto.Param = new Dictionary<string, string>();
 
         BuildingEntity entity = EntityFactory.Instance.CreateBuildingEntity(entityDto, playerId);
@@ -1441,7 +1441,7 @@ public class World : MonoBehaviour
             if (null == entity)
             {
                 UniversalLogger.LogInfo("Invalid event for listener" + item.ListenerId);
-                return;
+                continue;
             }
 
             changed = true;
