@@ -20,6 +20,7 @@ public class gridUpdate : MonoBehaviour {
 		// Always grows from zero; stopping coroutines cancels any hide in progress.
 		liveRadius = 0;
 		StopAllCoroutines();
+		gameObject.SetActive(true);
 		StartCoroutine(BeginShow());
 	}
 
