@@ -173,6 +173,26 @@ public class BattleJobs
     }
 
     [Fact]
+    public void PvELootOfAResourceThatNoLootBuildingOfTheMapHoldsIsZeroPerHit()
+    {
+        // NPC_PVE_001's gold dust storage holds gold dust only, and the map has no essence or rainbow essence.
+        Harness.HomeWorld();
+        Load(() => GameStateManager.Instance.LoadPvETransition("Battle", false, eMapId.LBS_NPC_PVE_001, eMapModeId.LMT_NORMAL), "Battle");
+        World world = World.Instance;
+        Scene.Home(); // the battle scene's entity factory, collision map and health bars
+        BuildingEntity storage = Scene.Building<BuildingEntity>(Player.Instance.MapState.Dto.World.Entities.Single(e => e.AssetId == "BBS_GOLD_DUST_STORAGE"));
+
+        // BattleController: Initialize at the start of the fight, Deduct on every hit on a building.
+        var loot = new LootCalculator();
+        loot.Initialize(world.Clock.Ticks, true);
+        float goldDust, essence, rEssence;
+        loot.Deduct(storage, 100, out goldDust, out essence, out rEssence);
+        Assert.Equal(100f * loot.AvailableGoldDust / storage.Health.Amount, goldDust);
+        Assert.Equal(0f, essence);
+        Assert.Equal(0f, rEssence);
+    }
+
+    [Fact]
     public void DailyMapsOfAHigherTierAreOfferedOnceTheCampaignReachesThem()
     {
         ProgressionData data = TelreVo.Server.Rules.Data.ProgressionData; // the shipped tables, as the game parses them
