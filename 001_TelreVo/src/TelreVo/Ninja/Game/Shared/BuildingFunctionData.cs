@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 using LumenWorks.Framework.IO.Csv;
@@ -282,12 +283,12 @@ namespace TelreVo.Ninja.Game.Shared
 
 				operationOK = DrUtils.GetEnum<eItemTypeId>(out d.produceType, csv[idxProduceType]);
 				if (!operationOK) { LogError("Unsupported eEntityTypeId! ( idxProduceType ) " + csv[idxProduceType]); continue; }
-				d.producePerHr = Single.Parse(csv[idxProducePerHr]);
+				d.producePerHr = Single.Parse(csv[idxProducePerHr], CultureInfo.InvariantCulture);
 				d.produceAmtMax = Int32.Parse(csv[idxProduceAmtMax]);
 				d.produceIconAmt = Int32.Parse(csv[idxProduceIconAmt]);
 				
 				d.boostCrystalsAmt = Int32.Parse(csv[idxBoostCrystalsAmt]);
-				d.boostMultiplier = Single.Parse(csv[idxBoostMultiplier]);
+				d.boostMultiplier = Single.Parse(csv[idxBoostMultiplier], CultureInfo.InvariantCulture);
 				d.boostTotalSec = Int32.Parse(csv[idxBoostTotalSec]);
 				d.speedupCostPercent = Int32.Parse(csv[idxSpeedupCostPercent]);
 
