@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using LumenWorks.Framework.IO.Csv;
 using TelreVo.Ninja.Game.Shared;
@@ -240,7 +241,7 @@ namespace TelreVo.Ninja.Game.Shared
                 // Level and amount must still be numeric when the id is blank; an empty cell makes
                 // int.Parse or float.Parse throw.
                 item.reward1Level = int.Parse(csv[idxReward1Level]);
-                item.reward1Amount = float.Parse(csv[idxReward1Amt]);
+                item.reward1Amount = float.Parse(csv[idxReward1Amt], CultureInfo.InvariantCulture);
 
                 bRet = DrUtils.GetEnum<eItemTypeId>(out item.reward2Type, csv[idxReward2Type]);
                 if (!bRet)
@@ -258,7 +259,7 @@ namespace TelreVo.Ninja.Game.Shared
                     }
                 }
                 item.reward2Level = int.Parse(csv[idxReward2Level]);
-                item.reward2Amount = float.Parse(csv[idxReward2Amt]);
+                item.reward2Amount = float.Parse(csv[idxReward2Amt], CultureInfo.InvariantCulture);
 
                 // A repeated base id overwrites the earlier row.
                 data[(uint)item.baseId] = item;
