@@ -330,6 +330,21 @@ public class BaseBuildingJobs
     }
 
     [Fact]
+    public void AnUpgradeRefusedForWantOfResourcesKeepsTheBuildingProducing()
+    {
+        BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        long t = Seconds(10 + 1800);
+        EventDto ev = pit.FindEvent();
+        inv.Essence = 299;
+
+        Assert.False(pit.OnStartUpgrade(t));
+        Assert.Equal(299, inv.Essence);
+        Assert.Equal(WorldEntityState.Active, pit.entity.State);
+        Assert.Same(ev, pit.FindEvent());
+        Assert.Equal(100, pit.ProduceAmount(t));
+    }
+
+    [Fact]
     public void J09_SellBuildingRefundsItsSellPercentOfTheFirstLevelCost()
     {
         BuildingEntity.Data beacon = Build(eEntityAssetId.BBS_LIGHT_BEACON, 5, 5);
