@@ -368,6 +368,10 @@ public class ArmyJobs
         Assert.Null(shed.FindEvent());
 
         Assert.False(pd.OnBuildTroops(Now, eEntityAssetId.CBS_CHAR_T1_LADY_RANGER, -1));
+        // A batch is refused whole when it does not fit beside what is queued.
+        int essence = Player_.Inventory.Essence;
+        Assert.False(pd.OnBuildTroops(Now, Gladiator, pd.MaxTroopsCapacity()));
+        Assert.Equal(essence, Player_.Inventory.Essence);
         for (int i = 1; i < pd.MaxTroopsCapacity(); i++)
         {
             Assert.True(pd.OnBuildTroops(Now, Gladiator, 1));
