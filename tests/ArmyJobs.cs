@@ -476,6 +476,20 @@ public class ArmyJobs
         Assert.Equal(essence, Player_.Inventory.Essence);
 
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5] = 1;
+        // The relics are complete but the essence is short: both stay where they were.
+        Player_.Inventory.Essence = 499;
+        Assert.False(pd.OnUpgradeHero(SingaKing, Now));
+        Assert.Equal(499, Player_.Inventory.Essence);
+        Assert.Equal(2, relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1]);
+        Assert.Equal(1, relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5]);
+        // The portal's timer is taken (its own event): the essence is paid back and the relics kept.
+        Player_.Inventory.Essence = essence;
+        Assert.True(WorldDtoHelper.AddEvent(Player_.World, Now, 60, portal.entity.Id, Now));
+        Assert.False(pd.OnUpgradeHero(SingaKing, Now));
+        Assert.Equal(essence, Player_.Inventory.Essence);
+        Assert.Equal(2, relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1]);
+        Assert.Equal(1, relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5]);
+        Player_.World.Events.Remove(WorldDtoHelper.FindEvent(Player_.World, portal.entity.Id));
         Assert.True(pd.OnUpgradeHero(SingaKing, Now));
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R1] = 2;
         relics[(int)eRelicId.RBS_CHAR_HERO_SINGA_KING_RELIC_R5] = 1;
