@@ -266,6 +266,33 @@ public class BattleJobs
     }
 
     [Fact]
+    public void J27_FindMatchRefusedAtTheShieldWarningKeepsTheMatchCost()
+    {
+        World world = Harness.HomeWorld();
+        UIMain ui = Scene.Home();
+        PlayerState me = Player.Instance.UserState;
+        Assert.True(me.GetImmunityTicksLeft() > 0); // the freshman shield the tutorial gave
+        int gold = me.Dto.Inventory.GoldDust, cost;
+        eItemTypeId pay;
+        Assert.True(GameData.Instance.data.ProgressionData.GetMatchCost(WorldDtoHelper.TreeOfLifeLevel(world.Dto), out pay, out cost));
+        Assert.True(gold >= cost);
+        me.Dto.Progression.Loot[0].StarCount[0] = 3; // the first raid of the tutorial
+        me.Dto.Progression.NextDailyMap[0] = eMapId.LBS_NULL.ToString(); // today's daily map won
+
+        // UIAttackSelection.OnFindMatch warns that attacking ends the shield; Cancel starts no search.
+        Scene.Click(ui.btnAttack);
+        UIAttackSelection selection = GUIController.Instance.AttackSelection.GetComponent<UIAttackSelection>();
+        Harness.RunUntil(() => selection.matchCost.GetText() == cost.ToString());
+        Scene.Click(selection.btnFindMatch);
+        UIMessageBox warning = GUIController.Instance.ModalPopup;
+        Assert.True(warning.activeSelf());
+        Scene.Click(warning.btnCancel);
+        Assert.Null(GameStateManager.Instance.async);
+        Assert.Equal(gold, me.Dto.Inventory.GoldDust);
+        Assert.Equal(gold, GetPlayer().Inventory.GoldDust);
+    }
+
+    [Fact]
     public void ABattleResultNeverClaimsMoreLootThanTheBaseOffered()
     {
         Harness.HomeWorld();
