@@ -123,7 +123,7 @@ public class UIBuildSpells_Panel : UIHBox
 	public void OnSpellClick_OK(bool is_OK)
 	{
 		// The item is rechecked because its state can change while the purchase prompt is open.
-		if( null == currentClickedItem || eSpellId.SPB_NULL == currentClickedItem.spellId )
+		if( !is_OK || null == currentClickedItem || eSpellId.SPB_NULL == currentClickedItem.spellId )
 		{
 			return;
 		}
