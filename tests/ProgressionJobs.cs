@@ -76,6 +76,34 @@ public class ProgressionJobs
     }
 
     [Fact]
+    public void J56_ASecondTapOnTheMissionPopupsCloseStillLetsTheNextMissionBePaid()
+    {
+        ArmyJobs.Home();
+        UIMain main = Scene.Home();
+        StandIn.RunFrame();
+        UIMissionPopup popup = main.missionPopup;
+        int crystal = Me.Dto.Inventory.Crystal;
+
+        // Two missions complete together: the popup shows the first and holds the second.
+        popup.Show(Mission(PlayerMissionBaseId.PMB_TRAIN_START_CHAR_ANY));
+        popup.Show(Mission(PlayerMissionBaseId.PMB_BUILD_GOLD_DUST_PIT));
+        // A double tap on close pays the first once.
+        Scene.Click(popup.btnClose);
+        Scene.Click(popup.btnClose);
+        Assert.Equal(crystal + 5, Me.Dto.Inventory.Crystal);
+
+        // After the pause the second is shown, and its close pays it; after the next pause the popup closes.
+        StandIn.RunFrame(2.1f);
+        StandIn.RunFrame();
+        Assert.True(popup.gameObject.activeSelf);
+        Scene.Click(popup.btnClose);
+        Assert.Equal(crystal + 10, Me.Dto.Inventory.Crystal);
+        StandIn.RunFrame(2.1f);
+        StandIn.RunFrame();
+        Assert.False(popup.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void Missions_StartedUpgradeCompletesAndACollectCommandCarriesItsClaim()
     {
         World world = ArmyJobs.Home();
