@@ -155,6 +155,23 @@ public class BaseBuildingJobs
     }
 
     [Fact]
+    public void ADueEventWhoseBuildingIsGoneDoesNotHoldUpTheOthers()
+    {
+        Scene.Home();
+        BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
+        Assert.True(pit.OnBuild(now));
+        Scene.Building<BuildingEntity>(pit.entity);
+
+        // An event stored for a building the world has no entity for, due together with the pit's
+        // construction end (World walks the list from its end, so it comes first).
+        world.Dto.Events.Add(new EventDto(Seconds(10), "gone", now));
+        world.Clock.SetServerTime(Seconds(20));
+        world.TickUpdate(0f);
+        Assert.Equal(1, pit.entity.Level);
+        Assert.Equal(WorldEntityState.Active, pit.entity.State);
+    }
+
+    [Fact]
     public void ConstructWithoutAFreeBuilderOrEnoughResourcesIsRefusedAndSpendsNothing()
     {
         BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
