@@ -233,7 +233,7 @@ public class BattleResult
         var info = new SpectreInfoDto();
 
         info.characterGridX = WorldPathCollisionMap.WorldToGridX(character.GroundPosition.x);
-        info.characterGridZ = WorldPathCollisionMap.WorldToGridX(character.GroundPosition.z);
+        info.characterGridZ = WorldPathCollisionMap.WorldToGridZ(character.GroundPosition.z);
         info.IsHero = character.assetId.IsHeroes();
 
         // Nothing is recorded unless a building spawns. The recorded position is then replaced by
