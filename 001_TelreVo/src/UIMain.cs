@@ -1412,7 +1412,7 @@ public class UIMain : UIEntity
 	{
 		InputModeBase mode = InputManager.Instance.modeGame.currMode;
 
-		var moveEntityMode = ((InputGame_MoveEntity)mode);
+		var moveEntityMode = mode as InputGame_MoveEntity;
 		if(moveEntityMode == null) return;
 
 		var selectedEntity = moveEntityMode.selectedEntity;
@@ -1483,7 +1483,7 @@ public class UIMain : UIEntity
 	{
 		InputModeBase mode = InputManager.Instance.modeGame.currMode;
 
-		var moveEntityMode = ((InputGame_MoveEntity)mode);
+		var moveEntityMode = mode as InputGame_MoveEntity;
 		if(moveEntityMode == null) return;
 
 		var selectedEntity = moveEntityMode.selectedEntity;
@@ -1514,7 +1514,7 @@ public class UIMain : UIEntity
 	{
 		InputModeBase mode = InputManager.Instance.modeGame.currMode;
 
-		var moveEntityMode = ((InputGame_MoveEntity)mode);
+		var moveEntityMode = mode as InputGame_MoveEntity;
 		if(moveEntityMode == null) return;
 
 		var selectedEntity = moveEntityMode.selectedEntity;
@@ -1534,7 +1534,7 @@ public class UIMain : UIEntity
 	{
 		InputModeBase mode = InputManager.Instance.modeGame.currMode;
 
-		var moveEntityMode = ((InputGame_MoveEntity)mode);
+		var moveEntityMode = mode as InputGame_MoveEntity;
 		if(moveEntityMode == null) return;
 		
 		var selectedEntity = moveEntityMode.selectedEntity;
@@ -1579,7 +1579,7 @@ public class UIMain : UIEntity
 	{		
 		InputModeBase mode = InputManager.Instance.modeGame.currMode;
 		
-		InputGame_MoveEntity moveEntityMode = ((InputGame_MoveEntity)mode);
+		InputGame_MoveEntity moveEntityMode = mode as InputGame_MoveEntity;
 		if(moveEntityMode != null)
 			moveEntityMode.SwitchTarget(e);
 	}
