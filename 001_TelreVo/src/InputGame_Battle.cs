@@ -1,263 +1,445 @@
 using UnityEngine;
 using System;
-using System.Linq;
 using TelreVo;
-using TelreVo.Ninja.Game;
-using TelreVo.Ninja.Game.ServiceModel.Dtos;
+using TelreVo.Math;
+using System.Collections.Generic;
 using TelreVo.Ninja.Game.Shared;
-using TelreVo.Ninja.Net;
-using Math = TelreVo.Math;
-
-[Serializable]
-public class BattleTouch
-{
-    public int fingerId;
-    public TouchPhase phase;
-    public Vector2 position;
-}
+using TelreVo.Ninja.Game.ServiceModel.Dtos;
 
 /// <summary>
-/// Turns touches into deploys. A release after holding at least 0.02 s deploys once. Holding 0.3 s
-/// or more auto-deploys at intervals of 0.35 s, then 0.27 s, then 0.25 s (0.19 clamped to the 0.25
-/// minimum).
+/// Battle input mode. Live touches are buffered on each frame and passed to one BattleInput per
+/// finger on the fixed step. Deployments are read back from ActionBuffer by frame, so live play and
+/// replay deploy through the same path.
 /// </summary>
-[Serializable]
-public class BattleInput
+public class InputGame_Battle : InputModeGameBase
 {
-    // constants
-    static float MinHoldTimeToDeploy = 0.02f;           // min time to hold to trigger deploy
-    static float MinHoldTimeToAutoDeploy = 0.3f;        // min time to hold to before auto deploy 
-    static float AutoDeployMinInterval = 0.25f;         // the min interval for auto deploying (top speed)
-    static float AutoDeployMaxInterval = 0.35f;         // the max interval for auto deploying
-    static float AutoDeployIntervalStepDecrease = 0.08f;//per pin roll how much to adjust the intervals by to simulate a slow down
+	private bool isCameraEnabled = true;
+	public static int DeployCount { get; set; }
+	public static int FrameCounter { get; set; }
+	public static BattleActionBuffer ActionBuffer { get; set; }
+	private bool IsReplay { get; set; }
 
-    // serialized
-    public bool isHolding;
-    public bool isMoving;
-    public float holdTimer;
+	/// <summary>
+	/// Fixed pools: at most MaxTouches touches are buffered between fixed steps, and finger ids
+	/// from MaxInputs upward are ignored.
+	/// </summary>
+	private static int MaxTouches = 50;
+	private static int MaxInputs = 10;
 
-    // keep in sync
-    public bool isAutoDeployEnabled;
-    public float autoDeployInterval;
-    
-    public float autoDeployTimer;
-    
-    // internal
-    private Vector2 lastPos;
+	public static eItemTypeId selectedType;
+	public static int selectedEnumIndex;
 
-    public BattleInput()
-    {
-        autoDeployTimer = 0f;
-        autoDeployInterval = AutoDeployMaxInterval;
-    }
+	private bool hasInputFocus = false;
+	private int numTouches = 0;
 
-    public void FixedUpdate(float dt)
-    {
-        if( isHolding )
-        {
-            holdTimer += dt;
-        }
-        else
-        {
-            holdTimer = 0f;
-        }
-        
-        // Re-evaluated every tick, so auto deploy starts on the tick where the hold reaches 0.3 s.
-        isAutoDeployEnabled = (holdTimer >= MinHoldTimeToAutoDeploy);
-        if( isAutoDeployEnabled )
-        {
-            autoDeployTimer -= dt;
-            if( autoDeployTimer <= 0f )
-            {
-                // autoDeployTimer starts at 0, so the first auto deploy fires on the tick auto
-                // deploy is enabled.
-                TryDeploy( lastPos );
-                // Adding to the timer, rather than assigning, carries leftover time so the cadence
-                // does not drift with dt.
-                autoDeployTimer += autoDeployInterval;
+	private BattleTouch[] touches = new BattleTouch[MaxTouches];
+	private BattleInput[] inputs = new BattleInput[MaxInputs];
+	private Dictionary<eSpellId, Entity> Spells = new Dictionary<eSpellId, Entity>();
+	
+	public InputGame_Battle(BattleActionBuffer actionBuffer, bool isReplay)
+	{
+		this.IsReplay = isReplay;
+		// Input is captured as soon as the battle mode is created.
+		setCapture();
+		ActionBuffer = actionBuffer;
+		FrameCounter = 0;
+		DeployCount = 0;
+		
+		hasInputFocus = false;
+		isCameraEnabled = true;
+
+		// Inputs and touches are allocated once here and reused on every frame.
+		for(int index = 0; index < MaxInputs; index++)
+		{
+			inputs[index] = new BattleInput();
+		}
+
+		for(int index = 0; index < MaxTouches; index++)
+		{
+			touches[index] = new BattleTouch();
+		}
+
+		deployQueue.Clear();
+		deployIndex = 0;
+
+		errorOutOfUnits = GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_ALL_TROOPS_USED);
+		errorChooseOtherUnit = GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_OTHER_TROOP_LEFT);
+		errorZone = GameData.Instance.data.Localization.Get(eLocalizationId.MSG_GEN_INVALID_PLACEMENT);
+	}
+
+
+	class DeployRecord
+	{
+		public Vector3 pos;
+		public eItemTypeId typeId;
+		public int enumIndex;
+		public DeployRecord() {}
+	}
+	
+	public delegate void onDeploy(Entity deployed);
+	public onDeploy OnDeployUnit;
+	
+	public static string errorOutOfUnits;
+	public static string errorChooseOtherUnit;
+	public static string errorZone;
+	
+	public override string name() { return "Game_Battle"; }
+
+	public override void OnUpdate(float dt)
+	{
+		if(hasInputFocus == true)
+		{
+			UpdateInput();
+		}
+	}
+
+	public void FixedUpdate(float dt)
+	{
+		if(IsReplay == true)
+		{
+			return;
+		}
+
+		for(var index = 0; index < numTouches; index++)
+		{
+			BattleTouch touch = touches[index];
+			// inputs has only MaxInputs slots, so higher finger ids are dropped rather than
+			// indexing past the array.
+			if(touch.fingerId >= MaxInputs)
+			{
+				continue;
+			}
+
+			switch(touch.phase)
+			{
+				case TouchPhase.Began:
+					inputs[touch.fingerId].OnBegin(touch.position);
+					break;
+				
+				case TouchPhase.Moved:
+					inputs[touch.fingerId].OnMove(touch.position);
+					break;
                 
-                autoDeployInterval -= AutoDeployIntervalStepDecrease;
-                if(autoDeployInterval < AutoDeployMinInterval)
-                {
-                    autoDeployInterval = AutoDeployMinInterval;
-                }
-            }
-        }
-        else
-        {
-            // Resets so the next hold starts again from the slowest interval.
-            autoDeployTimer = 0f;
-            autoDeployInterval = AutoDeployMaxInterval;
-        }
-    }
+				case TouchPhase.Ended:
+				case TouchPhase.Canceled:
+					inputs[touch.fingerId].OnEnd(touch.position);
+					break;
 
-    // async touch events - appended to FixedUpdate
-    public void OnBegin(Vector2 pos)
-    {
-        isHolding = true;
-        isMoving = false;
-        lastPos = pos;
-    }
-    public void OnMove(Vector2 pos)
-    {
-        if( !isMoving )
-        {
-            // Add dead zone of 8 px
-            Vector2 offset = pos - lastPos;
-            // 64 is 8 px squared. Smaller moves before the first real move are ignored.
-            if(offset.sqrMagnitude < 64.0f)
-            {
-                return;
-            }
-        }
+				default:
+					break;
+			}
+		}
 
-        isHolding = isAutoDeployEnabled; // if auto deploy is enabled, moving will not cease the auto deploy
-        isMoving = true;
-        lastPos = pos;
-    }
-    public void OnEnd(Vector2 pos)
-    {
-        if( holdTimer >= MinHoldTimeToDeploy && !isAutoDeployEnabled ) // we don't deploy if returning from an auto deploy
-        {
-            TryDeploy(pos);
-        }  
-        
-        isHolding = false;
-        lastPos = pos;
-        holdTimer = 0f;
-        autoDeployTimer = 0f;
-        autoDeployInterval = AutoDeployMaxInterval;
-    }
+		// This empties the touch buffer. UpdateInput appends from index 0 until the next fixed
+		// step, so the touches gathered in between must fit in MaxTouches.
+		numTouches = 0;
+		isCameraEnabled = true;
+		
+		foreach(BattleInput input in inputs)
+		{
+			input.FixedUpdate(dt);
+			// The camera is disabled while any finger's input has auto deploy enabled.
+			isCameraEnabled &= input.isAutoDeployEnabled == false;
+		}
+	}
 
-    private void TryDeploy(Vector2 pos)
-    {
-        if(!CanDeploy())
-        {
-            // Chooses the error text: nothing left at all, or only the selected item is
-            // unavailable.
-            if(!InventoryHelper.AnythingLeftToDeploy(Player.Instance.UserState))
-            {
-                UIStatic.Instance.logger.LogError(InputGame_Battle.errorOutOfUnits);
-            }
-            else
-            {
-                UIStatic.Instance.logger.LogError(InputGame_Battle.errorChooseOtherUnit);
-            }
-            return;
-        }
-        WriteDeploy(pos);
-    }
+	public override bool OnMultiTouch(InputManager.MyTouch[] touches)
+	{
+		// beginCheck is true if any touch began. endCheck is true only if every touch ended or was
+		// canceled, and also when the array is empty.
+		bool beginCheck = false;
+		bool endCheck = true;
+		foreach(InputManager.MyTouch t in touches)
+		{
+			beginCheck |= (t.phase == TouchPhase.Began);
+			endCheck &= (t.phase == TouchPhase.Canceled || t.phase == TouchPhase.Ended);
+		}
+		
+		if(beginCheck == true)
+		{
+			hasInputFocus = true;
+		}
+		else if (endCheck == true)
+		{
+			// Gather the final Ended/Canceled phases before focus is dropped, otherwise those
+			// touches would never reach the inputs.
+			UpdateInput();
 
-    private bool CanDeploy()
-    {
-        PlayerState ps = Player.Instance.UserState;
-        
-        // The guild fort is the only build item that passes. Other build ids fall through to
-        // false.
-        if (InputGame_Battle.selectedType == eItemTypeId.ITY_BUILD)
-        {
-            eEntityAssetId id = (eEntityAssetId)InputGame_Battle.selectedEnumIndex;
-            if( id == eEntityAssetId.BBS_GUILD_FORT )
-            {
-                PlayerDto mapDto = ps.Dto;
-                GuildFort buildGuildFort = World.Instance.GetGuildFort( mapDto.Id );
-                if( buildGuildFort != null )
-                {
-                    // can't deploy guild fort if it already exists
-                    return false;
-                }
-                return true;
-            }
-        }
-        else if (InputGame_Battle.selectedType == eItemTypeId.ITY_CHAR)
-        {
-            eEntityAssetId id = (eEntityAssetId)InputGame_Battle.selectedEnumIndex;
-            // A hero also needs a Ready state in the inventory.
-            bool canDeploy = ps.GetTroopCount(id) > 0;
+			hasInputFocus = false;
+		}
 
-            if (eEntityAssetIdEnums.IsHeroes(id))
-            {    
-                HeroDto heroDto = HeroHelper.GetHero(ps.Dto.Inventory, id);
-                canDeploy &= heroDto != null && heroDto.State == HeroState.Ready.ToString(); //only can deploy when the hero is in ready mode
-            }
-            return canDeploy;
-        }
-        else if (InputGame_Battle.selectedType == eItemTypeId.ITY_SPELL)
-        {
-            return Player.Instance.UserState.GetSpellCount((eSpellId)InputGame_Battle.selectedEnumIndex) > 0;
-        }
+		return true;
+	}
+	
+	public override bool OnTouchBegin(Vector2 pos)
+	{
+		hasInputFocus = true;
 
-        return false;
-    }
+		// In a replay the camera always follows touches, since no deployment input is taken.
+		if(isCameraEnabled == true || IsReplay == true)
+		{	
+			InputManager.Instance.modeCamera.OnTouchBegin(pos);
+			setCapture();
+		}
+		return true;
+	}
 
-    private bool WriteDeploy(Vector2 pos)
-    {
-        Ray ray = InputManager.Instance.GetScreenToWorldRay(pos);
-        float distance = 0.0f;
+	public override bool OnTouchEnd(Vector2 pos)
+	{
+		hasInputFocus = false;
+		UpdateInput();
 
-        if (!World.Instance.mCollisionMap.GroundPlane.Raycast(ray, out distance))
-        {
-            UIStatic.Instance.logger.LogError(InputGame_Battle.errorZone);
-            World.Instance.mBuildingBoundary.Flash();
-            return false;
-        }
+		if(isCameraEnabled == true || IsReplay == true)
+		{
+			InputManager.Instance.modeCamera.OnTouchEnd(pos);
+			setCapture();
+		}
+		return false;
+	}
+	
+	public override bool OnHold(Vector2 pos, float dur)
+	{
+		if(isCameraEnabled == true || IsReplay == true)
+		{
+			InputManager.Instance.modeCamera.OnHold(pos, dur);
+			setCapture();
+		}
+		return true;
+	}
 
-        // Anything that is not a spell, including a guild fort build, is placed like a character.
-        bool isCharacter = (eItemTypeId.ITY_SPELL != InputGame_Battle.selectedType);
+	public override bool OnDrag(Vector2 pos, Vector2 delta)
+	{
+		if(isCameraEnabled == true || IsReplay == true)
+		{
+			InputManager.Instance.modeCamera.OnDrag(pos, delta);
+			setCapture();
+		}
+		return true;
+	}
 
-        Vector3 worldPos = ray.GetPoint(distance);
+	public override bool OnZoom(float delta, InputManager.MyTouch[] touches)
+	{
+		hasInputFocus = false;
+		UpdateInput();
 
-        if (isCharacter)
-        {
-            // should match Math.Isometric.ScreenPixelBound
-            float ScreenPixelBound = 6.0f;
-            // A point 1 to 6 grid cells outside an edge, bounds inclusive, is pulled to 0.99 of a
-            // cell outside it. For example, x between -6·GridX and -GridX becomes -0.99·GridX.
-            if (worldPos.x <= -Math.Isometric.GridX && worldPos.x >= -Math.Isometric.GridX * ScreenPixelBound)
-            {
-                worldPos.x = -Math.Isometric.GridX * 0.99f;
-            }
-            if (worldPos.x <= (Math.Isometric.MapSizeInGrid + ScreenPixelBound) * Math.Isometric.GridX && worldPos.x >= (Math.Isometric.MapSizeInGrid + 1) * Math.Isometric.GridX)
-            {
-                worldPos.x = (Math.Isometric.MapSizeInGrid + 0.99f) * Math.Isometric.GridX;
-            }
-            if (worldPos.z <= -Math.Isometric.GridZ && worldPos.z >= -Math.Isometric.GridZ * ScreenPixelBound)
-            {
-                worldPos.z = -Math.Isometric.GridZ * 0.99f;
-            }
-            if (worldPos.z <= (Math.Isometric.MapSizeInGrid + ScreenPixelBound) * Math.Isometric.GridZ && worldPos.z >= (Math.Isometric.MapSizeInGrid + 1) * Math.Isometric.GridZ)
-            {
-                worldPos.z = (Math.Isometric.MapSizeInGrid + 0.99f) * Math.Isometric.GridZ;
-            }
-        }
+		if(isCameraEnabled == true || IsReplay == true)
+		{
+			InputManager.Instance.modeCamera.OnZoom(delta, touches);
+			setCapture();
+		}
+		return true;
+	}
 
-        // Only characters are checked against the safe zone. Spells land wherever the ray hits the
-        // ground.
-        if (isCharacter && World.Instance.mCollisionMap.collision.IsCollidedWithSafeZone(Math.Isometric.WorldToGridX(worldPos.x),
-                                                               Math.Isometric.WorldToGridZ(worldPos.z),
-                                                               1,
-                                                               1,
-                                                               WorldPathCollisionMap.WorldGridSafeBorder))
-        {
-            UIStatic.Instance.logger.LogError(InputGame_Battle.errorZone);
-            World.Instance.mBuildingBoundary.Flash();
-            // No action is written and nothing is consumed here.
-            return true;
-        }
+	public override bool OnPan(Vector2 pos, Vector2 delta)
+	{
+		hasInputFocus = false;
+		UpdateInput();
 
-        // The action is recorded with the current frame. Only troops and spells are consumed; a
-        // guild fort build consumes nothing here.
-        InputGame_Battle.ActionBuffer.WriteDeploy(worldPos, InputGame_Battle.FrameCounter);
-        // consume troop
-        if (InputGame_Battle.selectedType == eItemTypeId.ITY_CHAR)
-        {
-            Player.Instance.UserState.ConsumeTroop((eEntityAssetId)InputGame_Battle.selectedEnumIndex, 1);
-        }
-        else if (InputGame_Battle.selectedType == eItemTypeId.ITY_SPELL)
-        {
-            Player.Instance.UserState.ConsumeSpell((eSpellId)InputGame_Battle.selectedEnumIndex, 1);
-        }
+		if(isCameraEnabled == true || IsReplay == true)
+		{
+			InputManager.Instance.modeCamera.OnPan(pos, delta);
+			setCapture();
+		}
+		return true;
+	}
 
-        return true;
-    }
+	private void UpdateInput()
+	{
+		// A replay ignores live touches; its deployments come only from the action buffer.
+		if(IsReplay == true)
+		{
+			return;
+		}
+
+		for(int touchIndex = 0; touchIndex < Input.touchCount; ++touchIndex)
+		{
+			if(numTouches >= MaxTouches)
+			{
+				break;
+			}
+			BattleTouch b = touches[numTouches++];
+			
+			Touch t = Input.touches[touchIndex];
+			b.fingerId = t.fingerId;
+			b.phase = t.phase;
+			b.position = t.position;
+		}
+	}
+
+	public void OnTapSelect(eItemTypeId typeId, int enumIndex)
+	{
+		// The selection is only recorded with the current frame. selectedType changes later, when
+		// ProcessActionBuffer dequeues the record, so replays see the same order.
+		ActionBuffer.WriteSelect(typeId, enumIndex, FrameCounter);
+	}
+
+	/// <summary>
+	/// Drains every action due at the current frame into deployQueue, then applies at most one
+	/// queued record per call.
+	/// </summary>
+	public void ProcessActionBuffer()
+	{
+		while(true)
+		{
+			BattleActionType action = ActionBuffer.GetNextAction(FrameCounter);
+			if(action == BattleActionType.None)
+			{
+				break;
+			}
+
+			switch(action)
+			{
+				case BattleActionType.Deploy:
+					Vector3 pos;
+					ActionBuffer.ReadDeploy(out pos);
+					DeployRecord deployRecord = new DeployRecord();
+					deployRecord.pos = pos;
+					// ITY_NULL marks a deploy record; a select record keeps the chosen type.
+					deployRecord.typeId = eItemTypeId.ITY_NULL;
+					deployQueue.Add(deployRecord);
+					break;
+
+				case BattleActionType.SelectUnit:
+					DeployRecord selectRecord = new DeployRecord();
+					ActionBuffer.ReadSelect(out selectRecord.typeId, out selectRecord.enumIndex);
+					deployQueue.Add(selectRecord);
+					break;
+
+				default:
+					UniversalLogger.LogError("[InputGame_Battle] Unsupported Action Type");
+					break;
+			}
+		}
+
+		// With a backlog, one record is applied on every 4th frame, while a single pending record
+		// is applied at once. Example: 3 pending at frame 5 gives one at frame 8, one at 12, and
+		// the last on the next call.
+		int deployQueueCount = (deployQueue.Count - deployIndex);
+		if((deployQueueCount > 0 && (FrameCounter % 4) == 0) ||
+		   deployQueueCount == 1)
+		{ // Time to deploy unit
+			DeployRecord record = deployQueue[deployIndex++];
+			if(record.typeId == eItemTypeId.ITY_NULL)
+			{
+				OnDeploy(record.pos);
+			}
+			else
+			{
+				selectedType = record.typeId;
+				selectedEnumIndex = record.enumIndex;
+			}
+		}
+	}
+
+
+	/// <summary>
+	/// Records are never removed; deployIndex points at the next unapplied one.
+	/// </summary>
+	private List<DeployRecord> deployQueue = new List<DeployRecord>(2048);
+	private int deployIndex = 0;
+	/// <summary>
+	/// Deploys whatever the latest applied select record chose.
+	/// </summary>
+	private void OnDeploy(Vector3 pos)
+	{
+		if(selectedType == eItemTypeId.ITY_CHAR)
+		{
+			eEntityAssetId eAssetId = (eEntityAssetId)selectedEnumIndex;
+			InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
+
+			int charLevel = eEntityAssetIdEnums.IsHeroes( eAssetId ) 
+				? HeroHelper.GetHero(inventory, eAssetId).Level
+				: ResearchHelper.GetCharLevel((eEntityAssetId)selectedEnumIndex, inventory.ResearchState);
+			
+			CharacterEntity createdEntity = World.Instance.CreateCharacterEntity((eEntityAssetId)selectedEnumIndex, pos, Player.Instance.UserState.Dto.Id, charLevel);
+			createdEntity.Notify.OnDestroyed += BattleController.Instance.OnCharacterDestroyed;
+			if(OnDeployUnit != null)
+			{
+				OnDeployUnit(createdEntity);
+			}
+		}
+		else if(selectedType == eItemTypeId.ITY_SPELL)
+		{
+			CastSpell((eSpellId)selectedEnumIndex, pos);
+		}
+		else if(selectedType == eItemTypeId.ITY_BUILD &&
+		       selectedEnumIndex == (int)eEntityAssetId.BBS_GUILD_FORT)
+		{
+			GuildFort enGuildFort = (GuildFort)(World.Instance.CreateBuildingEntity(eEntityAssetId.BBS_GUILD_FORT, pos, Player.Instance.UserState.Dto.Id));
+			enGuildFort.isAttacker = true;
+			enGuildFort.AttackingPosition = pos;
+		}
+
+		MasterAudio.PlaySound(GameData.Instance.sfxResource.Get((eEntityAssetId)selectedEnumIndex,SFXResource.eEvent.UnitDeploy), pos);
+
+		BattleController.Instance.Result.AddDeployInfo((int)selectedType, selectedEnumIndex);
+		DeployCount++;
+
+		// Only a replay consumes troop and spell counts here.
+		if(IsReplay == true)
+		{
+			if(selectedType == eItemTypeId.ITY_CHAR)
+			{
+				Player.Instance.UserState.ConsumeTroop((eEntityAssetId)selectedEnumIndex, 1);
+			}
+			else if(selectedType == eItemTypeId.ITY_SPELL)
+			{
+				Player.Instance.UserState.ConsumeSpell((eSpellId)selectedEnumIndex, 1);
+			}
+		}
+
+		UIBattleMain.Instance.Refresh();
+	}
+	
+	private void CastSpell(eSpellId spellId, Vector3 location)
+	{
+		Entity playerEntity = GetPlayerEntity(spellId);
+		if(null == playerEntity)
+		{
+			return;
+		}
+		playerEntity.ActiveSpell.Cast(null, location);
+	}
+	
+	/// <summary>
+	/// One hidden caster entity is cached per spell id. Its level is read once, on the first cast
+	/// of that spell.
+	/// </summary>
+	private Entity GetPlayerEntity(eSpellId spellId)
+	{
+		if(Spells.ContainsKey(spellId))
+		{
+			return Spells[spellId];
+		}
+
+		SpellData data = GameData.Instance.data.SpellData;
+		PlayerDto player = Player.Instance.UserState.Dto;
+		int spellLevel = ResearchHelper.GetAvailableSpellLevel(spellId, player.Inventory.ResearchState);
+
+		GameObject entityRoot = new GameObject();
+		Entity entity = entityRoot.AddComponent<Entity>();
+		entity.OwnerId = Player.Instance.GetPlayerBattleId(player.Id);
+		entity.ActiveSpell = Spell.Create(data, spellId, spellLevel, entity);
+
+		GameObject entityInstance = new GameObject();
+		entityInstance.AddComponent<EntityRepresentation>();
+		entityInstance.transform.parent = entityRoot.transform;
+
+		BattleProperties battleProps = new BattleProperties
+		{
+			attributes = 0,
+			targetFlags = 0
+		};
+		// Spells cast through this entity may target both air and ground.
+		battleProps.targetFlags |= EntityFlag.air;
+		battleProps.targetFlags |= EntityFlag.ground;
+		entity.BattleProps = battleProps;
+		if(entity.SpellInfluence == null)
+		{
+			entity.SpellInfluence = new EntitySpellInfluence(entity);
+		}
+		
+		Spells[spellId] = entity;
+		return entity;
+	}
 }
