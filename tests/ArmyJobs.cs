@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 10, J18-J25: troops, spells, research and heroes. The spell and hero jobs run their panels'
+/// Troops, spells, research and heroes. The spell and hero jobs run their panels'
 /// handlers in the home scene (Scene.Home) on buildings made from their prefabs; the other
 /// tests run the rules on the building's own BuildingEntity.Data. Commands go as World sends them and
 /// the result is read off the player's DTOs and, where the server keeps it, a fresh GetPlayer.

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 9, base building (J5-J17): each job's rules on the player's DTOs as the entity and UI code call
+/// Base building: each job's rules on the player's DTOs as the entity and UI code call
 /// them (BuildingEntity.Data is the entity's own rules object), the command built as that code builds it,
 /// World.QueueCommand and the ProcessCommands round trip to the server stand-in.
 /// </summary>
@@ -139,7 +139,7 @@ public class BaseBuildingJobs
         Assert.Equal(gold - 1000, inv.GoldDust);
         Harness.Flush();
 
-        // A rating decoration (the Legionnaire's, J52's) is refused below its rank and built at it: World.Load's influence
+        // A rating decoration (the Legionnaire's) is refused below its rank and built at it: World.Load's influence
         // map then holds its aura over the pit beside it, and the player's raids take its 10% loot boost.
         BuildingEntity.Data deco = Place(eEntityAssetId.BBS_RATING_AOI_DECO00_LEGIONNAIRE, 8, 5);
         inv.GoldDust = gold; // its 2000 gold, after the deck's 1000

@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 11: battles, replays and visits (J26-J31). The load states run against the server stand-in up
+/// Battles, replays and visits. The load states run against the server stand-in up
 /// to the scene they ask for; the fight is scene content, so its result is built by the result
 /// states' own CreateEndBattle.
 /// </summary>

@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 12: guilds, chat and inbox (J32-J47). Every request is sent by the UI handler (on the scene parts
+/// Guilds, chat and inbox. Every request is sent by the UI handler (on the scene parts
 /// Scene.Home makes) or built as it builds it, and goes through the game's ServiceClient
 /// (Connection.Instance.Server for the player the engine runs, an Account of its own for the others) to the
 /// server stand-in.

@@ -8,7 +8,7 @@ using TelreVo.Ninja.Game.Shared;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 13: leaderboards (J48-J51).</summary>
+/// <summary>Leaderboards.</summary>
 public class LeaderboardJobs
 {
     const string Current = "__lb_friends_current", AllTime = "__lb_friends_all_time";

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Other things the program does (jobs.md section I): J67, the pre-registration page.</summary>
+/// <summary>Other things the program does: the pre-registration page.</summary>
 public class OtherJobs
 {
     [Fact]

@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 15, J56-J66: missions, achievements, login reward, titles, tutorial, help, camera,
+/// Missions, achievements, login reward, titles, tutorial, help, camera,
 /// notifications and what a raid leaves behind. The panels are scene content: each job runs its
 /// rules on the player's DTOs, sends what the panel sends and reads the server's answer.
 /// </summary>

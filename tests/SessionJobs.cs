@@ -6,7 +6,7 @@ using TelreVo.Server;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 8: account, session and settings (J2-J4).</summary>
+/// <summary>Account, session and settings.</summary>
 public class SessionJobs
 {
     /// <summary>Validates the id as GameCenter does after a sign-in; returns the log until the answer is handled.</summary>

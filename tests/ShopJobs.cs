@@ -6,7 +6,7 @@ using TelreVo.Ninja.Game.Shared;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 14: shop, crystals and in-app purchase (J52-J55).</summary>
+/// <summary>Shop, crystals and in-app purchase.</summary>
 public class ShopJobs
 {
     static InventoryDto ServerInventory()
