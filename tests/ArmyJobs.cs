@@ -104,7 +104,7 @@ public class ArmyJobs
     }
 
     [Fact]
-    public void J18_TrainTroopsQueueRemoveAndFinishAllNow()
+    public void TrainTroopsQueueRemoveAndFinishAllNow()
     {
         Home();
         UIMain main = Scene.Home();
@@ -144,7 +144,7 @@ public class ArmyJobs
     }
 
     [Fact]
-    public void J19_BuildSpellsQueueCancelAndFinishAllNow()
+    public void BuildSpellsQueueCancelAndFinishAllNow()
     {
         UIMain ui = HomeScene();
         UIBuildSpells panel = ui.buildSpells;
@@ -190,7 +190,7 @@ public class ArmyJobs
     }
 
     [Fact]
-    public void J20_ResearchTroopFinishNowThenSpellOnItsTimer()
+    public void ResearchTroopFinishNowThenSpellOnItsTimer()
     {
         Home();
         BuildingEntity.Data lab = Building(eEntityAssetId.BBS_RESEARCH_LAB);
@@ -224,7 +224,7 @@ public class ArmyJobs
     }
 
     [Fact]
-    public void J21_SummonHeroFromACompleteRelicCollection()
+    public void SummonHeroFromACompleteRelicCollection()
     {
         UIMain ui = HomeScene();
         UIHeroPortal_HeroPanel heroes = ui.heroPortal.heroPanel;
@@ -250,7 +250,7 @@ public class ArmyJobs
     }
 
     [Fact]
-    public void J22_UpgradeHeroAndFinishNow()
+    public void UpgradeHeroAndFinishNow()
     {
         UIMain ui = HomeScene();
         UIInfo_Upgrade upgrade = ui.info.upgradeGroup;
@@ -283,7 +283,7 @@ public class ArmyJobs
     }
 
     [Fact]
-    public void J23_ChooseAHeroSkillItsLevelHasUnlocked()
+    public void ChooseAHeroSkillItsLevelHasUnlocked()
     {
         UIMain ui = HomeScene();
         UIHeroThrone_SkillPanel skills = ui.heroThrone.skillPanel;
@@ -309,7 +309,7 @@ public class ArmyJobs
     }
 
     [Fact]
-    public void J24_PutHeroToSleepAndWakeIt()
+    public void PutHeroToSleepAndWakeIt()
     {
         UIMain ui = HomeScene();
         HeroThrone throne = Throne();
@@ -327,7 +327,7 @@ public class ArmyJobs
     }
 
     [Fact]
-    public void J25_HealHeroInstantly()
+    public void HealHeroInstantly()
     {
         UIMain ui = HomeScene();
         HeroThrone throne = Throne();
