@@ -95,7 +95,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J05_ConstructBuildingPaysStartsItsTimerAndIsAcknowledged()
+    public void ConstructBuildingPaysStartsItsTimerAndIsAcknowledged()
     {
         Scene.Home();
         BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
@@ -245,7 +245,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J06_UpgradeBuildingPaysAndRaisesTheLevelWhenItsTimerEnds()
+    public void UpgradeBuildingPaysAndRaisesTheLevelWhenItsTimerEnds()
     {
         UIMain main = Scene.Home();
         BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
@@ -287,7 +287,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J07_FinishUpgradeNowPaysItsCrystalPriceAndCompletesAtOnce()
+    public void FinishUpgradeNowPaysItsCrystalPriceAndCompletesAtOnce()
     {
         BuildingEntity.Data tree = Rules(WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE));
         Assert.True(tree.OnStartUpgrade(now));
@@ -312,7 +312,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J08_CancelConstructionRefundsHalfItsCost()
+    public void CancelConstructionRefundsHalfItsCost()
     {
         BuildingEntity.Data pit = Place(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
         Assert.True(pit.OnBuild(now));
@@ -362,7 +362,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J09_SellBuildingRefundsItsSellPercentOfTheFirstLevelCost()
+    public void SellBuildingRefundsItsSellPercentOfTheFirstLevelCost()
     {
         BuildingEntity.Data beacon = Build(eEntityAssetId.BBS_LIGHT_BEACON, 5, 5);
         Assert.Equal(gold - 100, inv.GoldDust);
@@ -390,7 +390,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J10_BoostProductionPaysCrystalsAndHalvesTheTimeLeft()
+    public void BoostProductionPaysCrystalsAndHalvesTheTimeLeft()
     {
         BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
         long t0 = Seconds(10);
@@ -430,7 +430,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J11_MoveBuildingIsStoredByTheServer()
+    public void MoveBuildingIsStoredByTheServer()
     {
         WorldEntityDto tree = WorldDtoHelper.Find(world.Dto, eEntityAssetId.BBS_TREE_OF_LIFE);
         // InputGame_MoveEntity.OnMoveComplete: the command carries the new cell, the Dto takes it from
@@ -447,7 +447,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J12_RotateBarrierRowTurnsItAboutItsAnchor()
+    public void RotateBarrierRowTurnsItAboutItsAnchor()
     {
         UIMain ui = Scene.Home();
         Barrier left = Scene.Building<Barrier>(eEntityAssetId.BBS_BARRIERS, 5, 5);
@@ -466,7 +466,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J13_CollectResourcesAddsWhatWasProducedAndRestartsTheTimer()
+    public void CollectResourcesAddsWhatWasProducedAndRestartsTheTimer()
     {
         UIMain main = Scene.Home();
         BuildingEntity.Data pit = Build(eEntityAssetId.BBS_GOLD_DUST_PIT, 5, 5);
@@ -515,7 +515,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J14_ClearTheObstacleTheServerPlacedPaysItsFeeAndGrantsItsReward()
+    public void ClearTheObstacleTheServerPlacedPaysItsFeeAndGrantsItsReward()
     {
         // The obstacle of the default repop pack that the server placed for the new player, as World.Load
         // sets it up from its prefab, selected as a tap selects it.
@@ -540,7 +540,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J15_CollectSpectresGrantsTheirRewardAndClearsThem()
+    public void CollectSpectresGrantsTheirRewardAndClearsThem()
     {
         Scene.Home();
         PlayerDto me = Raided(new SpectreInfoDto { characterGridX = 3, characterGridZ = 4 }, new SpectreInfoDto { characterGridX = 5, characterGridZ = 4 });
@@ -585,7 +585,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J16_SwitchAttackModeAndReloadAmmo()
+    public void SwitchAttackModeAndReloadAmmo()
     {
         BuildingEntity.Data shooter = Build(eEntityAssetId.BBS_BAMBOO_SHOOTER, 5, 5);
         Assert.True(shooter.HasAltMode());
@@ -622,7 +622,7 @@ public class BaseBuildingJobs
     }
 
     [Fact]
-    public void J17_InspectBuildingShowsTheValuesItsTablesGive()
+    public void InspectBuildingShowsTheValuesItsTablesGive()
     {
         UIMain main = Scene.Home();
         // UIInfo_PropProgressBarGroup.SetBuildingEntity: storage of a storage building, and rate and
