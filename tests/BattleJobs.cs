@@ -87,7 +87,7 @@ public class BattleJobs
     }
 
     [Fact]
-    public void J26_PvEAttackLoadsTheMapWithItsProgressionLootAndTheResultOpensTheNextModes()
+    public void PvEAttackLoadsTheMapWithItsProgressionLootAndTheResultOpensTheNextModes()
     {
         Harness.HomeWorld();
         ProgressionData data = GameData.Instance.data.ProgressionData;
@@ -211,7 +211,7 @@ public class BattleJobs
     }
 
     [Fact]
-    public void J27_PvPMatchmakingFindsAnOpponentAndTheResultMovesRatingAndLoot()
+    public void PvPMatchmakingFindsAnOpponentAndTheResultMovesRatingAndLoot()
     {
         // The one opponent there is has won a raid (and the XP of what it destroyed), so its rating is above the player's.
         Harness.NewServer();
@@ -266,7 +266,7 @@ public class BattleJobs
     }
 
     [Fact]
-    public void J27_FindMatchRefusedAtTheShieldWarningKeepsTheMatchCost()
+    public void FindMatchRefusedAtTheShieldWarningKeepsTheMatchCost()
     {
         World world = Harness.HomeWorld();
         UIMain ui = Scene.Home();
@@ -344,7 +344,7 @@ public class BattleJobs
     }
 
     [Fact]
-    public void J28_RevengeFromTheBattleLogFindsThatAttacker()
+    public void RevengeFromTheBattleLogFindsThatAttacker()
     {
         Harness.HomeWorld();
         var attacker = Account.Create();
@@ -393,7 +393,7 @@ public class BattleJobs
     }
 
     [Fact]
-    public void J29_ReplayFromTheBattleLogBringsBackBothBasesAndTheAttackersActions()
+    public void ReplayFromTheBattleLogBringsBackBothBasesAndTheAttackersActions()
     {
         Harness.HomeWorld();
         string me = MyId;
@@ -467,7 +467,7 @@ public class BattleJobs
     }
 
     [Fact]
-    public void J30_VisitLoadsTheOtherPlayersBaseReadOnly()
+    public void VisitLoadsTheOtherPlayersBaseReadOnly()
     {
         Harness.HomeWorld();
         var other = Account.Create();
@@ -482,7 +482,7 @@ public class BattleJobs
     }
 
     [Fact]
-    public void J31_RaidsReachTheBattleLogAndTheRaidAlertOpensItOnce()
+    public void RaidsReachTheBattleLogAndTheRaidAlertOpensItOnce()
     {
         Harness.HomeWorld();
         Scene.Home();
