@@ -181,7 +181,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J32_BrowseSuggestsOpenGuildsWithTheirMembers()
+    public void BrowseSuggestsOpenGuildsWithTheirMembers()
     {
         Harness.HomeWorld();
         GuildCreateResponseDto open = Found(Account.Create(), GuildType.GLT_ANYONE);
@@ -196,7 +196,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J33_SearchFindsGuildsByNameAndOptions()
+    public void SearchFindsGuildsByNameAndOptions()
     {
         Harness.HomeWorld();
         string name = "Seek " + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -210,7 +210,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J34_GuildInfoShowsTheGuildAndAPlayersPlaceInIt()
+    public void GuildInfoShowsTheGuildAndAPlayersPlaceInIt()
     {
         Harness.HomeWorld();
         var leader = Account.Create();
@@ -229,7 +229,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J35_CreateAGuildPaysItsCostAndMakesTheFounderLeader()
+    public void CreateAGuildPaysItsCostAndMakesTheFounderLeader()
     {
         Harness.HomeWorld();
         UIMain hud = Hud();
@@ -279,7 +279,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J36_JoinAnOpenGuildOrAskToJoinARequestOnlyOne()
+    public void JoinAnOpenGuildOrAskToJoinARequestOnlyOne()
     {
         Harness.HomeWorld();
         GuildCreateResponseDto byRequest = Found(Account.Create(), GuildType.GLT_INV_ONLY);
@@ -315,7 +315,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J37_LeaderAcceptsAJoinRequestFromGuildChat()
+    public void LeaderAcceptsAJoinRequestFromGuildChat()
     {
         Harness.HomeWorld();
         GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_INV_ONLY);
@@ -338,7 +338,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J38_LeaderEditsTheGuildAndMembersSeeTheNewCrest()
+    public void LeaderEditsTheGuildAndMembersSeeTheNewCrest()
     {
         Harness.HomeWorld();
         GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_ANYONE);
@@ -361,7 +361,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J39_LeaderPromotesDemotesHandsOverAndIsKicked()
+    public void LeaderPromotesDemotesHandsOverAndIsKicked()
     {
         Harness.HomeWorld();
         GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_ANYONE);
@@ -420,7 +420,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J40_InviteAGuildlessPlayer()
+    public void InviteAGuildlessPlayer()
     {
         Harness.HomeWorld();
         GuildCreateResponseDto guild = Found(Account.Engine, GuildType.GLT_ANYONE);
@@ -456,7 +456,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J41_AcceptOneInvitationAndRejectAnother()
+    public void AcceptOneInvitationAndRejectAnother()
     {
         Harness.HomeWorld();
         var first = Account.Create();
@@ -490,7 +490,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J42_LeaveTheGuild()
+    public void LeaveTheGuild()
     {
         Harness.HomeWorld();
         var leader = Account.Create();
@@ -520,7 +520,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J43_RequestTroopsThenSkipTheCooldownWithCrystals()
+    public void RequestTroopsThenSkipTheCooldownWithCrystals()
     {
         Harness.HomeWorld();
         Join(Account.Engine, Found(Account.Create(), GuildType.GLT_ANYONE).Id);
@@ -568,7 +568,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J44_DonateATroopToAGuildMatesRequest()
+    public void DonateATroopToAGuildMatesRequest()
     {
         Harness.HomeWorld();
         Account requester;
@@ -617,7 +617,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J45_ChatInTheCountryAndGuildChannelsWithProfanityMasked()
+    public void ChatInTheCountryAndGuildChannelsWithProfanityMasked()
     {
         Harness.HomeWorld();
         UILeftPanel chats = Hud().leftPanel;
@@ -655,7 +655,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J46_ReportsBanAPlayerFromChatAndMuteIsKeptOnTheDevice()
+    public void ReportsBanAPlayerFromChatAndMuteIsKeptOnTheDevice()
     {
         Harness.HomeWorld();
         var rude = Account.Create();
@@ -699,7 +699,7 @@ public class GuildJobs
     }
 
     [Fact]
-    public void J47_InboxResourceMailIsClaimedOnce()
+    public void InboxResourceMailIsClaimedOnce()
     {
         Harness.HomeWorld();
         InventoryDto inventory = Player.Instance.UserState.Dto.Inventory;
