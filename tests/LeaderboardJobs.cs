@@ -52,7 +52,7 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J48_RankingsShowThePlayerAmongOthersByCurrentAndByBestRating()
+    public void RankingsShowThePlayerAmongOthersByCurrentAndByBestRating()
     {
         // The player wins two raids and loses one to a rival: now below the rival, at its best above it.
         Harness.NewServer();
@@ -103,7 +103,7 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J49_LeaguePanelShowsTheLeaguesBoardOfTodayAndOfAnEarlierDay()
+    public void LeaguePanelShowsTheLeaguesBoardOfTodayAndOfAnEarlierDay()
     {
         // On the first day of a league week a rival gains 16 and the player 6; on the second the player gains 11.
         Harness.NewServer();
@@ -146,7 +146,7 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J50_FriendsBoardsAreBuiltFromTheFriendsSummaries()
+    public void FriendsBoardsAreBuiltFromTheFriendsSummaries()
     {
         // A friend whose Game Center id is linked to the account, then the player on another device.
         Harness.Home();
@@ -184,7 +184,7 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J51_CurrentBoardRanksByRatingAndRemembersEachPlayersFirstRank()
+    public void CurrentBoardRanksByRatingAndRemembersEachPlayersFirstRank()
     {
         Harness.NewEngine();
         var summaries = new List<PlayerSummaryDto> { Summary("a", 100), Summary("b", 300), Summary("c", 200) };
@@ -200,7 +200,7 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J51_AllTimeBoardKeepsEachPlayersBestAndDropsDeletedPlayers()
+    public void AllTimeBoardKeepsEachPlayersBestAndDropsDeletedPlayers()
     {
         Harness.NewEngine();
         LeaderboardHelper.UpdateLeaderboard(AllTime, 10, new List<PlayerSummaryDto> { Summary("a", 300), Summary("b", 200) }, string.Empty);
@@ -213,7 +213,7 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J51_FullBoardStopsAtItsLowestRatingAndKeepsOnlyTheBest()
+    public void FullBoardStopsAtItsLowestRatingAndKeepsOnlyTheBest()
     {
         Harness.NewEngine();
         var sorted = new List<PlayerSummaryDto> { Summary("a", 400), Summary("b", 300), Summary("c", 200), Summary("d", 100) };
@@ -235,7 +235,7 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J51_BoardsResetOnceTheirStoredResetDateHasPassed()
+    public void BoardsResetOnceTheirStoredResetDateHasPassed()
     {
         string past = DateTime.UtcNow.AddSeconds(-1).ToIso8601String(), next = DateTime.UtcNow.AddDays(1).ToIso8601String();
         Harness.NewEngine();
@@ -256,7 +256,7 @@ public class LeaderboardJobs
     }
 
     [Fact]
-    public void J51_LeagueBoardsRankTheDailyAndWeeklyChange()
+    public void LeagueBoardsRankTheDailyAndWeeklyChange()
     {
         var summaries = new List<PlayerSummaryDto> { Summary("a", 900, 9), Summary("b", 100, 1) };
         summaries[0].DailyRatingDelta = 5; summaries[0].WeeklyRatingDelta = 50; summaries[0].DailyAttacksWon = 1;
