@@ -5,7 +5,7 @@ using Xunit;
 public class OtherJobs
 {
     [Fact]
-    public void J67_PromotionButtonOpensThePreRegistrationPageForThePlayer()
+    public void PromotionButtonOpensThePreRegistrationPageForThePlayer()
     {
         Harness.HomeWorld();
         UIRightPanel panel = Scene.Home().rightPanel;
