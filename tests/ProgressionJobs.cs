@@ -34,7 +34,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J56_MissionCompletesIsRewardedAndClaimedOnTheServer()
+    public void MissionCompletesIsRewardedAndClaimedOnTheServer()
     {
         World world = ArmyJobs.Home();
         UIMain main = Scene.Home();
@@ -76,7 +76,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J56_ASecondTapOnTheMissionPopupsCloseStillLetsTheNextMissionBePaid()
+    public void ASecondTapOnTheMissionPopupsCloseStillLetsTheNextMissionBePaid()
     {
         ArmyJobs.Home();
         UIMain main = Scene.Home();
@@ -126,7 +126,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J57_AchievementReachedIsClaimedWithItsCrystalsAndXP()
+    public void AchievementReachedIsClaimedWithItsCrystalsAndXP()
     {
         World world = ArmyJobs.Home();
         UIMain main = Scene.Home();
@@ -176,7 +176,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J58_DailyLoginRewardClaimedOnceADay()
+    public void DailyLoginRewardClaimedOnceADay()
     {
         World world = ArmyJobs.Home();
         UIMain main = Scene.Home();
@@ -219,7 +219,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J59_TitleUnlockedByAnUpgradeIsChosenAndKeptByTheServer()
+    public void TitleUnlockedByAnUpgradeIsChosenAndKeptByTheServer()
     {
         World world = ArmyJobs.Home();
         Assert.True(PlayerDtoHelper.UnlockTitleOnUpgrade(eEntityTypeId.BTY_ARM_TREEOFLIFE, Me.Dto, GameData.Instance.data) > 0);
@@ -246,7 +246,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J60_TutorialFromItsFirstStepSkipsABuiltHurlerAndNamesThePlayer()
+    public void TutorialFromItsFirstStepSkipsABuiltHurlerAndNamesThePlayer()
     {
         // A new account starts at the tutorial's first step, its campaign maps holding their tables' loot.
         GetPlayerResponseDto first = Harness.Home();
@@ -366,7 +366,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J61_HelpListsTheQuestionsAndARowOpensItsAnswer()
+    public void HelpListsTheQuestionsAndARowOpensItsAnswer()
     {
         Harness.HomeWorld();
         UIMain ui = Scene.Home();
@@ -390,7 +390,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J62_PinchZoomStaysWithinTheCamerasLimitsAndIsKeptForTheNextStart()
+    public void PinchZoomStaysWithinTheCamerasLimitsAndIsKeptForTheNextStart()
     {
         Harness.HomeWorld();
         Scene.Home();
@@ -427,7 +427,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J63_LocalNotificationsForImmunityAndComingBackMaintenanceInGameOnly()
+    public void LocalNotificationsForImmunityAndComingBackMaintenanceInGameOnly()
     {
         World world = ArmyJobs.Home();
         // The tutorial's end gave three days of freshman immunity.
@@ -449,7 +449,7 @@ public class ProgressionJobs
     }
 
     [Fact]
-    public void J66_RaidLeavesDestroyedBuildingsOnceAndSpectresUntilCollected()
+    public void RaidLeavesDestroyedBuildingsOnceAndSpectresUntilCollected()
     {
         Harness.HomeWorld();
         GetPlayerResponseDto defender = Harness.LastPlayer;
