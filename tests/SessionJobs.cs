@@ -21,7 +21,7 @@ public class SessionJobs
     }
 
     [Fact]
-    public void J02_GameCenterSignsNobodyInThenValidateAndLinkBindTheAccount()
+    public void GameCenterSignsNobodyInThenValidateAndLinkBindTheAccount()
     {
         Harness.Home();
         GameCenter.Instance.Authenticate();
@@ -46,7 +46,7 @@ public class SessionJobs
     }
 
     [Fact]
-    public void J02_AccountBoundToAnotherGameCenterIdCannotSwitch()
+    public void AccountBoundToAnotherGameCenterIdCannotSwitch()
     {
         Harness.Home();
         string gcId = GameCenter.Instance.GameCenterIdToServerId("G:" + Guid.NewGuid());
@@ -59,7 +59,7 @@ public class SessionJobs
     }
 
     [Fact]
-    public void J03_KeepAliveReachesTheServerAndMaintenanceTicksReachThePlayer()
+    public void KeepAliveReachesTheServerAndMaintenanceTicksReachThePlayer()
     {
         World world = Harness.HomeWorld();
         Harness.TakeLog();
@@ -104,7 +104,7 @@ public class SessionJobs
     /// forced update, outdated server and a newer login from another device.
     /// </summary>
     [Fact]
-    public void J03_ServerStatesReachTheirErrorStates()
+    public void ServerStatesReachTheirErrorStates()
     {
         GameServer server = Harness.Server;
         ExpectError("MSG_GEN_ERROR_POP_UP_SERVER_MAINTENANCE |  | Back soon", () =>
@@ -149,7 +149,7 @@ public class SessionJobs
     }
 
     [Fact]
-    public void J03_InactivityEndsTheSessionUnlessKeptAlive()
+    public void InactivityEndsTheSessionUnlessKeptAlive()
     {
         Harness.Home();
         InputManager input = Scene.Make<InputManager>(0, i => i.enabled = false); // its Start needs the scene's camera
@@ -170,7 +170,7 @@ public class SessionJobs
     }
 
     [Fact]
-    public void J04_SettingsShowThePlayerIdSwitchMusicAndLanguageAndOpenTheSupportPage()
+    public void SettingsShowThePlayerIdSwitchMusicAndLanguageAndOpenTheSupportPage()
     {
         Harness.HomeWorld();
         UISetting settings = Scene.Home().setting;
@@ -201,7 +201,7 @@ public class SessionJobs
     }
 
     [Fact]
-    public void J04_FirstStartTakesTheDeviceLanguageAndCountry()
+    public void FirstStartTakesTheDeviceLanguageAndCountry()
     {
         Harness.NewEngine();
         PlayerPrefs.SetString("DR_Language", "ko");
