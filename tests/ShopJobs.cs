@@ -32,7 +32,7 @@ public class ShopJobs
     }
 
     [Fact]
-    public void J52_ShopTabsListTheirItemsOnPricedTiles()
+    public void ShopTabsListTheirItemsOnPricedTiles()
     {
         Harness.HomeWorld();
 
@@ -73,7 +73,7 @@ public class ShopJobs
     }
 
     [Fact]
-    public void J53_CrystalsBuyTheMissingResourceAndTheServerAgrees()
+    public void CrystalsBuyTheMissingResourceAndTheServerAgrees()
     {
         World world = Harness.HomeWorld();
         UIPurchaser purchaser = Scene.Home().purchaser;
@@ -98,7 +98,7 @@ public class ShopJobs
 
     /// <summary>Below the first point the first price; on a point its price; between points the line, cut to whole crystals.</summary>
     [Fact]
-    public void J53_CrystalPricesFollowEachResourcesCurve()
+    public void CrystalPricesFollowEachResourcesCurve()
     {
         Assert.Equal(1, CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_ESSENCE, 0));
         Assert.Equal(26, CrystalHelper.CalculateResourceCost(eItemTypeId.ITY_GOLD_DUST, 10000));
@@ -108,7 +108,7 @@ public class ShopJobs
     }
 
     [Fact]
-    public void J53_ConversionRefusedWithoutEnoughCrystalsOrRoom()
+    public void ConversionRefusedWithoutEnoughCrystalsOrRoom()
     {
         Harness.Home();
         PlayerState me = Player.Instance.UserState;
@@ -127,7 +127,7 @@ public class ShopJobs
     }
 
     [Fact]
-    public void J54_ImmunityShieldBoughtWithCrystalsProtectsForTheSpellsDuration()
+    public void ImmunityShieldBoughtWithCrystalsProtectsForTheSpellsDuration()
     {
         Harness.HomeWorld();
         UIShop_ShopItem shield = ShieldTile(eShop_Id.SHP_THREE_DAY_IMMUNITY);
@@ -153,7 +153,7 @@ public class ShopJobs
 
     /// <summary>A purchase the server refuses (here: it holds fewer crystals than the client shows) reboots the game, and nothing is granted.</summary>
     [Fact]
-    public void J54_RefusedPurchaseRebootsWithoutGrantingTheShield()
+    public void RefusedPurchaseRebootsWithoutGrantingTheShield()
     {
         Harness.HomeWorld();
         UIShop_ShopItem shield = ShieldTile();
@@ -170,7 +170,7 @@ public class ShopJobs
     }
 
     [Fact]
-    public void J55_StoreSellsNothingSoNoCrystalsAreCredited()
+    public void StoreSellsNothingSoNoCrystalsAreCredited()
     {
         Harness.HomeWorld();
         int crystals = Player.Instance.UserState.Dto.Inventory.Crystal;
@@ -190,7 +190,7 @@ public class ShopJobs
     }
 
     [Fact]
-    public void J55_PaidPurchaseRefusedByTheServerCreditsNothingAndFreesTheInput()
+    public void PaidPurchaseRefusedByTheServerCreditsNothingAndFreesTheInput()
     {
         Harness.HomeWorld();
         Scene.Home();
