@@ -23,21 +23,15 @@ public class UIRewardIcon : MonoBehaviour
 	/// </summary>
 	public void SetRewardIcon( eMapId mapId, eMapModeId mode )
 	{
-		int islndid = (int)mapId;
+		int mapIndex = (int)mapId;
 		
-		int diamonlLo = 10;
-		int diamonlHi = 59;
-
-		int crystalLow = 60;		
-		int crystalHigh = 80;
-
 		if( mapId == eMapId.LBS_PLAYER_BASE_000 )
 		{
 			Set( UIRewardIcon.eIcons.Icon_Diamond );
 			return;
 		}
 		
-		if( islndid >= diamonlLo && islndid <= diamonlHi )
+		if( mapIndex >= eMapIdEnums.PVEStartIndex && mapIndex <= eMapIdEnums.PVEEndIndex )
 		{
 			switch( mode )
 			{
@@ -54,7 +48,7 @@ public class UIRewardIcon : MonoBehaviour
 			return;			
 		}
 		
-		if( islndid >= crystalLow && islndid <= crystalHigh )
+		if( mapIndex >= eMapIdEnums.DailyStartIndex && mapIndex <= eMapIdEnums.DailyEndIndex )
 		{
 			Set( UIRewardIcon.eIcons.Icon_Crystal );
 			return;			
