@@ -204,12 +204,12 @@ public class AmbientCharacterManager : MonoBehaviour
             // Coordinates are doubled grid positions. For GridX 10, ground size 4 and collision
             // size 3, the range runs 22..27 before scaling by the path-map cell size.
             int collision_adjust_size_x = armyFort.mGroundSizeX - armyFort.mCollisionSizeX, collision_adjust_size_z = armyFort.mGroundSizeZ - armyFort.mCollisionSizeZ;
-            int arczionGridS = 2 * armyFort.GridX + collision_adjust_size_x + 1,
-                arczionGridE = arczionGridS + 2 * armyFort.mCollisionSizeX - 1,
-                arczionGridY = 2 * armyFort.GridZ + collision_adjust_size_z + 1,
-                arczionGridZ = arczionGridY + 2 * armyFort.mCollisionSizeZ - 1;
+            int gridStartX = 2 * armyFort.GridX + collision_adjust_size_x + 1,
+                gridEndX = gridStartX + 2 * armyFort.mCollisionSizeX - 1,
+                gridStartZ = 2 * armyFort.GridZ + collision_adjust_size_z + 1,
+                gridEndZ = gridStartZ + 2 * armyFort.mCollisionSizeZ - 1;
 
-            RandPosWithinArmyFort(out x, out z, arczionGridS * WorldPathCollisionMap.GridX, arczionGridE * WorldPathCollisionMap.GridX, arczionGridY * WorldPathCollisionMap.GridZ, arczionGridZ * WorldPathCollisionMap.GridZ);
+            RandPosWithinArmyFort(out x, out z, gridStartX * WorldPathCollisionMap.GridX, gridEndX * WorldPathCollisionMap.GridX, gridStartZ * WorldPathCollisionMap.GridZ, gridEndZ * WorldPathCollisionMap.GridZ);
 
 
             pos = new Vector3(x, 0, z);
@@ -291,7 +291,7 @@ public class AmbientCharacterManager : MonoBehaviour
         int[] troops_clone = new int[inventory.Troops.Length];
         System.Array.Copy(inventory.Troops, troops_clone, inventory.Troops.Length);
         int total_count = 0, troop_index = 0;
-        int len = (int)eEntityAssetIdEnums.CharactersCount - (int)eEntityAssetIdEnums.HeroesCount;
+        int len = eEntityAssetIdEnums.CharactersCount - eEntityAssetIdEnums.HeroesCount;
         for (int i = 0; i < len; i++)
         {
             total_count += inventory.Troops[i];
