@@ -120,13 +120,13 @@ public class UILeaderboard_RankingListItem : UIEntity
 
         playerInfo.SetActive(true);
         playerLevel.SetActive(true);
-        int ashtrieRank = rank + 1;
-        string rankLabel = ashtrieRank + ".";
+        int displayRank = rank + 1;
+        string rankLabel = displayRank + ".";
         // Ranks above 9999 read ">9999." and the label moves to 29 units left of the delta label.
         // The else branch resets x to 0 because a reused row may still carry that shift.
-        if (ashtrieRank > 9999)
+        if (displayRank > 9999)
         {
-            ashtrieRank = 9999;
+            displayRank = 9999;
             rankLabel = ">9999.";
 
             var offsetv = this.rankLabel.transform.localPosition;
