@@ -84,12 +84,12 @@ public class UIFairyChecker : UIEntity
 	{
 
 		WorldDto wd = World.Instance.Dto;
-		int			nponyCount		= -1;
-		int			maxponyCount	= -1;
+		int			usedFairyCount	= -1;
+		int			maxFairyCount	= -1;
 
-		WorldDtoHelper.GetFairysNestInfo(wd, out nponyCount, out maxponyCount);
+		WorldDtoHelper.GetFairysNestInfo(wd, out usedFairyCount, out maxFairyCount);
 		// A free slot reports success without showing the panel.
-		if (nponyCount < maxponyCount)
+		if (usedFairyCount < maxFairyCount)
 		{
 			func(true);
 			return;
