@@ -465,10 +465,10 @@ namespace TelreVo.Ninja.Game.Shared
 		public static bool AddSpectreReward(PlayerDto player, InventoryDto inventory, GameDataCommon gameData)
 		{		
 			BuildingFunctionData.Data rewardData 	= gameData.BuildingFunctionData.Get(eEntityAssetId.BBS_SPECTRE, 1);
-			RewardPackProperties rewar		    	= gameData.RewardPackData.GetProperties(rewardData.destoryRewardID);
+			RewardPackProperties rewardPack		    	= gameData.RewardPackData.GetProperties(rewardData.destoryRewardID);
 		
 			BuildingFunctionData.Data rewardDataHero		= gameData.BuildingFunctionData.Get(eEntityAssetId.BBS_HERO_SPECTRE, 1);
-			RewardPackProperties rewardpArkHero   		= gameData.RewardPackData.GetProperties(rewardDataHero.destoryRewardID);
+			RewardPackProperties rewardPackHero   		= gameData.RewardPackData.GetProperties(rewardDataHero.destoryRewardID);
 			
 			InventoryMax inventoryMax = WorldDtoHelper.GetInventoryMax(player.World, gameData.BuildingFunctionData);
 			
@@ -479,7 +479,7 @@ namespace TelreVo.Ninja.Game.Shared
 			
 			foreach (SpectreInfoDto spectreInfo in player.SpectreBuildingsInfo)
 			{
-				RewardPackProperties packProp = spectreInfo.IsHero ? rewardpArkHero : rewar;
+				RewardPackProperties packProp = spectreInfo.IsHero ? rewardPackHero : rewardPack;
 				RewardPackItem item = CalculateRewardItem(random, packProp, player);
 				if (item == null)
 				{
