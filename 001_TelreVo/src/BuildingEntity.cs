@@ -502,15 +502,15 @@ public class BuildingEntity : Entity
 			BoxCollider collider = base.gameObject.GetComponent<BoxCollider>();
 			if (collider != null)
 			{
-				Vector3 foo = collider.size;
-				Vector3 bar = foo * 0.5f;
-				bar.y = TelreVo.Math.Isometric.GridY * 0.5f;
-				bar -= World.Instance.MainCamera.transform.forward * TelreVo.Math.Isometric.GridX * 5;
+				Vector3 size = collider.size;
+				Vector3 center = size * 0.5f;
+				center.y = TelreVo.Math.Isometric.GridY * 0.5f;
+				center -= World.Instance.MainCamera.transform.forward * TelreVo.Math.Isometric.GridX * 5;
 
-				foo.y = 2 * TelreVo.Math.Isometric.GridY;
+				size.y = 2 * TelreVo.Math.Isometric.GridY;
 				
-				collider.size = foo;
-				collider.center = bar;
+				collider.size = size;
+				collider.center = center;
 			}
 		}
 		else
@@ -518,13 +518,13 @@ public class BuildingEntity : Entity
 			BoxCollider collider = base.gameObject.GetComponent<BoxCollider>();
 			if (collider != null)
 			{
-				Vector3 foo = collider.size;
-				Vector3 bar = foo * 0.5f;
-                bar.y = TelreVo.Math.Isometric.GridY * 0.5f;
-                foo.y = TelreVo.Math.Isometric.GridY;
+				Vector3 size = collider.size;
+				Vector3 center = size * 0.5f;
+                center.y = TelreVo.Math.Isometric.GridY * 0.5f;
+                size.y = TelreVo.Math.Isometric.GridY;
 				
-				collider.size = foo;
-				collider.center = bar;
+				collider.size = size;
+				collider.center = center;
 			}
 		}
 	}
@@ -661,16 +661,16 @@ public class BuildingEntity : Entity
         if (isDisplayingTarget)
             return;
 
-        GameObject foo = Instantiate(World.Instance.TargetIndicator) as GameObject;
-        Vector3 bar = this.WorldCentre;
-        bar.y = TelreVo.Math.Isometric.GridY * 0.5f;
+        GameObject indicator = Instantiate(World.Instance.TargetIndicator) as GameObject;
+        Vector3 position = this.WorldCentre;
+        position.y = TelreVo.Math.Isometric.GridY * 0.5f;
         // The indicator is pulled toward the camera by the sprite depth plus five grid widths.
         Vector3 zoom = World.Instance.MainCamera.transform.forward * (Representation.depth + (TelreVo.Math.Isometric.GridX * 5f));
-        foo.transform.position = bar - zoom;
-        UIScaleCurve scaleCurve = foo.GetComponent<UIScaleCurve>();
+        indicator.transform.position = position - zoom;
+        UIScaleCurve scaleCurve = indicator.GetComponent<UIScaleCurve>();
         scaleCurve.Preset = UIScaleCurve.ePreset.ScaleOutAndIn;
         scaleCurve.Play();
-        UIFadeOut fade = foo.GetComponent<UIFadeOut>();
+        UIFadeOut fade = indicator.GetComponent<UIFadeOut>();
         fade.attachedEntity = this;
         isDisplayingTarget = true;
     }
