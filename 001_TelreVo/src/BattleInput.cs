@@ -209,7 +209,7 @@ public class BattleInput
 
         if (isCharacter)
         {
-            // should match Math.Isometric.ScreenPixelBound
+            // how far outside a map edge, in grid cells, a point is still pulled back in
             float ScreenPixelBound = 6.0f;
             // A point 1 to 6 grid cells outside an edge, bounds inclusive, is pulled to 0.99 of a
             // cell outside it. For example, x between -6·GridX and -GridX becomes -0.99·GridX.
