@@ -426,7 +426,7 @@ namespace TelreVo.Ninja.Game.Shared
 			{
 				return true;
 			}
-			if (progDto.TutorialStep == 17)
+			if (progDto.TutorialStep == (int)eTutorialStep.Complete)
 			{
 				return true;
 			}
