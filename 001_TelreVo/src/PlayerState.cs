@@ -111,7 +111,7 @@ public class PlayerState
             UIMain.Instance.Refresh();
 
             // The name is shown only once the tutorial is past step 15.
-            if (Dto.Progression != null && Dto.Progression.TutorialStep > 15)
+            if (Dto.Progression != null && Dto.Progression.TutorialStep > (int)eTutorialStep.SetName)
             {
                 UIMain.Instance.UpdatePlayerName(Summary);
             }
