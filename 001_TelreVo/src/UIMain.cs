@@ -647,7 +647,7 @@ public class UIMain : UIEntity
 
 		PlayerDto player = Player.Instance.UserState.Dto;
 		// A request is refused when the guild fort has no free troop capacity left.
-		int available_guild_troop_cap = InventoryHelper.GuildRemainTroopsCapacity(player.Inventory, World.Instance.Dto, GameData.Instance.data as GameDataCommon);
+		int available_guild_troop_cap = InventoryHelper.GuildRemainTroopsCapacity(player.Inventory, World.Instance.Dto, GameData.Instance.data);
 		if(available_guild_troop_cap <= 0) {
 			UIStatic.Instance.logger.LogError(eLocalizationId.MSG_GEN_TROOP_REQUEST_FAIL_GUILDFORT_FULL);
 			return;
@@ -1848,7 +1848,7 @@ public class UIMain : UIEntity
 		}
 		// During the tutorial, below progression 17, the label shows 0. finishNowCrystal still
 		// holds the real price, and that is the value OnFinishNow passes to the purchaser.
-		if( Player.Instance.UserState.GetTutorialProgression() < 17 ){
+		if( Player.Instance.UserState.GetTutorialProgression() < (int)eTutorialStep.Complete ){
 			textFinishNowCost.SetText("0");
 		} else {
 			textFinishNowCost.SetText("" + finishNowCrystal);
