@@ -183,7 +183,7 @@ namespace TelreVo.Ninja.Game.Shared
         public static InfluenceMap CreateInfluenceMap( WorldDto worldDto, GameDataCommon gameData )
         {
             // defining map of influences, this is not exactly a map as it represents the number of elements, not the actual value
-            const int gridSize = 40;
+            int gridSize = WorldSettings.MapSize;
             // The map is 40 by 40 cells. Auras and footprints are only recorded inside that
             // square.
             InfluenceMap influenceMap = new InfluenceMap( gridSize );
