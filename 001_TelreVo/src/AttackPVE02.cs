@@ -123,7 +123,7 @@ public class AttackPVE02 : TutorialStep
 		HeroHelper.EquipSkill(Player.Instance.UserState.Dto.Inventory, heroDto, eSpellId.SPB_SKILL01_RANGER_QUEEN, GameData.Instance.data);
 		
 		// The hero is placed in the troop inventory with a count of 1 so that it can be deployed.
-		InventoryCommon.SetTroop (Player.Instance.UserState.Dto.Inventory.Troops, eEntityAssetId.CBS_CHAR_HERO_RANGER_QUEEN, (int)1);
+		InventoryCommon.SetTroop (Player.Instance.UserState.Dto.Inventory.Troops, eEntityAssetId.CBS_CHAR_HERO_RANGER_QUEEN, 1);
 	}
 	
 	void OnAttack(UIButton sender)
