@@ -479,10 +479,10 @@ namespace TelreVo.Ninja.Game.Shared {
 			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, (int)GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_04_MIN_RANK - 1) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_04_CRYSTAL_COUNT);
 			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, (int)GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_05_MIN_RANK - 1) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_05_CRYSTAL_COUNT);
 			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, (int)GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_06_MIN_RANK - 1) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_06_CRYSTAL_COUNT);
-			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, (int)9) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_04_CRYSTAL_COUNT);
-			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, (int)10) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_05_CRYSTAL_COUNT);
-			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, (int)50) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_06_CRYSTAL_COUNT);
-			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, (int)70) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_06_CRYSTAL_COUNT);
+			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, 9) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_04_CRYSTAL_COUNT);
+			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, 10) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_05_CRYSTAL_COUNT);
+			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, 50) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_06_CRYSTAL_COUNT);
+			Console.WriteLine(GetRankReward(AwardId.CurrentGlobal, 70) == GameDefinitions.DEF_PLAYER_BATTLE_RANKING_PRIZE_06_CRYSTAL_COUNT);
 		}
 	}
 }
