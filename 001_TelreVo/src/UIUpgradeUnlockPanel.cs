@@ -69,7 +69,7 @@ public class UIUpgradeUnlockPanel : UIHBox
 		int nextLv = entity.Level + 1;
 
 		// scan all buildings, find new one.
-		for (int i = 0; i < (int)eEntityAssetIdEnums.BuildingsCount; ++i)
+		for (int i = 0; i < eEntityAssetIdEnums.BuildingsCount; ++i)
 		{
 			// skip self.
 			eEntityAssetId buildingAid = (eEntityAssetId) ((int)eEntityAssetIdEnums.BuildingsFirst + i);
