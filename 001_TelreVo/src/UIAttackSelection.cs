@@ -160,7 +160,7 @@ public override void Start ()
 				dailyNode = (GameObject) GameObject.Instantiate(dailyNodeTemplate, Vector3.zero, Quaternion.identity);
 			}
 			
-			int index = (int)eMapIdEnums.PVEEndIndex;
+			int index = eMapIdEnums.PVEEndIndex;
 			string mapName = playerDto.Progression.NextDailyMap[mapModeArrayIndex];
 			eMapId appearAfter = eMapId.LBS_NULL;
 			// A missing or unparsable DailyMapAppearAfter entry falls back to the first PVE node
@@ -187,7 +187,7 @@ public override void Start ()
 			// that node and its predecessor, so nodes at x=100 and x=300 put it at x=200. A key
 			// missing from nodePositions leaves Vector3.zero and pulls the midpoint toward the
 			// origin.
-			index = Mathf.Clamp( (int)appearAfter, (int)eMapIdEnums.PVEStartIndex + 1, (int)eMapIdEnums.PVEEndIndex);
+			index = Mathf.Clamp( (int)appearAfter, eMapIdEnums.PVEStartIndex + 1, eMapIdEnums.PVEEndIndex);
 			eMapId predecessor = ProgressionDtoHelper.GetAnyPredecessor(appearAfter, playerDto.Progression, GameData.Instance.data.ProgressionData);
 			
 			Vector3 pos, pos2;
@@ -205,7 +205,7 @@ public override void Start ()
 			UIButtonPVEMapNode button = dailyNode.GetComponent<UIButtonPVEMapNode>();
 			// The daily node is only playable once its predecessor has at least one star in the
 			// current mode.
-			button.Available = playerDto.Progression.Loot[(int)predecessor - (int)eMapIdEnums.PVEStartIndex].StarCount[(int)MapMode-1] > 0;
+			button.Available = playerDto.Progression.Loot[(int)predecessor - eMapIdEnums.PVEStartIndex].StarCount[(int)MapMode-1] > 0;
 			// A fresh handler on every call is fine because SetMapMode destroys the old dailyNode
 			// before this runs, so the handler never stacks.
 			button.evClick += this.OnPVEMapClick;	
@@ -291,7 +291,7 @@ public override void Start ()
 		
 		if (tutorialMapFilter != eMapId.LBS_NULL)
 		{
-			//simple hack task 17
+			//simple hack for the tutorial
 			UIStatic.Instance.logger.LogInfo(eLocalizationId.MSG_GEN_TUTORIAL_STEP17_01);
 			return;
 		}
@@ -388,13 +388,13 @@ public override void Start ()
 		// node and skips HandleDailyMap.
 		if (tutorialMapFilter != eMapId.LBS_NULL)
 		{
-			//simple hack task 17, show only NPC 05
+			//simple hack for the tutorial, show only NPC 05
 			foreach (var mapNode in btnMapNodes)
 			{
 				mapNode.Available = (mapNode.MapId <= tutorialMapFilter);
 				
 				// Loot is indexed by the map id offset from PVEStartIndex.
-				ProgressionNode pn = dto.Loot[(int)mapNode.MapId - (int)eMapIdEnums.PVEStartIndex];
+				ProgressionNode pn = dto.Loot[(int)mapNode.MapId - eMapIdEnums.PVEStartIndex];
 				mapNode.TrophyCount = pn.StarCount[(int)MapMode-1];
 				
 				mapNode.Highlight(false);
@@ -407,7 +407,7 @@ public override void Start ()
 		
 		foreach (var mapNode in btnMapNodes)
 		{
-			ProgressionNode pn = dto.Loot[(int)mapNode.MapId - (int)eMapIdEnums.PVEStartIndex];
+			ProgressionNode pn = dto.Loot[(int)mapNode.MapId - eMapIdEnums.PVEStartIndex];
 			mapNode.TrophyCount = pn.StarCount[(int)MapMode-1];
 			
 			mapNode.Available = ProgressionDtoHelper.IsAvailable(mapNode.MapId, MapMode, dto, GameData.Instance.data.ProgressionData);
@@ -594,7 +594,7 @@ public override void Start ()
 		{
 			if (button.MapId != tutorialMapFilter)
 			{
-				//simple hack task 17 and 17-B
+				//simple hack for the tutorial
 				//show the same as before.
 				UIStatic.Instance.logger.LogInfo(eLocalizationId.MSG_GEN_TUTORIAL_STEP17_01);
 				return;
@@ -719,7 +719,7 @@ public override void Start ()
 		{
 			// This index points at the last PVE node in Loot. Heroic and legendary only warn when
 			// the previous mode's last node has no star; the switch itself still happens.
-			int index = (int)eMapIdEnums.PVEEndIndex - (int)eMapIdEnums.PVEStartIndex;
+			int index = eMapIdEnums.PVEEndIndex - eMapIdEnums.PVEStartIndex;
 			if (pDto.Loot[index].StarCount[(int)MapMode-2] < 1) //this is much simpler to loop everything
 			{
 				ProgressionData.LandBaseProperties lbProp = 
