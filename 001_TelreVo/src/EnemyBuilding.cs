@@ -42,7 +42,7 @@ public class EnemyBuilding : BuildingEntity
             eEntityAssetId id = (eEntityAssetId)(int.Parse(item.Key));
             EnemyTroop e = JsonReader.Deserialize<EnemyTroop>(item.Value);
             // The key always overrides any charId in the JSON.
-            e.charId = (eEntityAssetId)id;
+            e.charId = id;
             troopsList.Add(e);
         }
     }
@@ -83,7 +83,7 @@ public class EnemyBuilding : BuildingEntity
                 // Exhausted kinds are skipped.
                 if (troopsList[i].count <= 0) continue;
 
-                eEntityAssetId id = (eEntityAssetId)troopsList[i].charId;
+                eEntityAssetId id = troopsList[i].charId;
 
                 CharacterProperties charProps = GameData.Instance.data.CharacterData.GetProperties(id);
 
