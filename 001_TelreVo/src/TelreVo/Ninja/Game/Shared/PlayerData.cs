@@ -183,7 +183,7 @@ namespace TelreVo.Ninja.Game.Shared
             // lv is 1-based: level 1 reads the first data row. Levels past the table reuse the
             // last row, e.g. with 10 rows lv 15 reads index 9.
             int index = (lv - 1);
-            if (index >= (int)this.levelReqXPs.Count)
+            if (index >= this.levelReqXPs.Count)
                 index = this.levelReqXPs.Count - 1;
             return this.levelReqXPs[index];
         }
