@@ -79,14 +79,14 @@ public class BuildingBoundary : MonoBehaviour
     {
         CollisionMap collMap = World.Instance.mCollisionMap;
         WorldCollisionMap map = collMap.collision;
-        uint validationMask = (uint)WorldCollisionMap.Mask.any | (uint)WorldCollisionMap.Mask.safezone;
+        uint validationMask = WorldCollisionMap.Mask.any | WorldCollisionMap.Mask.safezone;
        
         int shownGridCount = 0;
         for (int gridX = 0; gridX < Isometric.MapSizeInGrid; ++gridX)
         {
             for (int gridZ = 0; gridZ < Isometric.MapSizeInGrid; ++gridZ)
             {
-                if (map.CheckGrid(validationMask, (int)gridX, (int)gridZ) && !IsGridExcluded(gridX, gridZ))
+                if (map.CheckGrid(validationMask, gridX, gridZ) && !IsGridExcluded(gridX, gridZ))
                 {
                     ++shownGridCount;
                 }
@@ -98,7 +98,7 @@ public class BuildingBoundary : MonoBehaviour
         {
             for (int gridZ = 0; gridZ < Isometric.MapSizeInGrid; ++gridZ)
             {
-                if (map.CheckGrid(validationMask, (int)gridX, (int)gridZ) && !IsGridExcluded(gridX, gridZ))
+                if (map.CheckGrid(validationMask, gridX, gridZ) && !IsGridExcluded(gridX, gridZ))
                 {
                     // Bits of borderIndex: 1 for z+1, 4 for z-1, 2 for x-1, 8 for x+1, each set
                     // when that neighbour is not shown or lies off the map. For example, open
@@ -107,7 +107,7 @@ public class BuildingBoundary : MonoBehaviour
                     bool fourth = true;
                     if (gridZ < 39)
                     {
-                        fourth = !(map.CheckGrid(validationMask, (int)gridX, (int)gridZ+1) && !IsGridExcluded(gridX, gridZ+1));                               
+                        fourth = !(map.CheckGrid(validationMask, gridX, gridZ+1) && !IsGridExcluded(gridX, gridZ+1));                               
                     }
                     if (fourth)
                     {
@@ -117,7 +117,7 @@ public class BuildingBoundary : MonoBehaviour
                     bool second = true;
                     if (gridZ > 0)
                     {
-                        second = !(map.CheckGrid(validationMask, (int)gridX, (int)gridZ-1) && !IsGridExcluded(gridX, gridZ-1));        
+                        second = !(map.CheckGrid(validationMask, gridX, gridZ-1) && !IsGridExcluded(gridX, gridZ-1));        
                     }
                     if (second)
                     {
@@ -127,7 +127,7 @@ public class BuildingBoundary : MonoBehaviour
                     bool third = true;
                     if (gridX > 0)
                     {
-                        third = !(map.CheckGrid(validationMask, (int)gridX-1, (int)gridZ) && !IsGridExcluded(gridX-1, gridZ));                              
+                        third = !(map.CheckGrid(validationMask, gridX-1, gridZ) && !IsGridExcluded(gridX-1, gridZ));                              
                     }                 
                     if (third)
                     {
@@ -137,7 +137,7 @@ public class BuildingBoundary : MonoBehaviour
                     bool first = true;
                     if (gridX < 39)
                     {
-                        first = !(map.CheckGrid(validationMask, (int)gridX+1, (int)gridZ) && !IsGridExcluded(gridX+1, gridZ));                               
+                        first = !(map.CheckGrid(validationMask, gridX+1, gridZ) && !IsGridExcluded(gridX+1, gridZ));                               
                     }
                     if (first)
                     {
