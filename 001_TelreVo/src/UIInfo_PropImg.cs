@@ -31,7 +31,7 @@ public class UIInfo_PropImg : UIEntity
 	/// with the same shared mesh it started with.
 	/// </summary>
 	protected void ClearAtlas() {
-		exSprite ssprite = GetComponent<exSprite>() as exSprite;
+		exSprite ssprite = GetComponent<exSprite>();
 		
 		MeshFilter f = gameObject.GetComponent<MeshFilter>();
 		var mesh = f.sharedMesh;
@@ -45,7 +45,7 @@ public class UIInfo_PropImg : UIEntity
 	
 	public void SetScale(float scale) {
 		
-		exSprite ssprite = GetComponent<exSprite>() as exSprite;
+		exSprite ssprite = GetComponent<exSprite>();
 		if (ssprite != null) {
 			ssprite.scale = new Vector2(scale, scale);
 		}		
@@ -58,7 +58,7 @@ public class UIInfo_PropImg : UIEntity
 	/// </summary>
 	void EnableMainSprite(bool enabled) {
 		
-		exSprite ssprite = GetComponent<exSprite>() as exSprite;
+		exSprite ssprite = GetComponent<exSprite>();
 		if (ssprite != null) {
 			ssprite.enabled = enabled;
 		}
@@ -81,7 +81,7 @@ public class UIInfo_PropImg : UIEntity
 			return false;
 		}		
 		
-		exSprite ssprite = GetComponent<exSprite>() as exSprite;
+		exSprite ssprite = GetComponent<exSprite>();
 		if (ssprite == null) {
 			return false;
 		}
