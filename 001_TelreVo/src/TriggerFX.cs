@@ -18,7 +18,7 @@ public class TriggerFX : MonoBehaviour {
 		//<#Emitter#> -> OnParticleEnd:=> Delete
 		//<#Emitter#> -> Trigger
 		
-		p = ((OnParticleEndDelete)g.GetComponentInChildren<OnParticleEndDelete>()).particleSystem;
+		p = g.GetComponentInChildren<OnParticleEndDelete>().particleSystem;
 		
 		// Without the end-delete component the emitter stays alive, so Backspace can replay it.
 		GameObject.Destroy(g.GetComponentInChildren<OnParticleEndDelete>());
