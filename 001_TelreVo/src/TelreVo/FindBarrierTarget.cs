@@ -356,7 +356,7 @@ namespace TelreVo
 			if (entity.itemType == eItemTypeId.ITY_CHAR
 				&& entity.Target != null && entity.Target.itemType == eItemTypeId.ITY_BUILD)
 			{
-				CharacterEntity charEntity = entity as CharacterEntity;
+				CharacterEntity charEntity = entity;
 				BuildingEntity buildEntity = entity.Target as BuildingEntity;
 				if (charEntity != null && buildEntity != null)
 				{
