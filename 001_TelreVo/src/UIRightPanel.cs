@@ -254,7 +254,7 @@ public class UIRightPanel : UIEntity
 	{
 		Preferences.ePreferences pref = Preferences.ePreferences.inboxLastRead;
 		Preferences pInstance = Preferences.Instance;
-		string strJson = (string)pInstance.Get(pref);
+		string strJson = pInstance.Get(pref);
 		if (string.IsNullOrEmpty(strJson)) {
 			return;
 		}
