@@ -78,7 +78,7 @@ public class UIMission_Panel : UIVListDynamic
 
         var localization = GameData.Instance.data.Localization;
         string missionStr = localization.Get(TelreVo.Ninja.Game.Shared.eLocalizationId.MSG_GEN_MISSION_NUMBER);
-        uiItem.textCount.SetText(string.Format(missionStr, (object)count));
+        uiItem.textCount.SetText(string.Format(missionStr, count));
 
         return uiItem;
     }
