@@ -84,14 +84,12 @@ namespace Leaderboard.Tool
 
         public bool Process()
         {
-            bool succeed = OnProcess();
-            return succeed;
+            return OnProcess();
         }
 
         public bool Reset()
         {
-            bool succeed = OnReset();
-            return succeed;
+            return OnReset();
         }
 
         /// <summary>
