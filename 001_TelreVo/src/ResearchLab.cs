@@ -245,16 +245,14 @@ public class ResearchLab : BuildingEntity
         ResearchLabParamData param = GetParamData();
         SpellRequireProperties spellProp;
         // The requirement properties are discarded. Only the yes or no answer is used.
-        bool bSuccess = param.CanResearchSpell(spellId, out spellProp);
-        return bSuccess;
+        return param.CanResearchSpell(spellId, out spellProp);
     }
 
     public bool CanResearchChar(eEntityAssetId assetId)
     {
         ResearchLabParamData param = GetParamData();
         CharacterRequireProperties charProp;
-        bool bSuccess = param.CanResearchChar(assetId, out charProp);
-        return bSuccess;
+        return param.CanResearchChar(assetId, out charProp);
     }
 
     public bool ResearchChar(long ticksNow, eEntityAssetId assetId)
