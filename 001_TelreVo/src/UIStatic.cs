@@ -208,8 +208,7 @@ public class UIStatic : MonoBehaviour {
 		// UIInGameButton.
 		if (Physics.Raycast(ray, out hit, float.PositiveInfinity, inGameButtonMask)) {
 			GameObject collidedGO = hit.collider.gameObject;
-			UIInGameButton inGameButton = collidedGO.GetComponent<UIInGameButton>();
-			return inGameButton;
+			return collidedGO.GetComponent<UIInGameButton>();
 		}
 
 		return null;
