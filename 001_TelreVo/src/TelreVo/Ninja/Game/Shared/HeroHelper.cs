@@ -286,7 +286,7 @@ namespace TelreVo.Ninja.Game.Shared
         /// </summary>
         public static int GetSkillLevel( eSpellId skillId, eEntityAssetId heroId, int heroLevel, GameDataCommon gameData )
         {
-            int level = 0; // issue #1396, nothing unlocked to default level to 0
+            int level = 0; // nothing unlocked: default level 0
             
             // skill id is also checked in this loop
             for ( int i = 1; i <= heroLevel; i++ )
