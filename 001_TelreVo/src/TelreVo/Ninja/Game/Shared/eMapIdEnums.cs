@@ -10,7 +10,7 @@ namespace TelreVo.Ninja.Game.Shared
 
         /// <summary>
         /// Event Feature
-        /// Events: 4.17.1 Daily Event website fix
+        /// Events: Daily Event website fix
         /// for some reason the Daily Mission map Id doesnt seem to update
         /// this is a lazy work around on the client
         /// </summary>		
