@@ -73,8 +73,7 @@ public class UIReplayResult : UIEntity
 			msgBox.Close();
 		
 		// Keep a single subscription of this handler across Show calls.
-		playAgain.evClick -= PlayAgain;
-		playAgain.evClick += PlayAgain;
+		playAgain.AddUniqueEventHandler(PlayAgain);
 		
 		lootObject.gameObject.SetActive( false );
 		trophiesObject.gameObject.SetActive( false );
