@@ -656,12 +656,7 @@ public class ServiceClient : MonoBehaviour
                     var response = o as AuthenticateUserResponse;
                     if (response != null)
                     {
-                        var prefix = string.Empty;
-                        if (clientHeaders.Contains("COOKIE"))
-                        {
-                            prefix = clientHeaders["COOKIE"] + "; ";
-                        }
-                        clientHeaders["COOKIE"] = prefix + "ss-id=" + response.SessionId;
+                        clientHeaders["COOKIE"] = MergeCookie(clientHeaders["COOKIE"], "ss-id=" + response.SessionId);
                     }
                 }
                 catch (Exception)
