@@ -452,6 +452,17 @@ public class ArmyJobs
         Assert.True(pd.OnEvent());
         Assert.Equal(2, Player_.Inventory.ResearchState.TroopsLevel[(int)Gladiator - (int)eEntityAssetIdEnums.CharactersFirst]);
         Assert.False(pd.CanResearchChar(Gladiator, out req));
+
+        // The lab's own finish-now, short of crystals, charges nothing and the research runs on.
+        Scene.Home();
+        ResearchLab building = Scene.Building<ResearchLab>(eEntityAssetId.BBS_RESEARCH_LAB, 20, 10);
+        pd = ResearchLabParamData.Create(building.data.entity);
+        pd.SetData(building.data);
+        Assert.True(pd.OnResearchSpell(Now, Fury));
+        Player_.Inventory.Crystal = 0;
+        Assert.False(building.FinishResearchNow(Now));
+        Assert.NotNull(building.data.FindEvent());
+        Assert.Equal(WorldEntityState.BUSY, building.Dto.State);
     }
 
     [Fact]

@@ -203,12 +203,9 @@ public class ResearchLab : BuildingEntity
             return false;
         }
 
-        // The cost comes from the ticks left between now and the event trigger. It is taken before
-        // the event is invalidated.
+        // The cost comes from the ticks left between now and the event trigger. It is paid before
+        // the event is invalidated, so research that cannot be paid keeps running.
         int crystalAmt = CrystalHelper.CalculateSpeedupCost(ticksNow, eventDto.TicksTrigger);
-
-        // invalidate event
-        data.InvalidateEvent(eventDto);
 
         // deduct the crystal cost
         bool Success = data.InventoryAdd(eItemTypeId.ITY_CRYSTAL, -crystalAmt, "ResearchLab_FinishResearchNow");
@@ -216,6 +213,9 @@ public class ResearchLab : BuildingEntity
         {
             return false;
         }
+
+        // invalidate event
+        data.InvalidateEvent(eventDto);
 
         ResearchLabParamData pd = GetParamData();
         if (pd == null)
