@@ -208,6 +208,12 @@ public class BattleJobs
         progression.Loot[eMapId.LBS_NPC_PVE_018 - eMapId.LBS_NPC_PVE_001].StarCount[0] = 1;
         progression.Loot[eMapId.LBS_NPC_PVE_036 - eMapId.LBS_NPC_PVE_001].StarCount[0] = 1;
         Assert.Contains(eMapId.LBS_NPC_DAILY_PVE_HARD_007, picks());
+
+        // A progression stored without the slot arrays gets its slots drawn at the next roll.
+        var player = new PlayerDto { Progression = progression };
+        progression.NextDailyMap = progression.DailyMapAppearAfter = null;
+        ProgressionDtoHelper.ResolveDailyMap(DateTime.UtcNow.Ticks, player, data);
+        Assert.True(ProgressionDtoHelper.IsDailyMap((eMapId)Enum.Parse(typeof(eMapId), progression.NextDailyMap[0])));
     }
 
     [Fact]

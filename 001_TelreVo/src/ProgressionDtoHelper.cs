@@ -109,6 +109,11 @@ public class ProgressionDtoHelper
 		// slot 0 is checked for null.
 		if (nowTicks < dto.NextDailyMap && dto.Progression.NextDailyMap != null && dto.Progression.NextDailyMap[0] != null)
 			return;
+		// Missing slot arrays are made as ProgressionDto makes them, one slot per mode.
+		if (dto.Progression.NextDailyMap == null)
+			dto.Progression.NextDailyMap = new string[(int)ProgressionNode.eMode.Count];
+		if (dto.Progression.DailyMapAppearAfter == null)
+			dto.Progression.DailyMapAppearAfter = new string[(int)ProgressionNode.eMode.Count];
 
 		for (int i = 1; i <= 3; i++)
 		{
