@@ -819,7 +819,8 @@ public class Entity : MonoBehaviour
             WorldPosition = pos;
             
             // Moves the shadow down by the height so it stays on the ground.
-            ShadowSprite.localPosition = -Vector3.up * pos.y;
+            if (ShadowSprite != null)
+                ShadowSprite.localPosition = -Vector3.up * pos.y;
         }
         else
         {
@@ -840,7 +841,8 @@ public class Entity : MonoBehaviour
 
                 WorldPosition = pos;
 
-                ShadowSprite.localPosition = -Vector3.up * pos.y;
+                if (ShadowSprite != null)
+                    ShadowSprite.localPosition = -Vector3.up * pos.y;
             }
             else
             {

@@ -81,7 +81,8 @@ namespace TelreVo {
             dropT = 0;
             speed = 0f;
 
-            shadowOriginalPosition = entity.ShadowSprite.localPosition;
+            if (entity.ShadowSprite != null)
+                shadowOriginalPosition = entity.ShadowSprite.localPosition;
 
             scaleTransform = entity.Representation.transform;
             posTransform = entity.gameObject.transform;
@@ -89,7 +90,8 @@ namespace TelreVo {
             posTransform.position = originalWorldPosition + Vector3.up * MaxOffsetY;
             // The shadow is offset by the opposite amount, so it stays at ground level while the
             // body is raised.
-            entity.ShadowSprite.localPosition = shadowOriginalPosition - MaxOffsetY * Vector3.up;
+            if (entity.ShadowSprite != null)
+                entity.ShadowSprite.localPosition = shadowOriginalPosition - MaxOffsetY * Vector3.up;
 
             entity.SetVisible(true);
             entity.PlayAnimation(eAnimation.Idle);
@@ -154,11 +156,13 @@ namespace TelreVo {
             // The unit snaps to exactly the original position, so no leftover height remains.
             if (dropT >= 1) {
                 posTransform.position = originalWorldPosition;
-                entity.ShadowSprite.localPosition = shadowOriginalPosition;
+                if (entity.ShadowSprite != null)
+                    entity.ShadowSprite.localPosition = shadowOriginalPosition;
                 state = State.Bounce;
             } else {
                 posTransform.position = originalWorldPosition + MaxOffsetY * (1 - dropT) * Vector3.up;
-                entity.ShadowSprite.localPosition = shadowOriginalPosition - MaxOffsetY * (1 - dropT) * Vector3.up;
+                if (entity.ShadowSprite != null)
+                    entity.ShadowSprite.localPosition = shadowOriginalPosition - MaxOffsetY * (1 - dropT) * Vector3.up;
             }
         }
 
