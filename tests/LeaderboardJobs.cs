@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Leaderboard.Tool;
 using TelreVo.Extensions;
 using TelreVo.Ninja.Game.ServiceModel.Dtos;
@@ -181,6 +182,15 @@ public class LeaderboardJobs
         // OnSelectCategory draws the chosen board.
         page.OnSelectCategory(page.btnSelectAllTime);
         Assert.Equal(best.Rating, shown().Rating);
+
+        // The connect button tapped twice while the sign-in is pending: the second tap stops the first tap's wait
+        // for the friends lists, so the friends are asked for once.
+        Harness.TakeLog();
+        Scene.Click(page.btnFb);
+        Scene.Click(page.btnFb);
+        for (int frame = 0; frame < 90; frame++)
+            StandIn.RunFrame();
+        Assert.Single(Regex.Matches(Harness.TakeLog(), "Exited wait state"));
     }
 
     [Fact]

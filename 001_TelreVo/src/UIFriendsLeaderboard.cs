@@ -190,6 +190,9 @@ public class UIFriendsLeaderboard : UIPanel
     {
         UniversalLogger.LogInfo("[LogoutAndSetDisconnectedState]");
         FacebookBinding.logout();
+        // The next account to sign in fetches its own id and name.
+        myFacebookId = null;
+        myFacebookName = null;
         SetDisconnectedState();
     }
 
@@ -215,18 +218,23 @@ public class UIFriendsLeaderboard : UIPanel
         // Both handlers are removed before one is added, so repeated calls leave exactly one click
         // handler and never stack them.
         btnFb.evClick -= HandleBtnFbevClick;
-        btnFb.evClick -= HandleBtnFbLogoutevClick;
+        btnFb.evClick -= HandleBtnFbRefreshevClick;
 
-        // While connected, clicks go to the logout handler. While disconnected, they go to the
-        // login handler.
+        // While connected, clicks go to the refresh handler; logging out is btnFbLogout's. While
+        // disconnected, they go to the login handler.
         if (isConnected)
         {
-            btnFb.evClick += HandleBtnFbLogoutevClick;
+            btnFb.evClick += HandleBtnFbRefreshevClick;
         }
         else
         {
             btnFb.evClick += HandleBtnFbevClick;
         }
+    }
+
+    void HandleBtnFbRefreshevClick (UIButton src)
+    {
+        Reload();
     }
 
     void HandleBtnFbevClick (UIButton src)
@@ -239,7 +247,7 @@ public class UIFriendsLeaderboard : UIPanel
             // The button switches to its connected state before login completes. A login failure
             // resets it through SetDisconnectedState.
             UpdateFbLoginButton(true);
-            StartCoroutine(GetFacebookAndGameCenterFriends());
+            StartCoroutine("GetFacebookAndGameCenterFriends");
             FacebookBinding.login();
         }
     }
@@ -281,7 +289,7 @@ public class UIFriendsLeaderboard : UIPanel
 
         ClearAll();
 
-        StartCoroutine(GetFacebookAndGameCenterFriends());
+        StartCoroutine("GetFacebookAndGameCenterFriends");
     }
 
     private void ClearAll()

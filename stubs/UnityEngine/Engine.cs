@@ -352,7 +352,7 @@ namespace UnityEngine
 
         // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name = null)
         {
             if (routine == null) return null;
             if (!owner.gameObject.activeInHierarchy)
@@ -360,7 +360,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine(owner, routine);
+            var co = new Coroutine(owner, routine) { mName = name };
             sCoroutines.Add(co);
             Step(co);
             return co;
@@ -423,9 +423,9 @@ namespace UnityEngine
             sCoroutines.Remove(co);
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
+        internal static void StopCoroutines(MonoBehaviour owner, string name = null)
         {
-            foreach (var co in sCoroutines.Where(c => c.mOwner == (object)owner).ToArray()) Finish(co);
+            foreach (var co in sCoroutines.Where(c => c.mOwner == (object)owner && (name == null || c.mName == name)).ToArray()) Finish(co);
         }
 
         static void RunCoroutines(bool endOfFrame)

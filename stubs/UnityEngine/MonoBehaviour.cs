@@ -14,11 +14,11 @@ namespace UnityEngine
         /// <summary>Runs the routine at once up to its first yield, then on during the frames.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
-        /// <summary>
-        /// As in the engine, only a routine started by its method name can be stopped by name; the
-        /// game starts every routine from an IEnumerator, so this stops none of them.
-        /// </summary>
-        public void StopCoroutine(string methodName) { }
+        /// <summary>Starts the routine that the script's parameterless method of that name returns.</summary>
+        public Coroutine StartCoroutine(string methodName) { return Engine.StartCoroutine(this, Engine.CallMessage(this, methodName) as IEnumerator, methodName); }
+
+        /// <summary>As in the engine, stops only the routines started by that method name.</summary>
+        public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
 
         public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 

@@ -12,6 +12,7 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour mOwner;
+        internal string mName;                  // the method name it was started by, if any
         internal readonly Stack<IEnumerator> mStack = new Stack<IEnumerator>();
         internal object mWaitFor;
         internal float mResumeTime;
