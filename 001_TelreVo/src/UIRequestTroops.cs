@@ -87,8 +87,8 @@ public class UIRequestTroops : UIEntity
 
     public void Show()
     {
-        // While a request is outstanding, the dialog cannot be reopened until a non-null response
-        // clears requesting.
+        // While a request is outstanding, the dialog cannot be reopened until its response clears
+        // requesting.
         if (requesting)
         {
             return;
@@ -147,12 +147,12 @@ public class UIRequestTroops : UIEntity
     {
         GuildRequestTroopsResponseDto responseDto = (GuildRequestTroopsResponseDto)response.Object;
 
+        requesting = false;
+
         if (responseDto == null)
         {
             return;
         }
-
-        requesting = false;
 
         if (responseDto.IsOk)
         {
