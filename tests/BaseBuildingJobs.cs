@@ -131,7 +131,13 @@ public class BaseBuildingJobs
         UIShop shop = UIMain.Instance.shop;
         shop.PreLoad();
         shop.OpenCategory(eShop_CategoryId.SCT_DEFENSES);
-        Scene.Click(shop.GetCurrentShopPanel().GetMenuItemByAssetId(eEntityAssetId.BBS_VENOM_SPITTER_DECK));
+        // Behind the tutorial's lock on another tile and back: the page opened again shows the tile's price and sells it.
+        shop.OpenTutorialItem(eShop_CategoryId.SCT_DEFENSES, eEntityAssetId.BBS_ROCK_HURLER);
+        shop.ResetTutorialItems(eShop_CategoryId.SCT_DEFENSES);
+        shop.OpenCategory(eShop_CategoryId.SCT_DEFENSES);
+        UIShop_ShopItem tile = shop.GetCurrentShopPanel().GetMenuItemByAssetId(eEntityAssetId.BBS_VENOM_SPITTER_DECK);
+        Assert.True(tile.resourceLabel.gameObject.activeSelf && tile.canBuy);
+        Scene.Click(tile);
         BuildingEntity deck = ((InputGame_ConstructEntity)InputManager.Instance.modeGame.currMode).selectedEntity;
         Assert.IsType<VenomSpitter>(deck);
         UIStatic.Instance.okCancelOption.okButton.OnClick();

@@ -142,8 +142,11 @@ public class UIShop_ShopItem : UIButton
 	
 	public void ResetTutorialLock()
 	{
-		// Only SetData runs here, so prices, counts and canBuy stay as they are until
-		// SetCurrentStatus is called again.
+		// Shows again the price and info button that SetTutorialLock hid; SetData hides the info
+		// button again where there is no description. canBuy and the look wait for SetCurrentStatus,
+		// which runs when the shop next opens the category.
+		resourceLabel.gameObject.SetActive(true);
+		infoButton.gameObject.SetActive(true);
 		SetData(catId, data); // This function got invoked when tutorial step passed.
 	}
     eShop_CategoryId    catId;
