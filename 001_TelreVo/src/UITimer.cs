@@ -304,11 +304,12 @@ public class UITimer : MonoBehaviour
 			// Show, that is two seconds after the requested end.
 			if((int)delta.TotalSeconds < 0)
 			{
+				// Cleared before the callback, so the timeout fires once; a callback that shows a
+				// new countdown sets its own target.
+				targetTicks = 0;
 				if(OnTimeout != null)
 					OnTimeout(parent);
 				
-				// targetTicks is not cleared here, so OnTimeout and Refresh run again on every
-				// later tick.
 				Refresh();
 			}
 		}
