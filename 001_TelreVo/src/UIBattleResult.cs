@@ -159,11 +159,14 @@ public class UIBattleResult : UIEntity
     }
 
     /// <summary>
-    /// Icons are appended to unitsGroup without clearing it.
+    /// The icons of an earlier result are taken off before this one's are added.
     /// </summary>
     private void CreateUnitsDeployedIcon(List<DeployInfoDto> deployment)
     {
         ResearchStateDto researchState = Player.Instance.UserState.Dto.Inventory.ResearchState;
+        foreach (Transform old in unitsGroup.Anchor)
+            Destroy(old.gameObject);
+        unitsGroup.Anchor.DetachChildren();
 
         // Levels come from the local player's current inventory and research. Types other than
         // char, spell or guild building get an icon with no setup.

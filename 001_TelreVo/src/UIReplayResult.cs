@@ -182,12 +182,16 @@ public class UIReplayResult : UIEntity
 	}
 
 	/// <summary>
-	/// Adds one medal per deploy entry. Levels come from the current inventory and research, not
-	/// from the battle. Types other than char, spell and build keep the template's look.
+	/// Adds one medal per deploy entry, in place of an earlier replay's. Levels come from the
+	/// current inventory and research, not from the battle. Types other than char, spell and build
+	/// keep the template's look.
 	/// </summary>
 	private void CreateUnitsDeployedIcon( List<DeployInfoDto> deployment )
 	{
 		ResearchStateDto research = Player.Instance.UserState.Dto.Inventory.ResearchState;
+		foreach( Transform old in unitsGroup.Anchor )
+			Destroy( old.gameObject );
+		unitsGroup.Anchor.DetachChildren();
 		
 		foreach( DeployInfoDto deployed in deployment )
 		{

@@ -65,6 +65,8 @@ namespace UnityEngine
 
         public Transform GetChild(int index) { return mChildren[index]; }
 
+        public void DetachChildren() { foreach (var child in mChildren.ToArray()) child.parent = null; }
+
         public Vector3 position
         {
             get { return mParent == null ? localPosition : mParent.TransformPoint(localPosition); }
