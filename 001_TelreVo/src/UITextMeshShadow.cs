@@ -174,7 +174,10 @@ public class UITextMeshShadow : MonoBehaviour
         EnsureShadow();
         this.color = color;
         this.shadowColor = shadowColor;
-        this.SetText(mainText);
+        // Applied directly: SetText would first reapply the skin's colours over these.
+        mainTextMesh.color = color;
+        if (ShadowGroup != null)
+            ShadowGroup.SetText(mainText, shadowColor);
     }
 
     public void SetText(string text)
