@@ -76,7 +76,7 @@ namespace TelreVo.Math
             return xDist * xDist + zDist * zDist < circle_radius * circle_radius;
         }
 
-        public static void RotateY(this Vector2 v, float angle)
+        public static void RotateY(this ref Vector2 v, float angle)
         {
             float sin = Mathf.Sin(angle);
             float cos = Mathf.Cos(angle);
