@@ -11,6 +11,17 @@ public class UIAlignHorizontal : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Destroys the children and takes them off the anchor at once, so an Arrange in the same frame
+	/// counts only what is added after.
+	/// </summary>
+	public void Clear()
+	{
+		foreach (Transform child in Anchor)
+			Destroy(child.gameObject);
+		Anchor.DetachChildren();
+	}
+
+	/// <summary>
 	/// Centres the children on the anchor, spaced Width apart.
 	/// </summary>
 	public void Arrange() 

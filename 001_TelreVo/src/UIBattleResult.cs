@@ -164,9 +164,7 @@ public class UIBattleResult : UIEntity
     private void CreateUnitsDeployedIcon(List<DeployInfoDto> deployment)
     {
         ResearchStateDto researchState = Player.Instance.UserState.Dto.Inventory.ResearchState;
-        foreach (Transform old in unitsGroup.Anchor)
-            Destroy(old.gameObject);
-        unitsGroup.Anchor.DetachChildren();
+        unitsGroup.Clear();
 
         // Levels come from the local player's current inventory and research. Types other than
         // char, spell or guild building get an icon with no setup.

@@ -189,9 +189,7 @@ public class UIReplayResult : UIEntity
 	private void CreateUnitsDeployedIcon( List<DeployInfoDto> deployment )
 	{
 		ResearchStateDto research = Player.Instance.UserState.Dto.Inventory.ResearchState;
-		foreach( Transform old in unitsGroup.Anchor )
-			Destroy( old.gameObject );
-		unitsGroup.Anchor.DetachChildren();
+		unitsGroup.Clear();
 		
 		foreach( DeployInfoDto deployed in deployment )
 		{
